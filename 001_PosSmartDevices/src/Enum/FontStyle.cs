@@ -1,0 +1,11 @@
+using System;
+
+namespace PosSmartDevices.Enum
+{
+    public enum FontStyle
+    {
+        Normal = 0,
+        Oblique = 1,
+        Italic = 2
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace PosSmartDevices.Enum
+{
+    /// <summary>
+    /// Personalize is 0 and is the default.
+    /// </summary>
+    public enum SettingMenuItem
+    {
+        Personalize,
+        Sync,
+        About,
+        Printing,
+        DeviceInfo
+    }
+}

@@ -1,0 +1,19 @@
+using PosSmartDevices.Data;
+using PosSmartDevices.Models;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace PosSmartDevices.Services.RemoteServices
+{
+    /// <summary>
+    /// Uses the client inherited from the DataService base.
+    /// </summary>
+    public class BankCardsService : DataService<BankCard>
+    {
+        public async Task<List<BankCard>> GetRelatedBankCards(Guid posGuid)
+        {
+            return await this.RestClient.GetAllAsync($@"api/BankCards/GetRelatedBankCards/?posGuid={posGuid}", true, false);
+        }
+    }
+}

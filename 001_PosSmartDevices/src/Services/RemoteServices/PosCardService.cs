@@ -1,0 +1,20 @@
+namespace PosSmartDevices.Services.RemoteServices
+{
+    #region                                   --- USING ---
+
+    using Acr.UserDialogs;
+    using Common;
+    using Data;
+    using Models;
+    using RestClient.Client;
+    using Xamarin.Forms;
+
+    #endregion
+
+    /// <summary>
+    /// Uses only the inherited DataService members.
+    /// </summary>
+    public class PosCardService : DataService<PosCard>
+    {
+    }
+}

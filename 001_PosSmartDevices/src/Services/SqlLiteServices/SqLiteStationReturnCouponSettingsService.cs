@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using PosSmartDevices.Data;
+using PosSmartDevices.Models;
+
+namespace PosSmartDevices.Services.SqlLiteServices
+{
+    public class SqLiteStationReturnCouponSettingsService : SqlLiteDataService<StationReturnCouponSetting>
+    {
+        /// <summary>
+        /// Returns every stored return-coupon setting without filtering.
+        /// </summary>
+        public  List<StationReturnCouponSetting> GetReturnCouponSettings()
+        {
+            return Connection.Table<StationReturnCouponSetting>().ToList();
+        }
+    }
+}

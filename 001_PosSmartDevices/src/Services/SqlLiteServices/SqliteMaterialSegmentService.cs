@@ -1,0 +1,13 @@
+using PosSmartDevices.Data;
+using PosSmartDevices.Data.Interface;
+using PosSmartDevices.Models.MatSegmentation;
+
+namespace PosSmartDevices.Services.SqlLiteServices
+{
+    /// <summary>
+    /// Has no members of its own; all access goes through the base data service.
+    /// </summary>
+    public class SqliteMaterialSegmentService : SqlLiteDataService<MaterialSegment>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace PosSmartDevices.Utilities
+{
+    public interface IIPAddressManager
+    {
+        string GetIPAddress();
+    }
+}

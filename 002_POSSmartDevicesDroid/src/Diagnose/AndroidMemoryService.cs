@@ -1,0 +1,17 @@
+using Xamarin.Essentials;
+using PosSmartDevices.Diagnose;
+namespace PosSmartDevices.Droid.Diagnose
+{
+    public class AndroidMemoryService : IMemoryService
+    {
+        public AndroidMemoryService() : base()
+        {
+
+        }
+        public MemoryInfo GetInfo()
+        {
+            // Passes the Forms activity context through to MemoryHelper unchanged.
+            return PosSmartDevices.Droid.Diagnose.MemoryHelper.GetMemoryInfo(Xamarin.Forms.Forms.Context);
+        }
+    }
+}
