@@ -38,7 +38,6 @@ namespace Acr.UserDialogs
     {
         string Title { get; set; }
         int PercentComplete { get; set; }
-        bool IsShowing { get; }
         void Hide();
     }
 }

@@ -52,11 +52,9 @@ namespace Acr.UserDialogs
         /// </summary>
         public static ConcurrentQueue<string> Answers { get; } = new ConcurrentQueue<string>();
 
-        /// <summary>
-        /// How long the user takes to press a queued answer when no synchronization context
-        /// orders it after the caller.
-        /// </summary>
-        public static TimeSpan ReactionTime { get; set; } = TimeSpan.FromMilliseconds(100);
+        // How long the user takes to press a queued answer when no synchronization context
+        // orders it after the caller.
+        private static readonly TimeSpan reactionTime = TimeSpan.FromMilliseconds(100);
 
         internal static void Show(ShownDialog dialog, bool takesAnswer)
         {
@@ -71,7 +69,7 @@ namespace Acr.UserDialogs
             if (context != null)
                 context.Post(_ => dialog.Press(answer), null);
             else
-                Task.Delay(ReactionTime).ContinueWith(_ => dialog.Press(answer));
+                Task.Delay(reactionTime).ContinueWith(_ => dialog.Press(answer));
         }
     }
 
@@ -193,8 +191,6 @@ namespace Acr.UserDialogs
             get => _dialog.PercentComplete;
             set => _dialog.PercentComplete = value;
         }
-
-        public bool IsShowing => _dialog.IsOpen;
 
         public void Hide()
         {
