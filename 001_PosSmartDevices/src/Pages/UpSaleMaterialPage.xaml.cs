@@ -9,15 +9,8 @@ namespace PosSmartDevices.Pages
 	using Xamarin.Forms.Xaml;
 	
 	
-	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages\\UpSaleMaterialPage.xaml")]
 	public partial class UpSaleMaterialPage : global::PosSmartDevices.Pages.RelatedSale.RelatedSalePageBase
 	{
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private StackLayout layout;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private global::PosSmartDevices.Pages.MaterialsListView materialsList;
 
 		public MaterialsListViewModel ViewModel { get; set; }
 
@@ -50,14 +43,6 @@ namespace PosSmartDevices.Pages
 		public UpSaleMaterialPage()
 		{
 			InitializeComponent();
-		}
-
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private void InitializeComponent()
-		{
-			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(UpSaleMaterialPage));
-			layout = this.FindByName<StackLayout>("layout");
-			materialsList = this.FindByName<global::PosSmartDevices.Pages.MaterialsListView>("materialsList");
 		}
 	}
 }

@@ -11,25 +11,9 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
 	using Xamarin.Forms.Xaml;
 	
 	
-	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages\\TicketItemsOperations\\AdditionPage.xaml")]
-	public class AdditionPage : global::PosSmartDevices.Pages.Base.PopupPageBase
+	public partial class AdditionPage : global::PosSmartDevices.Pages.Base.PopupPageBase
 	{
 		private readonly TicketItemOperations _ticketItemOperations;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private Grid additionGrid;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private global::FFImageLoading.Forms.CachedImage BackButton;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private StackLayout additionTypeStackLayout;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private StackLayout additionValueStackLayout;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private global::PosSmartDevices.Controls.NumericEntry additionEntry;
 
 		public TicketItemViewModel TicketItem { get; set; }
 
@@ -134,17 +118,6 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
 				tapGesture.Tapped -= OnBackButtonPress;
 				BackButton.GestureRecognizers.Clear();
 			}
-		}
-
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private void InitializeComponent()
-		{
-			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(AdditionPage));
-			additionGrid = this.FindByName<Grid>("additionGrid");
-			BackButton = this.FindByName<global::FFImageLoading.Forms.CachedImage>("BackButton");
-			additionTypeStackLayout = this.FindByName<StackLayout>("additionTypeStackLayout");
-			additionValueStackLayout = this.FindByName<StackLayout>("additionValueStackLayout");
-			additionEntry = this.FindByName<global::PosSmartDevices.Controls.NumericEntry>("additionEntry");
 		}
 	}
 }

@@ -14,28 +14,9 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
 	using Xamarin.Forms.Xaml;
 	
 	
-	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages\\TicketItemsOperations\\DiscountPage.xaml")]
-	public class DiscountPage : global::PosSmartDevices.Pages.Base.PopupPageBase
+	public partial class DiscountPage : global::PosSmartDevices.Pages.Base.PopupPageBase
 	{
 		private readonly TicketItemOperations _ticketItemOperations;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private Grid discountGrid;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private global::FFImageLoading.Forms.CachedImage BackButton;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private StackLayout discountTypeStackLayout;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private global::PosSmartDevices.Controls.LabelEntry discountEntry;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private BoxView horizontalSeprator;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private StackLayout presentValueStackLayout;
 
 		public TicketItemViewModel TicketItem { get; set; }
 
@@ -162,18 +143,6 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
 				tapGesture.Tapped -= OnBackButtonPress;
 				BackButton.GestureRecognizers.Clear();
 			}
-		}
-
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private void InitializeComponent()
-		{
-			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(DiscountPage));
-			discountGrid = this.FindByName<Grid>("discountGrid");
-			BackButton = this.FindByName<global::FFImageLoading.Forms.CachedImage>("BackButton");
-			discountTypeStackLayout = this.FindByName<StackLayout>("discountTypeStackLayout");
-			discountEntry = this.FindByName<global::PosSmartDevices.Controls.LabelEntry>("discountEntry");
-			horizontalSeprator = this.FindByName<BoxView>("horizontalSeprator");
-			presentValueStackLayout = this.FindByName<StackLayout>("presentValueStackLayout");
 		}
 	}
 }

@@ -8,31 +8,9 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
 	using Xamarin.Forms.Xaml;
 	
 	
-	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages\\TicketItemsOperations\\SpecialOfferDiscountPage.xaml")]
-	public class SpecialOfferDiscountPage : global::PosSmartDevices.Pages.Base.PopupPageBase
+	public partial class SpecialOfferDiscountPage : global::PosSmartDevices.Pages.Base.PopupPageBase
 	{
 		private readonly TicketItemOperations _ticketItemOperations;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private Grid specialOfferDiscountGrid;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private global::Xamarin.Forms.Image BackButton;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private global::PosSmartDevices.Controls.ExpandableContentView.ExpandableHeaderGrid specialOfferDetails;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private StackLayout QtyUnderOfferStackLayout;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private StackLayout PriceUnderOfferStackLayout;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private StackLayout DiscountStackLayout;
-		
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private StackLayout TotalDiscountStackLayout;
 
 		public TicketItemViewModel TicketItem { get; set; }
 
@@ -72,19 +50,6 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
 		{
 			await PopupNavigation.Instance.RemovePageAsync(this, true);
 			await PopupNavigation.Instance.PushAsync(_ticketItemOperations, true);
-		}
-
-		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-		private void InitializeComponent()
-		{
-			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(SpecialOfferDiscountPage));
-			specialOfferDiscountGrid = this.FindByName<Grid>("specialOfferDiscountGrid");
-			BackButton = this.FindByName<global::Xamarin.Forms.Image>("BackButton");
-			specialOfferDetails = this.FindByName<global::PosSmartDevices.Controls.ExpandableContentView.ExpandableHeaderGrid>("specialOfferDetails");
-			QtyUnderOfferStackLayout = this.FindByName<StackLayout>("QtyUnderOfferStackLayout");
-			PriceUnderOfferStackLayout = this.FindByName<StackLayout>("PriceUnderOfferStackLayout");
-			DiscountStackLayout = this.FindByName<StackLayout>("DiscountStackLayout");
-			TotalDiscountStackLayout = this.FindByName<StackLayout>("TotalDiscountStackLayout");
 		}
 	}
 }
