@@ -25,7 +25,7 @@ namespace PosSmartDevices.Pages.Orders
             Ok += onOk;
         }
 
-        private void OnSelectCustomerClicked()
+        private void OnSelectCustomerClicked(object sender, EventArgs e)
         {
             try
             {
@@ -45,7 +45,7 @@ namespace PosSmartDevices.Pages.Orders
             ViewModel.SetCustomer(customerGuid, customerName);
         }
 
-        private void OnEddDatePicker()
+        private void OnEddDatePicker(object sender, EventArgs e)
         {
             // Opens on the current expected delivery date when one is set, otherwise on today.
             datePicker = new DatePickerPage(((ViewModel.EDD != null) ? (DateTime)ViewModel.EDD : DateTime.Today.Date));
