@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace PosSmartDevices.Pages.SettingViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrintSettingsView : ContentView
     {
         /// <summary>

@@ -9,37 +9,8 @@ namespace PosSmartDevices.Pages.SettingViews
     using PosSmartDevices.PopupPages;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrintSettingsView : ContentView
     {
-        List<string> _printers = null;
-        public PrintSettingsView()
-        {
-            InitializeComponent();
-        }
-        private void SetLabelSwitchViewData()
-        {
-            labelSwitch.LabelName = TranslationConstants.Enabled;
-            labelSwitch.DescriptionLabel = TranslationConstants.EnableDisablePrint;
-            // The switch starts from the stored state of the currently selected device.
-            labelSwitch.SwitchIsToggled = Services.PrintControllerService.IsPrintEnabled(Services.IOService.SelectedDeviceID);
-            // Subscribed after the initial value is set, so loading the state does not trigger a
-            // save.
-            labelSwitch.SwitchOnToggled += LabelSwitch_SwitchOnToggled;
-        }
-        private void LabelSwitch_SwitchOnToggled(object sender, bool e)
-        {
-            // Saves on every toggle, with no confirmation step.
-            Services.PrintControllerService.SetPrintEnabled(e);
-        }
-        private async Task LoadPrinters()
-        {
-        }
-
-        private  void OnUpdatePrinterTapped(object sender, System.EventArgs e)
-        {
-
-        }
 
         private DataTemplate CreateUpdatePrinterTemplate()
         {

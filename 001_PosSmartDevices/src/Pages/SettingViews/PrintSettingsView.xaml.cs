@@ -24,7 +24,6 @@ namespace PosSmartDevices.Pages.SettingViews
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrintSettingsView : ContentView
     {
-        Controls.CustomListView PrinterListView; 
         public PrintSettingsViewModel ViewModel { get; set; }
         public List<RelatedAdditionalCopyPrintSetting> RelatedAdditionalCopyPrintSettings { get; set; }
         
@@ -82,6 +81,8 @@ namespace PosSmartDevices.Pages.SettingViews
                 return verticalStackLayout;
             });
 
+            printersListView.LeftSwipeTemplate = CreateUpdatePrinterTemplate();
+            printersListView.RightSwipeTemplate = CreateDeletePrinterTemplate();
             printersListView.ItemTapped += ListView_ItemTapped;
             printersListView.SelectionBackgroundColor = ApplicationResourceDictionary.SelectedListItemBackgroundColor;
             printersListView.FocusBorderColor = ApplicationResourceDictionary.SelectedListItemBackgroundColor;

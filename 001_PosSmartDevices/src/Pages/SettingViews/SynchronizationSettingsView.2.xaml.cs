@@ -4,6 +4,16 @@ using Xamarin.Forms.Xaml;
 namespace PosSmartDevices.Pages.SettingViews{
 
 	public partial class SynchronizationSettingsView : Xamarin.Forms.ContentView{
+		private SfCheckBox SynchronizeGroups;
+		private SfCheckBox SynchronizeNewMaterial;
+		private SfCheckBox SynchronizeModifiedMaterial;
+		private SfCheckBox SynchronizeMaterialImage;
+		private SfCheckBox SynchronizeCustomers;
+		private SfCheckBox SynchronizeAccounts;
+		private SfCheckBox SynchronizeExchange;
+		private SfCheckBox SynchronizeSpecialOffers;
+		private SfCheckBox SynchronizePrint;
+
 		/// <summary>
 		/// Builds the view in code: 11 auto-height rows in two equal columns. Every child spans
 		/// both columns. BlockUserView is added last so it draws over rows 3 to 10, the checkboxes
@@ -57,47 +67,56 @@ namespace PosSmartDevices.Pages.SettingViews{
 			groupsPanel.Children.Add(groupsTitle);
 
 			SynchronizeMaterialImage = CreateCheckBox(SynchronizeMaterialImageId, "SynchronizationOptions.IsGroupsPermitted");
+			SynchronizeMaterialImage.StyleId = SynchronizeMaterialImageId;
 			SynchronizeMaterialImage.Margin = new Thickness(20, 0, 0, 0);
 			SynchronizeMaterialImage.SetBinding(ToggleButton.IsCheckedProperty, "SynchronizationOptions.IsMaterialImageChecked");
 			groupsPanel.Children.Add(SynchronizeMaterialImage);
 
 			SynchronizeNewMaterial = CreateCheckBox("SynchronizeNewMaterials", "SynchronizationOptions.IsGroupsPermitted");
+			SynchronizeNewMaterial.StyleId = SynchronizeNewMaterialId;
 			SynchronizeNewMaterial.Margin = new Thickness(20, 0, 0, 0);
 			SynchronizeNewMaterial.SetBinding(ToggleButton.IsCheckedProperty, "SynchronizationOptions.SyncNewMaterials");
 			groupsPanel.Children.Add(SynchronizeNewMaterial);
 
 			SynchronizeModifiedMaterial = CreateCheckBox("SynchronizeModifiedMaterials", "SynchronizationOptions.IsGroupsPermitted");
+			SynchronizeModifiedMaterial.StyleId = SynchronizeModifiedMaterialId;
 			SynchronizeModifiedMaterial.Margin = new Thickness(20, 0, 0, 0);
 			SynchronizeModifiedMaterial.SetBinding(ToggleButton.IsCheckedProperty, "SynchronizationOptions.SyncModifiedMaterials");
 			groupsPanel.Children.Add(SynchronizeModifiedMaterial);
 
 			SynchronizeGroups = CreateCheckBox("SynchronizeGroupAndMaterials", "SynchronizationOptions.IsGroupsPermitted");
+			SynchronizeGroups.StyleId = SynchronizeGroupsId;
 			SynchronizeGroups.Margin = new Thickness(20, 0, 0, 0);
 			SynchronizeGroups.StateChanged += SynchronizeAccounts_StateChanged;
 			groupsPanel.Children.Add(SynchronizeGroups);
 			grid.Children.Add(groupsPanel);
 
 			SynchronizeSpecialOffers = CreateCheckBox(SynchronizeSpecialOffersId, "SynchronizationOptions.IsSpecialOffersPermitted");
+			SynchronizeSpecialOffers.StyleId = SynchronizeSpecialOffersId;
 			PlaceInGrid(SynchronizeSpecialOffers, 4);
 			SynchronizeSpecialOffers.StateChanged += SynchronizeAccounts_StateChanged;
 			grid.Children.Add(SynchronizeSpecialOffers);
 
 			SynchronizeCustomers = CreateCheckBox(SynchronizeCustomersId, "SynchronizationOptions.IsCustomersPermitted");
+			SynchronizeCustomers.StyleId = SynchronizeCustomersId;
 			PlaceInGrid(SynchronizeCustomers, 5);
 			SynchronizeCustomers.StateChanged += SynchronizeAccounts_StateChanged;
 			grid.Children.Add(SynchronizeCustomers);
 
 			SynchronizeAccounts = CreateCheckBox(SynchronizeAccountsId, "SynchronizationOptions.IsAccountsPermitted");
+			SynchronizeAccounts.StyleId = SynchronizeAccountsId;
 			PlaceInGrid(SynchronizeAccounts, 6);
 			SynchronizeAccounts.StateChanged += SynchronizeAccounts_StateChanged;
 			grid.Children.Add(SynchronizeAccounts);
 
 			SynchronizeExchange = CreateCheckBox("SynchronizeExchangeRates", "SynchronizationOptions.IsExchangePermitted");
+			SynchronizeExchange.StyleId = SynchronizeExchangeId;
 			PlaceInGrid(SynchronizeExchange, 7);
 			SynchronizeExchange.StateChanged += SynchronizeAccounts_StateChanged;
 			grid.Children.Add(SynchronizeExchange);
 
 			SynchronizePrint = CreateCheckBox("PrintSettingsSync", "SynchronizationOptions.IsPrintPermitted");
+			SynchronizePrint.StyleId = SynchronizePrintId;
 			PlaceInGrid(SynchronizePrint, 8);
 			SynchronizePrint.StateChanged += SynchronizeAccounts_StateChanged;
 			grid.Children.Add(SynchronizePrint);
