@@ -53,7 +53,7 @@ namespace PosSmartDevices.Pages
 
         void initialize(Shift shift)
         {
-            ContentHeader = AppResources.Shift;
+            ContentHeader.TitleText = AppResources.Shift;
 
             BindingContext = ViewModel = Factory.CreateViewModel<CloseShiftPageViewModel,
                                                                  PageModels.SqlLiteViewModels.SqlLiteCloseShiftPageViewModel,
