@@ -13,11 +13,8 @@ using Xamarin.Forms.Xaml;
 
 namespace PosSmartDevices.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentMethodView : ContentView
     {
-        private MainViewModel viewModel;
-
         private Grid CurrencyDetailView;
         private CachedImage Image;
         private Label ticketCode;
@@ -28,11 +25,6 @@ namespace PosSmartDevices.Pages
         private Label customerBalanceLabel;
         private Entry verificationNumberEntry;
         private Button PaymentMethodOkButton;
-
-        public PaymentMethodView()
-        {
-            InitializeComponent();
-        }
 
         private static T GetResource<T>(string key)
         {
@@ -439,43 +431,6 @@ namespace PosSmartDevices.Pages
             stackLayout.Children.Add(CurrencyDetailView);
             scrollView.Content = stackLayout;
             Content = scrollView;
-        }
-
-        /// <summary>
-        /// Tapping the change amount sets PaymentValue to "0" and then dims and blocks the whole
-        /// detail grid; nothing in this view turns opacity or input back on, so that is left to
-        /// whatever shows the screen next.
-        /// </summary>
-        private void OnRemainTapped(object sender, System.EventArgs e)
-        {
-            viewModel = (MainViewModel)this.BindingContext;
-            CurrencyDetailView.Opacity = 0.3;
-            CurrencyDetailView.InputTransparent = true;
-            viewModel.PaymentValue = "0";
-
-        }
-
-        private void OnRefundTapped(object sender, System.EventArgs e)
-        {
-            // The view model is re-read from BindingContext on every tap, so the handlers follow
-            // whatever context is current and throw if it is not a MainViewModel.
-            viewModel = (MainViewModel)this.BindingContext;
-            CurrencyDetailView.Opacity = 0.3;
-            CurrencyDetailView.InputTransparent = true;
-            // Copies the view model's Refund into RefundValue, then dims and blocks the grid as
-            // the change tap does.
-            viewModel.RefundValue = viewModel.Refund;
-        }
-
-        private void OnCurrencyValueEntryCompleted(object sender, EventArgs e)
-        {
-            viewModel = (MainViewModel)this.BindingContext;
-            // The equivalent is worked out before the grid is dimmed, so it runs on the rate as
-            // entered.
-            viewModel.CalculateEquivalentForForignCurrency();
-            CurrencyDetailView.Opacity = 0.3;
-            CurrencyDetailView.InputTransparent = true;
-
         }
     }
 }
