@@ -74,7 +74,7 @@ namespace PosSmartDevices.Pages
         /// Tab 0 is open tickets; leaving it unhooks editing and clears the open list before closed
         /// tickets load.
         /// </summary>
-        private void SfTabView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void SfTabView_SelectionChanged(object sender, Syncfusion.XForms.TabView.SelectionChangedEventArgs e)
         {
             if (e.Index == 0)
             {
