@@ -21,6 +21,7 @@ builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
 var routes = Routes.Map();
 var gate = new object();
+var json = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
 app.Run(async context =>
 {
@@ -40,8 +41,14 @@ app.Run(async context =>
 		if (result is IEnumerable<JsonObject> rows)
 			result = rows.ToList();
 	}
+	if (result is byte[] bytes)
+	{
+		context.Response.ContentType = "application/octet-stream";
+		await context.Response.Body.WriteAsync(bytes);
+		return;
+	}
 	context.Response.ContentType = "application/json";
-	await context.Response.WriteAsync(JsonSerializer.Serialize(result, result?.GetType() ?? typeof(object)));
+	await context.Response.WriteAsync(JsonSerializer.Serialize(result, result?.GetType() ?? typeof(object), json));
 });
 
 app.Run();

@@ -1,6 +1,7 @@
 // Stand-in for the app's back-office server: the station data the app downloads when it syncs
 // (stations, users, options, accounts, customers, groups, materials, currencies, print settings,
 // offers), the device binding and the customer and address calls. Every reply is read from the store.
+using System.IO.Compression;
 using System.Text.Json.Nodes;
 using static BackOffice.Store;
 
@@ -58,7 +59,7 @@ namespace BackOffice
 			var actions = r.B("strFld1");
 			return ForStation(entity, r.B("PosGuid"))
 				.Where(o => actions.Contains(ActionOf(o)) && !Delivered(r.B("DeviceId"), entity, ActionOf(o)).Contains(S(o, key)))
-				.Skip(r.Body["intFld1"].GetValue<int>() * r.Body["intFld2"].GetValue<int>()).Take(r.Body["intFld1"].GetValue<int>());
+				.Skip(I(r.Body, "intFld1") * I(r.Body, "intFld2")).Take(I(r.Body, "intFld1"));
 		}
 
 		static bool MarkDelivered(Req r, string entity, string key, IEnumerable<JsonObject> rows)
@@ -67,6 +68,31 @@ namespace BackOffice
 				Delivered(r.B("DeviceId"), entity, ActionOf(o)).Add(S(o, key));
 			return true;
 		}
+
+		/// <summary>A seed "Picture" row (Guid of its owner, Png in base64); no row gives an empty body.</summary>
+		static byte[] Png(string id)
+		{
+			var p = Find("Picture", "Guid", id);
+			return p == null ? Array.Empty<byte>() : Convert.FromBase64String(S(p, "Png"));
+		}
+
+		/// <summary>One picture by id, or, with PageSize, a page of a station's rows as a ZIP of their pictures named by key.</summary>
+		static void Pictures(string controller, string entity = null, string key = null) => On(controller + "/GetImage", r =>
+		{
+			if (r.Q("PageSize") == "")
+				return Png(r.Q("id"));
+			var size = int.Parse(r.Q("PageSize"));
+			using var zip = new MemoryStream();
+			using (var archive = new ZipArchive(zip, ZipArchiveMode.Create))
+				foreach (var row in ForStation(entity, r.Q("id")).Skip(size * int.Parse(r.Q("PageIndex"))).Take(size))
+				{
+					var png = Png(S(row, key));
+					if (png.Length == 0) continue;
+					using var entry = archive.CreateEntry(S(row, key) + ".png").Open();
+					entry.Write(png);
+				}
+			return zip.ToArray();
+		});
 
 		public static Dictionary<string, Func<Req, object>> Map()
 		{
@@ -195,8 +221,8 @@ namespace BackOffice
 			On("POSRelatedGroups/UpdateGroupSyncStatus", r => MarkDelivered(r, "Group", "GroupGuid", NewList(r, "Group", "GroupGuid").ToList()));
 			On("Materials/GetAllMaterials", r =>
 			{
-				var size = r.Body["intFld1"].GetValue<int>();
-				var page = ForStation("Material", r.B("PosGuid")).Skip(size * r.Body["intFld2"].GetValue<int>()).Take(size).ToList();
+				var size = I(r.Body, "intFld1");
+				var page = ForStation("Material", r.B("PosGuid")).Skip(size * I(r.Body, "intFld2")).Take(size).ToList();
 				MarkDelivered(r, "Material", "GUID", page);
 				return new { Materials = page, SyncedMaterialCount = page.Count };
 			});
@@ -231,6 +257,13 @@ namespace BackOffice
 			});
 			On("SpecialOffer/GetAvailableOfferQty", r => D(Find("SpecialOffer", "GUID", r.Q("offerGuid")), "MaxQty") - OfferItems(r.Q("offerGuid")).Sum(i => D(i, "Qty")));
 			On("SpecialOffer/GetCountOfOfferApplied", r => OfferItems(r.Q("offerGuid")).Sum(i => Math.Max(1, I(i, "NumberOfSpecialOfferApplied"))));
+
+			Pictures("POSShifts");
+			Pictures("BankCards");
+			Pictures("RelatedPrintDesigns");
+			Pictures("Materials", "Material", "GUID");
+			Pictures("POSRelatedGroups", "Group", "GroupGuid");
+			Pictures("Currencies", "CurrencyItem", "CurGUID");
 
 			MapShifts();
 			MapTickets();

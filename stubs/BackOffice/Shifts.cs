@@ -219,20 +219,16 @@ namespace BackOffice
 				var shiftGuid = r.Q("shiftGuid");
 				var shift = Shift(shiftGuid);
 				var station = S(shift, "StationGUID");
-				return ForStation("CurrencyItem", station).Select(c =>
-				{
-					var currency = S(c, "CurGUID");
-					var cash = Cash(shiftGuid, currency);
-					return new
+				// Currencies with cash in the box, and the default currency always.
+				return ForStation("CurrencyItem", station).Select(c => (Currency: S(c, "CurGUID"), Name: S(c, "Name"), Cash: Cash(shiftGuid, S(c, "CurGUID"))))
+					.Where(c => c.Cash != 0 || c.Currency == DefaultCurrency(station)).Select(c => new
 					{
-						CurrGUID = currency,
-						CurrencyName = S(c, "Name"),
-						ExchangeAverage = cash == 0 ? 1 : Cash(shiftGuid, currency, true) / cash,
-						OpeningCash = D(Rows(shift, "CurrencyItems").FirstOrDefault(o => Is(o, "CurrencyGUID", currency)), "OpeningCash"),
-						ExpectedCash = cash,
-						Show = cash != 0 || currency == DefaultCurrency(station)
-					};
-				}).Where(c => c.Show).ToList();
+						CurrGUID = c.Currency,
+						CurrencyName = c.Name,
+						ExchangeAverage = c.Cash == 0 ? 1 : Cash(shiftGuid, c.Currency, true) / c.Cash,
+						OpeningCash = D(Rows(shift, "CurrencyItems").FirstOrDefault(o => Is(o, "CurrencyGUID", c.Currency)), "OpeningCash"),
+						ExpectedCash = c.Cash
+					}).ToList();
 			});
 			On("POSShifts/GetShiftDigestInfo", r =>
 			{
@@ -262,7 +258,7 @@ namespace BackOffice
 				Number = I(l.Source, "Number"),
 				OpenDate = Get(l.Source, "OpenDate")?.DeepClone() ?? Get(l.Source, "Date")?.DeepClone(),
 				CloseDate = Get(l.Source, "PaymentDate")?.DeepClone() ?? Get(l.Source, "Date")?.DeepClone(),
-				Amount = l.Source.ContainsKey("Net") || Get(l.Source, "Net") != null ? (l.Type == 2 ? -1 : 1) * D(l.Source, "Net") : l.Amount,
+				Amount = Get(l.Source, "Net") != null ? (l.Type == 2 ? -1 : 1) * D(l.Source, "Net") : l.Amount,
 				CustomerGuid = S(l.Source, "CustomerGUID") == "" ? null : S(l.Source, "CustomerGUID"),
 				PartialAmount = l.Amount,
 				CurrencyGUID = l.Currency,

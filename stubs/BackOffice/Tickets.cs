@@ -311,7 +311,7 @@ namespace BackOffice
 				var rows = orders.Select(t => new
 				{
 					TripGuid = S(OrderInfo(t), "TripGUID"), TripNumber = I(OrderInfo(t), "TripNumber"), OrderGuid = S(OrderInfo(t), "GUID"), OrderNumber = I(OrderInfo(t), "Number"),
-					TicketGuid = S(t, "Guid"), CustomerGuid = S(t, "CustomerGUID"), CustomerName = S(t, "CustomerName"), AddressGuid = S(OrderInfo(t), "CustomerAddressGUID"),
+					TicketGuid = S(t, "Guid"), CustomerGuid = S(t, "CustomerGUID"), CustomerName = S(Find("Customer", "GUID", S(t, "CustomerGUID")), "CustomerName"), AddressGuid = S(OrderInfo(t), "CustomerAddressGUID"),
 					DriverName = Name(Find("Driver", "GUID", r.Q("driverGUID"))), OrderValue = D(t, "Net") - D(OrderInfo(t), "DeliveryFee"), TotalOrderValue = D(t, "Net"), OrderDeliveryFeeValue = D(OrderInfo(t), "DeliveryFee")
 				}).ToList();
 				return new
