@@ -24,12 +24,23 @@ namespace BackOffice
 		static IEnumerable<JsonObject> Body(Req r) => r.Body.AsArray().OfType<JsonObject>();
 		static string Name(JsonObject row) => S(row, "Name");
 
-		/// <summary>Stores a ticket with the return coupon or card it issues.</summary>
-		static void SaveTicket(JsonObject ticket)
+		/// <summary>
+		/// Stores a ticket with the return coupon or card it issues, and answers with a
+		/// ReturnCouponResultStatus: 2 saved, 4 when its shift is unknown or closed, 3 when it
+		/// spends a coupon another paid ticket has spent.
+		/// </summary>
+		static int SaveTicket(JsonObject ticket)
 		{
+			var shift = Shift(S(ticket, "ShiftGUID"));
+			if (shift == null || S(shift, "CloseDate") != "")
+				return 4;
+			var spent = Rows(ticket, "ReturnCouponPaymentMethods").Where(p => B(p, "IsReceipt")).Select(p => S(p, "ReturnCouponGUID")).ToHashSet();
+			if (All("TicketModel").Any(t => !Is(t, "Guid", S(ticket, "Guid")) && S(t, "State") == "0" && Rows(t, "ReturnCouponPaymentMethods").Any(p => B(p, "IsReceipt") && spent.Contains(S(p, "ReturnCouponGUID")))))
+				return 3;
 			Put("TicketModel", "Guid", ticket);
 			foreach (var coupon in new[] { "ReturnCoupon", "ReturnCard" }.Select(f => Get(ticket, f)).OfType<JsonObject>())
 				Put("POSSDReturnCoupon", "GUID", coupon);
+			return 2;
 		}
 
 		/// <summary>FilterOrderType bits: 2 delivery, 4 pickup; FilterOrderState bits: 2 waiting, 4 assigned,
@@ -71,20 +82,16 @@ namespace BackOffice
 			});
 			On("Tickets/GetNextNewTicketNumber", r => Tickets(r.Q("shiftGuid")).Where(t => I(t, "Type") == int.Parse(r.Q("ticketType"))).Select(t => I(t, "Number")).DefaultIfEmpty(0).Max() + 1);
 			On("Tickets/CreateNewOrderNumber", r => OrderNumbers(S(Shift(r.H("ShiftGuid")), "StationGUID")).DefaultIfEmpty(0).Max() + 1);
-			On("Tickets/Save", r =>
-			{
-				SaveTicket(r.Body.AsObject());
-				return 2;
-			});
+			On("Tickets/Save", r => SaveTicket(r.Body.AsObject()));
 			On("Tickets/SaveTickets", r => Body(r).Select(t =>
 			{
-				SaveTicket(t);
-				return new { TicketGuid = S(t, "Guid"), TicketCode = S(t, "Code"), ExceptionMessage = (string)null, SaveState = 1 };
+				var status = SaveTicket(t);
+				return new { TicketGuid = S(t, "Guid"), TicketCode = S(t, "Code"), ExceptionMessage = status == 2 ? null : "Ticket not saved: status " + status, SaveState = status == 2 ? 1 : 0 };
 			}).ToList());
 			On("Tickets/GetTicket", r => Ticket(r.Q("ticketGuid")));
 			On("Tickets/GetOrder", r => Ticket(r.Q("ticketGuid")));
 			On("Tickets/GetShiftTickets", r => Tickets(r.Q("shiftGuid")).Where(t => I(t, "State") == EnumValue(r.Q("ticketState"), ticketStates, -1) && S(t, "State") != ""));
-			On("Tickets/GetOpenedTicketsCount", r => Tickets(r.Q("shiftGuid")).Count(t => S(t, "State") == "1" || (S(t, "State") == "-1" && r.Q("includeNewState") == "True")));
+			On("Tickets/GetOpenedTicketsCount", r => Tickets(r.Q("shiftGuid")).Count(t => S(t, "State") == "1" || (S(t, "State") == "-1" && r.Q("includeNewState").Equals("True", StringComparison.OrdinalIgnoreCase))));
 			On("Tickets/CancelAllOpenedTicket", r =>
 			{
 				foreach (var t in Tickets(r.B("ShiftGuid")).Where(t => S(t, "State") == "1"))
@@ -253,7 +260,7 @@ namespace BackOffice
 				var found = Where("POSSDReturnCoupon", "Code", r.Q("couponCode")).Where(c => I(c, "Type") == EnumValue(r.Q("couponType"), new[] { "Coupon", "Card" })).ToList();
 				var coupon = found.FirstOrDefault();
 				var status = coupon == null ? 0 : found.Count > 1 ? 7
-					: All("TicketModel").Any(t => S(t, "State") == "0" && Rows(t, "ReturnCouponPaymentMethods").Any(p => Is(p, "ReturnCouponGUID", S(coupon, "GUID")))) ? 3
+					: All("TicketModel").Any(t => S(t, "State") == "0" && Rows(t, "ReturnCouponPaymentMethods").Any(p => B(p, "IsReceipt") && Is(p, "ReturnCouponGUID", S(coupon, "GUID")))) ? 3
 					: DateTime.TryParse(S(coupon, "TransactionDate"), out var issued) && S(coupon, "ExpiryDays") != "" && issued.AddDays(I(coupon, "ExpiryDays")) < DateTime.Now ? 1 : 2;
 				return new { Coupon = coupon, Status = status };
 			});
