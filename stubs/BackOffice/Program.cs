@@ -51,6 +51,8 @@ app.Run(async context =>
 	await context.Response.WriteAsync(JsonSerializer.Serialize(result, result?.GetType() ?? typeof(object), json));
 });
 
+// One line when it is ready, with the port it took (port 0 picks a free one), for a caller that waits on it.
+app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine("BackOffice listening on " + string.Join(" ", app.Urls)));
 app.Run();
 
 namespace BackOffice
