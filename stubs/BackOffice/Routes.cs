@@ -53,14 +53,12 @@ namespace BackOffice
 
 		static string ActionOf(JsonObject row) => S(row, "Action") == "" ? "C" : S(row, "Action");
 
-		/// <summary>The rows new or modified since the device last took them, one page at a time.</summary>
-		static IEnumerable<JsonObject> NewList(Req r, string entity, string key)
-		{
-			var actions = r.B("strFld1");
-			return ForStation(entity, r.B("PosGuid"))
-				.Where(o => actions.Contains(ActionOf(o)) && !Delivered(r.B("DeviceId"), entity, ActionOf(o)).Contains(S(o, key)))
-				.Skip(I(r.Body, "intFld1") * I(r.Body, "intFld2")).Take(I(r.Body, "intFld1"));
-		}
+		/// <summary>The station's rows of the asked actions (strFld1: "C", "U" or "CU") the device has not taken yet.</summary>
+		static List<JsonObject> Pending(Req r, string entity, string key) => ForStation(entity, r.B("PosGuid"))
+			.Where(o => r.B("strFld1").Contains(ActionOf(o)) && !Delivered(r.B("DeviceId"), entity, ActionOf(o)).Contains(S(o, key))).ToList();
+
+		/// <summary>One page (intFld1 rows, page intFld2) of the pending rows; an empty page ends the app's loop.</summary>
+		static IEnumerable<JsonObject> NewList(Req r, string entity, string key) => Pending(r, entity, key).Skip(I(r.Body, "intFld1") * I(r.Body, "intFld2")).Take(I(r.Body, "intFld1"));
 
 		static bool MarkDelivered(Req r, string entity, string key, IEnumerable<JsonObject> rows)
 		{
@@ -218,7 +216,7 @@ namespace BackOffice
 			List("POSRelatedGroups/GetCollectiveGroupsDetails", "CollectiveGroup", "posGuid");
 			List("POSRelatedGroups/GetCollectiveGroupItem", "CollectiveGroupItemModel", "id");
 			On("POSRelatedGroups/GetGroupNewList", r => NewList(r, "Group", "GroupGuid"));
-			On("POSRelatedGroups/UpdateGroupSyncStatus", r => MarkDelivered(r, "Group", "GroupGuid", NewList(r, "Group", "GroupGuid").ToList()));
+			On("POSRelatedGroups/UpdateGroupSyncStatus", r => MarkDelivered(r, "Group", "GroupGuid", Pending(r, "Group", "GroupGuid")));
 			On("Materials/GetAllMaterials", r =>
 			{
 				var size = I(r.Body, "intFld1");
@@ -227,11 +225,7 @@ namespace BackOffice
 				return new { Materials = page, SyncedMaterialCount = page.Count };
 			});
 			On("Materials/GetMaterialNewList", r => NewList(r, "Material", "GUID"));
-			On("Materials/UpdateMaterialSyncStatus", r =>
-			{
-				var actions = r.B("strFld1");
-				return MarkDelivered(r, "Material", "GUID", ForStation("Material", r.B("PosGuid")).Where(o => actions.Contains(ActionOf(o))).ToList());
-			});
+			On("Materials/UpdateMaterialSyncStatus", r => MarkDelivered(r, "Material", "GUID", Pending(r, "Material", "GUID")));
 			List("Materials/GetRelatedMaterialsBarcodes", "MatExBarcode", "posGuid");
 			List("Materials/GetCrossSaleMaterials", "CrossSaleMaterial", "posGuid");
 			List("Materials/GetUpSaleMaterials", "UpSaleMaterial", "posGuid");
