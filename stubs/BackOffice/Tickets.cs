@@ -19,7 +19,8 @@ namespace BackOffice
 		static JsonObject Ticket(string guid) => Find("TicketModel", "Guid", guid);
 		static JsonObject OrderInfo(JsonObject ticket) => Get(ticket, "OrderInfo") as JsonObject;
 		static string StationOf(JsonObject ticket) => S(OrderInfo(ticket), "StationGUID") != "" ? S(OrderInfo(ticket), "StationGUID") : S(Shift(S(ticket, "ShiftGUID")), "StationGUID");
-		static IEnumerable<JsonObject> Orders(string station) => All("TicketModel").Where(t => OrderInfo(t) != null && (station == "" || StationOf(t) == station));
+		/// <summary>Order tickets (an order type, or a sales-order ticket type, with their OrderInfo) of a station, or of all when "".</summary>
+		static IEnumerable<JsonObject> Orders(string station) => All("TicketModel").Where(t => OrderInfo(t) != null && (I(t, "OrderType") != 0 || I(t, "Type") >= 4) && (station == "" || StationOf(t) == station));
 		static IEnumerable<int> OrderNumbers(string station) => Orders(station).Select(t => I(OrderInfo(t), "Number"));
 		static IEnumerable<JsonObject> Body(Req r) => r.Body.AsArray().OfType<JsonObject>();
 		static string Name(JsonObject row) => S(row, "Name");
