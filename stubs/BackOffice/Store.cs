@@ -11,12 +11,13 @@ namespace BackOffice
 	{
 		static readonly Dictionary<string, List<JsonObject>> sets = new Dictionary<string, List<JsonObject>>(StringComparer.OrdinalIgnoreCase);
 
-		/// <summary>The seed is one JSON object: each property names an entity and holds an array of its rows.</summary>
+		/// <summary>The seed is one JSON object: each array property names an entity and holds its rows.</summary>
 		public static void Load(string path)
 		{
 			var root = JsonNode.Parse(File.ReadAllText(path)).AsObject();
 			foreach (var p in root)
-				sets[p.Key] = p.Value.AsArray().Select(n => n.DeepClone().AsObject()).ToList();
+				if (p.Value is JsonArray rows)
+					sets[p.Key] = rows.Select(n => n.DeepClone().AsObject()).ToList();
 		}
 
 		public static List<JsonObject> All(string entity)
