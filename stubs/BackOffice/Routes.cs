@@ -203,7 +203,12 @@ namespace BackOffice
 			});
 			On("Accounts/GetPosChildrenAccounts", r => ChildAccounts(r.Q("parentAccount")));
 			On("Accounts/GetPosCreditOrDebitAccountsChildren", r => ChildAccounts(r.Q("parentAccount")));
-			List("Accounts/GetPosAccounts", "AccountViewModel", "posGuid");
+			// The station's own accounts: those its POS card names (central, debit, credit, shift control ...) or that name the station.
+			On("Accounts/GetPosAccounts", r =>
+			{
+				var named = Station(r.Q("posGuid"))?.Select(p => Text(p.Value)).ToHashSet() ?? new HashSet<string>();
+				return All("AccountViewModel").Where(a => named.Contains(S(a, "AccountGuid")) || Get(a, "Stations") != null && InStation(a, r.Q("posGuid")));
+			});
 			On("Accounts/GetCurrencyAccounts", r =>
 			{
 				var ids = ForStation("CurrencyItem", r.Q("posGuid")).SelectMany(c => new[] { S(c, "CentralBoxAccGUID"), S(c, "FloatCachAccGUID") }).ToHashSet();

@@ -36,12 +36,9 @@ namespace BackOffice
 		}
 
 		/// <summary>A field as text: Guids lower-case, an empty Guid and a missing field as "".</summary>
-		public static string S(JsonNode o, string field)
-		{
-			var v = Get(o, field);
-			if (v == null) return "";
-			return Norm(v is JsonValue ? v.ToString() : v.ToJsonString());
-		}
+		public static string S(JsonNode o, string field) => Text(Get(o, field));
+
+		public static string Text(JsonNode v) => v == null ? "" : Norm(v is JsonValue ? v.ToString() : v.ToJsonString());
 
 		public static string Norm(string s) => s == null ? "" : Guid.TryParse(s, out var g) ? (g == Guid.Empty ? "" : g.ToString()) : s;
 
@@ -82,7 +79,7 @@ namespace BackOffice
 		public static bool InStation(JsonObject o, string station)
 		{
 			if (Get(o, "Stations") is JsonArray a)
-				return a.Any(n => string.Equals(Norm(n?.ToString()), Norm(station), StringComparison.OrdinalIgnoreCase));
+				return a.Any(n => string.Equals(Text(n), Norm(station), StringComparison.OrdinalIgnoreCase));
 			var f = stationFields.FirstOrDefault(n => S(o, n) != "");
 			return f == null || Is(o, f, station);
 		}

@@ -10,6 +10,7 @@ namespace BackOffice
 	public static partial class Routes
 	{
 		static readonly string[] ticketStates = { "New", "Paid", "Opened", "Canceled", "Refund", "Deleted", "Waiting", "Assigned", "InDelivery", "EnRoute" };
+		static readonly string[] ticketTypes = { "Sales", "Purchases", "ReturnedSales", "ReturnedPurchases", "SalesOrderDelivery", "SalesOrderPickup" };
 		static readonly string[] orderEvents = { "None", "AddOrder", "GetDownPayment", "DownPaymentBack", "GetDriverPayment", "DriverPaymetnBack", "AssignToDriver", "ToWaiting", "StartDelivery", "CancelOrder", "Delivered", "ClosingOut", "CollectFromDriver", "SettlementDriverPayment", "SettlementDownPayment" };
 
 		/// <summary>An enum value the app sends by member name (or number).</summary>
@@ -81,7 +82,7 @@ namespace BackOffice
 				var shift = Shift(r.Q("currentShiftGuid"));
 				return shift != null && DateTime.TryParse(S(shift, "OpenDate"), out var open) && DateTime.Now >= open.AddMinutes(-1);
 			});
-			On("Tickets/GetNextNewTicketNumber", r => Tickets(r.Q("shiftGuid")).Where(t => I(t, "Type") == int.Parse(r.Q("ticketType"))).Select(t => I(t, "Number")).DefaultIfEmpty(0).Max() + 1);
+			On("Tickets/GetNextNewTicketNumber", r => Tickets(r.Q("shiftGuid")).Where(t => I(t, "Type") == EnumValue(r.Q("ticketType"), ticketTypes)).Select(t => I(t, "Number")).DefaultIfEmpty(0).Max() + 1);
 			On("Tickets/CreateNewOrderNumber", r => OrderNumbers(S(Shift(r.H("ShiftGuid")), "StationGUID")).DefaultIfEmpty(0).Max() + 1);
 			On("Tickets/Save", r => SaveTicket(r.Body.AsObject()));
 			On("Tickets/SaveTickets", r => Body(r).Select(t =>
@@ -269,7 +270,7 @@ namespace BackOffice
 			// Serial numbers
 			On("Materials/SNCheckAvailable", r =>
 			{
-				var type = int.Parse(r.Q("ticketType"));
+				var type = EnumValue(r.Q("ticketType"), ticketTypes);
 				var sold = SoldCount(r.Q("matGuid"), r.Q("sn")) > 0;
 				return type == 2 ? (sold ? 1 : 0) : type == 1 || type == 3 ? 1 : (sold ? 0 : 1);
 			});
