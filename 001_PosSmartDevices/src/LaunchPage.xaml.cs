@@ -6,7 +6,7 @@ using PosSmartDevices.Interfaces;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.PageModels.SqlLiteViewModels;
 using PosSmartDevices.Pages;
-using PosSmartDevices.SQLite;
+using PosSmartDevices.SqlLite;
 using PosSmartDevices.Utilities;
 using Xamarin.Forms;
 

@@ -3,7 +3,7 @@ using System.Resources;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
 using PosSmartDevices.Interfaces;
-using PosSmartDevices.SQLite;
+using PosSmartDevices.SqlLite;
 using PosSmartDevices.Utilities;
 
 namespace PosSmartDevices

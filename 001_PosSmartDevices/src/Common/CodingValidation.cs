@@ -1,4 +1,3 @@
-using PosSmartDevices.Common.Messages;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.Resources;

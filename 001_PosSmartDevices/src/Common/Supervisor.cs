@@ -3,7 +3,6 @@ using PosSmartDevices.Interfaces;
 using PosSmartDevices.Models;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Resources;
-using PosSmartDevices.ViewModels;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Utilities;
 using PosSmartDevices.Utilities.Syncfusion.Styles;
-using PosSmartDevices.ViewModels;
 using Syncfusion.SfDataGrid.XForms;
 using Xamarin.Forms.Xaml;
 using System;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.MatSegmentation;

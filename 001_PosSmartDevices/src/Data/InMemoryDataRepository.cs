@@ -13,9 +13,9 @@ namespace PosSmartDevices.Data
     using Interfaces;
     using PosSmartDevices.Common;
     using SQLite;
+    using SqlLite;
     using Xamarin.Forms;
     using PageModels;
-    using PageModels.Sales;
     using Utilities;
     using Extenstions;
     using Resources;
@@ -23,7 +23,6 @@ namespace PosSmartDevices.Data
     using System.IO;
     using System.Collections;
     using System.Threading;
-    using SignalRClient;
     using Syncfusion.Data.Extensions;
     using Services.RemoteServices;
     using Services.SqlLiteServices;

@@ -1,5 +1,5 @@
 using PosSmartDevices.Extenstions;
-using PosSmartDevices.SQLite;
+using PosSmartDevices.SqlLite;
 using SQLite;
 using System;
 using System.Collections.Generic;

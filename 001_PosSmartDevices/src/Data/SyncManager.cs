@@ -17,7 +17,7 @@ using PosSmartDevices.Models.SpecialOffers;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Services;
-using PosSmartDevices.SQLite;
+using PosSmartDevices.SqlLite;
 using PosSmartDevices.Utilities;
 using Xamarin.Forms;
 

@@ -3,7 +3,7 @@ namespace PosSmartDevices.Extenstions
     using System;
     using System.Globalization;
 
-    using PosSmartDevices.Common.DateTimeDeviceInfo;
+    using static PosSmartDevices.Common.DateTimeDeviceInfo;
 
     public static class DateTimeExtensions
     {

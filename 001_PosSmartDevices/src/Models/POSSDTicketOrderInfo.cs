@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using PosSmartDevices.Common;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models.AddressModels;
 using PosSmartDevices.Resources;

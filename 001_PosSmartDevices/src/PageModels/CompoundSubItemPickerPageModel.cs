@@ -1,4 +1,3 @@
-using PosSmartDevices.DataContracts;
 using System.Collections.ObjectModel;
 
 namespace PosSmartDevices.PageModels

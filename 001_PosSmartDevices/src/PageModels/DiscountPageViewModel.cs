@@ -1,6 +1,5 @@
 using System;
 using PosSmartDevices.Common;
-using PosSmartDevices.Converters;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.PageModels.Base;

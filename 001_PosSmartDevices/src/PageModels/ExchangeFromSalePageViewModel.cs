@@ -9,7 +9,6 @@ using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Interfaces;
 using PosSmartDevices.Models;
-using PosSmartDevices.Pages.MainEntryUomQtyPagePopup;
 using PosSmartDevices.PageModels.Base;
 using PosSmartDevices.PageModels.ExchangeFromSaleViewModels;
 using Xamarin.Forms;

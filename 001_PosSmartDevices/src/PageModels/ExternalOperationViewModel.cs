@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.MarkupExtensions;

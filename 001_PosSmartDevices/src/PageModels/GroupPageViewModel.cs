@@ -20,7 +20,7 @@ namespace PosSmartDevices.PageModels
     using Xamarin.Forms;
 
     using Group = Models.Group;
-    using GroupsService = PosSmartDevices.Data.SqlLiteDataRepository.GroupsService;
+    using static PosSmartDevices.Data.SqlLiteDataRepository;
 
     /// <summary>
     /// Lists the product groups for the current station. It also sorts, filters and pages them, and

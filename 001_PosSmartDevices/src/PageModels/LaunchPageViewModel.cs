@@ -2,15 +2,13 @@ using System;
 using System.Threading.Tasks;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.DataRepository;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Interfaces;
-using PosSmartDevices.Helpers;
 using PosSmartDevices.Models;
 using PosSmartDevices.Pages;
-using PosSmartDevices.Repositories;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Utilities;
 using Xamarin.Forms;
@@ -389,7 +387,7 @@ namespace PosSmartDevices.PageModels
         /// <returns>True if the device is set as active, false otherwise.</returns>
         protected async Task<bool> SetDeviceIsActive()
         {
-            return await DeviceInfoService.SetDeviceIsActive(PosSmartDevices.Common.Configuration.DeviceId, InMemoryDataRepository.CurrentPosCard.Guid);
+            return await PosSmartDevices.Data.DataRepository.DeviceInfoService.SetDeviceIsActive(PosSmartDevices.Common.Configuration.DeviceId, InMemoryDataRepository.CurrentPosCard.Guid);
         }
 
         /// <summary>

@@ -1,8 +1,7 @@
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.InMemory;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Interfaces;
 using PosSmartDevices.Models;
@@ -11,8 +10,6 @@ using PosSmartDevices.MarkupExtensions;
 using PosSmartDevices.PageModels.GridViewModels;
 using PosSmartDevices.PageModels.Base;
 using PosSmartDevices.Pages;
-using PosSmartDevices.Pages.MaterialPageControl;
-using PosSmartDevices.Pages.CustomerSales;
 using PosSmartDevices.Utilities;
 using PosSmartDevices.SpecialOffers;
 using PosSmartDevices.Resources;
@@ -32,7 +29,6 @@ using System.Threading.Tasks;
 using PosSmartDevices.Round;
 using Rg.Plugins.Popup.Services;
 using PosSmartDevices.Pages.SpecialOffers;
-using PosSmartDevices.Enum.SpecialOffers;
 using PosSmartDevices.Pages.Orders;
 
 namespace PosSmartDevices.PageModels

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using PosSmartDevices.Data.SqlLiteDataRepository;
-using PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.DataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels.Base;
-using PosSmartDevices.Repositories;
 
 namespace PosSmartDevices.PageModels
 {

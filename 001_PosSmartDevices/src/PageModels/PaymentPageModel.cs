@@ -9,13 +9,12 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels.Base;
 using PosSmartDevices.PageModels.PaymentMethodsViewModels;
-using PosSmartDevices.PageModels.TriggerActions;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Utilities;
 using PosSmartDevices.Extenstions;
 using Xamarin.Forms;
 using PosSmartDevices.Enum;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 
 namespace PosSmartDevices.PageModels
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using PosSmartDevices.Enum;
-using PosSmartDevices.Helpers;
 using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Printing;
 using PosSmartDevices.PageModels.Printing;

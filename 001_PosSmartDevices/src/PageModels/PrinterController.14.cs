@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Text;
-using PosSmartDevices.Models.Auth;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.Printing;

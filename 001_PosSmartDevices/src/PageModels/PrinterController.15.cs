@@ -4,23 +4,18 @@ using System.Collections.Generic;
 using System.Text;
 using PosSmartDevices;
 using PosSmartDevices.Enum;
-using PosSmartDevices.Helpers;
 using PosSmartDevices.Models.PrintDesigns;
 using System.Linq;
 using Xamarin.Forms;
 using Acr.UserDialogs;
-using PosSmartDevices.Resx;
 using Plugin.BxlMpXamarinSDK.Helpers;
 using PosSmartDevices.Models;
-using PosSmartDevices.Helpers.DI;
 using PosSmartDevices.Services;
-using PosSmartDevices.Services.NavigationServices;
 using PosSmartDevices.PageModels;
 using ImageCircle.Forms.Plugin.Abstractions;
 using System.Windows.Input;
 using Plugin.DeviceInfo;
 using Plugin.Connectivity;
-using PosSmartDevices.Helpers.Utility;
 
 namespace PosSmartDevices.PageModels
 {

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using PosSmartDevices.Models.PrintDesigns;
-using POS_SmartDevice.Services;
 using System.Net.Sockets;
 using PosSmartDevices.Services;
 using Xamarin.Forms;
 using Newtonsoft.Json;
 using Plugin.BxlMpXamarinSDK.Enums;
 using PosSmartDevices.Enum;
-using PosSmartDevices.Helpers;
 using Acr.UserDialogs;
 using Acr.UserDialogs.Infrastructure;
 using FFImageLoading;
@@ -19,7 +17,6 @@ using System.Net.Http;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Runtime.CompilerServices;
-using PosSmartDevices.Views;
 using PosSmartDevices.PageModels;
 
 namespace PosSmartDevices.PageModels

@@ -4,10 +4,8 @@ using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Enum;
 using System.Text;
 using PosSmartDevices.Utilities;
-using PosSmartDevices.Helpers;
 using FFImageLoading;
 using FFImageLoading.Work;
-using PosSmartDevices.Presentation;
 
 namespace PosSmartDevices.PageModels
 {

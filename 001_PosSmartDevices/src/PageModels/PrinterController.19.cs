@@ -1,17 +1,8 @@
-using BxlMp.XamarinSDK.Abstractions;
-using BxlMp.XamarinSDK.Abstractions.DataEntities;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
-using PosSmartDevices.Constant;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
-using PosSmartDevices.Models.Database.HardwareDatabase;
-using PosSmartDevices.Models.Database.ReturnsDatabase;
-using PosSmartDevices.Models.Database.SalesOrderDatabase;
-using PosSmartDevices.Models.Hardware.Printing;
 using PosSmartDevices.Models.PrintDesigns;
-using PosSmartDevices.Models.SmartDevices.SalesOrderPrint;
-using PosSmartDevices.Pages.Printing;
 using PosSmartDevices.Printing;
 using PosSmartDevices.Utilities;
 using Rg.Plugins.Popup.Services;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using PosSmartDevices.Printing;
-using PosSmartDevices.Helpers;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.PrintDesigns;

@@ -1,10 +1,7 @@
-using BxlMpXamarinSDK.Abstractions;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Helper;
 using PosSmartDevices.Interfaces;
-using PosSmartDevices.Objects;
-using PosSmartDevices.Settings.Printers;
 using System.Dynamic;
 
 namespace PosSmartDevices.PageModels

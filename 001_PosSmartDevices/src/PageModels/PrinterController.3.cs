@@ -6,11 +6,8 @@ using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Printing;
-using Toasts.Forms.Plugin.Abstractions;
 using Xamarin.Forms;
-using PosSmartDevices.Views;
 using PosSmartDevices.PageModels.OrdersViewModels;
-using PosSmartDevices.Repository;
 
 namespace PosSmartDevices.PageModels
 {

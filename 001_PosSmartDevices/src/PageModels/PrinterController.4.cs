@@ -7,27 +7,11 @@ using PosSmartDevices.Interfaces;
 using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.PageModels.Printing;
 using Xamarin.Forms;
-using PosSmartDevices.Assets.Resources;
 
 namespace PosSmartDevices.PageModels
 {
     public partial class PrinterController
     {
-        private const int DEFAULT_LINE_BREAK_LENGHT = 40;
-        private const int DEFAULT_LINE_BREAK_LENGHT_PDF_DOT = 90;
-
-        private string LINE_BREAK_SOLID = null;
-        private string LINE_BREAK_DASH = null;
-        private string LINE_BREAK_DASH_DOUBLE = null;
-        private string LINE_BREAK_DOT = null;
-        private string LINE_BREAK_DOT_DOUBLE = null;
-        private string LINE_BREAK_DASHDOT = null;
-        private string LINE_BREAK_DASHDOT_DOUBLE = null;
-        private float PrintDPI = 0;
-        private bool RTLLanguage = false;
-        private bool printNullValue= false;
-        public bool PrintUsingPrintManager { get; set; }
-        public bool SocketPrintingEnabled { get; set; }
 
 
 

@@ -1,6 +1,4 @@
 using PCLStorage;
-using PosSmartDevices.Abstraction;
-using PosSmartDevices.Classes;
 using PosSmartDevices.Common;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;

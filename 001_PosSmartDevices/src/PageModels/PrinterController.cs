@@ -10,7 +10,6 @@ using PosSmartDevices.Models.Print;
 using PosSmartDevices.Models.PrintDesigns;
 
 using PosSmartDevices.PageModels.Printing;
-using PosSmartDevices.Utility;
 
 namespace PosSmartDevices.PageModels
 {

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 using System;
 using PosSmartDevices.MarkupExtensions;
 using PosSmartDevices.Resources;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 namespace PosSmartDevices.PageModels
 {

@@ -5,7 +5,6 @@ using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels.Base;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Pages.ReportViews;
-using PosSmartDevices.PageModels.Common;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Utilities;
 using System;
@@ -13,7 +12,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.DataRepository;
 
 namespace PosSmartDevices.PageModels
 {

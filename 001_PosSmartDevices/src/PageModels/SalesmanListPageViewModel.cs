@@ -1,7 +1,7 @@
 using PosSmartDevices.Common;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.PageModels.Base;

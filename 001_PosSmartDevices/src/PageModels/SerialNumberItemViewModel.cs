@@ -1,7 +1,7 @@
 using System;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Helper;
 using PosSmartDevices.Models;

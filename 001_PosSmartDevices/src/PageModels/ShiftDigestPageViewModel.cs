@@ -1,6 +1,5 @@
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
-using PosSmartDevices.Model;
 using PosSmartDevices.PageModels.Base;
 using PosSmartDevices.Resources;
 using System;

@@ -1,4 +1,4 @@
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.MarkupExtensions;
 using PosSmartDevices.Models;

@@ -8,14 +8,13 @@ using System.Linq;
 using Xamarin.Forms;
 using System.ComponentModel;
 using PosSmartDevices.Utilities;
-using PosSmartDevices.Converters;
 using Plugin.Toasts;
 using PosSmartDevices.SpecialOffers;
 using PosSmartDevices.Common;
 using PosSmartDevices.Services;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Resources;
 using PosSmartDevices.MarkupExtensions;
 

@@ -7,8 +7,6 @@ using PosSmartDevices.Enum;
 using PosSmartDevices.Common;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Data;
-using PosSmartDevices.Models.Customer;
-using PosSmartDevices.Models.Printer;
 using PosSmartDevices.Utilities;
 using PosSmartDevices.Models.PrintDesigns;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using PosSmartDevices.Pages.RelatedSale;
 using PosSmartDevices.PageModels;
-using MobilePOS.UWP.Utilities;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Models;
 

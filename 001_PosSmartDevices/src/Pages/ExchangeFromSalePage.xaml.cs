@@ -1,7 +1,6 @@
 using Syncfusion.ListView.XForms;
 using System;
 using System.ComponentModel;
-using PosSmartDevices.Code.Pages.Base;
 using PosSmartDevices.Common;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Data;

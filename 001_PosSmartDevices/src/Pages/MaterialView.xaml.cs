@@ -7,11 +7,10 @@ using PosSmartDevices.Controls.CustomControls;
 using PosSmartDevices.Controls.CustomControls.ExtendEntry;
 using PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Diagnose;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
-using PosSmartDevices.Helpers;
 using PosSmartDevices.MarkupExtensions;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.AddressModels;
@@ -23,7 +22,6 @@ using PosSmartDevices.Pages.TicketItemsOperations;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.PageModels.GridViewModels;
 using PosSmartDevices.PageModels.SqlLiteViewModels;
-using PosSmartDevices.Res;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Round;
 using PosSmartDevices.Utilities;
@@ -39,7 +37,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XFormsControl.Gestures;
 
 namespace PosSmartDevices.Pages
 {

@@ -1,5 +1,4 @@
 using System;
-using PosSmartDevices.Pages.Base.Behaviors;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Utilities;
 using Syncfusion.ListView.XForms;

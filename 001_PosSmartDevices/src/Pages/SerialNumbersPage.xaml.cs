@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Pages.Base;
-using PosSmartDevices.Pages.Base.Behaviors;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.Controls;

@@ -1,7 +1,6 @@
 using System;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
-using PosSmartDevices.Extensions;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.PageModels.MixModeViewModels;

@@ -3,14 +3,11 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PosSmartDevices.Pages.Base;
-using PosSmartDevices.Model;
 using PosSmartDevices.PageModels;
-using PosSmartDevices.Buisness;
 using PosSmartDevices.Data;
 using PosSmartDevices.Utilities;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
-using PosSmartDevices.Utilities.ApiConfigSettings;
 using PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates;
 using PosSmartDevices.Pages.Customer;
 

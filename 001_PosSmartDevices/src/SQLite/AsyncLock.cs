@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace PosSmartDevices.SQLite
+namespace PosSmartDevices.SqlLite
 {
     /// <summary>
     /// A lock that allows only one holder at a time and can be awaited. Disposing the Releaser

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using PosSmartDevices.Common;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.AddressModels;
 using PosSmartDevices.Models.MatSegmentation;
@@ -16,7 +16,7 @@ using PosSmartDevices.PageModels;
 using SQLite;
 using DeviceInfo = PosSmartDevices.Common.DeviceInfo;
 
-namespace PosSmartDevices.SQLite
+namespace PosSmartDevices.SqlLite
 {
     public class SqlLiteDatabase
     {

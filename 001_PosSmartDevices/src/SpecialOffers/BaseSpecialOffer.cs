@@ -1,6 +1,5 @@
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
-using PosSmartDevices.Data.SqlLiteDataRepository.Tables;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;

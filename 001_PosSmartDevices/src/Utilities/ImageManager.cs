@@ -1,7 +1,7 @@
 #region Namespaces importing
 using PCLStorage;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.PrintDesigns;
 using ResImage = PosSmartDevices.MarkupExtensions;

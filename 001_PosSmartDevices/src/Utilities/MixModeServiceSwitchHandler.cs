@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Plugin.Toasts;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.DataRepository;
 using PosSmartDevices.Interfaces;
 using PosSmartDevices.Resources;
 using Xamarin.Forms;

@@ -3,7 +3,7 @@ namespace PosSmartDevices.Models.AddressModels
     using System;
 
     using PosSmartDevices.Common;
-    using PosSmartDevices.Data.SqlLiteDataRepository;
+    using static PosSmartDevices.Data.SqlLiteDataRepository;
     using PosSmartDevices.Extenstions;
     using PosSmartDevices.Resources;
 

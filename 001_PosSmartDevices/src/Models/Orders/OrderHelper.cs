@@ -1,6 +1,6 @@
 namespace PosSmartDevices.Models.Orders
 {
-  using PosSmartDevices.Data.DataRepository;
+  using static PosSmartDevices.Data.DataRepository;
   using PosSmartDevices.PageModels;
   using System;
   using System.Threading.Tasks;

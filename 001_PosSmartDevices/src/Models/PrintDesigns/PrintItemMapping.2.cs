@@ -1,10 +1,8 @@
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.MatSegmentation;
-using PosSmartDevices.Models.RestModel;
 using PosSmartDevices.PageModels;
-using PosSmartDevices.Utility;
 using System;
 using System.Linq;
 

@@ -5,7 +5,6 @@ using Rg.Plugins.Popup.Services;
 using SQLite;
 using System;
 using Newtonsoft.Json;
-using PosSmartDevices.Data.SqlLiteDataRepository.Interfaces;
 using Xamarin.Forms;
 
 namespace PosSmartDevices.Models.Printing

@@ -1,5 +1,5 @@
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Common;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models.PrintDesigns;
@@ -8,7 +8,6 @@ using Rg.Plugins.Popup.Services;
 using SQLite;
 using System;
 using System.Collections.Generic;
-using PosSmartDevices.Data.SqlLiteDataRepository.Interfaces;
 
 namespace PosSmartDevices.Models.Printing
 {

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Helper;

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels;
 using SQLite;

@@ -1,7 +1,7 @@
 using Plugin.Connectivity;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.DataRepository;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;

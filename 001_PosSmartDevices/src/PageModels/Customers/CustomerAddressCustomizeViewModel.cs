@@ -1,4 +1,4 @@
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Models.AddressModels;
 using PosSmartDevices.PageModels.Base;
 using System;

@@ -1,6 +1,6 @@
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.DataRepository;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels.Base;
 using PosSmartDevices.Resources;

@@ -2,7 +2,6 @@ using MR.Gestures;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
-using PosSmartDevices.ExtensionMethods;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 using PosSmartDevices.Pages;

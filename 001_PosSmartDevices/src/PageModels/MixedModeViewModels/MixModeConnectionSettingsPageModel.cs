@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.PageModels.SqlLiteViewModels;
 
 namespace PosSmartDevices.PageModels.MixedModeViewModels

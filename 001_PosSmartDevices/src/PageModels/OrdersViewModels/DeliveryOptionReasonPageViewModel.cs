@@ -1,8 +1,6 @@
-using PosSmartDevices.Data.RestService;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels.Base;
-using PosSmartDevices.Repository.EndOfDay.Data;
 using PosSmartDevices.Resources;
 using Rg.Plugins.Popup.Services;
 using System;

@@ -1,10 +1,9 @@
 using PosSmartDevices.Common;
-using PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.DataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.Orders;
-using PosSmartDevices.Models.Tickets;
 using PosSmartDevices.PageModels.Base;
 using PosSmartDevices.Pages.Base;
 using PosSmartDevices.Pages.Orders;

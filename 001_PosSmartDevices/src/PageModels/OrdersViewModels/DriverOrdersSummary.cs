@@ -3,15 +3,14 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.DataRepository;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.Orders;
 using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Models.Printing;
 using PosSmartDevices.PageModels.Base;
-using PosSmartDevices.PageModels.Orders;
 using PosSmartDevices.PageModels.Printing;
 
 namespace PosSmartDevices.PageModels.OrdersViewModels
@@ -107,7 +106,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
 
         private void PreprocessingDataModel(TicketViewModel Ticket)
         {
-            Ticket.CustomerModel = CustomersService.GetCustomer(Ticket.CustomerGuid);
+            Ticket.CustomerModel = SqlLiteDataRepository.CustomersService.GetCustomer(Ticket.CustomerGuid);
             // Uses CustomerGuid.Value, so an order without a customer throws here before it is
             // counted.
             Ticket.CustomerModel.CustomerAddressModel = CustomerAddressService.GetDefaultCustomerAddress(Ticket.CustomerGuid.Value, Ticket.CustomerModel.DefaultAddressGUID);
@@ -164,7 +163,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                     return false;
 
                 if(result)
-                    result = await TicketsService.SetTicketAttributeValue(item.Guid, "PRINT", item.bIsPrinted.ToString());
+                    result = await DataRepository.TicketsService.SetTicketAttributeValue(item.Guid, "PRINT", item.bIsPrinted.ToString());
             }
 
             return result;

@@ -1,4 +1,4 @@
-using PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.DataRepository;
 using PosSmartDevices.Models.Orders;
 using PosSmartDevices.PageModels.Base;
 using System;

@@ -1,4 +1,3 @@
-using PosSmartDevices.PageModels.Orders;
 using System;
 
 namespace PosSmartDevices.PageModels.OrdersViewModels

@@ -1,7 +1,6 @@
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.DataRepository.Interfaces;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Interfaces;

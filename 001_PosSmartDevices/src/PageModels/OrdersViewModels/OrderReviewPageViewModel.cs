@@ -12,7 +12,7 @@ using PosSmartDevices.Enum;
 using PosSmartDevices.Models.Orders;
 using PosSmartDevices.Common;
 using PosSmartDevices.Extenstions;
-using PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.DataRepository;
 
 namespace PosSmartDevices.PageModels.OrdersViewModels
 {

@@ -1,5 +1,5 @@
 using PosSmartDevices.PageModels.Base;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

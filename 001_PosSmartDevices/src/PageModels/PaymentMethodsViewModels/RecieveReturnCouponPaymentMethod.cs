@@ -1,5 +1,5 @@
 using System;
-using PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.DataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.Resources;

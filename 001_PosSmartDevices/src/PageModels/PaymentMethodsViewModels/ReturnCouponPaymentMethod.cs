@@ -1,6 +1,6 @@
 using PosSmartDevices.Enum;
 using System.Linq;
-using PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.DataRepository;
 using System;
 
 namespace PosSmartDevices.PageModels.PaymentMethodsViewModels

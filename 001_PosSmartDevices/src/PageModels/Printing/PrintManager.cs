@@ -1,7 +1,6 @@
-using PosSmartDevices.Business;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
@@ -16,8 +15,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using static PosSmartDevices.Controls.CustomListViewMultiSelect;
-using static PosSmartDevices.Views.AdditionalCouponReturnPopup;
 using PosSmartDevices.Models.Print;
 using PosSmartDevices.PageModels.OrdersViewModels;
 using PCLStorage;

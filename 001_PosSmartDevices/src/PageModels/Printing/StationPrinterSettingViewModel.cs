@@ -3,19 +3,17 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
-using PosSmartDevices.Enums;
 using PosSmartDevices.Helper;
 using PosSmartDevices.Models.Printing;
 using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Utilities;
-using PosSmartDevices.Views.PrintingViews;
 using Rg.Plugins.Popup.Extensions;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Extenstions;
 using System.Collections.Generic;
 using System.Linq;
-using PosSmartDevices.Data.DataRepository;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 
 namespace PosSmartDevices.PageModels.Printing
 {

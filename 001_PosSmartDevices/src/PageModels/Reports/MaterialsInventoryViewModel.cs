@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using PosSmartDevices.Data;
-using PosSmartDevices.Http.Services;
 using PosSmartDevices.Models.Reports;
 using PosSmartDevices.PageModels.Base;
 using Syncfusion.SfDataGrid.XForms;

@@ -7,11 +7,9 @@ using System.Collections.Generic;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Data;
 using PosSmartDevices.Models;
-using PosSmartDevices.Helpers;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.MarkupExtensions;
-using PosSmartDevices.Helpers.LogServiceHelper;
 using PosSmartDevices.Models.Reports;
 
 namespace PosSmartDevices.PageModels.Reports

@@ -5,7 +5,6 @@ using PosSmartDevices.Common;
 using Xamarin.Forms;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Controls;
-using PosSmartDevices.Pages.HomePageItems;
 
 namespace PosSmartDevices.PageModels.SettingViewModels
 {

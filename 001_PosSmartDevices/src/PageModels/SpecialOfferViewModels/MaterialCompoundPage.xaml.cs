@@ -1,15 +1,10 @@
-using PosSmartDevices.ViewModel.Commands;
-using PosSmartDevices.ViewModel;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.PageModels.Base;
-using PosSmartDevices.PageModels.POS;
-using PosSmartDevices.Popups.Common;
 using PosSmartDevices.Utilities;
 using System;
 using Xamarin.Forms.Xaml;
-using PosSmartDevices.Common.Controls;
 using PosSmartDevices.Models.SpecialOffers;
 using Xamarin.Forms;
 using PosSmartDevices.Enum;
@@ -17,7 +12,6 @@ using PosSmartDevices.PageModels.GridViewModels;
 using PosSmartDevices.Services;
 using System.Linq;
 using PosSmartDevices.Resources;
-using PosSmartDevices.Common.Services;
 using PosSmartDevices.Models.MatSegmentation;
 using System.Collections.Generic;
 using Rg.Plugins.Popup.Extensions;
@@ -113,12 +107,5 @@ namespace PosSmartDevices.PageModels.SpecialOfferViewModels
                 SortedCompundMaterial.RemoveAll(c => c.MatGuid == MatSegmentElement.MatGuid);
             }
         }
-    }
-
-    public struct CompundMaterial
-    {
-        public string ConcatedMatCompoundsNames;
-        public Guid MatGuid;
-
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using PosSmartDevices.Enum;
@@ -11,8 +11,6 @@ using Xamarin.Forms;
 using PosSmartDevices.Resources;
 using System.Linq;
 using PosSmartDevices.PageModels;
-using PosSmartDevices.Enum.Synchronization;
-using PosSmartDevices.Enum.Failover;
 
 namespace PosSmartDevices.PageModels.SqlLiteViewModels
 {

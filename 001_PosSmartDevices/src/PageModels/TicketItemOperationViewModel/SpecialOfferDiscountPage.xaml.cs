@@ -4,29 +4,18 @@ using PosSmartDevices.PageModels.TicketItemOperationViewModel;
 
 using PosSmartDevices.Enum;
 using PosSmartDevices.Common;
-using PosSmartDevices.Common.Popups;
 using PosSmartDevices.Utilities;
-using PosSmartDevices.Common.TabletClient;
 using PosSmartDevices.Services;
 using PosSmartDevices.Resources;
-using PosSmartDevices.ViewModel;
-using PosSmartDevices.Controls.POS;
-using PosSmartDevices.Common.Services;
 using PosSmartDevices.Data;
-using PosSmartDevices.Converter;
-using PosSmartDevices.Common.Controls.Numpad;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.PageModels.Base;
-using PosSmartDevices.Common.Popups.ItemBarcode;
-using PosSmartDevices.Common.Controls.String;
 using PosSmartDevices.Controls.ExpandableContentView;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.SpecialOffers;
 using Rg.Plugins.Popup.Extensions;
-using PosSmartDevices.GridViewModels;
 using PosSmartDevices.Models;
 using System;
-using PosSmartDevices.Pages.OrdersPage;
 
 namespace PosSmartDevices.PageModels.TicketItemOperationViewModel
 {

@@ -1,7 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using PosSmartDevices.ViewModel.Commands;
-using PosSmartDevices.ViewModel;
 using PosSmartDevices.Services;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
@@ -11,11 +9,8 @@ using System;
 using System.Collections.Generic;
 using PosSmartDevices.Enum;
 using System.Linq;
-using Interface.Events;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Resources;
-using PosSmartDevices.Common.Events;
-using PosSmartDevices.Common.Popups;
 using Rg.Plugins.Popup.Extensions;
 using PosSmartDevices.Extenstions;
 

@@ -1,8 +1,6 @@
 using System;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.Models;
-using PosSmartDevices.Data.Repositories;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Pages.Base;
@@ -14,7 +12,6 @@ using PosSmartDevices.Resources;
 using PosSmartDevices.PageModels.Customers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using PosSmartDevices.Data.Remoting.Customers;
 
 namespace PosSmartDevices.Pages.Customer
 {

@@ -5,7 +5,6 @@ using PosSmartDevices.Models.Orders;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.PageModels.OrdersViewModels;
 using PosSmartDevices.Pages.Base;
-using PosSmartDevices.Pages.Login;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Services;
 using Rg.Plugins.Popup.Extensions;

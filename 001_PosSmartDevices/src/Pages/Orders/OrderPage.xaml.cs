@@ -12,7 +12,6 @@ using PosSmartDevices.PageModels;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using PosSmartDevices.Models.Customers;
 using System.Linq;
 using PosSmartDevices.Pages.Base;
 using PosSmartDevices.Controls;

@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 using Syncfusion.SfDataGrid.XForms;
 using PosSmartDevices.Utilities.Syncfusion.Styles;
 using PosSmartDevices.Resources;
-using PosSmartDevices.Y2018.Pages;
 using PosSmartDevices.Pages.Base;
 using PosSmartDevices.Enum;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels;

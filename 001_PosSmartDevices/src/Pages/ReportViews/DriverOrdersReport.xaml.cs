@@ -13,8 +13,6 @@ using Syncfusion.SfDataGrid.XForms;
 using System;
 using Xamarin.Forms;
 using PosSmartDevices.Resources;
-using PosSmartDevices.XFControls.Toast;
-using PosSmartDevices.Pages.Filter;
 
 namespace PosSmartDevices.Pages.ReportViews
 {

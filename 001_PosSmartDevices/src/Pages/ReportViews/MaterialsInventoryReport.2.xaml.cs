@@ -1,5 +1,4 @@
-using PosSmartDevices.Data.SqlLiteDataRepository;
-using PosSmartDevices.PageModels.ReportsViewModels;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.XForms.ComboBox;
 using System.ComponentModel;

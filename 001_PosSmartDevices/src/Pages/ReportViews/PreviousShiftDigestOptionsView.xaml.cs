@@ -1,4 +1,3 @@
-using PosSmartDevices.PageModels.ReportsViewModels;
 using Xamarin.Forms;
 
 namespace PosSmartDevices.Pages.ReportViews

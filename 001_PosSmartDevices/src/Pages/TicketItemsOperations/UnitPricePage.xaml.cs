@@ -11,7 +11,6 @@ using PosSmartDevices.Controls.CustomControls.CustomRadioButton;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels;
-using PosSmartDevices.PageModels.SalesItemOperationViewModel;
 using PosSmartDevices.PageModels.TicketItemOperationViewModel;
 using PosSmartDevices.Pages.Base;
 using PosSmartDevices.Resources;

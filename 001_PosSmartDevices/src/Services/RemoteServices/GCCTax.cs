@@ -5,7 +5,6 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using PosSmartDevices.Common;
-using PosSmartDevices.Models.TicketModels;
 
 namespace PosSmartDevices.Services.RemoteServices
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using RestClient.Client;
 using PosSmartDevices.Models;
 using PosSmartDevices.Common;
-using PosSmartDevices.Central;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Data;

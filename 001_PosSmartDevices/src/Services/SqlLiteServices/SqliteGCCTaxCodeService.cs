@@ -1,4 +1,3 @@
-using PosSmartDevices.Data.Interface;
 using PosSmartDevices.Models;
 using PosSmartDevices.Data;
 using System.Linq;

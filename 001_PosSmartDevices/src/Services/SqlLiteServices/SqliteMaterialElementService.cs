@@ -1,7 +1,5 @@
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.Interface;
 using PosSmartDevices.Models;
-using PosSmartDevices.Models.Promotion;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.Interface;
 using PosSmartDevices.Models.MatSegmentation;
 
 namespace PosSmartDevices.Services.SqlLiteServices

@@ -1,5 +1,4 @@
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.Interface;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels;

@@ -2,7 +2,6 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
-using PosSmartDevices.Models.BaseModels;
 using PosSmartDevices.Models.SpecialOffers;
 using PosSmartDevices.PageModels.GridViewModels;
 using System;

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using PosSmartDevices.Common;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Helper;
-using PosSmartDevices.PCLEssential;
 using PosSmartDevices.Utilities;
 using Xamarin.Forms;
 

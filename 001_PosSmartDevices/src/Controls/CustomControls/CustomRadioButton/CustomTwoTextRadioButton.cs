@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using PosSmartDevices.Common;
 using PosSmartDevices.Helper;
-using PosSmartDevices.PCLEssential;
 using PosSmartDevices.Utilities;
 using Xamarin.Forms;
 

@@ -1,7 +1,5 @@
 using PosSmartDevices.Utilities;
-using Xamarin.CommonDataModels.Responses.VoucherAgent;
 using Xamarin.Forms;
-using Xamarin.CommonDataModels.ReceivesDataModels;
 
 namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
 {

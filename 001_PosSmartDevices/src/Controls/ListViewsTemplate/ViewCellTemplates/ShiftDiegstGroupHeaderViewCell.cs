@@ -1,8 +1,6 @@
-using PosSmartDevices.Controls.Icons;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Utilities;
-using PosSmartDevices.Views;
 using Xamarin.Forms;
 
 namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates

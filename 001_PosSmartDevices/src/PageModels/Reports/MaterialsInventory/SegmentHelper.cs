@@ -1,4 +1,4 @@
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models.MatSegmentation;
 using PosSmartDevices.Models.Reports;

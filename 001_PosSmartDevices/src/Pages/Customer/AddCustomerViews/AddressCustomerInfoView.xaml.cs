@@ -1,5 +1,4 @@
 using PosSmartDevices.Models.AddressModels;
-using PosSmartDevices.Storage;
 using PosSmartDevices.Utilities;
 using PosSmartDevices.Utilities.Syncfusion.Styles;
 using Rg.Plugins.Popup.Extensions;

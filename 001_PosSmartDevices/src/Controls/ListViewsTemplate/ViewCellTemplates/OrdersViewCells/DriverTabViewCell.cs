@@ -1,5 +1,4 @@
 using PosSmartDevices.Common;
-using PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates.TopOrderViewCells;
 using PosSmartDevices.PageModels.OrdersViewModels;
 using PosSmartDevices.Utilities;
 using Xamarin.Forms;
