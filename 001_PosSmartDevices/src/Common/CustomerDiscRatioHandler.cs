@@ -103,9 +103,9 @@ namespace PosSmartDevices.Common
             bool posAllowCustomerDisc = InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.AllowCustomerDiscRatio;
             if (ticket.IsReturnTicketReturnedFromSale || ticket.IsReturnTicketForExchangeFromSale)
                 return CustomerDiscValidationState.ReturnFromSaleTicket;
-            else if (ticket.OrderType != OrderTypeEnum.Sales && ticket.State != -1 && ticket.CustomerDiscount.DiscPercentage > 0)
+            else if (ticket.OrderType != OrderType.None && ticket.State != -1 && ticket.CustomerDiscount.DiscPercentage > 0)
                 return CustomerDiscValidationState.ModifyOrderWithCustomerDisc;
-            else if (ticket.OrderType != OrderTypeEnum.Sales && ticket.State != -1 && ticket.CustomerDiscount.DiscPercentage == 0)
+            else if (ticket.OrderType != OrderType.None && ticket.State != -1 && ticket.CustomerDiscount.DiscPercentage == 0)
                 return CustomerDiscValidationState.ModifyOrderWithOutCustomerDisc;
             else if (!posAllowCustomerDisc && ticket.State == 1 && ticket.CustomerDiscount.DiscPercentage > 0)
                 return CustomerDiscValidationState.OpenTicketWithCustDiscAndPosNotAllowCustomerDisc;

@@ -175,7 +175,7 @@ namespace PosSmartDevices.Common
 
                 if (InMemoryDataRepository.GetInMemoryDataRepository().CurrentTicket != null && InMemoryDataRepository.GetInMemoryDataRepository().CurrentTicket.Guid != null)
                 {
-                    var result = await DataRepository.SqlLiteDataRepository.TicketsService.DeleteTicketTicketModel(InMemoryDataRepository.GetInMemoryDataRepository().CurrentTicket.Guid);
+                    var result = await SqlLiteDataRepository.TicketsService.DeleteTicketTicketModel(InMemoryDataRepository.GetInMemoryDataRepository().CurrentTicket.Guid);
                     if(result)
                         InMemoryDataRepository.GetInMemoryDataRepository().CurrentTicket = null;
                 }

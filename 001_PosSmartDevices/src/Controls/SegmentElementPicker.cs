@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using PosSmartDevices.Data;
 using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;

@@ -8,6 +8,7 @@ namespace PosSmartDevices.Enum
     public enum OrderPaymentMethods
     {
         Cash = 1,
-        Credit = 2
+        Credit = 2,
+        CollectOrdersBeforDelivery = 3
     }
 }

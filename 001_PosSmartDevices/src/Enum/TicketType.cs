@@ -11,5 +11,6 @@ namespace PosSmartDevices.Enum
         ReturnedPurchases=3,
         SalesOrderDelivery=4,
         SalesOrderPickup=5,
+        AccountRetrieve=6,
     }
 }

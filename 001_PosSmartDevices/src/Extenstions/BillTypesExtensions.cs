@@ -1,30 +1,31 @@
 namespace PosSmartDevices.Extenstions
 {
     using PosSmartDevices.Common;
+    using PosSmartDevices.Enum;
 
     public static class BillTypesExtensions
     {
         /// <summary>
-        /// Maps a ticket type and order type to the localized bill type; sales orders that are not
-        /// Normal count as Canceled, and unknown ticket types map to Normal.
+        /// Maps a ticket type and order type to the bill type code; sales with an order type count
+        /// as Order, and unknown ticket types map to Sales.
         /// </summary>
         public static int GetBillTypeCode(int ticketType, int orderType)
         {
             switch (ticketType)
             {                
-                case (int)BillType.Sales:
-                    if (orderType == (int)OrderType.Normal)
-                        return (int)BillTypeLocalized.Normal;
+                case (int)TicketType.Sales:
+                    if (orderType == (int)OrderType.None)
+                        return (int)BillTypesCode.Sales;
                     
-                    return (int)BillTypeLocalized.Canceled;
-                case (int)BillType.Return:
-                    return (int)BillTypeLocalized.Return;
-                case (int)BillType.QuickServeTicket:
-                    return (int)BillTypeLocalized.QuickServeTicket;
-                case (int)BillType.Offer:
-                    return (int)BillTypeLocalized.Offer;
+                    return (int)BillTypesCode.Order;
+                case (int)TicketType.ReturnedSales:
+                    return (int)BillTypesCode.ReturnedSales;
+                case (int)TicketType.Purchases:
+                    return (int)BillTypesCode.Purchases;
+                case (int)TicketType.ReturnedPurchases:
+                    return (int)BillTypesCode.ReturnedPurchases;
                 default:
-                    return (int)BillTypeLocalized.Normal;
+                    return (int)BillTypesCode.Sales;
             }
         }
     }

@@ -16,5 +16,9 @@ namespace PosSmartDevices.Extenstions
         {
             return value == Guid.Empty;
         }
+
+        public static bool IsNotNullOrEmpty(this Guid? value) => !value.IsNullOrEmpty();
+
+        public static bool IsNotNullOrEmpty(this Guid value) => !value.IsNullOrEmpty();
     }
 }

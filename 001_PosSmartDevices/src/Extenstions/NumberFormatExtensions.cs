@@ -234,7 +234,7 @@ namespace PosSmartDevices.Extenstions
         /// Converts Arabic-Indic digits back before parsing, so both digit styles parse in
         /// right-to-left mode.
         /// </summary>
-        public static bool CanConvertToDouble(string input)
+        public static bool CanConvertToDouble(this string input)
         {
             double result;
 
@@ -255,7 +255,7 @@ namespace PosSmartDevices.Extenstions
         /// <summary>
         /// Unparseable input gives 0, so 0 cannot be told apart from a failure.
         /// </summary>
-        public static decimal ConvertToDecimal(string input)
+        public static decimal ConvertToDecimal(this string input)
         {
             if (!CanConvertToDouble(input))
                 return decimal.Zero;
@@ -267,7 +267,7 @@ namespace PosSmartDevices.Extenstions
 
         }
 
-        public static double ConvertToDouble(string input)
+        public static double ConvertToDouble(this string input)
         {
             if (!CanConvertToDouble(input))
                 return 0;
@@ -306,7 +306,7 @@ namespace PosSmartDevices.Extenstions
         /// Any Unicode decimal digit is replaced by its numeric value, so Arabic-Indic digits
         /// become ASCII 0 to 9.
         /// </summary>
-        public static string ConvertToWesternArabicNumerals(string input)
+        public static string ConvertToWesternArabicNumerals(this string input)
         {
             if (string.IsNullOrEmpty(input))
                 return string.Empty;

@@ -119,7 +119,7 @@ namespace PosSmartDevices.Extenstions
         /// Math.Abs. Zero is black with no sign, debit is green with "+", and anything else is red
         /// with "-".
         /// </summary>
-        public static FormattedString GetFormattedDebitString(double Amount, bool isDebit)
+        public static FormattedString GetFormattedDebitString(this double Amount, bool isDebit)
         {
             FormattedString coloredAmounts = new FormattedString();
 
@@ -153,7 +153,7 @@ namespace PosSmartDevices.Extenstions
         /// Renders "amount name @ rate" in gray. Only the amount goes through Math.Abs; the rate
         /// keeps its sign.
         /// </summary>
-        public static FormattedString GetFormattedCurrencyAmnountString(double Amount, string currencyName, double currencyValue)
+        public static FormattedString GetFormattedCurrencyAmnountString(this double Amount, string currencyName, double currencyValue)
         {
             FormattedString coloredAmounts = new FormattedString();
             coloredAmounts.Spans.Add(new Span()
@@ -170,7 +170,7 @@ namespace PosSmartDevices.Extenstions
         /// Shows the balance without its sign, so a negative and a positive balance with the same
         /// size look identical.
         /// </summary>
-        public static FormattedString GetFormattedCurrencyBalanceString(double balance, string currencyName)
+        public static FormattedString GetFormattedCurrencyBalanceString(this double balance, string currencyName)
         {
             FormattedString coloredAmounts = new FormattedString();
             coloredAmounts.Spans.Add(new Span()
@@ -188,7 +188,7 @@ namespace PosSmartDevices.Extenstions
         /// false. Each value keeps its colour either way. isTicket only changes the font of the
         /// first span.
         /// </summary>
-        public static FormattedString GetFormattedString(double blackVal, double orangeVal, bool isValue, bool isTicket = false)
+        public static FormattedString GetFormattedString(this double blackVal, double orangeVal, bool isValue, bool isTicket = false)
         {
             FormattedString coloredAmounts = new FormattedString();
             if (isValue)
@@ -273,7 +273,7 @@ namespace PosSmartDevices.Extenstions
         /// characters long. For example, ("Cashier", 4) gives "Cash..". Null or whitespace input
         /// gives an empty string.
         /// </summary>
-        public static string GetRoundLocalizedString(string value, int length)
+        public static string GetRoundLocalizedString(this string value, int length)
         {
             if (string.IsNullOrWhiteSpace(value)) return string.Empty;
             else if (value.Length > length)
@@ -281,7 +281,7 @@ namespace PosSmartDevices.Extenstions
             else
                 return value;
         }
-        public static string GetValue(double val)
+        public static string GetValue(this double val)
         {
             // Returns an empty string instead of null when ToPrice yields null.
             return NumberFormatExtensions.ToPrice(val) ?? "";
@@ -291,7 +291,7 @@ namespace PosSmartDevices.Extenstions
         /// Zero, as judged by IsEqual, becomes an empty string unless IsShowZero is set. The "%"
         /// goes before the number for Indian number format and after it otherwise.
         /// </summary>
-        public static string GetPercentage(double percentage)
+        public static string GetPercentage(this double percentage)
         {
             if (NumberFormatExtensions.IsIndianNumbers())
                 return NumberFormatExtensions.IsEqual(percentage, 0) && !NumberFormatExtensions.IsShowZero() ? string.Empty : "%" + percentage.ToPrice();
@@ -324,7 +324,7 @@ namespace PosSmartDevices.Extenstions
         /// The red value comes first. Font size is medium on every platform, with no UWP
         /// adjustment.
         /// </summary>
-        public static FormattedString GetFormattedString(double blackVal, double redVal)
+        public static FormattedString GetFormattedString(this double blackVal, double redVal)
         {
             FormattedString coloredAmounts = new FormattedString();
             coloredAmounts.Spans.Add(new Span()
@@ -342,7 +342,7 @@ namespace PosSmartDevices.Extenstions
             return coloredAmounts;
         }
 
-        public static FormattedString GetFormattedString(string operationName, string superVisorName)
+        public static FormattedString GetFormattedString(this string operationName, string superVisorName)
         {
             FormattedString formattedString = new FormattedString();
 
@@ -385,7 +385,7 @@ namespace PosSmartDevices.Extenstions
         /// Only the colour follows the sign (green above zero, red below, black at zero). The value
         /// is passed to ToPrice with its sign intact.
         /// </summary>
-        public static FormattedString GetFormattedTotalDifference(double value)
+        public static FormattedString GetFormattedTotalDifference(this double value)
         {
             FormattedString coloredAmounts = new FormattedString();
             if (value > 0)

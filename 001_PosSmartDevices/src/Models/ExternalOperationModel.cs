@@ -20,14 +20,14 @@ namespace PosSmartDevices.Models
         public ExternalOperationModel()
         {
             GUID = Guid.NewGuid();
-            Type = (int)ExternalOperationModelType.Spending;
+            Type = (int)ExternalOperationType.Expense;
             State = (int)ExternalOperationState.Ok;
             GenerateState = (int)ExternalOperationGenerateState.NotUsed;
             AccountNameText = AppResources.AddAccount;
             IsDebit = true;
             IsPayment = false;
             this.RelatedToGUID = Guid.Empty;
-            this.RelatedToType = (int)ExternalOperationRelatedToTypes.Nothing;
+            this.RelatedToType = (int)ExternalOperationsRelatedToType.None;
             this.IsSupervisorApprovalUsed = false;
             ResetEditMode();
             // Reads the local store, so creating an instance needs the database to be ready.

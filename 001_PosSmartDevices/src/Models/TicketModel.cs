@@ -424,7 +424,7 @@ namespace PosSmartDevices.Models
         /// </summary>
         public string GetNewSalesTicketCode()
         {
-            string prefix = (BillTypesExtensions.GetBillTypeCode(Constants.SALES, 0)).ToString();
+            string prefix = (BillTypesExtensions.GetBillTypeCode((int)TicketType.Sales, 0)).ToString();
             string number = Number.ToString().PadLeft(4, '0');
             string posCardNumber = InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.Code.PadLeft(3, '0');
             string shiftNumber = InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.Code.PadLeft(4, '0');
@@ -815,7 +815,7 @@ namespace PosSmartDevices.Models
             TrackChange = true;
             SubscribeTrackChangeEvent(true);
             shouldSaveUpdate = true;
-            State = Convert.ToInt32(BillState.Deleted);
+            State = Convert.ToInt32(TicketState.Deleted);
             TrackChange = false;
             SubscribeTrackChangeEvent(false);
             shouldSaveUpdate = false;
@@ -957,19 +957,19 @@ namespace PosSmartDevices.Models
             BillType billType = null;
             switch (Type)
             {
-                case Constants.SALES:
+                case (int)TicketType.Sales:
                     if (posCard.SaleBillTypeGUID.HasValue)
                         billType = new BillType(posCard.SaleBillTypeGUID.Value);
                     break;
-                case Constants.SALES_RETURN:
+                case (int)TicketType.ReturnedSales:
                     if (posCard.SaleReturnBillTypeGUID.HasValue)
                         billType = new BillType(posCard.SaleReturnBillTypeGUID.Value);
                     break;
-                case Constants.PURCHSASE:
+                case (int)TicketType.Purchases:
                     if (posCard.PurchaseBillTypeGUID.HasValue)
                         billType = new BillType(posCard.PurchaseBillTypeGUID.Value);
                     break;
-                case Constants.PURCHSASE_RETURN:
+                case (int)TicketType.ReturnedPurchases:
                     if (posCard.PurchaseReturnBillTypeGUID.HasValue)
                         billType = new BillType(posCard.PurchaseReturnBillTypeGUID.Value);
                     break;

@@ -200,7 +200,7 @@ namespace PosSmartDevices.PageModels
             CurrentTicket.CurrencyPaymentMethods.Add(new CurrencyPaymentMethodModel()
             {
                 GUID = Guid.NewGuid(), Value = CurrentTicket.Net, CurrencyGUID = InMemoryDataRepository.GetInMemoryDataRepository().DefaultCurrencyItem.CurGUID,
-                CurrencyVal = 1, PayType = PaymentMethodTypes.Cash
+                CurrencyVal = 1, PayType = (int)PaymentMethods.Cash
             });
             return true;
         }

@@ -795,7 +795,7 @@ namespace PosSmartDevices.PageModels
                     Amount = ticket.OrderInfo.DownPayment,
                     IsPayment = true,
                     Type = (int)ExternalOperationType.Reserved_Exchange,
-                    GenerateState = (int)TransferState.Transferred,
+                    GenerateState = (int)TransferTicketState.Transferred,
                     RelatedToGUID = ticket.OrderInfo.GUID,
                     RelatedToType = 2,
                     DebitAccountGUID = InMemoryDataRepository.OrdersOptions.DownPaymentAccountGUID,
@@ -1454,7 +1454,7 @@ namespace PosSmartDevices.PageModels
                 return false;
             else if (InMemoryDataRepository.CurrentPosCard.IsGCCTaxSystemEnable == false)
                 return true;
-            else if (material.TaxCoding != (int)EnumMaterialTaxCoding.None)
+            else if (material.TaxCoding != (int)GCCTaxCoding.None)
                 return true;
             else
             {
@@ -2449,7 +2449,7 @@ namespace PosSmartDevices.PageModels
 
         public bool IsMaterialGCCTaxCodingNone(Material material)
         {
-            if (InMemoryDataRepository.CurrentPosCard.IsGCCTaxSystemEnable && material.TaxCoding == (int)EnumMaterialTaxCoding.None)
+            if (InMemoryDataRepository.CurrentPosCard.IsGCCTaxSystemEnable && material.TaxCoding == (int)GCCTaxCoding.None)
                 return true;
             else
                 return false;

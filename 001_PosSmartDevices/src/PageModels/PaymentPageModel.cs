@@ -96,7 +96,7 @@ namespace PosSmartDevices.PageModels
         }
 
         public bool IsSalesmanVisible => SalesmenService.StationHasSalesmen() &&
-            (CurrentTicket.Type == (int)TransactionType.Sale || CurrentTicket.Type == (int)TransactionType.Cusdoc) 
+            (CurrentTicket.Type == (int)TicketType.Sales || CurrentTicket.Type == (int)TicketType.ReturnedSales) 
             ? true : false;
 
         private string _paidButtonText;
@@ -219,12 +219,12 @@ namespace PosSmartDevices.PageModels
             // Customer documents and exchange sales whose sale side is negative pay money out, so
             // the payment window is used. A plain sale receives money. Other ticket types get no
             // methods.
-            if (CurrentTicket.Type == (int)TransactionType.Cusdoc || 
+            if (CurrentTicket.Type == (int)TicketType.ReturnedSales || 
                 CurrentTicket.IsExchangeSaleTicket && CurrentTicket.ExchangeSaleTicketNet < 0)
             {
                 ShowPaymentWindow();
             }
-            else if (CurrentTicket.Type == (int)TransactionType.Sale)
+            else if (CurrentTicket.Type == (int)TicketType.Sales)
                 ShowRecieveWindow();
         }
 
@@ -484,11 +484,11 @@ namespace PosSmartDevices.PageModels
             string paymentMethodName = paymentMethodType == PosSmartDevices.Enum.PaymentMethods.ReturnCoupon ? AppResources.ReturnCoupon : AppResources.ReturnCard;
             CouponType couponType = (int)paymentMethodType == (int)PosSmartDevices.Enum.PaymentMethods.ReturnCoupon ? CouponType.Coupon : CouponType.Card;
 
-            if (CurrentTicket.Type == (int)TransactionType.Cusdoc)
+            if (CurrentTicket.Type == (int)TicketType.ReturnedSales)
             {
                 AddDelieverCouponPaymentMethod(paymentMethodType);
             }
-            else if (CurrentTicket.Type == (int)TransactionType.Sale)
+            else if (CurrentTicket.Type == (int)TicketType.Sales)
             {
                 AddRecieveCouponPaymentMethod(paymentMethodType);
             }

@@ -82,7 +82,7 @@ namespace PosSmartDevices.PageModels
                                 // item with label "Total" and value 12.50 gives "Total 12.50",
                                 // while an unlabeled item gives just "12.50".
                                 Temp = (string.IsNullOrEmpty(PrintItem.Value) ? string.Empty : " ") + Convert.ToString(
-                                    Convert.GetValue(typeof(PrintItemMapping), PrintItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
+                                    PrintItemMapping.GetValue(PrintItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
 
                                 LabelValue = PrintItem.Value;
                                 DataValue = Temp;
@@ -131,7 +131,7 @@ namespace PosSmartDevices.PageModels
                                 break;
                             case PrintSectionItemType.Barcode:
                                 Text = Convert.ToString(
-                                    Convert.GetValue(typeof(PrintItemMapping), PrintItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
+                                    PrintItemMapping.GetValue(PrintItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
 
                                 // Barcodes use false for the second IsEmpty argument, unlike total
                                 // lines, which pass isOneEmpty.

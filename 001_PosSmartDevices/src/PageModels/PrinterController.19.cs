@@ -77,7 +77,7 @@ namespace PosSmartDevices.PageModels
                                 // emptiness check. Example: label "Total:" with looked-up value
                                 // "12.50" gives PrintItemValue " 12.50" and TitleValue
                                 // "Total:12.50".
-                                PrintItemValue = (string.IsNullOrEmpty(printItem.Value) ? string.Empty : " ") + Convert.ToString(PrintItemMapping.GetValue(typeof(PrintItemMapping), printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
+                                PrintItemValue = (string.IsNullOrEmpty(printItem.Value) ? string.Empty : " ") + Convert.ToString(PrintItemMapping.GetValue(printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
                                 Value = printItem.Value;
                                 LineText = PrintItemValue;
                                 TitleValue = String.Format(MsgFormat, Value, LineText.Trim());
@@ -107,7 +107,7 @@ namespace PosSmartDevices.PageModels
                                 // The card location image path comes from the sale data. Every
                                 // other image uses the path stored on the designed item.
                                 if (printItem.Key == PrintSectionItemKey.PosCardLocationImage)
-                                    TitleValue = Convert.ToString(PrintItemMapping.GetValue(typeof(PrintItemMapping), printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
+                                    TitleValue = Convert.ToString(PrintItemMapping.GetValue(printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
                                 else
                                     TitleValue = printItem.BackgroundImage;
                                 if (printNullValue || (!printNullValue && !IsEmpty(TitleValue, false)))
@@ -146,7 +146,7 @@ namespace PosSmartDevices.PageModels
                                 }
                                 break;
                             case PrintSectionItemType.Barcode:
-                                TitleValue = Convert.ToString(PrintItemMapping.GetValue(typeof(PrintItemMapping), printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
+                                TitleValue = Convert.ToString(PrintItemMapping.GetValue(printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
                                 if (printNullValue || (!printNullValue && !IsEmpty(TitleValue, false)))
                                 {
                                     if (!IsItemLineAdded)

@@ -210,8 +210,8 @@ namespace PosSmartDevices.PageModels
                     },
                     AppResources.Yes,
                     AppResources.No,
-                    AppResources.Delete, false, cancelPress: () => IsClosShiftAcceptCancelMessageCLosed = true);
-                }, AppResources.Ok, AppResources.Cancel, AppResources.Warning, true, cancelPress: () => IsClosShiftAcceptCancelMessageCLosed = true);
+                    AppResources.Delete, false, onCancelCallback: () => IsClosShiftAcceptCancelMessageCLosed = true);
+                }, AppResources.Ok, AppResources.Cancel, AppResources.Warning, true, onCancelCallback: () => IsClosShiftAcceptCancelMessageCLosed = true);
 
 
                 return true;
@@ -586,7 +586,7 @@ namespace PosSmartDevices.PageModels
                     IsUnClosShiftAcceptCancelMessageCLosed = true;
 
 
-                }, AppResources.Ok, AppResources.Cancel, AppResources.UnCloseShiftTitle, cancelPress: () =>
+                }, AppResources.Ok, AppResources.Cancel, AppResources.UnCloseShiftTitle, onCancelCallback: () =>
                 {
                     IsUnClosShiftAcceptCancelMessageCLosed = true;
                 });
@@ -656,7 +656,7 @@ namespace PosSmartDevices.PageModels
                             ExternalOperationsListItems.Remove(operationToCancel);
                         }
 
-                    }, AppResources.Delete, AppResources.Cancel, AppResources.Delete, cancelPress: null);
+                    }, AppResources.Delete, AppResources.Cancel, AppResources.Delete, onCancelCallback: null);
             }
         }
 

@@ -60,7 +60,7 @@ namespace PosSmartDevices.PageModels
             var discountableValue = ticket.GetSubTotalAfterDiscount() - ticket.ReturnsValueInExchange;
             // Rounding only shows when the card rounds after discount, the net was rounded and the
             // offer type is SXGD.
-            isRoundingValueVisible = InMemoryDataRepository.CurrentPosCard.RoundingType == RoundingTypeCardIB.RoundingAfterDiscount && ticket.NetIsRounded && ticket.SpecialOfferType == Enum.SpecialOfferType.SXGD;
+            isRoundingValueVisible = InMemoryDataRepository.CurrentPosCard.RoundingType != (int)RoundingType.NoRounding && ticket.NetIsRounded && ticket.SpecialOfferType == Enum.SpecialOfferType.SXGD;
             // A percentage discount shows its own value; otherwise the percentage is worked out
             // from the ticket.
             DiscountPercentage = ticket.IsDiscountPercentage ? ticket.DiscValue.GetPercentage() : ticket.GetDiscountPercentage().GetPercentage();

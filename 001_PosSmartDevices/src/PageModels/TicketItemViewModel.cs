@@ -1095,7 +1095,7 @@ namespace PosSmartDevices.PageModels
 					// the stored one, so the bound entry field resets. AvailableQty is left as it
 					// was.
 					value = Qty - ReturnedQty;
-					SetProperty(ref _qtyToReturn, value < 0 ? 0 : value, force: true);
+					SetProperty(ref _qtyToReturn, value < 0 ? 0 : value, raisePropertyChangedAlways: true);
 				}
 				OnPropertyChanged(nameof(AvailableQtyText));
 				OnPropertyChanged(nameof(ReturnedValue));
@@ -1162,7 +1162,7 @@ namespace PosSmartDevices.PageModels
 		{
 			var specialOffer = SpecialOfferFactory.Create(SpecialOfferType);
 			// The offer type set on this item selects which offer implementation undoes it.
-			specialOffer.CancelSpecialOffer(ticketItem: this);
+			specialOffer.CancelSpecialOffer(null, this);
 		}
 
 		public void ChangeQtyForSerialNumbers(Action changeQtyForSerialNumbers)

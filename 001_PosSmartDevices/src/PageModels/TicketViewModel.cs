@@ -343,12 +343,12 @@ namespace PosSmartDevices.PageModels
             {
                 // When returning items, only lines with a quantity to return must have a tax
                 // coding. Otherwise every line must have one.
-                if (TicketItems.Any(ti => ti.QtyToReturn > 0 && ti.Material.TaxCoding == (int)TaxMode.TaxNotAssigned))
+                if (TicketItems.Any(ti => ti.QtyToReturn > 0 && ti.Material.TaxCoding == (int)GCCTaxCoding.None))
                     return false;
             }
             else
             {
-                if (TicketItems.Any(ti => ti.Material.TaxCoding == (int)TaxMode.TaxNotAssigned))
+                if (TicketItems.Any(ti => ti.Material.TaxCoding == (int)GCCTaxCoding.None))
                     return false;
             }
             return true;
@@ -1030,7 +1030,7 @@ namespace PosSmartDevices.PageModels
 
         //SUP-14006
         public string CollectOrdersBeforDeliveryNetText =>
-            (OrderType == OrderType.Delivery && OrderInfo != null && OrderInfo.PayType == (int)OrderPayType.CollectOrdersBeforDelivery)
+            (OrderType == OrderType.Delivery && OrderInfo != null && OrderInfo.PayType == (int)OrderPaymentMethods.CollectOrdersBeforDelivery)
             ? ZeroNet.ToPrice() : NetText;
 
 
@@ -1046,7 +1046,7 @@ namespace PosSmartDevices.PageModels
         /// </summary>
         public string CollectionValueText => CollectionValue > 0 ||
                 (OrderInfo != null
-                    && OrderInfo.PayType == (int)OrderPayType.CollectOrdersBeforDelivery
+                    && OrderInfo.PayType == (int)OrderPaymentMethods.CollectOrdersBeforDelivery
                     && State == 0) ? CollectionValue.ToPrice() : "";
 
         public ImageSource DriverImageSource =>
@@ -1343,7 +1343,7 @@ namespace PosSmartDevices.PageModels
                     // the ticket GUID.
                     Guid orderGuid = IsOrder && OrderInfo != null ? OrderInfo.GUID : Guid;
                     if (OperationPermissionsService.IsExist(orderGuid,
-                                                             (int)AccessFrom.PosCard,
+                                                             (int)OperationType.Ticket,
                                                              Enum.EmployeePermissionType.ChangeTicketDiscount.ToString()))
                         return (FormattedString)AppResources.DiscountTicket.GetFormattedString(AppResources.SuperVisor);
                     else
@@ -1359,7 +1359,7 @@ namespace PosSmartDevices.PageModels
             {
                 Guid orderGuid = IsOrder && OrderInfo != null ? OrderInfo.GUID : Guid;
                 if (OperationPermissionsService.IsExist(orderGuid,
-                                                             (int)AccessFrom.PosCard,
+                                                             (int)OperationType.Ticket,
                                                              Enum.EmployeePermissionType.ChangeTicketAddition.ToString()))
                     return (FormattedString)AppResources.AdditionTicket.GetFormattedString(AppResources.SuperVisor);
                 else
@@ -1483,7 +1483,7 @@ namespace PosSmartDevices.PageModels
             OnPropertyChanged(nameof(NetText));
         }
 
-        public void UpdateTicketItemsNet(TicketItemViewModel sender)
+        public void UpdateTicketItemsNet(TicketItemViewModel sender = null)
         {
             foreach (var ticketItem in TicketItems)
             {
@@ -2083,7 +2083,7 @@ namespace PosSmartDevices.PageModels
             if (!this.SpecialOfferGUID.IsNullOrEmpty())
             {
                 ISpecialOffer specialOffer = SpecialOffers.SpecialOfferFactory.Create(SpecialOfferType);
-                specialOffer.CancelSpecialOffer(this);
+                specialOffer.CancelSpecialOffer(this, null);
             }
         }
 

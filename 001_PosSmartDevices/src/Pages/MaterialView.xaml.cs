@@ -1025,7 +1025,7 @@ namespace PosSmartDevices.Pages
         {
             StackLayout leftBtnLayout;
 
-            if ((_stationPaymentAction & (int)StationPaymentAction.Payment) == 0)
+            if ((_stationPaymentAction & (int)PaymentAction.Payment) == 0)
             {
                 // payment layout
                 leftBtnLayout = PaymentLayout();
@@ -1076,7 +1076,7 @@ namespace PosSmartDevices.Pages
                     // With both actions, cash is shown only when requested and allowed. The
                     // payment button then stacks its title over the amount to fit in half the
                     // width.
-                    case (int)StationPaymentAction.Both:
+                    case (int)PaymentAction.All:
                         paymentGrid.ColumnDefinitions[0].Width = GridLength.Star;
                         paymentGrid.ColumnDefinitions[1].Width = show && CashPaymentIsEnabled ? GridLength.Star : (GridLength)0;
                         paymentLayout.Orientation = show && CashPaymentIsEnabled ? StackOrientation.Vertical : StackOrientation.Horizontal;
@@ -1086,7 +1086,7 @@ namespace PosSmartDevices.Pages
                         break;
                     // With cash only, the two columns swap, so exactly one of them is visible at
                     // any time.
-                    case (int)StationPaymentAction.Cash:
+                    case (int)PaymentAction.Cash:
                         paymentGrid.ColumnDefinitions[0].Width = show ? (GridLength)0 : GridLength.Star;
                         paymentGrid.ColumnDefinitions[1].Width = show ? GridLength.Star : (GridLength)0;
                         paymentLayout.Orientation = StackOrientation.Horizontal;
@@ -1094,7 +1094,7 @@ namespace PosSmartDevices.Pages
                         paymentTitleLabel.HorizontalOptions = LayoutOptions.StartAndExpand;
                         paymentGrid.ColumnSpacing = 0;
                         break;
-                    case (int)StationPaymentAction.Payment:
+                    case (int)PaymentAction.Payment:
                         paymentGrid.ColumnDefinitions[0].Width = GridLength.Star;
                         paymentGrid.ColumnDefinitions[1].Width = (GridLength)0;
                         paymentLayout.Orientation = StackOrientation.Horizontal;

@@ -380,7 +380,7 @@ namespace PosSmartDevices.Pages
             var _canReturnInForiegnCurrency = _inMemoryRepository.CurrentUser.IsHasPermission(EmployeePermissionType.AllowReturnByCurr);
             // A ticket counts as a return for the error text when its type is Return or its
             // exchange net is below zero.
-            var isReturnTicket = ViewModel.CurrentTicket.Type == (int)POSTicketType.Return || ViewModel.CurrentTicket.ExchangeSaleTicketNet < 0;
+            var isReturnTicket = ViewModel.CurrentTicket.Type == (int)TicketType.ReturnedSales || ViewModel.CurrentTicket.ExchangeSaleTicketNet < 0;
             var defferedAmountMessege = isReturnTicket ? AppResources.ReturnDefferedAmountGreaterThanTicketNet : AppResources.DefferedAmountGreaterThanTicketNet;
             // Deferred total is the sum of store-credit (later), bank-card and return coupon/card
             // values. Every deferred check swaps this method's old value for the new one before
@@ -395,8 +395,8 @@ namespace PosSmartDevices.Pages
                 // goes out of the drawer. A positive amount may not exceed the cash the shift
                 // holds in that currency.
                 if ((paymentMethod.PaymentMethodType == PaymentMethods.Currencies || paymentMethod.PaymentMethodType == PaymentMethods.Cash)
-                    && (ViewModel.CurrentTicket.Type == (int)POSTicketType.Return ||
-                        ViewModel.CurrentTicket.Type == (int)POSTicketType.AccountRetrieve ||
+                    && (ViewModel.CurrentTicket.Type == (int)TicketType.ReturnedSales ||
+                        ViewModel.CurrentTicket.Type == (int)TicketType.AccountRetrieve ||
                         (ViewModel.CurrentTicket.IsExchangeSaleTicket && ViewModel.CurrentTicket.ExchangeSaleTicketNet < 0)))
                 {
                     var currentShiftCash = await ViewModel.GetShiftCash(paymentMethod.CurrencyItem.CurGUID);

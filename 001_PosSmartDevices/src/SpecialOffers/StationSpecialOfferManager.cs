@@ -4,6 +4,7 @@ using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.SpecialOffers;
+using PosSmartDevices.PageModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

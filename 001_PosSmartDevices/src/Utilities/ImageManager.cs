@@ -509,7 +509,7 @@ namespace PosSmartDevices.Utilities
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        public static async Task<bool> SetDefaultImagePath(ImageLoaderModel model, List<Guid> matGuid)
+        public static async Task<bool> SetDefaultImagePath(ImageLoaderModel model, List<Guid> matGuid = null)
         {
             bool result = false;
 

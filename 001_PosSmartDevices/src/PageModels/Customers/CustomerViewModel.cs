@@ -322,7 +322,7 @@ namespace PosSmartDevices.PageModels.Customers
             // Customer, which is the value that matters.
             set
             {
-                SetProperty(ref _accountGuid, value, nameof(AccountGUID));
+                SetProperty(ref _accountGuid, value, propertyName: nameof(AccountGUID));
                 Customer.AccountGUID = _accountGuid;
             }
         }
@@ -348,7 +348,7 @@ namespace PosSmartDevices.PageModels.Customers
             }
             set
             {
-                SetProperty(ref _guid, value, nameof(GUID));
+                SetProperty(ref _guid, value, propertyName: nameof(GUID));
                 Customer.GUID = _guid;
             }
         }
@@ -361,7 +361,7 @@ namespace PosSmartDevices.PageModels.Customers
             }
             set
             {
-                SetProperty(ref _defaultAddressGUID, value, nameof(DefaultAddressGUID));
+                SetProperty(ref _defaultAddressGUID, value, propertyName: nameof(DefaultAddressGUID));
                 Customer.DefaultAddressGUID = _defaultAddressGUID;
             }
         }

@@ -446,7 +446,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
 
         public async Task<OrderChangeStateResult> ChangeOrderState(System.Guid selectedOrderGuid, OrderChangeStateType changeStateType)
         {
-            if (!await IsInternetConnected(false)) return new OrderChangeStateResult { Result = (int)ResultCode.CanNotConnectToServer };
+            if (!await IsInternetConnected(false)) return new OrderChangeStateResult { Result = (int)ChangeOrderStateResult.NoInternetConnection };
             return await OrderEventService.ChangeState(PrepareChangeStateParameters(selectedOrderGuid, changeStateType));
         }
 

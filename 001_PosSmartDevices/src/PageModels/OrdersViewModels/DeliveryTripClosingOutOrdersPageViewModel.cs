@@ -1,4 +1,5 @@
 using PosSmartDevices.Common;
+using PosSmartDevices.Data;
 using static PosSmartDevices.Data.DataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;

@@ -215,7 +215,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         PrintPageLayout IPrinting.LoadPageLayout(PrintDesign printDesign)
         {
             // A right-to-left design language sets up the page layout for right-to-left text.
-            bool isArabicCardLang = printDesign.LanguageType == LocalizationLanguageType.RightToLeft ? true : false;
+            bool isArabicCardLang = printDesign.LanguageType == LanguageType.Arabic ? true : false;
 
             PrintPageLayout printPageLayout = new PrintPageLayout(isArabicCardLang);
             printPageLayout.Load(printDesign);

@@ -316,11 +316,11 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
 
         public bool CanAddPickUpOrder => CurrentUser != null &&
             CurrentUser.IsHasPermission(EmployeePermissionType.AddPickupOrder) &&
-            (InMemoryDataRepository.OrdersOptions.OrderType & (int)OrderOptionType.Pickup) != 0;
+            (InMemoryDataRepository.OrdersOptions.OrderType & (int)OrderType.Pickup) != 0;
 
         public bool CanAddDeliveryOrder => CurrentUser != null &&
             CurrentUser.IsHasPermission(EmployeePermissionType.AddDeliveryOrder) &&
-            (InMemoryDataRepository.OrdersOptions.OrderType & (int)OrderOptionType.Delivery) != 0;
+            (InMemoryDataRepository.OrdersOptions.OrderType & (int)OrderType.Delivery) != 0;
 
         public bool CanAddDownPayment
         {

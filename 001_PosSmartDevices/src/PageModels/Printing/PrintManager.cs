@@ -112,23 +112,23 @@ namespace PosSmartDevices.PageModels.Printing
         }
 
         /// <summary>
-        /// Maps a PosTransactionType value to the GUID of the current bill type for it. Any other
+        /// Maps a TicketType value to the GUID of the current bill type for it. Any other
         /// value gives Guid.Empty.
         /// </summary>
         private Guid GetTicketTypeGuid(int type) {
             Guid TicketTypeGuid = Guid.Empty;
             switch (type)
             {
-                case (int)PosTransactionType.Sale:
+                case (int)TicketType.Sales:
                     TicketTypeGuid = memoryData.CurrentSalesBillType.GUID;
                     break;
-                case (int)PosTransactionType.SalesReturn:
+                case (int)TicketType.ReturnedSales:
                     TicketTypeGuid = memoryData.CurrentSalesReturnBillType.GUID;
                     break;
-                case (int)PosTransactionType.Purchase:
+                case (int)TicketType.Purchases:
                     TicketTypeGuid = memoryData.CurrentPurchasesBillType.GUID;
                     break;
-                case (int)PosTransactionType.PurchasesReturn:
+                case (int)TicketType.ReturnedPurchases:
                     TicketTypeGuid = memoryData.CurrentPurchasesReturnBillType.GUID;
                     break;
             }
@@ -145,10 +145,10 @@ namespace PosSmartDevices.PageModels.Printing
             if (memoryData.MainPrinter == null) return PrintCopyCount;
             switch (type)
             {
-                case (int)PosTransactionType.Sale:
+                case (int)TicketType.Sales:
                     PrintCopyCount = GetTypePrintCopyCount();
                     break;
-                case (int)PosTransactionType.SalesReturn:
+                case (int)TicketType.ReturnedSales:
                     PrintCopyCount = memoryData.MainPrinter.RSalesMainCopyCount;
                     break;
             }
@@ -639,7 +639,7 @@ namespace PosSmartDevices.PageModels.Printing
                 // case.
                 if (PrintRetrunCoupon && (this.memoryData.PrinterManager != null || printFullCopyUsingPrintManager)
                     && ((this.Document.TicketModel.ReturnCoupon != null && this.Document.TicketModel.ReturnCoupon.Type == 0) || (this.Document.TicketModel.ReturnCard != null && this.Document.TicketModel.ReturnCard.Type == 1))
-                    && (this.Document.Type == (int)PosTransactionType.SalesReturn || this.Document.Type == (int)PosTransactionType.Sale && IsExchangeForSale))
+                    && (this.Document.Type == (int)TicketType.ReturnedSales || this.Document.Type == (int)TicketType.Sales && IsExchangeForSale))
                 {
                     if (printFullCopyUsingPrintManager || socketPrintingEnabled)
                         memoryData.PrinterManager.ClearPrintItemList();

@@ -263,7 +263,7 @@ namespace PosSmartDevices.PageModels.Reports
             foreach (var item in data)
             {
                 // Quantity rankings format TopSale as a quantity, value rankings as a price.
-                item.TopSaleText = saleBy == TopSalesReportSaleBy.Qty ? ((double)item.TopSale).ToQty() : item.TopSale.ToPrice();
+                item.TopSaleText = saleBy == TopSalesReportSaleBy.Qty ? ((double)item.TopSale).ToQty() : ((double)item.TopSale).ToPrice();
             }
             return data;
         }

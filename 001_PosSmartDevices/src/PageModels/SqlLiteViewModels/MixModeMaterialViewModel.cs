@@ -1,4 +1,5 @@
 using System;
+using PosSmartDevices.Data;
 using static PosSmartDevices.Data.SqlLiteDataRepository;
 using System.Threading.Tasks;
 using System.Collections.Generic;

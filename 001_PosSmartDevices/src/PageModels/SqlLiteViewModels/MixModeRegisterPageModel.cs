@@ -34,7 +34,7 @@ namespace PosSmartDevices.PageModels.SqlLiteViewModels
                 {
                     // Loads from the server with reload forced, then mirrors the result locally so
                     // later offline reads see the same operations.
-                    var externalOperations = await DataRepository.ExternalOperationService.GetExternalOperations(reLoad: true);
+                    var externalOperations = await DataRepository.ExternalOperationService.GetExternalOperations(reload: true);
                     SqlLiteDataRepository.ExternalOperationService.SaveExternalOperations(externalOperations);
                     InitializeExternalOperationsCollection(externalOperations);
 

@@ -55,7 +55,7 @@ namespace PosSmartDevices.PageModels.SqlLiteViewModels
         }
         private async Task<int> getNextOrderNumberAsync()
         {
-            if (!await IsConnectionAvailable(showProgressBar: false, showErrorMessage: false))
+            if (!await IsConnectionAvailable(showProgressBar: false, showAlertMsg: false))
             {
                 throw new Exception("GetNextNewOrderNumber: Can not excute no internet connection");
             }

@@ -48,7 +48,7 @@ namespace PosSmartDevices.PageModels.SqlLiteViewModels
             // them again; Opened, New and Deleted tickets are left as they are.
             await SqlLiteDataRepository.TicketsService.SetAllTicketsUnTransfaredExcept(new TicketState[] { TicketState.Opened, TicketState.New, TicketState.Deleted });
 
-            var externalOperations = await SqlLiteDataRepository.ExternalOperationService.GetExternalOperations(reLoad: true);
+            var externalOperations = await SqlLiteDataRepository.ExternalOperationService.GetExternalOperations(reload: true);
 
             InitializeExternalOperationsCollection(externalOperations);
 

@@ -147,7 +147,7 @@ namespace PosSmartDevices.Pages.Orders
                 PermissionIdList.Add(EmployeePermissionType.AddDeliveryValue);
             // Credit payment on a delivery order needs approval unless the employee already holds
             // that permission.
-            if (ViewModel.IsDelivery && !ViewModel.AddCreditDeliveryOrderPermission && ViewModel.SelectedPaymentType == (int)PaymentType.Credit)
+            if (ViewModel.IsDelivery && !ViewModel.AddCreditDeliveryOrderPermission && ViewModel.SelectedPaymentType == (int)OrderPaymentMethods.Credit)
                 PermissionIdList.Add(EmployeePermissionType.AddCreditDeliveryOrder);
 
             // With nothing to approve the order is saved at once; otherwise saving waits for the
@@ -164,7 +164,7 @@ namespace PosSmartDevices.Pages.Orders
             foreach (var supervisorPermission in supervisorPermissions)
             {
                 if (supervisorPermission.Key == EmployeePermissionType.AddCreditDeliveryOrder && supervisorPermission.Value == false)
-                    ViewModel.SelectedPaymentType = (int)PaymentType.Cash;
+                    ViewModel.SelectedPaymentType = (int)OrderPaymentMethods.Cash;
                 else if (supervisorPermission.Key == EmployeePermissionType.AddDeliveryValue && supervisorPermission.Value == false)
                 {
                     ViewModel.AreaDeliveryFee = ViewModel.GetInitialAreaDeliveryFeeValue();
@@ -387,7 +387,7 @@ namespace PosSmartDevices.Pages.Orders
                 ShowNoInternetConnectionAlert();
                 return;
             }
-            var _addCustomerPage = new Pages.Customer.AddCustomerPage(new CustomerViewModel(ViewModel.Customer, isForNewAddressPopup: true));
+            var _addCustomerPage = new Pages.Customer.AddCustomerPage(new CustomerViewModel(ViewModel.Customer, readCustomerAddresses: true));
             _addCustomerPage._onDone += _onCustomerAddressDoned;
             // This popup is removed before the add-customer page is shown.
             await PopupNavigation.Instance.PopAsync();

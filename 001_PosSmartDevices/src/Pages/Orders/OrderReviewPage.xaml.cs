@@ -241,7 +241,7 @@ namespace PosSmartDevices.Pages.Orders
 
             // The order takes a fresh number before its note is generated, so the note is built
             // after the number changes.
-            ViewModel.Ticket.Number = await DataRepository.TicketsService.GetNextNewTicketNumber();
+            ViewModel.Ticket.Number = await DataRepository.TicketsService.GetNextNewTicketNumber(ViewModel.Ticket.Type);
 
             ViewModel.Ticket.Note = ViewModel.Ticket.GenerateOrderNote();
 

@@ -195,7 +195,7 @@ namespace PosSmartDevices.Pages.Orders
                 ViewModel.SetEnableMode(true);
                 return;
             }
-            OrderSalePage _orderSalePage = new OrderSalePage(null, isPickup:false);
+            OrderSalePage _orderSalePage = new OrderSalePage(null, isClosingOut:false);
             // Removes this page, so closing the modal sale page returns to the MaterialView
             // inserted beneath it.
             await App.Navigator.PopAsync();
@@ -215,7 +215,7 @@ namespace PosSmartDevices.Pages.Orders
                 ViewModel.SetEnableMode(true);
                 return;
             }
-            OrderSalePage _salesOrdersPickupClosingOutPage = new OrderSalePage(null, isPickup:true);
+            OrderSalePage _salesOrdersPickupClosingOutPage = new OrderSalePage(null, isClosingOut:true);
             await App.Navigator.PopAsync();
             await App.Navigator.Navigation.PushModalAsync(_salesOrdersPickupClosingOutPage);
             ViewModel.SetEnableMode(true);

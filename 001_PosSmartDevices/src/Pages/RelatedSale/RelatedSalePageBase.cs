@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PosSmartDevices.Data;
 using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;

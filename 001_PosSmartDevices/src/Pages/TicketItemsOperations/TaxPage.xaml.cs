@@ -32,7 +32,7 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
 
         string GetTitleText()
         {
-            if (ticketItem.Material.TaxCoding != TaxCoding.standard)
+            if (ticketItem.Material.TaxCoding != (int)GCCTaxCoding.SR)
                 return ticketItem.Ticket.BillTypeData.GCCIsPriceIncludeTax ? "VAT Included" : "VAT";
             return ticketItem.Ticket.BillTypeData.TaxType == TaxType.VAT ? "VAT" : "TTC";
         }
@@ -42,7 +42,7 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
             BillType billType = ticketItem.Ticket.BillTypeData;
             // Collapsing a row to height zero hides it without removing it, so the fixed row
             // indexes stay valid.
-            if (ticketItem.Material.TaxCoding == TaxCoding.standard) TaxValues.RowDefinitions[1].Height = 0;
+            if (ticketItem.Material.TaxCoding == (int)GCCTaxCoding.SR) TaxValues.RowDefinitions[1].Height = 0;
             if (taxState.ItemValue == 0) TaxValues.RowDefinitions[3].Height = 0;
             if (taxState.ItemValueWithoutTax == 0) TaxValues.RowDefinitions[4].Height = 0;
             // When tax is calculated before the discount, the discount rows are hidden even if

@@ -38,7 +38,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
 
             // Any ticket type other than purchase, return sale or return purchase reads the sales
             // counter.
-            var maxTicketNumber = ticketType == (int)MixTicketType.Purchase ? "MaxPurchasesTicketNumber" : ticketType == (int)MixTicketType.ReturnSale ? "MaxReturnedSalesTicketNumber" : ticketType == (int)MixTicketType.ReturnPurchase ? "MaxReturnedPurchasesTicketNumber" : "MaxSalesTicketNumber";
+            var maxTicketNumber = ticketType == (int)TicketType.Purchases ? "MaxPurchasesTicketNumber" : ticketType == (int)TicketType.ReturnedSales ? "MaxReturnedSalesTicketNumber" : ticketType == (int)TicketType.ReturnedPurchases ? "MaxReturnedPurchasesTicketNumber" : "MaxSalesTicketNumber";
 
             // The column name is chosen from the fixed strings above, never from caller input;
             // only the shift GUID is bound as a parameter.
@@ -121,19 +121,19 @@ namespace PosSmartDevices.Services.SqlLiteServices
                     currentShiftMixModeInfo = sqlLiteQueryResult[0];
 
                     //  check ticket state is VOID or NOT and save the max ticket number of each ticket type on different column in db
-                    if (ticketType == (int)MixTicketType.Sale && ((int)orderType == 0 || ticket.State == 0))
+                    if (ticketType == (int)TicketType.Sales && ((int)orderType == 0 || ticket.State == 0))
                     {
                         currentShiftMixModeInfo.MaxSalesTicketNumber = SaveMaxTicketNumber(savedTicketNumber, currentShiftMixModeInfo.MaxSalesTicketNumber, ref result, ref shouldUpdate);
                     }
-                    else if (ticketType == (int)MixTicketType.Purchase)
+                    else if (ticketType == (int)TicketType.Purchases)
                     {
                         currentShiftMixModeInfo.MaxPurchasesTicketNumber = SaveMaxTicketNumber(savedTicketNumber, currentShiftMixModeInfo.MaxPurchasesTicketNumber, ref result, ref shouldUpdate);
                     }
-                    else if (ticketType == (int)MixTicketType.ReturnSale)
+                    else if (ticketType == (int)TicketType.ReturnedSales)
                     {
                         currentShiftMixModeInfo.MaxReturnedSalesTicketNumber = SaveMaxTicketNumber(savedTicketNumber, currentShiftMixModeInfo.MaxReturnedSalesTicketNumber, ref result, ref shouldUpdate);
                     }
-                    else if (ticketType == (int)MixTicketType.ReturnPurchase)
+                    else if (ticketType == (int)TicketType.ReturnedPurchases)
                     {
                         currentShiftMixModeInfo.MaxReturnedPurchasesTicketNumber = SaveMaxTicketNumber(savedTicketNumber, currentShiftMixModeInfo.MaxReturnedPurchasesTicketNumber, ref result, ref shouldUpdate);
                     }
@@ -146,10 +146,10 @@ namespace PosSmartDevices.Services.SqlLiteServices
                     currentShiftMixModeInfo = new MixModeInfo
                     {
                         ShiftGuid = shiftGuid,
-                        MaxSalesTicketNumber = (ticketType == (int)MixTicketType.Sale && ((int)orderType == 0 || ticketState == 0)) ? savedTicketNumber : 0,
-                        MaxPurchasesTicketNumber = ticketType == (int)MixTicketType.Purchase ? savedTicketNumber : 0,
-                        MaxReturnedSalesTicketNumber = ticketType == (int)MixTicketType.ReturnSale ? savedTicketNumber : 0,
-                        MaxReturnedPurchasesTicketNumber = ticketType == (int)MixTicketType.ReturnPurchase ? savedTicketNumber : 0,
+                        MaxSalesTicketNumber = (ticketType == (int)TicketType.Sales && ((int)orderType == 0 || ticketState == 0)) ? savedTicketNumber : 0,
+                        MaxPurchasesTicketNumber = ticketType == (int)TicketType.Purchases ? savedTicketNumber : 0,
+                        MaxReturnedSalesTicketNumber = ticketType == (int)TicketType.ReturnedSales ? savedTicketNumber : 0,
+                        MaxReturnedPurchasesTicketNumber = ticketType == (int)TicketType.ReturnedPurchases ? savedTicketNumber : 0,
                         MaxOrderNumber = 0,
                         CurrentShiftCash = 0
                     };
@@ -189,10 +189,10 @@ namespace PosSmartDevices.Services.SqlLiteServices
 
             // The early return falls after the read, so a ticket with no cash or Mix payment
             // writes nothing.
-            if (ticket.CurrencyPaymentMethods == null || !ticket.CurrencyPaymentMethods.Any(t => t.PayType == (int)MixPayType.Cash || t.PayType == (int)MixPayType.Mix))
+            if (ticket.CurrencyPaymentMethods == null || !ticket.CurrencyPaymentMethods.Any(t => t.PayType == (int)PaymentMethods.Cash || t.PayType == (int)PaymentMethods.Currencies))
                 return;
 
-            var ticketCurrencyPaymentMethods = ticket.CurrencyPaymentMethods.Where(t => t.PayType == (int)MixPayType.Cash || t.PayType == (int)MixPayType.Mix);
+            var ticketCurrencyPaymentMethods = ticket.CurrencyPaymentMethods.Where(t => t.PayType == (int)PaymentMethods.Cash || t.PayType == (int)PaymentMethods.Currencies);
 
             foreach (var item in ticketCurrencyPaymentMethods)
             {
@@ -214,7 +214,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             {
                 foreach (var item in ticketCurrencyPaymentMethods)
                 {
-                    var isPayment = ticket.Type == (int)MixTicketType.ReturnSale || ticket.Type == (int)MixTicketType.Purchase;
+                    var isPayment = ticket.Type == (int)TicketType.ReturnedSales || ticket.Type == (int)TicketType.Purchases;
                     HandleCurrentShiftMixModeCashInfo(currentShiftCashInfo, shiftGuid, item.CurrencyGUID, isPayment, item.Value);
                 }
             }

@@ -127,7 +127,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             // together with their full child data.
             var tickets = await AsyncConnection.QueryAsync<TicketModel>("SELECT * FROM Ticket " +
                                            string.Format("WHERE ShiftGuid ='{0}' ", shiftGuid) +
-                                           string.Format(" AND OrderType = {0} ", (int)TicketOrderType.Normal) +
+                                           string.Format(" AND OrderType = {0} ", (int)OrderType.None) +
                                            string.Format(" AND TransferState = {0} ", (int)TransferTicketState.Default) +
                                            ConvertTicketStateConditionToSQLString(ticketStateList));
 
@@ -299,7 +299,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                 {
                     ticket.ReturnCard.CustomerName = CustomersService.GetCustomerName(ticket.ReturnCard.CustomerGUID);
                 }
-                if (ticket.Type == (int)TicketType.OutPayment && ticket.OrderType != (int)TicketOrderType.Normal)
+                if (ticket.Type == (int)TicketType.OutPayment && ticket.OrderType != (int)OrderType.None)
                 {
                     POSSDTicketOrderInfo orderInfo = this.GetOrderInfoByTicketGuid(ticket.Guid);
                     if (orderInfo != null)
@@ -537,7 +537,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                     }
 
                     //get Order Info for the order ticket.
-                    if (ticket.Type == (int)TicketType.OutPayment && ticket.OrderType != (int)TicketOrderType.Normal)
+                    if (ticket.Type == (int)TicketType.OutPayment && ticket.OrderType != (int)OrderType.None)
                     {
                         POSSDTicketOrderInfo orderInfo = this.GetOrderInfoByTicketGuid(ticket.Guid);
                         if (orderInfo != null)
@@ -1389,7 +1389,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             var tickets = await AsyncConnection.QueryAsync<TicketModel>("UPDATE Ticket "+ 
                 string.Format("SET TransferState = '{0}' ",(int)TransferTicketState.Default) +
                 string.Format("WHERE ShiftGuid = '{0}' ",shiftGuid)+
-                string.Format("AND OrderType = {0} ", (int)TicketOrderType.Normal) +
+                string.Format("AND OrderType = {0} ", (int)OrderType.None) +
                 ConvertTicketStateConditionToSQLString(ticketStateList));
         }
     }

@@ -82,7 +82,7 @@ namespace PosSmartDevices.Pages.Customer.AddCustomerViews {
         private void NewButton_Clicked(object sender, EventArgs e) {
             // LastAddedAddress is passed as a callback; the add page reports the new address back
             // through it.
-            CustomerAddressAddModifyPage page = new CustomerAddressAddModifyPage(CustomerGuid, CustomerLocalizedName, CustomerAddresses, modifyAddressModel: null, LastAddedAddress);
+            CustomerAddressAddModifyPage page = new CustomerAddressAddModifyPage(CustomerGuid, CustomerLocalizedName, CustomerAddresses, customerAddress: null, LastAddedAddress);
             App.Navigator.Navigation.PushModalAsync(page);
         }
 
@@ -95,7 +95,7 @@ namespace PosSmartDevices.Pages.Customer.AddCustomerViews {
             // The edit page receives a clone, so changes stay off the grid row until that page
             // writes them back into CustomerAddresses.
             SelectedCustomerAddress = CustomerAddresses[SelectedCustomerAddressIndex].Clone();
-            CustomerAddressAddModifyPage page = new CustomerAddressAddModifyPage(CustomerGuid, CustomerLocalizedName, CustomerAddresses, SelectedCustomerAddress, addAddressModel: null);
+            CustomerAddressAddModifyPage page = new CustomerAddressAddModifyPage(CustomerGuid, CustomerLocalizedName, CustomerAddresses, SelectedCustomerAddress, LastAddedAddress: null);
             App.Navigator.Navigation.PushModalAsync(page);
         }
 
