@@ -1583,7 +1583,7 @@ namespace PosSmartDevices.Data
         {
             var posHasOrderType = type == OrderType.Pickup ? (OrdersOptions.OrderType & 1) != 0 : (OrdersOptions.OrderType & 2) != 0;
 
-            var permission = type == OrderType.Delivery ? PosSmartDevices.Enum.EmployeePermissionType.HomeDelivery : PosSmartDevices.Enum.EmployeePermissionType.PickUp;
+            var permission = type == OrderType.Delivery ? PosSmartDevices.Enum.EmployeePermissionType.AddDeliveryOrder : PosSmartDevices.Enum.EmployeePermissionType.AddPickupOrder;
 
             var CurrentUserHasPermission = this.CurrentUser.IsHasPermission(permission);
 

@@ -6,6 +6,7 @@ namespace PosSmartDevices.Enum
     public enum ExternalOperationState
     {
         Added = 0,
-        Canceled = 1
+        Canceled = 1,
+        ClosedShift = 2
     }
 }

@@ -8,6 +8,8 @@ namespace PosSmartDevices.Enum
     public enum PrinterDeviceList
     {
         SocketPrinting,
-        Bixolon
+        Bixolon,
+        Others,
+        CustomWrapper
     }
 }

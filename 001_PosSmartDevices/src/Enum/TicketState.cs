@@ -16,6 +16,7 @@ namespace PosSmartDevices.Enum
         Waiting=5,
         Assigned = 6,
         InDelivery = 7,
-        EnRoute=8
+        EnRoute=8,
+        ClosingServiceCharge=9
     }
 }

@@ -21,8 +21,8 @@ namespace PosSmartDevices.Models
         {
             GUID = Guid.NewGuid();
             Type = (int)ExternalOperationType.Expense;
-            State = (int)ExternalOperationState.Ok;
-            GenerateState = (int)ExternalOperationGenerateState.NotUsed;
+            State = (int)ExternalOperationState.Added;
+            GenerateState = (int)ExternalOperationGenerateState.None;
             AccountNameText = AppResources.AddAccount;
             IsDebit = true;
             IsPayment = false;

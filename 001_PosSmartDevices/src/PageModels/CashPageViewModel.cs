@@ -139,13 +139,13 @@ namespace PosSmartDevices.PageModels
         /// <summary>
         /// For sales returns the right operand reads CurrentTicket even when it is null.
         /// </summary>
-        public bool IsSalesmanVisible => SqlLiteDataRepository.SalesmenService.StationHasSalesmen() && ((CurrentTicket != null && CurrentTicket.Type == TicketType.Sales) || CurrentTicket.Type == TicketType.SalesReturn);
+        public bool IsSalesmanVisible => SqlLiteDataRepository.SalesmenService.StationHasSalesmen() && ((CurrentTicket != null && CurrentTicket.Type == (int)TicketType.Sales) || CurrentTicket.Type == (int)TicketType.ReturnedSales);
         //Check that pay value is less than or equals shift cash .
         async Task<bool> CheckPaymentValue(double paymentValue)
         {
             // Only flows where the drawer pays cash out are limited by shift cash: sales returns,
             // purchases, and exchange tickets with a negative net.
-            if (CurrentTicket.Type == TicketType.SalesReturn || CurrentTicket.Type == TicketType.Purchases || (CurrentTicket.IsExchangeSaleTicket && CurrentTicket.ExchangeSaleTicketNet < 0))
+            if (CurrentTicket.Type == (int)TicketType.ReturnedSales || CurrentTicket.Type == (int)TicketType.Purchases || (CurrentTicket.IsExchangeSaleTicket && CurrentTicket.ExchangeSaleTicketNet < 0))
             {
                 var currentShiftCash = await GetShiftCash();
                 if (paymentValue > currentShiftCash)

@@ -292,11 +292,11 @@ namespace PosSmartDevices.PageModels
                 if (!response.Data)
                     switch (response.ErrorNo)
                     {
-                        case DeviceRegisterErrorNo.MaxDeviceCountReached:
+                        case (int)DeviceRegisterErrorNo.MaxDeviceCountReached:
                             ErrorMessageRequest(AppResources.DevicePOSRegisterMaxDeviceMsgError);
                             break;
 
-                        case DeviceRegisterErrorNo.OpenShiftExist:
+                        case (int)DeviceRegisterErrorNo.OpenShiftExist:
                             ErrorMessageRequest(AppResources.DevicePOSRegisterOpenShiftMsgError);
                             break;
 

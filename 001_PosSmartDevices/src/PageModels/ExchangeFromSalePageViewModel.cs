@@ -91,7 +91,7 @@ namespace PosSmartDevices.PageModels
                     // Re-evaluates the Done button and totals for the restored quantities.
                     OnNumberChanged();
                 }
-                else if (openTicket.State == (int)TicketState.Init)
+                else if (openTicket.State == (int)TicketState.New)
                 {
                     Reset();
                 }
@@ -450,9 +450,9 @@ namespace PosSmartDevices.PageModels
             else
             {
                 var CurrentTicket = _materialViewModel.CurrentTicket;
-                if (CurrentTicket.State == (int)TicketState.Init)
+                if (CurrentTicket.State == (int)TicketState.New)
                 {
-                    CurrentTicket.State = (int)(TicketState.Cancelled);
+                    CurrentTicket.State = (int)(TicketState.Canceled);
                     // Change tracking is turned off so the cancelled state is not recorded as an
                     // edit.
                     CurrentTicket.TrackChanges = false;

@@ -61,9 +61,9 @@ namespace PosSmartDevices.PageModels
                 Currency = CurrenciesService.GetRelatedCurrencies().Where(c => c.CurGUID == externalOperationModel.CurrencyGUID).FirstOrDefault();
                 Currency.CurrencyVal = externalOperationModel.CurrencyValue;
                 // Shows an account name when there is no customer, when the type is Expense, or
-                // when the type is Withdraw; otherwise shows a customer or supplier name.
+                // when the type is CentralCash; otherwise shows a customer or supplier name.
                 if (!(!externalOperationModel.CustomerGUID.IsNullOrEmpty() && externalOperationModel.Type != (int)ExternalOperationType.Expense) ||
-                    externalOperationModel.Type == (int)ExternalOperationType.Withdraw)
+                    externalOperationModel.Type == (int)ExternalOperationType.CentralCash)
                 {
                     // Shows the side of the entry opposite the shift cash account: if the shift is
                     // credited, the debit account is named.

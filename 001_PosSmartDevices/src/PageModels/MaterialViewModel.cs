@@ -625,13 +625,13 @@ namespace PosSmartDevices.PageModels
         public async Task<bool> CancelTicket(TicketViewModel ticket)
         {
             Nullable<int> prevState = ticket.State;
-            ticket.State = (int)TicketState.CanceledTransaction;
+            ticket.State = (int)TicketState.Canceled;
 
             bool isSaleToExchange = ticket != null && ticket.IsExchangeSaleTicket;
             if (isSaleToExchange)
             {
-                ExchangeTransaction.SaleReturnTicket.State = (int)TicketState.CanceledTransaction;
-                ExchangeTransaction.SaleTicket.State = (int)TicketState.CanceledTransaction;
+                ExchangeTransaction.SaleReturnTicket.State = (int)TicketState.Canceled;
+                ExchangeTransaction.SaleTicket.State = (int)TicketState.Canceled;
             }
 
             ReturnCouponResultStatus result = await SaveTicket(ticket);
@@ -747,7 +747,7 @@ namespace PosSmartDevices.PageModels
         }
 
         /// <summary>
-        /// This sets the ticket, and in an exchange both halves, to the transaction state before
+        /// This sets the ticket, and in an exchange both halves, to the paid state before
         /// saving. The earlier state is restored when the save does not succeed.
         /// </summary>
         public async Task<ReturnCouponResultStatus> PayTicket(TicketViewModel ticket)
@@ -757,10 +757,10 @@ namespace PosSmartDevices.PageModels
             bool isSaleToExchange = ticket != null && ticket.IsExchangeSaleTicket;
             if (isSaleToExchange)
             {
-                ExchangeTransaction.SaleReturnTicket.State = (int)TicketState.Transaction;
-                ExchangeTransaction.SaleTicket.State = (int)TicketState.Transaction;
+                ExchangeTransaction.SaleReturnTicket.State = (int)TicketState.Paid;
+                ExchangeTransaction.SaleTicket.State = (int)TicketState.Paid;
             }
-            ticket.State = (int)TicketState.Transaction;
+            ticket.State = (int)TicketState.Paid;
             ReturnCouponResultStatus success = await SaveTicket(ticket);
             if (success == ReturnCouponResultStatus.Success)
             {
@@ -794,7 +794,7 @@ namespace PosSmartDevices.PageModels
                 {
                     Amount = ticket.OrderInfo.DownPayment,
                     IsPayment = true,
-                    Type = (int)ExternalOperationType.Reserved_Exchange,
+                    Type = (int)ExternalOperationType.Downpayment,
                     GenerateState = (int)TransferTicketState.Transferred,
                     RelatedToGUID = ticket.OrderInfo.GUID,
                     RelatedToType = 2,
@@ -1139,11 +1139,11 @@ namespace PosSmartDevices.PageModels
                 // before it is saved again.
                 if (CurrentTicket.State == -1 && CurrentTicket.PreviousState == 1)
                 {
-                    CurrentTicket.State = (int)TicketState.OpenedTicket;
+                    CurrentTicket.State = (int)TicketState.Opened;
                 }
                 // Held tickets are saved with a fixed placeholder payment date. SaveTicket stamps
                 // the real date only on tickets that are neither held nor being edited.
-                if (CurrentTicket.State == (int)TicketState.OpenedTicket)
+                if (CurrentTicket.State == (int)TicketState.Opened)
                     CurrentTicket.PaymentDate = new DateTime(1980, 1, 1);
 
                 ReturnCouponResultStatus processResult = await SaveTicket(CurrentTicket);
@@ -1197,10 +1197,10 @@ namespace PosSmartDevices.PageModels
 
             // The reopened ticket is marked as being edited (-1) with held as its previous state,
             // and the server is told. This lets InitializeTicket recognise it after a restart.
-            if (InMemoryDataRepository.CurrentTicket.State == (int)TicketState.OpenedTicket)
+            if (InMemoryDataRepository.CurrentTicket.State == (int)TicketState.Opened)
             {
                 CustomerDiscRatioHandler.HandelCustomerDisc(InMemoryDataRepository.CurrentTicket);
-                InMemoryDataRepository.CurrentTicket.PreviousState = (int)TicketState.OpenedTicket;
+                InMemoryDataRepository.CurrentTicket.PreviousState = (int)TicketState.Opened;
                 InMemoryDataRepository.CurrentTicket.State = -1;
                 bool updatestatus = await SetTicketStatus(InMemoryDataRepository.CurrentTicket);
             }
@@ -1312,7 +1312,7 @@ namespace PosSmartDevices.PageModels
 
             if (CurrentTicket != null)
             {
-                CurrentTicket.State = (int)TicketState.OpenedTicket;
+                CurrentTicket.State = (int)TicketState.Opened;
                 bool result = await AddCurrentTicketAsOpenedTicket();
                 OpenTicketsCount = await GetOpenTicketsCount();
             }
@@ -1322,7 +1322,7 @@ namespace PosSmartDevices.PageModels
         {
             // The state check keeps a ticket from being saved as held twice while the first save
             // is still being sent.
-            if (CurrentTicket != null && CurrentTicket.State == (int)TicketState.OpenedTicket)  // to avoid add the same ticket as opened mo two times while the first one still sending to the back-end.
+            if (CurrentTicket != null && CurrentTicket.State == (int)TicketState.Opened)  // to avoid add the same ticket as opened mo two times while the first one still sending to the back-end.
             {
                 ReturnCouponResultStatus isSucsess = await SaveTicket(CurrentTicket);
                 if (isSucsess == ReturnCouponResultStatus.Success)
@@ -2177,8 +2177,8 @@ namespace PosSmartDevices.PageModels
                 {
                     if (CurrentTicket.PreviousState == 1 && InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.IsOnlineMode)
                     {
-                        CurrentTicket.State = (int)TicketState.OpenedTicket; // some ticket can be added as opened
-                        result = await DataRepository.TicketsService.SetTicketAttributeValue(CurrentTicket.Guid, "STATE", Convert.ToString((int)TicketState.OpenedTicket));
+                        CurrentTicket.State = (int)TicketState.Opened; // some ticket can be added as opened
+                        result = await DataRepository.TicketsService.SetTicketAttributeValue(CurrentTicket.Guid, "STATE", Convert.ToString((int)TicketState.Opened));
                         if (result)
                         {
                             CurrentTicket.State = DiscardedTicketState;
@@ -2485,7 +2485,7 @@ namespace PosSmartDevices.PageModels
             else if (result == ReturnCouponResultStatus.Success)
             {
                 ticket.TrackChanges = false;
-                if (ticket.State != -1 && ticket.State != (int)TicketState.OpenedTicket)
+                if (ticket.State != -1 && ticket.State != (int)TicketState.Opened)
                     ticket.PaymentDate = DateTime.Now;
             }
 
@@ -2501,7 +2501,7 @@ namespace PosSmartDevices.PageModels
             ReturnCouponResultStatus result = await SaveTicketChanges(ExchangeTransaction.SaleReturnTicket);
             ReturnCouponResultStatus result2 = ReturnCouponResultStatus.Error;
 
-            if (result == ReturnCouponResultStatus.Success && ExchangeTransaction.SaleReturnTicket.State != (int)TicketState.OpenedTicket)
+            if (result == ReturnCouponResultStatus.Success && ExchangeTransaction.SaleReturnTicket.State != (int)TicketState.Opened)
                 result2 = await SaveTicketChanges(ExchangeTransaction.SaleTicket);
 
             if (result == ReturnCouponResultStatus.Success && result2 == ReturnCouponResultStatus.Success)
@@ -2590,7 +2590,7 @@ namespace PosSmartDevices.PageModels
                 item.MatGUID = item.Material.GUID;
             }
 
-            if (ticket.ReturnCouponPaymentMethods != null && ticket.State == (int)TicketState.Transaction)
+            if (ticket.ReturnCouponPaymentMethods != null && ticket.State == (int)TicketState.Paid)
             {
                 if (ticket.Type == (int)TicketType.ReturnedSales || ticket.ExchangeSaleTicketNet < 0)
                 {
@@ -2961,7 +2961,7 @@ namespace PosSmartDevices.PageModels
                 return;
             if (ticket.OrderType != OrderType.None)
                 return;
-            if (ticket.State != (int)TicketState.Transaction)
+            if (ticket.State != (int)TicketState.Paid)
                 return;
             if (ticket.LaterValue > 0 && ticket.CollectedValue <= 0)
                 return;

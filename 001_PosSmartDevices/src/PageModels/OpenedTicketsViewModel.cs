@@ -54,9 +54,9 @@ namespace PosSmartDevices.PageModels
             foreach (var ticket in openedTickets)
             {
                 // Any ticket type not matched here falls back to the sales bill type.
-                var billTypeData = ticket.Type == (int)TicketType.ReturnSales ? InMemoryDataRepository.CurrentSalesReturnBillType :
+                var billTypeData = ticket.Type == (int)TicketType.ReturnedSales ? InMemoryDataRepository.CurrentSalesReturnBillType :
                     (ticket.Type == (int)TicketType.Purchases ? InMemoryDataRepository.CurrentPurchasesBillType :
-                    (ticket.Type == (int)TicketType.ReturnPurchases ? InMemoryDataRepository.CurrentPurchasesReturnBillType :
+                    (ticket.Type == (int)TicketType.ReturnedPurchases ? InMemoryDataRepository.CurrentPurchasesReturnBillType :
                     InMemoryDataRepository.CurrentSalesBillType));
 
                 var ticketVm = new TicketViewModel(ToastNotification.GetToastNotificator(),

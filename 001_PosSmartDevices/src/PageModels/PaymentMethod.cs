@@ -226,7 +226,7 @@ namespace PosSmartDevices.PageModels
         {
             // The label says Restore for return tickets and for exchange tickets with a negative
             // net, and Refund otherwise.
-            get => (CurrentTicket.IsExchangeSaleTicket && CurrentTicket.ExchangeSaleTicketNet < 0) || CurrentTicket.Type == (int)TicketType.ReturnSales ? AppResources.Restore : AppResources.Refund;
+            get => (CurrentTicket.IsExchangeSaleTicket && CurrentTicket.ExchangeSaleTicketNet < 0) || CurrentTicket.Type == (int)TicketType.ReturnedSales ? AppResources.Restore : AppResources.Refund;
         }
         public string EquivalentText
         {

@@ -58,9 +58,9 @@ namespace PosSmartDevices.PageModels
             // Returns given in an exchange are taken off the discounted subtotal, so the
             // discountable value can be smaller than the subtotal.
             var discountableValue = ticket.GetSubTotalAfterDiscount() - ticket.ReturnsValueInExchange;
-            // Rounding only shows when the card rounds after discount, the net was rounded and the
+            // Rounding only shows when the card rounds, the net was rounded and the
             // offer type is SXGD.
-            isRoundingValueVisible = InMemoryDataRepository.CurrentPosCard.RoundingType != (int)RoundingType.NoRounding && ticket.NetIsRounded && ticket.SpecialOfferType == Enum.SpecialOfferType.SXGD;
+            isRoundingValueVisible = InMemoryDataRepository.CurrentPosCard.RoundingType != (int)Enum.RoundingType.NoRounding && ticket.NetIsRounded && ticket.SpecialOfferType == Enum.SpecialOfferType.SXGD;
             // A percentage discount shows its own value; otherwise the percentage is worked out
             // from the ticket.
             DiscountPercentage = ticket.IsDiscountPercentage ? ticket.DiscValue.GetPercentage() : ticket.GetDiscountPercentage().GetPercentage();

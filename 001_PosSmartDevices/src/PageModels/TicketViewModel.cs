@@ -1001,8 +1001,8 @@ namespace PosSmartDevices.PageModels
             get
             {
                 return
-                    State ==(int)OrderState.InDelivery ? AppResources.InDelivery :
-                    State == (int)OrderState.Waiting ? AppResources.Waiting :
+                    State ==(int)TicketState.InDelivery ? AppResources.InDelivery :
+                    State == (int)TicketState.Waiting ? AppResources.Waiting :
                    string.Empty;
 
             }
@@ -1016,8 +1016,8 @@ namespace PosSmartDevices.PageModels
             get
             {
                 return
-                    State ==(int)OrderState.InDelivery ? "InDelivery" :
-                    State == (int)OrderState.Waiting ? "Waiting" :
+                    State ==(int)TicketState.InDelivery ? "InDelivery" :
+                    State == (int)TicketState.Waiting ? "Waiting" :
                     State == 6 ? "Assigned" :
                     string.Empty;
             }

@@ -1755,9 +1755,9 @@ namespace PosSmartDevices.Pages
 
                     ViewModel.IsNavigationFromNoSale = true;
                     // Navigation continues only when neither the item offer state nor the ticket
-                    // offer state is NoOffer.
-                    if (ViewModel.CurrentTicket.ApplySpecialOfferState != ApplyOfferState.NoOffer
-                      && ViewModel.CurrentTicket.ApplySpecialOfferStateforTicket != ApplyOfferState.NoOffer)
+                    // offer state is ThereIsNoOfferToApply.
+                    if (ViewModel.CurrentTicket.ApplySpecialOfferState != ApplyOfferState.ThereIsNoOfferToApply
+                      && ViewModel.CurrentTicket.ApplySpecialOfferStateforTicket != ApplyOfferState.ThereIsNoOfferToApply)
                     {
                         // Items are locked and the ticket is rounded before the payment or cash
                         // page reads the totals.

@@ -22,7 +22,7 @@ namespace PosSmartDevices.Pages
         private void Initialize()
         {
             var repository = InMemoryDataRepository.GetInMemoryDataRepository();
-            BindingContext = ViewModel = Factory.CreateViewModel<OpenShiftPageViewModel, SqlLiteOpenShiftPageViewModel, PageModels.MixModeViewModels.MixModeOpenShiftPageViewModel>();
+            BindingContext = ViewModel = Factory.CreateViewModel<OpenShiftPageViewModel, SqlLiteOpenShiftPageViewModel, PageModels.SqlLiteViewModels.MixModeOpenShiftPageViewModel>();
             // Handlers are attached after FetchInitialCash, so any error or no-connection event it
             // raises synchronously is not shown.
             ViewModel.FetchInitialCash();

@@ -18,7 +18,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ValidationType = PosSmartDevices.Enum.ValidationType;
 
 namespace PosSmartDevices.Pages
 {

@@ -10,12 +10,12 @@ namespace PosSmartDevices.SqlLite
     /// </summary>
     public class AsyncLock
     {
-        private readonly AsyncSemaphore m_semaphore;
+        private readonly SemaphoreSlim m_semaphore;
         private readonly Task<Releaser> m_releaser;
 
         public AsyncLock()
         {
-            m_semaphore = new AsyncSemaphore(1);
+            m_semaphore = new SemaphoreSlim(1, 1);
             // One completed task is cached and reused whenever the lock is free, so that path
             // allocates nothing.
             m_releaser = Task.FromResult(new Releaser(this));

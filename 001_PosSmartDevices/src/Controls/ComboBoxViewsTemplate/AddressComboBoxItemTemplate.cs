@@ -38,7 +38,7 @@ namespace PosSmartDevices.Controls.ComboBoxViewsTemplate
 
             // The background is bound so the view model can switch between the normal and selected
             // colours.
-            mainGrideView.SetBinding(BackgroundColorProperty, new Binding("ItemBackgroundColor"));
+            mainGrideView.SetBinding(VisualElement.BackgroundColorProperty, new Binding("ItemBackgroundColor"));
 
             var addressNameTextLabel = new Label
             {

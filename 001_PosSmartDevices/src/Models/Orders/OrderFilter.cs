@@ -4,8 +4,8 @@ namespace PosSmartDevices.Models.Orders
   using System;
 
   /// <summary>
-  /// State and Type are bit masks built by adding flag values. A new filter matches in-progress and
-  /// ready orders of the delivery and walk-in types.
+  /// State and Type are bit masks built by adding flag values. A new filter matches waiting and
+  /// assigned orders of the delivery and pickup types.
   /// </summary>
   public class OrderFilter
   {
@@ -19,12 +19,12 @@ namespace PosSmartDevices.Models.Orders
       // Adding flags only acts as OR if each enum value is a distinct bit, so the same flag must
       // not be added twice.
       State = 0;
-      State += (int)OrderState.InProgress;
-      State += (int)OrderState.Ready;
+      State += (int)FilterOrderState.Waiting;
+      State += (int)FilterOrderState.Assigned;
 
       Type = 0;
-      Type += (int)OrderType.Delivery;
-      Type += (int)OrderType.WalkIn;
+      Type += (int)FilterOrderType.Delivery;
+      Type += (int)FilterOrderType.Pickup;
     }
 
     public Guid CustomerGuid { get; set; }

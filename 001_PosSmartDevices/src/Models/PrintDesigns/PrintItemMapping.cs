@@ -280,7 +280,7 @@ namespace PosSmartDevices.Models.PrintDesigns
                     // Exchange sales can print either the stored Net or a recomputed GetNet(),
                     // depending on whether the caller reports an exchange return net. All other
                     // tickets always print the stored Net.
-                    if (DataModel.Type == TicketType.Sales && (DataModel.RelationType == TicketRelationType.ExchangeFromSale || DataModel.RelationType == TicketRelationType.GeneralExchange))
+                    if (DataModel.Type == (int)TicketType.Sales && (DataModel.RelationType == TicketRelationType.ExchangeFromSale || DataModel.RelationType == TicketRelationType.GeneralExchange))
                     {
                         return string.Format(strFormat, hasExchangeReturnNet ? DataModel.Net : DataModel.GetNet()).ToLocalizedString().PadRight(PADDING_LENGTH);
                     }
@@ -425,6 +425,90 @@ namespace PosSmartDevices.Models.PrintDesigns
             Value = GetCustomer(FieldName, DataModel, IsRTL);
 
             return Value;
+        }
+
+        /// <summary>
+        /// Customer keys read the ticket's CustomerModel, which the print manager loads with its
+        /// default address before printing. Other keys, and a ticket without a customer, give null.
+        /// </summary>
+        private static object GetCustomer(PrintSectionItemKey FieldName, TicketViewModel DataModel, bool IsRTL)
+        {
+            var customer = DataModel?.CustomerModel;
+            if (customer == null)
+                return null;
+            var address = customer.CustomerAddressModel;
+
+            switch (FieldName)
+            {
+                case PrintSectionItemKey.CustomerName:
+                    return customer.CustomerName;
+                case PrintSectionItemKey.CustomerLatinName:
+                    return customer.LatinName;
+                case PrintSectionItemKey.CustomerPrefix:
+                    return customer.Prefix;
+                case PrintSectionItemKey.CustomerSuffix:
+                    return customer.Suffix;
+                case PrintSectionItemKey.CustomerAccountCode:
+                    return customer.AccountGUID.HasValue ? Data.SqlLiteDataRepository.AccountsService.GetAccountCode(customer.AccountGUID.Value) : null;
+                case PrintSectionItemKey.CustomerAccountName:
+                    return customer.AccountGUID.HasValue ? Data.SqlLiteDataRepository.AccountsService.GetAccountName(customer.AccountGUID.Value, false) : null;
+                case PrintSectionItemKey.CustomerAccountLatinName:
+                    return customer.AccountGUID.HasValue ? Data.SqlLiteDataRepository.AccountsService.GetAccountName(customer.AccountGUID.Value, true) : null;
+                case PrintSectionItemKey.CustomerNationality:
+                    return customer.Nationality;
+                case PrintSectionItemKey.CustomerAddressName:
+                    if (address != null)
+                        return (!IsRTL && !string.IsNullOrWhiteSpace(address.LatinName)) ? address.LatinName : address.Name;
+                    break;
+                case PrintSectionItemKey.CustomerNotes:
+                    return customer.Notes;
+                case PrintSectionItemKey.CustomerCountry:
+                    return customer.Country;
+                case PrintSectionItemKey.CustomerCity:
+                    return customer.City;
+                case PrintSectionItemKey.CustomerArea:
+                    return customer.Area;
+                case PrintSectionItemKey.CustomerStreet:
+                    return address != null ? address.Street : customer.Street;
+                case PrintSectionItemKey.CustomerZipCode:
+                    return address != null ? address.ZipCode : customer.ZipCode;
+                case PrintSectionItemKey.CustomerPOBox:
+                    return address != null ? address.POBox : customer.POBox;
+                case PrintSectionItemKey.CustomerBulidingNumber:
+                    return address?.BulidingNumber;
+                case PrintSectionItemKey.CustomerFloorNumber:
+                    return address?.FloorNumber;
+                case PrintSectionItemKey.CustomerDetails:
+                    return address?.MoreDetails;
+                case PrintSectionItemKey.CustomerPhone1:
+                    return customer.Phone1;
+                case PrintSectionItemKey.CustomerPhone2:
+                    return customer.Phone2;
+                case PrintSectionItemKey.CustomerMobile:
+                    return customer.Mobile;
+                case PrintSectionItemKey.CustomerPager:
+                    return customer.Pager;
+                case PrintSectionItemKey.CustomerFax:
+                    return customer.FAX;
+                case PrintSectionItemKey.CustomerTelex:
+                    return customer.TELEX;
+                case PrintSectionItemKey.CustomerEmail:
+                    return customer.EMail;
+                case PrintSectionItemKey.CustomerTaxNum:
+                    return customer.TaxNumber;
+                case PrintSectionItemKey.CustomerTaxCode:
+                    return customer.TaxCodeCode;
+                case PrintSectionItemKey.CustomerTaxLocation:
+                    if (!customer.GCCLocationGUID.IsNullOrEmpty())
+                    {
+                        var gccLocation = Data.SqlLiteDataRepository.GCCTaxLocationDbService.GetGCCTaxLocation(customer.GCCLocationGUID);
+                        if (gccLocation != null)
+                            return (!IsRTL && !string.IsNullOrWhiteSpace(gccLocation.LatinName)) ? gccLocation.LatinName : gccLocation.Name;
+                    }
+                    break;
+            }
+
+            return null;
         }
 
         /// <summary>

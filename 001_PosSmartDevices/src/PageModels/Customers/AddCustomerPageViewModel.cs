@@ -227,7 +227,7 @@ namespace PosSmartDevices.PageModels.Customers
                 Customer.AccountGUID = Data.InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.DebitAccGUID.Value;
 
 
-            var stationGuid = PosSmartDevices.InMemoryDataRepository.CurrentPosCard.Guid;
+            var stationGuid = Data.InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.Guid;
             var result = await DataRepository.CustomersService.AddOrUpdateCustomerAsync(new AddCustomerParameters { Customer = Customer.Customer, StationGuid = stationGuid});
 
             return result;

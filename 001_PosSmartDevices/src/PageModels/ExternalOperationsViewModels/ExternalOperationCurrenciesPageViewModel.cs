@@ -1,4 +1,5 @@
 using PosSmartDevices.Controls.CustomControls;
+using CustomRadioButton = PosSmartDevices.Controls.CustomControls.CustomRadioButton;
 using PosSmartDevices.PageModels.Base;
 using System.Collections.Generic;
 

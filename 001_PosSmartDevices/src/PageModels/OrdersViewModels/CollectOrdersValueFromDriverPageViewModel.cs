@@ -146,7 +146,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         /// <summary>
         /// Only cash-on-delivery orders count here, using their net value without any down payment.
         /// </summary>
-        public string NetWithoutDownPaymentTotalText => Orders.Where(o => o.OrderInfo.PayType == (double)PosSmartDevices.Enum.PayType.CashOnDelivery).Sum(o => o.NetValue).ToPrice();
+        public string NetWithoutDownPaymentTotalText => Orders.Where(o => o.OrderInfo.PayType == (double)PosSmartDevices.Enum.OrderPaymentMethods.Cash).Sum(o => o.NetValue).ToPrice();
 
         public FormattedString AmountAndDriverFormattedText => GetTitleFormattedString();
 

@@ -42,7 +42,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                         ErrorMessageRequest(AppResources.ForceCancelReasonError);
                         return;
                     }
-                    Parent.Ordr.State = (int)OrderState.Canceled;
+                    Parent.Ordr.State = (int)TicketState.Canceled;
                     break;
                 case OrderEventType.ToWaiting:
                     if (OptionsService.GetOrdersOptions().ForceBackToWaitingReason && Reason.Trim() == string.Empty)
@@ -50,7 +50,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                         ErrorMessageRequest(AppResources.ForceToWaitingReasonError);
                         return;
                     }
-                    Parent.Ordr.State = (int)OrderState.WAITING;
+                    Parent.Ordr.State = (int)TicketState.Waiting;
                     // Sending an order back to waiting also detaches its driver.
                     Parent.Ordr.OrderInfo.DriverGUID = Guid.Empty;
                     break;

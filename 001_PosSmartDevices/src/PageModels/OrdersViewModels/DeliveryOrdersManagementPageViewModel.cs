@@ -181,7 +181,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             SearchCriteria = new OrderSearchCriteria
             {
                 StationGuid = InMemoryDataRepository.CurrentPosCard.Guid,
-                OrderType = (int)OrderType.OrderDelivery,
+                OrderType = (int)OrderType.Delivery,
             };
 
             // When offline, only the visible list is cleared; AllOrders keeps its last contents.
@@ -285,10 +285,10 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             Orders.Clear();
             foreach (var order in AllOrders)
             {
-                // An area filter applies only to orders still in DeliveryArea state; with no
+                // An area filter applies only to orders still in Waiting state; with no
                 // filter list or an empty one, every such order passes. Other states are never
                 // hidden by area.
-                if (order.State == (int)TicketState.DeliveryArea && (_selectedDeliveryAreas != null && _selectedDeliveryAreas.Count != 0 && _selectedDeliveryAreas.FirstOrDefault(a => a.Guid == order.OrderInfo.AreaGUID && a.IsSelected) == null))
+                if (order.State == (int)TicketState.Waiting && (_selectedDeliveryAreas != null && _selectedDeliveryAreas.Count != 0 && _selectedDeliveryAreas.FirstOrDefault(a => a.Guid == order.OrderInfo.AreaGUID && a.IsSelected) == null))
                     continue;
                 else if (SelectedDriver.Guid.IsNullOrEmpty() || order.OrderInfo.DriverGUID == SelectedDriver.Guid || order.OrderInfo.DriverGUID == System.Guid.Empty)
                     Orders.Add(order.Copy());

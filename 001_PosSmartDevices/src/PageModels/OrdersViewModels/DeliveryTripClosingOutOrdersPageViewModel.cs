@@ -186,7 +186,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             if (!_isDoneButtonEnabled)
                 return false;
             else
-              return Orders?.All(o => o.State != (int)OrderState.Tripped) ?? false;
+              return Orders?.All(o => o.State != (int)TicketState.InDelivery) ?? false;
         }
         private double CalcTotalDifference()
         {
@@ -196,7 +196,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             // Difference is the entered driver payment minus what the driver owes for paid
             // cash-on-delivery orders, which is the net with down payment less the down payment.
             // Example: payment 300 against 350 owed gives -50, a deficit.
-            var totalDifference = TotalDriverPayment - (Orders.Where(o => o.State == (int)TicketState.Paid && o.OrderInfo.PayType == (int)PayType.COD).Sum(o => o.NetWithDownPayment) - Orders.Where(o => o.State == (int)TicketState.Paid && o.OrderInfo.PayType == (int)PayType.COD).Sum(o => o.OrderInfo.DownPayment));
+            var totalDifference = TotalDriverPayment - (Orders.Where(o => o.State == (int)TicketState.Paid && o.OrderInfo.PayType == (int)OrderPaymentMethods.Cash).Sum(o => o.NetWithDownPayment) - Orders.Where(o => o.State == (int)TicketState.Paid && o.OrderInfo.PayType == (int)OrderPaymentMethods.Cash).Sum(o => o.OrderInfo.DownPayment));
 
             var isDeficit = totalDifference < 0;
 
@@ -291,7 +291,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             if (Orders == null)
                 return;
 
-            var payToDriver = Orders.Where(o => o.OrderInfo.PayType == (int)PayType.COD && (o.State == (int)OrderState.Returned || o.State == (int)OrderState.ToWaiting)).Sum(o => o.OrderInfo.DriverPayment);
+            var payToDriver = Orders.Where(o => o.OrderInfo.PayType == (int)OrderPaymentMethods.Cash && (o.State == (int)TicketState.Canceled || o.State == (int)TicketState.Waiting)).Sum(o => o.OrderInfo.DriverPayment);
 
             var fontSize = Device.RuntimePlatform != Device.UWP ? ApplicationResourceDictionary.MediumFontSize : ApplicationResourceDictionary.SmallFontSize;
 
@@ -300,7 +300,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             PayToDriverTextMessage.Spans.Add(new Span { Text = String.Format($" {payToDriver.ToPrice()} "), ForegroundColor = ApplicationResourceDictionary.OrangeTheme, FontSize = fontSize });
             PayToDriverTextMessage.Spans.Add(new Span { Text = AppResources.PayToDriverLabel2, ForegroundColor = Color.Black, FontSize = fontSize });
             PayToDriverText = PayToDriverTextMessage;
-            IsPayToDriverLabelVisible = payToDriver > 0 && Orders.Any(o => o.State == (int)OrderState.Returned || o.State == (int)OrderState.ToWaiting);
+            IsPayToDriverLabelVisible = payToDriver > 0 && Orders.Any(o => o.State == (int)TicketState.Canceled || o.State == (int)TicketState.Waiting);
         }
         private void SetTotalDriverPaymentVisiblity()
         {
@@ -366,9 +366,9 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                     Amount = Math.Abs(TotalDifference),
                     IsPayment = TotalDifference < 0,
                     RelatedToGUID = Driver.GUID,
-                    RelatedToType = (int)ExternalOperationType.Driver,
-                    Type = (int)PayTypes.DeliveryOrderDriver,
-                    GenerateState = (int)Data.Enum.ExternalOperationState.Inserted,
+                    RelatedToType = (int)ExternalOperationsRelatedToType.Driver,
+                    Type = (int)ExternalOperationType.RemainingDriverPayment,
+                    GenerateState = (int)ExternalOperationGenerateState.Opened,
                     DebitAccountGUID = TotalDifference < 0 ? Driver.MinusAccGUID : InMemoryDataRepository.CurrentPosCard.ShiftControlGUID,
                     CreditAccountGUID = TotalDifference < 0 ? InMemoryDataRepository.CurrentPosCard.ShiftControlGUID : Driver.ExtraAccGUID,
                     Note = string.Format(AppResources.TripClosingOutTotalDriverPaymentExternalOperation, TotalDifference < 0 ? AppResources.OrderDeficientDriverPayment : AppResources.OrderSurplusDriverPayment, tripNo, Driver.ToString())
@@ -399,10 +399,10 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         {
             foreach (var order in Orders)
             {
-                // Only delivered orders (state None) get a new sales number, code and payment
+                // Only delivered orders (state Paid) get a new sales number, code and payment
                 // method. Orders that were returned or sent to waiting are saved with their state
                 // as it stands.
-                if (order.State == (int)OrderState.None)
+                if (order.State == (int)TicketState.Paid)
                 {
                     int ticketType = (int)TicketType.Sales;
                     var shiftGuid = InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID;
@@ -413,7 +413,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                     order.Net = order.GetNetWithOrderDownPayment();
                     // A cash-on-delivery order is collected in full now. Any other pay type
                     // records the whole net as a later value.
-                    if (order.OrderInfo.PayType == (int)PayType.COD)
+                    if (order.OrderInfo.PayType == (int)OrderPaymentMethods.Cash)
                     {
                         order.CollectedValue = order.Net;
                         order.LaterValue = 0;
@@ -464,7 +464,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         {
             // The open sales ticket number moves up once for each delivered order, to match the
             // number just used for that order.
-            if (order.State != (int)OrderState.None)
+            if (order.State != (int)TicketState.Paid)
                 return;
 
             if (InMemoryDataRepository.CurrentTicket == null)
@@ -490,22 +490,22 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             events.Add(mainEvent);
 
             // Cancelling or returning to waiting an order with a driver payment adds a
-            // ReturnCashOnDelivery event, so the payment is reversed.
+            // DriverPaymetnBack event, so the payment is reversed.
             if ((mainEvent.Event == OrderEventType.CancelOrder || mainEvent.Event == OrderEventType.ToWaiting) && order.OrderInfo.DriverPayment > 0)
             {
-                events.Add(PrepareOrderEvent(OrderEventType.ReturnCashOnDelivery, mainEvent.Number++, order));
+                events.Add(PrepareOrderEvent(OrderEventType.DriverPaymetnBack, mainEvent.Number++, order));
             }
 
             if (mainEvent.Event == OrderEventType.Delivered)
             {
-                // A delivered order adds CashOnDelivery when it has a driver payment and OrderPaid
-                // when it has a down payment.
-                if (order.OrderInfo.DriverPayment > 0 && order.State == (int)OrderState.None)
-                    events.Add(PrepareOrderEvent(OrderEventType.CashOnDelivery, mainEvent.Number++, order));
+                // A delivered order adds GetDriverPayment when it has a driver payment and
+                // SettlementDownPayment when it has a down payment.
+                if (order.OrderInfo.DriverPayment > 0 && order.State == (int)TicketState.Paid)
+                    events.Add(PrepareOrderEvent(OrderEventType.GetDriverPayment, mainEvent.Number++, order));
 
-                if (order.OrderInfo.DownPayment > 0 && order.State == (int)OrderState.None)
+                if (order.OrderInfo.DownPayment > 0 && order.State == (int)TicketState.Paid)
                 {
-                    events.Add(PrepareOrderEvent(OrderEventType.OrderPaid, mainEvent.Number++, order));
+                    events.Add(PrepareOrderEvent(OrderEventType.SettlementDownPayment, mainEvent.Number++, order));
                 }
             }
             await DataRepository.OrderEventService.SaveOrderEvents(events);
@@ -539,9 +539,9 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                     Amount = order.OrderInfo.DriverPayment,
                     IsPayment = true,
                     RelatedToGUID = order.OrderInfo.GUID,
-                    RelatedToType = (int)ExternalOperationType.DeliveryOrder,
-                    Type = order.State == (int)OrderState.None ? (int)PayTypes.CashOnDeliveryExpense : (int)PayTypes.CashOnDeliveryExpenseReturn,
-                    GenerateState = (int)Data.Enum.ExternalOperationState.Inserted,
+                    RelatedToType = (int)ExternalOperationsRelatedToType.Order,
+                    Type = order.State == (int)TicketState.Paid ? (int)ExternalOperationType.DriverPayment : (int)ExternalOperationType.SettlementDriverPayment,
+                    GenerateState = (int)ExternalOperationGenerateState.Opened,
                     DebitAccountGUID = Driver.ReceiveAccGUID,
                     DebitAccountName = Configuration.IsRtl() ? Driver.ReceiveAccName : (string.IsNullOrWhiteSpace(Driver.ReceiveAccLatinName) ? Driver.ReceiveAccName : Driver.ReceiveAccLatinName),
                     CreditAccountGUID = InMemoryDataRepository.CurrentPosCard.ShiftControlGUID,
@@ -552,7 +552,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         }
         private async Task GenerateDownPaymentExternalOperation(TicketViewModel order)
         {
-            if (order.State != (int)OrderState.None)
+            if (order.State != (int)TicketState.Paid)
                 return;
 
             if (order.OrderInfo.DownPayment == 0)
@@ -563,9 +563,9 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                 Amount = order.OrderInfo.DownPayment,
                 IsPayment = true,
                 RelatedToGUID = order.OrderInfo.GUID,
-                RelatedToType = (int)ExternalOperationType.DeliveryOrder,
-                Type = (int)PayTypes.DeliveryDownPaymentExpense,
-                GenerateState = (int)Data.Enum.ExternalOperationState.Inserted,
+                RelatedToType = (int)ExternalOperationsRelatedToType.Order,
+                Type = (int)ExternalOperationType.Downpayment,
+                GenerateState = (int)ExternalOperationGenerateState.Opened,
                 DebitAccountGUID = InMemoryDataRepository.OrdersOptions.DownPaymentAccountGUID,
                 DebitAccountName = Data.SqlLiteDataRepository.AccountsService.GetAccountName(InMemoryDataRepository.OrdersOptions.DownPaymentAccountGUID),
                 CreditAccountGUID = InMemoryDataRepository.CurrentPosCard.ShiftControlGUID,
@@ -644,12 +644,12 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
 
             foreach (var order in Orders)
             {
-                order.State = (int)OrderState.Tripped;
+                order.State = (int)TicketState.InDelivery;
 
                 // Driver payment is zero when the driver has no receive account or the order is
                 // paid later; otherwise it is the order net minus its down payment. Example: net
                 // 120 with down payment 20 gives 100.
-                order.OrderInfo.DriverPayment = (Driver.ReceiveAccGUID == Guid.Empty) || order.OrderInfo.PayType == (int)PayType.Later ? 0 : (order.NetWithDownPayment - order.OrderInfo.DownPayment);
+                order.OrderInfo.DriverPayment = (Driver.ReceiveAccGUID == Guid.Empty) || order.OrderInfo.PayType == (int)OrderPaymentMethods.Credit ? 0 : (order.NetWithDownPayment - order.OrderInfo.DownPayment);
                 OrdersCount += 1;
                 NetOrdersValues += order.NetWithDownPayment;
                 NetDownPayments += order.OrderInfo.DownPayment;
@@ -692,9 +692,9 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
 
         public void SetOrderDelivered(TicketViewModel order)
         {
-            order.State = (int)OrderState.None;
+            order.State = (int)TicketState.Paid;
             SetDriver(order);
-            if (order.OrderInfo.PayType == (int)PayType.Later)
+            if (order.OrderInfo.PayType == (int)OrderPaymentMethods.Credit)
             {
                 order.CollectionValue = 0;
                 // Later-paid orders move the remainder to the later value; all others collect it
@@ -717,7 +717,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             {
                 double currentShiftCash = await DataRepository.ShiftService.GetShiftCashAsync(InMemoryDataRepository.CurrentShift.GUID, InMemoryDataRepository.DefaultCurrencyItem.CurGUID);
 
-                double returnedDriverPayments = _order.OrderInfo.DriverPayment + Orders.Where(o => o.Guid != _order.Guid && (o.State == (int)OrderState.Returned || o.State == (int)OrderState.ToWaiting)).Sum(o => o.OrderInfo.DriverPayment);
+                double returnedDriverPayments = _order.OrderInfo.DriverPayment + Orders.Where(o => o.Guid != _order.Guid && (o.State == (int)TicketState.Canceled || o.State == (int)TicketState.Waiting)).Sum(o => o.OrderInfo.DriverPayment);
                 if (currentShiftCash < returnedDriverPayments)
                 {
                     ErrorMessageRequest(AppResources.DriverPaymentCannotBeReturned + " " + currentShiftCash.ToPrice() + " " + Data.SqlLiteDataRepository.CurrenciesService.GetDefaultCurrency().LocalizedName);
@@ -847,20 +847,20 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
 
             if (selectedOrder.State != null)
             {
-                OrderState ordState = (OrderState)selectedOrder.State;
+                TicketState ordState = (TicketState)selectedOrder.State;
                 switch (ordState)
                 {
-                    case OrderState.None:
+                    case TicketState.Paid:
                         {
                             lastEvent = (int)OrderActionsIndex.Delivered;
                             break;
                         }
-                    case OrderState.Returned:
+                    case TicketState.Canceled:
                         {
                             lastEvent = (int)OrderActionsIndex.Cancel;
                             break;
                         }
-                    case OrderState.ToWaiting:
+                    case TicketState.Waiting:
                         {
                             lastEvent = (int)OrderActionsIndex.ReturnToWaiting;
                             break;

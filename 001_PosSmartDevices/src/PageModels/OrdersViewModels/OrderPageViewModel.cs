@@ -310,7 +310,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
 
         internal bool IsOrderTypeDisabled()
         {
-            return Ticket?.State == Common.Helpers.TicketState.EOD
+            return Ticket?.State == (int)TicketState.Assigned
                 || !CanAddPickUpOrder || !CanAddDeliveryOrder;
         }
 
@@ -570,8 +570,8 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         }
 
         /// <summary>
-        /// Down payments need a configured down payment account, an in-process, kitchen or
-        /// end-of-day ticket, and the ReceivePaymentFromCustomer permission.
+        /// Down payments need a configured down payment account, a new, waiting or
+        /// assigned ticket, and the ReceivePaymentFromCustomer permission.
         /// </summary>
         async Task IsDownPaymentEnable()
         {
@@ -580,15 +580,15 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                 return;
             if (Ticket == null)
                 return;
-            if (Ticket.State != Common.Helpers.TicketState.InProcess && Ticket.State != Common.Helpers.TicketState.Kitchen
-                && Ticket.State != Common.Helpers.TicketState.EOD)
+            if (Ticket.State != (int)TicketState.New && Ticket.State != (int)TicketState.Waiting
+                && Ticket.State != (int)TicketState.Assigned)
                 return;
             if (CurrentUser == null)
                 return;
             if (CurrentUser.IsHasPermission(EmployeePermissionType.ReceivePaymentFromCustomer))
             {
-                // In-process tickets allow a down payment without further checks.
-                if (Ticket.State == Common.Helpers.TicketState.InProcess)
+                // New tickets allow a down payment without further checks.
+                if (Ticket.State == (int)TicketState.New)
                 {
                     CanAddDownPayment = true;
                     return;

@@ -157,7 +157,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             this.Ticket = ticket;
             // An unspecified order type is treated as pickup, so the type-based checks and the
             // receive method row see a concrete type.
-            Ticket.OrderType = ticket.OrderType == Enum.OrderType.Unspecified ? Enum.OrderType.Pickup : ticket.OrderType;
+            Ticket.OrderType = ticket.OrderType == Enum.OrderType.None ? Enum.OrderType.Pickup : ticket.OrderType;
             Ticket.TaxType = InMemoryDataRepository.GetInMemoryDataRepository().CurrentSalesBillType.TaxType;
             Ticket.IsClosingOut = state == OrderReviewState.PickupClosingOut;
             Ticket.TicketModel.CurrencyPaymentMethods = new ObservableCollection<Models.CurrencyPaymentMethodModel>();

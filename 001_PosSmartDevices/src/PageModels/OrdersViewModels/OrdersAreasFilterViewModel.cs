@@ -29,18 +29,18 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         /// Ctor
         /// </summary>
         /// <param name="orderList"></param>
-        public OrdersAreasFilterViewModel(List<ViewModels.Ticket.TicketViewModel> orderList, List<DeliveryAreaItemViewModel> lastSelectedArea)
+        public OrdersAreasFilterViewModel(List<TicketViewModel> orderList, List<DeliveryAreaItemViewModel> lastSelectedArea)
         {
             PrepareAreasList(orderList, lastSelectedArea);
             SelectAll = new Command(SetAllAreasSelected);
         }
 
-        private void PrepareAreasList(List<ViewModels.Ticket.TicketViewModel> orderList, List<DeliveryAreaItemViewModel> lastSelectedArea)
+        private void PrepareAreasList(List<TicketViewModel> orderList, List<DeliveryAreaItemViewModel> lastSelectedArea)
         {
             Areas.Clear();
             // Only in-delivery orders add an area, and grouping by area GUID gives each area one
             // entry however many orders it holds.
-            var grouped = orderList.Where(o => o.State == (int)Enums.OrderStateType.InDelivery).GroupBy(o => o.OrderInfo.AreaGUID).ToList();
+            var grouped = orderList.Where(o => o.State == (int)Enum.TicketState.InDelivery).GroupBy(o => o.OrderInfo.AreaGUID).ToList();
             foreach (var group in grouped)
             {
                 var areaModel = AreaService.GetArea(group.Key);

@@ -24,7 +24,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
     {
         public OrderSearchCriteria()
         {
-            OrderType = (int)Enums.OrderType.NotSet;
+            OrderType = (int)Enum.OrderType.None;
 
             CustomerGuid = Guid.Empty;
             EDD = null;
@@ -33,9 +33,9 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             // in-delivery orders together; this holds only while the three values are distinct
             // single bits, since adding the same bit twice carries into another bit.
             OrderState = 0;
-            OrderState += (int)Enums.ExtendedOrderState.Waiting;
-            OrderState += (int)Enums.ExtendedOrderState.Assigned;
-            OrderState += (int)Enums.ExtendedOrderState.InDelivery;
+            OrderState += (int)Enum.FilterOrderState.Waiting;
+            OrderState += (int)Enum.FilterOrderState.Assigned;
+            OrderState += (int)Enum.FilterOrderState.InDelivery;
         }
 
         public int OrderType { get; set; }
@@ -179,7 +179,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         {
             SearchCriteria = new OrderSearchCriteria
             {
-                StationGuid = Common.InMemoryDataRepository.CurrentPosCard.Guid
+                StationGuid = Data.InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.Guid
             };
 
             // Copies the stored filter, or a new default OrderFilter, over the defaults set above,
@@ -402,13 +402,13 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         {
             // ALL is checked first, so a mask with both delivery and pickup bits reads All only
             // when it equals ALL exactly; otherwise delivery takes precedence.
-            if (m_Filters.Type == (int)Enums.OrderType.ALL)
+            if (m_Filters.Type == (int)Enum.FilterOrderType.All)
                 return AppResources.All;
 
-            if ((m_Filters.Type & (int)Enums.OrderType.Delivery) != 0)
+            if ((m_Filters.Type & (int)Enum.FilterOrderType.Delivery) != 0)
                 return AppResources.Delivery;
 
-            if ((m_Filters.Type & (int)Enums.OrderType.PayLater) != 0)
+            if ((m_Filters.Type & (int)Enum.FilterOrderType.Pickup) != 0)
                 return AppResources.Pickup;
 
             return string.Empty;
@@ -442,28 +442,28 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
 
         /// <summary>
         /// Joins every set state bit with commas in a fixed order; e.g. waiting and assigned give
-        /// "Assigned, Waiting". The Rejected bit is shown with the Cancelled text.
+        /// "Assigned, Waiting". The Canceled bit is shown with the Cancelled text.
         /// </summary>
         string GetFilterOrderStateStr()
         {
             string stateStr = string.Empty;
 
-            if (m_Filters.State == (int)Enums.ExtendedOrderState.ALL)
+            if (m_Filters.State == (int)Enum.FilterOrderState.All)
                 return AppResources.All;
 
-            if ((m_Filters.State & (int)Enums.ExtendedOrderState.Assigned) != 0)
+            if ((m_Filters.State & (int)Enum.FilterOrderState.Assigned) != 0)
                 stateStr = AppResources.OrderAssigned;
 
-            if ((m_Filters.State & (int)Enums.ExtendedOrderState.Waiting) != 0)
+            if ((m_Filters.State & (int)Enum.FilterOrderState.Waiting) != 0)
                 stateStr += (stateStr == string.Empty ? string.Empty : ", ") + AppResources.Waiting;
 
-            if ((m_Filters.State & (int)Enums.ExtendedOrderState.Rejected) != 0)
+            if ((m_Filters.State & (int)Enum.FilterOrderState.Canceled) != 0)
                 stateStr += (stateStr == string.Empty ? string.Empty : ", ") + AppResources.Cancelled;
 
-            if ((m_Filters.State & (int)Enums.ExtendedOrderState.InDelivery) != 0)
+            if ((m_Filters.State & (int)Enum.FilterOrderState.InDelivery) != 0)
                 stateStr += (stateStr == string.Empty ? string.Empty : ", ") + AppResources.InDelivery;
 
-            if ((m_Filters.State & (int)Enums.ExtendedOrderState.Delivered) != 0)
+            if ((m_Filters.State & (int)Enum.FilterOrderState.Paid) != 0)
                 stateStr += (stateStr == string.Empty ? string.Empty : ", ") + AppResources.Delivered;
 
             return stateStr;
@@ -476,19 +476,19 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
 
         public bool IsPosAllowOrders
         {
-            get => InMemoryDataRepository.OrdersOptions != null && InMemoryDataRepository.OrdersOptions.OrderType != (int)Enums.OrderType.NotSet;
+            get => InMemoryDataRepository.OrdersOptions != null && InMemoryDataRepository.OrdersOptions.OrderType != (int)Enum.OrderType.None;
         }
 
         public bool IsPosHasPickupOrderType
         {
             // Pickup is tested with bit value 1 rather than a named flag, while
-            // GetFilterOrderTypeStr uses PayLater for the pickup text.
+            // GetFilterOrderTypeStr uses FilterOrderType.Pickup for the pickup text.
             get => InMemoryDataRepository.OrdersOptions != null && (InMemoryDataRepository.OrdersOptions.OrderType & 1) != 0;
         }
 
         public bool IsPosHasDeliveryOrderType
         {
-            get => InMemoryDataRepository.OrdersOptions != null && (InMemoryDataRepository.OrdersOptions.OrderType & (int)Enums.OrderType.Delivery) != 0;
+            get => InMemoryDataRepository.OrdersOptions != null && (InMemoryDataRepository.OrdersOptions.OrderType & (int)Enum.OrderType.Delivery) != 0;
         }
 
         public bool EmployeeHasDeliveryOrderType

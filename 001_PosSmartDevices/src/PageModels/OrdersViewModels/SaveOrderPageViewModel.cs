@@ -207,7 +207,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                     // operation only gets its note updated; on failure the list is reloaded from
                     // the server.
                     if (prevState == 6 || prevState == 5)
-                        if (await UpdateDownPaymentExternalOperation() != UpdateDownPaymentExternalOperationResult.Success)
+                        if (await UpdateDownPaymentExternalOperation() != UpdateDownPaymentExternalOperationResult.Updated)
                             RefreshExternalOperationList();
                     
                     await SaveOrderPermissions(CurrentTicket);

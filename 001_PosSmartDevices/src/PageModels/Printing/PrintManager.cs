@@ -1140,15 +1140,15 @@ namespace PosSmartDevices.PageModels.Printing
 
         /// <summary>
         /// Decides whether an additional-copy header applies to the ticket. Delivery matches
-        /// TakeAway and pickup matches Dinning. A ticket that is not an order matches when its
+        /// SalesOrderDelivery and pickup matches SalesOrderPickup. A ticket that is not an order matches when its
         /// transaction type equals OperationType.
         /// </summary>
         private bool isValidOperationPrintDesignType(TicketViewModel TicketModel, int? OperationType)
         {
-            if (TicketModel.IsDelivery && OperationType == (int)OrderType.TakeAway)
+            if (TicketModel.IsDelivery && OperationType == (int)TicketType.SalesOrderDelivery)
                 return true;
 
-            if (TicketModel.IsPickup && OperationType == (int)OrderType.Dinning)
+            if (TicketModel.IsPickup && OperationType == (int)TicketType.SalesOrderPickup)
                 return true;
 
             if (TicketModel.IsOrder == false && TicketModel.Type == OperationType)

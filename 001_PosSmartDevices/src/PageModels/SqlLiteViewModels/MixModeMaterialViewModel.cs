@@ -57,11 +57,11 @@ namespace PosSmartDevices.PageModels.SqlLiteViewModels
             BillType billType;
             foreach (TicketModel ticket in localTickets)
             {
-                billType = ticket.Type == (int)TicketType.SalesReturns
+                billType = ticket.Type == (int)TicketType.ReturnedSales
                     ? InMemoryDataRepository.CurrentSalesReturnBillType
                     : ticket.Type == (int)TicketType.Purchases
                     ? InMemoryDataRepository.CurrentPurchasesBillType
-                    : ticket.Type == (int)TicketType.PurchaseReturns
+                    : ticket.Type == (int)TicketType.ReturnedPurchases
                     ? InMemoryDataRepository.CurrentPurchasesReturnBillType
                     : InMemoryDataRepository.CurrentSalesBillType;
 

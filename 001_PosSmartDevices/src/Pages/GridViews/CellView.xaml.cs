@@ -42,7 +42,7 @@ namespace PosSmartDevices.Pages.GridViews
             };
             label.SetBinding(Label.TextProperty, "LocalizedName");
             label.SetBinding(Label.BackgroundColorProperty, "BackgroundColor");
-            label.SetBinding(VisualElement.VerticalOptionsProperty, "VerticalTextOptions");
+            label.SetBinding(View.VerticalOptionsProperty, "VerticalTextOptions");
             label.SetBinding(Label.FontSizeProperty, "FontSize");
             layout.Children.Add(label);
         }

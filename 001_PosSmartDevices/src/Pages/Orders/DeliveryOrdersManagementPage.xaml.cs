@@ -146,24 +146,24 @@ namespace PosSmartDevices.Pages.Orders
                     ViewModel.SetOrderState(selectedOrder, ViewModel.SelectedDriver.Guid, Enum.TicketState.Assigned);
                     break;
 
-                case (int)Enum.ChangeOrderStateResult.SelectedDriverIsInMinus:
+                case (int)Enum.ChangeOrderStateResult.DriverMinusAccountBalance:
                     ViewModel.UndoOrderChanges(selectedOrder, Guid.Empty, Enum.TicketState.Waiting);
                     ShowErrorMessage(AppResources.AllowDriverMinusLimit + ViewModel.SelectedDriver.MinusLimitValue.ToString().ToLocalizedString() + AppResources.NotAllowAssign);
                     break;
 
                 // Here the local board is reloaded from the server instead of being undone,
                 // because another station changed the order.
-                case (int)Enum.ChangeOrderStateResult.StateChangedFromAnotherStation:
+                case (int)Enum.ChangeOrderStateResult.OrderChangedFromAnotherStation:
                     await ViewModel.Refresh();
                     ShowErrorMessage(AppResources.StateChangeFromAnotherStation + result.GetStationName());
                     break;
 
-                case (int)Enum.ChangeOrderStateResult.DriverIsInOtherDeliveryTrip:
+                case (int)Enum.ChangeOrderStateResult.DriverHasInDeliveryOrder:
                     ViewModel.UndoOrderChanges(selectedOrder, Guid.Empty, Enum.TicketState.Waiting);
                     ShowErrorMessage(AppResources.DriverHasInDeliveryOrders);
                     break;
 
-                case (int)Enum.ChangeOrderStateResult.Error:
+                case (int)Enum.ChangeOrderStateResult.UnknownError:
                     ViewModel.UndoOrderChanges(selectedOrder, Guid.Empty, Enum.TicketState.Waiting);
                     ShowErrorMessage(AppResources.Error);
                     break;
@@ -173,7 +173,7 @@ namespace PosSmartDevices.Pages.Orders
                     ShowErrorMessage(AppResources.DriverIsNotWorking);
                     break;
 
-                case (int)Enum.ChangeOrderStateResult.DriverIsAssignedToOtherStation:
+                case (int)Enum.ChangeOrderStateResult.DriverHasAssginedOrderFromUnrelatedStation:
                     ViewModel.UndoOrderChanges(selectedOrder, Guid.Empty, Enum.TicketState.Waiting);
                     ShowErrorMessage(AppResources.DriverHasAssignOrder + result.GetDriverName() + AppResources.FromUnrelatedStation);
                     break;
@@ -208,12 +208,12 @@ namespace PosSmartDevices.Pages.Orders
                     ViewModel.SetOrderState(selectedOrder, Guid.Empty, Enum.TicketState.Waiting);
                     break;
 
-                case (int)Enum.ChangeOrderStateResult.StateChangedFromAnotherStation:
+                case (int)Enum.ChangeOrderStateResult.OrderChangedFromAnotherStation:
                     await ViewModel.Refresh();
                     ShowErrorMessage(AppResources.StateChangeFromAnotherStation + result.GetStationName());
                     break;
 
-                case (int)Enum.ChangeOrderStateResult.Error:
+                case (int)Enum.ChangeOrderStateResult.UnknownError:
                     ViewModel.UndoOrderChanges(selectedOrder, selectedOrder.OrderInfo.DriverGUID, Enum.TicketState.Assigned);
                     ShowErrorMessage(AppResources.Error);
                     break;
@@ -288,16 +288,16 @@ namespace PosSmartDevices.Pages.Orders
         {
             OrderChangeStateResult result = await ViewModel.ChangeOrderState(Guid.Empty, Enum.OrderChangeStateType.AssignedToInDelivery);
 
-            if (result.Result == (int)Enum.ChangeOrderStateResult.DriverIsAssignedToOtherStation)
+            if (result.Result == (int)Enum.ChangeOrderStateResult.DriverHasAssginedOrderFromUnrelatedStation)
                 ShowErrorMessage(AppResources.DriverHasAssignOrder + result.GetDriverName() + AppResources.FromUnrelatedStation);
 
-            if (result.Result == (int)Enum.ChangeOrderStateResult.DriverIsInOtherDeliveryTrip)
+            if (result.Result == (int)Enum.ChangeOrderStateResult.DriverHasInDeliveryOrder)
                 ShowErrorMessage(AppResources.DriverHasInDeliveryOrder);
 
             if (result.Result == (int)Enum.ChangeOrderStateResult.DriverHasNoAssignedOrders)
                 ShowErrorMessage(AppResources.DriverHasNoAssignedOrders);
 
-            if (result.Result == (int)Enum.ChangeOrderStateResult.Error)
+            if (result.Result == (int)Enum.ChangeOrderStateResult.UnknownError)
                 ShowErrorMessage(AppResources.Error);
 
             return (Enum.ChangeOrderStateResult)result.Result;

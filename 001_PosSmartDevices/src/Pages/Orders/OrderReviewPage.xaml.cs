@@ -39,8 +39,8 @@ namespace PosSmartDevices.Pages.Orders
 
             lblState.IsVisible = state != OrderReviewState.PickupClosingOut;
 
-            // Trip times are hidden for tickets that are Done or None.
-            lblTripTimesText.IsVisible = ViewModel.Ticket.State != TicketState.Done && ViewModel.Ticket.State != TicketState.None;
+            // Trip times are hidden for tickets that are Paid or New.
+            lblTripTimesText.IsVisible = ViewModel.Ticket.State != (int)TicketState.Paid && ViewModel.Ticket.State != (int)TicketState.New;
 
             if (state == OrderReviewState.PickupClosingOut || state == OrderReviewState.TripClosingOut)
             {
@@ -73,12 +73,12 @@ namespace PosSmartDevices.Pages.Orders
         void InitializeUI()
         {
             OrderNoteTitleLabel.HorizontalOptions = Common.Configuration.IsRtl() ? LayoutOptions.EndAndExpand : LayoutOptions.StartAndExpand;
-            // The second state column takes the remaining width only for Unassigned or OnRoute
+            // The second state column takes the remaining width only for Waiting or EnRoute
             // tickets; otherwise it collapses to zero width.
-            stateGrid.ColumnDefinitions[1].Width = ViewModel.Ticket.State == TicketState.Unassigned || ViewModel.Ticket.State == TicketState.OnRoute
+            stateGrid.ColumnDefinitions[1].Width = ViewModel.Ticket.State == (int)TicketState.Waiting || ViewModel.Ticket.State == (int)TicketState.EnRoute
                 ? new GridLength(1, GridUnitType.Star)
                 : new GridLength(0);
-            lblState.HorizontalOptions = ViewModel.Ticket.State == TicketState.Unassigned || ViewModel.Ticket.State == TicketState.OnRoute
+            lblState.HorizontalOptions = ViewModel.Ticket.State == (int)TicketState.Waiting || ViewModel.Ticket.State == (int)TicketState.EnRoute
                 ? LayoutOptions.CenterAndExpand
                 : LayoutOptions.StartAndExpand;
         }

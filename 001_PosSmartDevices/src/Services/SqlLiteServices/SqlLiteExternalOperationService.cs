@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using SQLite;
 using Xamarin.Forms;
 using PosSmartDevices.Data;
+using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 
@@ -49,7 +50,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             // Get the found operation to know if it's inserting or updating.
             var foundOperation = await AsyncConnection.FindAsync<ExternalOperationModel>(externalOperation.GUID);
 
-            if (foundOperation == null && !externalOperation.IsEdit && externalOperation.State != ExternalOperationState.Delete) // Insert new external operation.
+            if (foundOperation == null && !externalOperation.IsEdit && externalOperation.State != (int)ExternalOperationState.Canceled) // Insert new external operation.
             {
                 if (externalOperation.GUID.IsNullOrEmpty())
                     externalOperation.GUID = Guid.NewGuid();
@@ -59,7 +60,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
 				externalOperation.Number = await GetNextNewExternalOperatioNumber();
 				resultCode = await AsyncConnection.InsertAsync(externalOperation);
             }
-            else if (foundOperation == null && (externalOperation.IsEdit || externalOperation.State == ExternalOperationState.Delete)) // Insert new external operation.
+            else if (foundOperation == null && (externalOperation.IsEdit || externalOperation.State == (int)ExternalOperationState.Canceled)) // Insert new external operation.
             {
                 resultCode = await AsyncConnection.InsertAsync(externalOperation);
             }
@@ -87,7 +88,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             // Refresh local external operations
             if (_externalOperations != null)
             {
-                if (externalOperation.State == ExternalOperationState.Delete)
+                if (externalOperation.State == (int)ExternalOperationState.Canceled)
                 {
                     // The Guid.Empty check stops an operation with an empty GUID from matching
                     // cached rows that also have an empty GUID.
@@ -119,7 +120,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
 					editedExternalOperation.CreditAccountName = externalOperation.CreditAccountName;
 					editedExternalOperation.DebitAccountName = externalOperation.DebitAccountName;
 				}
-                else if (externalOperation.State == ExternalOperationState.New) // Add new external operation to the local list.
+                else if (externalOperation.State == (int)ExternalOperationState.Added) // Add new external operation to the local list.
                 {
                     var newExternalOperation = _externalOperations.FirstOrDefault(e => e.GUID == externalOperation.GUID && externalOperation.GUID != Guid.Empty);
                     if (newExternalOperation == null)
@@ -184,7 +185,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
 																										AccountViewModel CAC ON EO.CreditAccountGUID = CAC.AccountGuid
 																										LEFT JOIN AccountViewModel DAC ON EO.DebitAccountGUID = DAC.AccountGuid
                                                                                                WHERE 
-																										EO.ShiftGuid == '{shiftGuid}' AND EO.State != {(int)ExternalOperationState.Delete}
+																										EO.ShiftGuid == '{shiftGuid}' AND EO.State != {(int)ExternalOperationState.Canceled}
                                                                                                ORDER BY number"));
 			}
 			return _externalOperations;
@@ -246,13 +247,13 @@ namespace PosSmartDevices.Services.SqlLiteServices
                 {
                     Guid shiftGuid = InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID;
                     Connection.BeginTransaction();
-                    string deleteExternalOperationQuery = string.Format("DELETE FROM ExternalOperation WHERE ShiftGuid ='{0}' AND GenerateState = {1}", shiftGuid, (int)ExternalOperationGenerateState.CloseShift);
+                    string deleteExternalOperationQuery = string.Format("DELETE FROM ExternalOperation WHERE ShiftGuid ='{0}' AND GenerateState = {1}", shiftGuid, (int)ExternalOperationGenerateState.Closed);
 
                     Connection.Execute(deleteExternalOperationQuery);
                     Connection.Commit();
 
                     if (_externalOperations != null)
-                        _externalOperations.RemoveAll(e => e.GenerateState == ExternalOperationGenerateState.CloseShift);
+                        _externalOperations.RemoveAll(e => e.GenerateState == (int)ExternalOperationGenerateState.Closed);
 
                     return true;
                 }

@@ -299,7 +299,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                 {
                     ticket.ReturnCard.CustomerName = CustomersService.GetCustomerName(ticket.ReturnCard.CustomerGUID);
                 }
-                if (ticket.Type == (int)TicketType.OutPayment && ticket.OrderType != (int)OrderType.None)
+                if (ticket.Type == (int)TicketType.Sales && ticket.OrderType != (int)OrderType.None)
                 {
                     POSSDTicketOrderInfo orderInfo = this.GetOrderInfoByTicketGuid(ticket.Guid);
                     if (orderInfo != null)
@@ -537,7 +537,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                     }
 
                     //get Order Info for the order ticket.
-                    if (ticket.Type == (int)TicketType.OutPayment && ticket.OrderType != (int)OrderType.None)
+                    if (ticket.Type == (int)TicketType.Sales && ticket.OrderType != (int)OrderType.None)
                     {
                         POSSDTicketOrderInfo orderInfo = this.GetOrderInfoByTicketGuid(ticket.Guid);
                         if (orderInfo != null)
@@ -907,7 +907,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                             // A return coupon record is issued only when the ticket is Closed and
                             // the row is not a receipt. This is done before the row is saved, so
                             // the row stores the issued coupon's GUID.
-                            if (ticket.State == (int)TicketState.Closed && !ticketTicketReturnCoupon.IsReceipt)
+                            if (ticket.State == (int)TicketState.Paid && !ticketTicketReturnCoupon.IsReceipt)
                             {
                                 bool isReturnCard = ticketTicketReturnCoupon.Type == (int)CouponType.Card;
                                 ticketTicketReturnCoupon.ReturnCouponGUID = this.InsertReturnCoupon(ticket, isReturnCard);
@@ -1023,7 +1023,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                         // ReturnCouponGUID.
                         if (!TicketReturnCoupon.IsReceipt)
                         {
-                            if (ticket.State == (int)TicketState.Closed)
+                            if (ticket.State == (int)TicketState.Paid)
                             {
                                 bool isReturnCard = TicketReturnCoupon.Type == (int)CouponType.Card;
                                 TicketReturnCoupon.ReturnCouponGUID = this.InsertReturnCoupon(ticket, isReturnCard);

@@ -28,7 +28,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
             };
             // Row background and label text colours are bound to the item, so the item decides how
             // each currency row is highlighted.
-            grid.SetBinding(BackgroundColorProperty, new Binding("BackgroundColor"));
+            grid.SetBinding(VisualElement.BackgroundColorProperty, new Binding("BackgroundColor"));
 
 
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) }); //0

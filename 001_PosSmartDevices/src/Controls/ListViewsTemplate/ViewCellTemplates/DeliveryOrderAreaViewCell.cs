@@ -24,7 +24,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
             };
             // The row colour comes from the bound item, so selection or highlight styling is
             // decided by the item, not the cell.
-            mainGrid.SetBinding(BackgroundColorProperty,
+            mainGrid.SetBinding(VisualElement.BackgroundColorProperty,
                 new Binding("BackgroundColor", BindingMode.Default));
 
             var columnDefinition1 = new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) };

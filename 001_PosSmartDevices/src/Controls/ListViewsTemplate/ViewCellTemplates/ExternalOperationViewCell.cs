@@ -60,7 +60,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
 
             // Set after the children are added. It replaces the white background from MainGrid
             // with the item's colour.
-            mainGrid.SetBinding(BackgroundColorProperty, "BackgroundColor");
+            mainGrid.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
 
             View = mainGrid;
         }

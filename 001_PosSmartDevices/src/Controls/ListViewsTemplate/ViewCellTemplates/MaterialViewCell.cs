@@ -206,7 +206,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
             materialQuantity.SetBinding(NumberOperationsControl.NumberProperty, "Quantity", BindingMode.TwoWay);
             // The stepper is shown only for items without serial numbers; the serial-number button
             // covers the other case.
-            materialQuantity.SetBinding(IsVisibleProperty, "WithoutSerialNumbers");
+            materialQuantity.SetBinding(VisualElement.IsVisibleProperty, "WithoutSerialNumbers");
         }
 
         private void CreateSerialNumberButton()
@@ -222,7 +222,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
                 Margin = 7,
             };
 
-            serialNumbers.SetBinding(IsVisibleProperty, "HasSerialNumbers");
+            serialNumbers.SetBinding(VisualElement.IsVisibleProperty, "HasSerialNumbers");
             serialNumbers.SetBinding(Button.TextProperty, "SerialNumberText");
         }
     }

@@ -64,7 +64,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
             }
 
             // Each row's background comes from its item, so the item can tint the row.
-            grid.SetBinding(BackgroundColorProperty, "BackgroundColor");
+            grid.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
 
 
 

@@ -23,7 +23,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
                 HeightRequest = 100
             };
 
-            grid.SetBinding(BackgroundColorProperty, "BackgroundColor");
+            grid.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
 
 
             // The Auto column sizes to whatever label sits in column 0 and the Star column takes

@@ -44,9 +44,9 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 Margin = new Thickness(3)
             };
-            // Binding paths come from nameof on CouponListResponce1, so renaming a property there
+            // Binding paths come from nameof on POSSDReturnCoupon, so renaming a property there
             // breaks the build instead of leaving a blank column.
-            labelID.SetBinding(Label.TextProperty, nameof(CouponListResponce1.Code));
+            labelID.SetBinding(Label.TextProperty, nameof(Models.POSSDReturnCoupon.Code));
             var labelName = new Label
             {
                 FontFamily = fontFamily,
@@ -55,7 +55,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            labelName.SetBinding(Label.TextProperty, nameof(CouponListResponce1.LocalizedCustomerNameText));
+            labelName.SetBinding(Label.TextProperty, nameof(Models.POSSDReturnCoupon.LocalizedCustomerNameText));
 
             var labelSalePrice = new Label
             {
@@ -65,7 +65,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            labelSalePrice.SetBinding(Label.TextProperty, nameof(CouponListResponce1.Amount));
+            labelSalePrice.SetBinding(Label.TextProperty, nameof(Models.POSSDReturnCoupon.Amount));
             var labelNetPrice = new Label
             {
                 FontFamily = fontFamily,
@@ -76,7 +76,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
             };
             // The label names do not match what they show: this one displays ExpireDate, and the
             // next one displays TransactionDateText.
-            labelNetPrice.SetBinding(Label.TextProperty, nameof(CouponListResponce1.ExpireDate));
+            labelNetPrice.SetBinding(Label.TextProperty, nameof(Models.POSSDReturnCoupon.ExpireDate));
             var labelFlatDicountRate = new Label
             {
                 FontFamily = fontFamily,
@@ -85,7 +85,7 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.EndAndExpand
             };
-            labelFlatDicountRate.SetBinding(Label.TextProperty, nameof(CouponListResponce1.TransactionDateText));
+            labelFlatDicountRate.SetBinding(Label.TextProperty, nameof(Models.POSSDReturnCoupon.TransactionDateText));
 
             // Column indexes must stay in step with the five ColumnDefinitions above; a sixth
             // label needs a sixth definition.

@@ -46,7 +46,7 @@ namespace PosSmartDevices.PageModels.Reports.MaterialsInventory
         public List<int> HiddenColumn = new List<int> { };
 
         /// <summary>
-        /// Returns the DynamicModel property name for a column; the same name is used as the key
+        /// Returns the MaterialsInventoryModel property name for a column; the same name is used as the key
         /// into the row's Values dictionary, so it must match the keys the rows are filled with.
         /// </summary>
         public string GetColumnMappingName(int columnID)
@@ -54,43 +54,43 @@ namespace PosSmartDevices.PageModels.Reports.MaterialsInventory
             switch (columnID)
             {
                 case ID_GROUP:
-                    return nameof(DynamicModel.GroupNameLocale);
+                    return nameof(MaterialsInventoryModel.GroupNameLocale);
                 case ID_MATERIAL:
-                    return nameof(DynamicModel.MatNameLocale);
+                    return nameof(MaterialsInventoryModel.MatNameLocale);
                 case ID_STORE:
-                    return nameof(DynamicModel.StoreNameLocale);
+                    return nameof(MaterialsInventoryModel.StoreNameLocale);
                 case ID_DEFUNIT:
-                    return nameof(DynamicModel.DefUnit);
+                    return nameof(MaterialsInventoryModel.DefUnit);
                 case ID_DEFUNIT_QTY:
-                    return nameof(DynamicModel.DefQty);
+                    return nameof(MaterialsInventoryModel.DefQty);
                 case ID_UNIT1:
-                    return nameof(DynamicModel.Unit1);
+                    return nameof(MaterialsInventoryModel.Unit1);
                 case ID_UNIT1_QTY:
-                    return nameof(DynamicModel.QtyUnit1);
+                    return nameof(MaterialsInventoryModel.QtyUnit1);
                 case ID_UNIT2:
-                    return nameof(DynamicModel.Unit2);
+                    return nameof(MaterialsInventoryModel.Unit2);
                 case ID_UNIT2_QTY:
-                    return nameof(DynamicModel.QtyUnit2);
+                    return nameof(MaterialsInventoryModel.QtyUnit2);
                 case ID_UNIT3:
-                    return nameof(DynamicModel.Unit3);
+                    return nameof(MaterialsInventoryModel.Unit3);
                 case ID_UNIT3_QTY:
-                    return nameof(DynamicModel.QtyUnit3);
+                    return nameof(MaterialsInventoryModel.QtyUnit3);
                 case ID_DEFUNIT_WAITINGQTY:
-                    return nameof(DynamicModel.InWaitingQtyDef);
+                    return nameof(MaterialsInventoryModel.InWaitingQtyDef);
                 case ID_UNIT1_WAITINGQTY:
-                    return nameof(DynamicModel.InWaitingQtyUnit1);
+                    return nameof(MaterialsInventoryModel.InWaitingQtyUnit1);
                 case ID_UNIT2_WAITINGQTY:
-                    return nameof(DynamicModel.InWaitingQtyUnit2);
+                    return nameof(MaterialsInventoryModel.InWaitingQtyUnit2);
                 case ID_UNIT3_WAITINGQTY:
-                    return nameof(DynamicModel.InWaitingQtyUnit3);
+                    return nameof(MaterialsInventoryModel.InWaitingQtyUnit3);
                 case ID_DEFUNIT_DELIVERYQTY:
-                    return nameof(DynamicModel.InDeliveryQtyDef);
+                    return nameof(MaterialsInventoryModel.InDeliveryQtyDef);
                 case ID_UNIT1_DELIVERYQTY:
-                    return nameof(DynamicModel.InDeliveryQtyUnit1);
+                    return nameof(MaterialsInventoryModel.InDeliveryQtyUnit1);
                 case ID_UNIT2_DELIVERYQTY:
-                    return nameof(DynamicModel.InDeliveryQtyUnit2);
+                    return nameof(MaterialsInventoryModel.InDeliveryQtyUnit2);
                 case ID_UNIT3_DELIVERYQTY:
-                    return nameof(DynamicModel.InDeliveryQtyUnit3);
+                    return nameof(MaterialsInventoryModel.InDeliveryQtyUnit3);
                 default:
                     return string.Empty;
 
