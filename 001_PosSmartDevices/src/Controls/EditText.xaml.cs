@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 namespace PosSmartDevices.Controls
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[XamlFilePath("Controls\\EditText.xaml")]
 	public partial class EditText : Grid
 	{
 		public static readonly BindableProperty LabelTextProperty =

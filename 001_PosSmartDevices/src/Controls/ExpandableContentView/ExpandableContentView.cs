@@ -70,7 +70,7 @@ namespace PosSmartDevices.Controls.ExpandableContentView
                 FontFamily = ApplicationResourceDictionary.DefaultFont,
                 TextColor = Xamarin.Forms.Color.Black,
                 IsVisible =  !isViewAllOffers,
-                Text = Resources.AppResources.SpecialOfferCloseTobeApplied
+                Text = PosSmartDevices.Resources.AppResources.SpecialOfferCloseTobeApplied
             };
 
             vMainLayout.Children.Add(offerLabel);
@@ -97,7 +97,7 @@ namespace PosSmartDevices.Controls.ExpandableContentView
             {
                 Xamarin.Forms.Label lblNosaleOffers = new Xamarin.Forms.Label
                 {
-                    Text = Resources.AppResources.NoSpecialOffers,
+                    Text = PosSmartDevices.Resources.AppResources.NoSpecialOffers,
                     VerticalOptions = Xamarin.Forms.LayoutOptions.StartAndExpand,
                     HorizontalOptions = Xamarin.Forms.LayoutOptions.CenterAndExpand,
                     FontSize = ApplicationResourceDictionary.LargeFontSize,

@@ -206,7 +206,7 @@ namespace PosSmartDevices.Pages.SpecialOffers
 
         protected void ShowErrorMessage(string message)
         {
-            AlertManager.DisplayAlert(Resources.AppResources.Error, message, Resources.AppResources.Ok);
+            AlertManager.DisplayAlert(PosSmartDevices.Resources.AppResources.Error, message, PosSmartDevices.Resources.AppResources.Ok);
         }
 
         int GetDataCount()

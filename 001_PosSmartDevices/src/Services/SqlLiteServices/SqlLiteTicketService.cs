@@ -128,7 +128,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             var tickets = await AsyncConnection.QueryAsync<TicketModel>("SELECT * FROM Ticket " +
                                            string.Format("WHERE ShiftGuid ='{0}' ", shiftGuid) +
                                            string.Format(" AND OrderType = {0} ", (int)OrderType.None) +
-                                           string.Format(" AND TransferState = {0} ", (int)TransferTicketState.Default) +
+                                           string.Format(" AND TransferState = {0} ", (int)TransferTicketState.NotTransferred) +
                                            ConvertTicketStateConditionToSQLString(ticketStateList));
 
             foreach (var ticket in tickets)
@@ -1387,7 +1387,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             // The UPDATE is sent through QueryAsync, and the returned list is not used. The same
             // state exclusions as GetAllUnTransfaredTicketsExcept apply.
             var tickets = await AsyncConnection.QueryAsync<TicketModel>("UPDATE Ticket "+ 
-                string.Format("SET TransferState = '{0}' ",(int)TransferTicketState.Default) +
+                string.Format("SET TransferState = '{0}' ",(int)TransferTicketState.NotTransferred) +
                 string.Format("WHERE ShiftGuid = '{0}' ",shiftGuid)+
                 string.Format("AND OrderType = {0} ", (int)OrderType.None) +
                 ConvertTicketStateConditionToSQLString(ticketStateList));
