@@ -1,6 +1,7 @@
 using PosSmartDevices.Interfaces;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Common.RuntimePlatformChecker))]
 namespace PosSmartDevices.Common
 {
     /// <summary>

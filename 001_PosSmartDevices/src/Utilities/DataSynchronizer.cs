@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Utilities.DataSynchronizer))]
 namespace PosSmartDevices.Utilities
 {
     /// <summary>

@@ -4,6 +4,7 @@ using PosSmartDevices.PageModels;
 using PosSmartDevices.Resources;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Utilities.TextFormatter))]
 namespace PosSmartDevices.Utilities
 {
     public class TextFormatter : ITextFormatter

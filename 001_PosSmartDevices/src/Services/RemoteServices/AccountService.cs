@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.AccountService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

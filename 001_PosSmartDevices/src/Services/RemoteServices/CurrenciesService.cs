@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.CurrenciesService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

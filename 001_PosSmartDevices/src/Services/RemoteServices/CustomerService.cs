@@ -8,6 +8,7 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
 using RestClient.Client;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.CustomerService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

@@ -7,6 +7,7 @@ using PosSmartDevices.Data;
 using Newtonsoft.Json;
 using RestClient.Client;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.DeviceInfoService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

@@ -5,6 +5,7 @@ using RestClient.Client;
 using System;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.DriverService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

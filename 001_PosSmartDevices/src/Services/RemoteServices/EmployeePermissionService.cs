@@ -3,6 +3,7 @@ using RestClient.Client;
 using System;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.EmployeePermissionService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

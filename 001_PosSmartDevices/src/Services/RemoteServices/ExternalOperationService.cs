@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using PosSmartDevices.Common;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.ExternalOperationService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

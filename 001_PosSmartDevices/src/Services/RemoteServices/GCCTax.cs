@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using PosSmartDevices.Common;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.GCCTax))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

@@ -4,6 +4,7 @@ using RestClient.Client;
 using System;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.GroupService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

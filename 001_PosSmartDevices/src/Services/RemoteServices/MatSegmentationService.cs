@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.MatSegmentationService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

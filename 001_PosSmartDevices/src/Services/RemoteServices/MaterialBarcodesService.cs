@@ -3,6 +3,7 @@ using PosSmartDevices.Models;
 using System;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.MaterialBarcodesService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.MaterialService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     #region                                   --- USING ---

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using PosSmartDevices.Models.Reports;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.MaterialsInventoryService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.OperationPermissionService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.OptionsService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     #region                                   --- USING ---

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.OrderEventService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.PosCardService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     #region                                   --- USING ---

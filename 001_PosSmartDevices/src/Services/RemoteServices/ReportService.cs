@@ -6,6 +6,7 @@ using PosSmartDevices.Models.Reports;
 using RestClient.Client;
 using PosSmartDevices.Common;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.ReportService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using PosSmartDevices.Enum;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.ReturnCouponsService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

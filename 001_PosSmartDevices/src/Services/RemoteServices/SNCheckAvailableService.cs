@@ -3,6 +3,7 @@ using RestClient.Client;
 using System;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.SNCheckAvailableService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     public class SNCheckAvailableService

@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.SerialNumberService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     #region                                   --- USING ---

@@ -9,6 +9,7 @@ using PosSmartDevices.Enum;
 using PosSmartDevices.Data;
 using System.Security.Cryptography;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.ShiftService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     public class ShiftService : Data.DataService<Shift>

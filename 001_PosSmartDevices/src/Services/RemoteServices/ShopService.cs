@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using RestClient.Client;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.ShopService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     public class ShopService

@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using RestClient.Client;
 using PosSmartDevices.Models.SpecialOffers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.SpecialOfferService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     public class SpecialOfferService : DataService<SpecialOffer>

@@ -8,6 +8,7 @@ using PosSmartDevices.Common;
 using Newtonsoft.Json;
 using RestClient.Client;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.TableFieldsService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     public class TableFieldsService : DataService<TableField>

@@ -16,6 +16,7 @@ using PosSmartDevices.Utilities;
 using RestClient.Client;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.TicketService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     public class TicketService : DataService<TicketModel>

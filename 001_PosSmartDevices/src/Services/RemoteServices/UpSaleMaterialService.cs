@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using PosSmartDevices.Data;
 using PosSmartDevices.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.UpSaleMaterialService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     public class UpSaleMaterialService : DataService<UpSaleMaterial>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PosSmartDevices.Data;
 using PosSmartDevices.Models.Orders;
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.OrderEventSqlLiteService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

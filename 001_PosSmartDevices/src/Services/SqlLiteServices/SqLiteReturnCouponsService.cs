@@ -7,6 +7,7 @@ using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqLiteReturnCouponsService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

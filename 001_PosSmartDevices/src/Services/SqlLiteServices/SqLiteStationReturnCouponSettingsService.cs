@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using PosSmartDevices.Data;
 using PosSmartDevices.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqLiteStationReturnCouponSettingsService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqLiteStationReturnCouponSettingsService : SqlLiteDataService<StationReturnCouponSetting>

@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteBillTypeService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     using Data;

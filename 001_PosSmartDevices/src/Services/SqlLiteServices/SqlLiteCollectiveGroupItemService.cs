@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteCollectiveGroupItemService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     using PosSmartDevices.Data;

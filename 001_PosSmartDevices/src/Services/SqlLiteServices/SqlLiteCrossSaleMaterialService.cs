@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteCrossSaleMaterialService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     using Data;

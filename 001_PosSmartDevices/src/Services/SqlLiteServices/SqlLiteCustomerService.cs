@@ -7,6 +7,7 @@ using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteCustomerService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
 	/// <summary>

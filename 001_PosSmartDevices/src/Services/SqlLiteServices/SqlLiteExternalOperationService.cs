@@ -9,6 +9,7 @@ using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteExternalOperationService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
 	/// <summary>

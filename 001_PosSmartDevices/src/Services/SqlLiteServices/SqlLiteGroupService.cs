@@ -6,6 +6,7 @@ using System;
 using PosSmartDevices.PageModels.GridViewModels;
 using PosSmartDevices.Extenstions;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteGroupService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
 	public class SqlLiteGroupService : SqlLiteDataService<Group>

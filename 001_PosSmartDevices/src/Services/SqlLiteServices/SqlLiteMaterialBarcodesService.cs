@@ -4,6 +4,7 @@ using System.Linq;
 using PosSmartDevices.Data;
 using PosSmartDevices.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteMaterialBarcodesService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
 	/// <summary>

@@ -11,6 +11,7 @@ using PosSmartDevices.PageModels.GridViewModels;
 
 #endregion
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteMaterialService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqlLiteMaterialService : SqlLiteDataService<Material>

@@ -2,6 +2,7 @@ using System.Linq;
 using PosSmartDevices.Data;
 using PosSmartDevices.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLitePosCardService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

@@ -3,6 +3,7 @@ using System.Linq;
 using PosSmartDevices.Data;
 using PosSmartDevices.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLitePosEmployeeService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqlLitePosEmployeeService : SqlLiteDataService<PosEmployee>

@@ -6,6 +6,7 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteSalesmanService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqlLiteSalesmanService : SqlLiteDataService<Salesman>

@@ -7,6 +7,7 @@ using PosSmartDevices.PageModels;
 using PosSmartDevices.Models;
 using PosSmartDevices.Enum;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteShiftService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqlLiteShiftService : SqlLiteDataService<Shift>

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using static PosSmartDevices.Data.SqlLiteDataRepository;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteTicketService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

@@ -5,6 +5,7 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Models;
 using PosSmartDevices.Extenstions;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteUpSaleMaterialService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

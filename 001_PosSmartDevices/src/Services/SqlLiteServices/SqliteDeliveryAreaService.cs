@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteDeliveryAreaService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteDeliveryAreaService : SqlLiteDataService<DeliveryArea>

@@ -4,6 +4,7 @@ using PosSmartDevices.Models.Orders;
 using System;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteDriverService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteDriverService : SqlLiteDataService<Driver>

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteEmployeePermissionService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteEmployeePermissionService : SqlLiteDataService<EmployeePermission>

@@ -2,6 +2,7 @@ using PosSmartDevices.Models;
 using PosSmartDevices.Data;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteGCCTaxCodeService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteGCCTaxCodeService : SqlLiteDataService<GCCTaxCode>

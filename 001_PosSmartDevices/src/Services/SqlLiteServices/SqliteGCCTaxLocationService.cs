@@ -4,6 +4,7 @@ using PosSmartDevices.Models;
 using System;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteGCCTaxLocationService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteGCCTaxLocationService : SqlLiteDataService<GCCTaxLocation>

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using PosSmartDevices.Models.MatSegmentation;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteMaterialElementService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteMaterialElementService : SqlLiteDataService<MaterialElement>

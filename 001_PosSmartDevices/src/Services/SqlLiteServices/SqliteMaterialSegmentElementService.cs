@@ -1,6 +1,7 @@
 using PosSmartDevices.Data;
 using PosSmartDevices.Models.MatSegmentation;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteMaterialSegmentElementService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteOperationPermissionService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteOperationPermissionService : SqlLiteDataService<OperationPermission> 

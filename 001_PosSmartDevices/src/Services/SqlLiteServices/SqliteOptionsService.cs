@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteOptionsService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteOptionsService : SqlLiteDataService<Options>

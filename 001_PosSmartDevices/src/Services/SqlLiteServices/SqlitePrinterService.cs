@@ -5,6 +5,7 @@ using PosSmartDevices.Models.PrintDesigns;
 using System.Linq;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlitePrinterService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

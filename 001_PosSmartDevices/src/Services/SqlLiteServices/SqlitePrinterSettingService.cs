@@ -6,6 +6,7 @@ using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Models.Printing;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlitePrinterSettingService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteRelatedPrintDesignService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

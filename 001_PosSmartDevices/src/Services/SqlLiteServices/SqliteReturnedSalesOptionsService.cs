@@ -1,6 +1,7 @@
 using PosSmartDevices.Data;
 using PosSmartDevices.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteReturnedSalesOptionsService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

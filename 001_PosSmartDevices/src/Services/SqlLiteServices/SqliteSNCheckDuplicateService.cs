@@ -6,6 +6,7 @@ using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteSNCheckDuplicateService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

@@ -4,6 +4,7 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.MatSegmentation;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteSegmentElementService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

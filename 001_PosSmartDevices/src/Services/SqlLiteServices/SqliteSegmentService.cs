@@ -5,6 +5,7 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.MatSegmentation;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteSegmentService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

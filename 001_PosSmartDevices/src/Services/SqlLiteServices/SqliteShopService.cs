@@ -6,6 +6,7 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models.ShopModels;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteShopService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>

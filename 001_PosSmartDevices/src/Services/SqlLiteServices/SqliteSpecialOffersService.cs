@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteSpecialOffersService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteSpecialOffersService : SqlLiteDataService<SpecialOffer>

@@ -8,6 +8,7 @@ using PosSmartDevices.Models;
 
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteSynchronizationPatchService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteSynchronizationPatchService : SqlLiteDataService<SynchronizationPatch>

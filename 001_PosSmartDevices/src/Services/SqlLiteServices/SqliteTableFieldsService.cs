@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteTableFieldsService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     using PosSmartDevices.Data;

@@ -3,6 +3,7 @@ using System.Linq;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlliteDeviceInfoService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
 	/// <summary>

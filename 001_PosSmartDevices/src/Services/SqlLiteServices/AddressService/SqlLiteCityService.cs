@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.AddressService.SqlLiteCityService))]
 namespace PosSmartDevices.Services.SqlLiteServices.AddressService
 {
     /// <summary>

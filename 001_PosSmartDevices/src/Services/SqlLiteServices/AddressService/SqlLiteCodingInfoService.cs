@@ -3,6 +3,7 @@ using PosSmartDevices.Models;
 using System;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.AddressService.SqlLiteCodingInfoService))]
 namespace PosSmartDevices.Services.SqlLiteServices.AddressService
 {
     /// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using PosSmartDevices.Data;
 using PosSmartDevices.Models.AddressModels;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.AddressService.SqlLiteCountryService))]
 namespace PosSmartDevices.Services.SqlLiteServices.AddressService
 {
     /// <summary>

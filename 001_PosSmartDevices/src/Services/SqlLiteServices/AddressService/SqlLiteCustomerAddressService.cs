@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using PosSmartDevices.Extenstions;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.AddressService.SqlLiteCustomerAddressService))]
 namespace PosSmartDevices.Services.SqlLiteServices.AddressService
 {
     /// <summary>

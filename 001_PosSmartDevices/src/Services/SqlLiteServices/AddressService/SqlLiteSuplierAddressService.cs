@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.AddressService.SqlLiteSuplierAddressService))]
 namespace PosSmartDevices.Services.SqlLiteServices.AddressService
 {
     /// <summary>
