@@ -2,6 +2,7 @@ using PosSmartDevices.PageModels.PickerPageViewModels;
 using PosSmartDevices.Pages.Base;
 using Rg.Plugins.Popup.Extensions;
 using Syncfusion.SfPicker.XForms;
+using SelectionChangedEventArgs = Syncfusion.SfPicker.XForms.SelectionChangedEventArgs;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

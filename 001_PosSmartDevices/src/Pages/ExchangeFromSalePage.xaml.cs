@@ -1,4 +1,5 @@
 using Syncfusion.ListView.XForms;
+using ItemTappedEventArgs = Xamarin.Forms.ItemTappedEventArgs;
 using System;
 using System.ComponentModel;
 using PosSmartDevices.Common;

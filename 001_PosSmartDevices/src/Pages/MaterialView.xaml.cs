@@ -31,6 +31,7 @@ using Rg.Plugins.Popup.Services;
 using Syncfusion.ListView.XForms;
 using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.SfDataGrid.XForms.DataPager;
+using ScrollToPosition = Xamarin.Forms.ScrollToPosition;
 using System;
 using System.Collections.Generic;
 using System.Linq;

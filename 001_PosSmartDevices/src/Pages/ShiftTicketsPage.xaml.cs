@@ -4,6 +4,7 @@ using PosSmartDevices.Common;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Pages.Base;
 using Syncfusion.XForms.TabView;
+using SelectionChangedEventArgs = Syncfusion.XForms.TabView.SelectionChangedEventArgs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

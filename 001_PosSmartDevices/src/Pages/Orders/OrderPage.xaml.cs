@@ -1,5 +1,6 @@
 using PosSmartDevices.PageModels.OrdersViewModels;
 using Syncfusion.XForms.Buttons;
+using SelectionChangedEventArgs = Syncfusion.XForms.Buttons.SelectionChangedEventArgs;
 using PosSmartDevices.Controls.CustomControls;
 using System.Collections.Generic;
 using PosSmartDevices.Resources;

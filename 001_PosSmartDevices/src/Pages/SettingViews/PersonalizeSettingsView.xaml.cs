@@ -11,6 +11,7 @@ using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.XForms.Buttons;
+using SelectionChangedEventArgs = Syncfusion.XForms.Buttons.SelectionChangedEventArgs;
 using PosSmartDevices.Resources;
 
 namespace PosSmartDevices.Pages.SettingViews

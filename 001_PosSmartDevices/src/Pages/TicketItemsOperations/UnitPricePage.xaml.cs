@@ -18,6 +18,7 @@ using PosSmartDevices.Models;
 using PosSmartDevices.Utilities;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.XForms.Buttons;
+using SelectionChangedEventArgs = Syncfusion.XForms.Buttons.SelectionChangedEventArgs;
 using Xamarin.Forms;
 using PosSmartDevices.Extenstions;
 
