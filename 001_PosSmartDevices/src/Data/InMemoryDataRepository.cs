@@ -13,9 +13,9 @@ namespace PosSmartDevices.Data
     using Interfaces;
     using PosSmartDevices.Common;
     using SQLite;
+    using SqlLite;
     using Xamarin.Forms;
     using PageModels;
-    using PageModels.Sales;
     using Utilities;
     using Extenstions;
     using Resources;
@@ -23,7 +23,6 @@ namespace PosSmartDevices.Data
     using System.IO;
     using System.Collections;
     using System.Threading;
-    using SignalRClient;
     using Syncfusion.Data.Extensions;
     using Services.RemoteServices;
     using Services.SqlLiteServices;
@@ -1584,7 +1583,7 @@ namespace PosSmartDevices.Data
         {
             var posHasOrderType = type == OrderType.Pickup ? (OrdersOptions.OrderType & 1) != 0 : (OrdersOptions.OrderType & 2) != 0;
 
-            var permission = type == OrderType.Delivery ? PosSmartDevices.Enum.EmployeePermissionType.HomeDelivery : PosSmartDevices.Enum.EmployeePermissionType.PickUp;
+            var permission = type == OrderType.Delivery ? PosSmartDevices.Enum.EmployeePermissionType.AddDeliveryOrder : PosSmartDevices.Enum.EmployeePermissionType.AddPickupOrder;
 
             var CurrentUserHasPermission = this.CurrentUser.IsHasPermission(permission);
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using PosSmartDevices.Common;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Data;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Extenstions;
@@ -292,11 +292,11 @@ namespace PosSmartDevices.PageModels
                 if (!response.Data)
                     switch (response.ErrorNo)
                     {
-                        case DeviceRegisterErrorNo.MaxDeviceCountReached:
+                        case (int)DeviceRegisterErrorNo.MaxDeviceCountReached:
                             ErrorMessageRequest(AppResources.DevicePOSRegisterMaxDeviceMsgError);
                             break;
 
-                        case DeviceRegisterErrorNo.OpenShiftExist:
+                        case (int)DeviceRegisterErrorNo.OpenShiftExist:
                             ErrorMessageRequest(AppResources.DevicePOSRegisterOpenShiftMsgError);
                             break;
 

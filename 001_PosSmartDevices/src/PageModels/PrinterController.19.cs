@@ -1,17 +1,8 @@
-using BxlMp.XamarinSDK.Abstractions;
-using BxlMp.XamarinSDK.Abstractions.DataEntities;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
-using PosSmartDevices.Constant;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
-using PosSmartDevices.Models.Database.HardwareDatabase;
-using PosSmartDevices.Models.Database.ReturnsDatabase;
-using PosSmartDevices.Models.Database.SalesOrderDatabase;
-using PosSmartDevices.Models.Hardware.Printing;
 using PosSmartDevices.Models.PrintDesigns;
-using PosSmartDevices.Models.SmartDevices.SalesOrderPrint;
-using PosSmartDevices.Pages.Printing;
 using PosSmartDevices.Printing;
 using PosSmartDevices.Utilities;
 using Rg.Plugins.Popup.Services;
@@ -86,7 +77,7 @@ namespace PosSmartDevices.PageModels
                                 // emptiness check. Example: label "Total:" with looked-up value
                                 // "12.50" gives PrintItemValue " 12.50" and TitleValue
                                 // "Total:12.50".
-                                PrintItemValue = (string.IsNullOrEmpty(printItem.Value) ? string.Empty : " ") + Convert.ToString(PrintItemMapping.GetValue(typeof(PrintItemMapping), printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
+                                PrintItemValue = (string.IsNullOrEmpty(printItem.Value) ? string.Empty : " ") + Convert.ToString(PrintItemMapping.GetValue(printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
                                 Value = printItem.Value;
                                 LineText = PrintItemValue;
                                 TitleValue = String.Format(MsgFormat, Value, LineText.Trim());
@@ -116,7 +107,7 @@ namespace PosSmartDevices.PageModels
                                 // The card location image path comes from the sale data. Every
                                 // other image uses the path stored on the designed item.
                                 if (printItem.Key == PrintSectionItemKey.PosCardLocationImage)
-                                    TitleValue = Convert.ToString(PrintItemMapping.GetValue(typeof(PrintItemMapping), printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
+                                    TitleValue = Convert.ToString(PrintItemMapping.GetValue(printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
                                 else
                                     TitleValue = printItem.BackgroundImage;
                                 if (printNullValue || (!printNullValue && !IsEmpty(TitleValue, false)))
@@ -155,7 +146,7 @@ namespace PosSmartDevices.PageModels
                                 }
                                 break;
                             case PrintSectionItemType.Barcode:
-                                TitleValue = Convert.ToString(PrintItemMapping.GetValue(typeof(PrintItemMapping), printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
+                                TitleValue = Convert.ToString(PrintItemMapping.GetValue(printItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
                                 if (printNullValue || (!printNullValue && !IsEmpty(TitleValue, false)))
                                 {
                                     if (!IsItemLineAdded)

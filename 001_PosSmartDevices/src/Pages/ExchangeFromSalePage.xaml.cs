@@ -1,7 +1,7 @@
 using Syncfusion.ListView.XForms;
+using ItemTappedEventArgs = Xamarin.Forms.ItemTappedEventArgs;
 using System;
 using System.ComponentModel;
-using PosSmartDevices.Code.Pages.Base;
 using PosSmartDevices.Common;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Data;

@@ -7,11 +7,10 @@ using PosSmartDevices.Controls.CustomControls;
 using PosSmartDevices.Controls.CustomControls.ExtendEntry;
 using PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Diagnose;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
-using PosSmartDevices.Helpers;
 using PosSmartDevices.MarkupExtensions;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.AddressModels;
@@ -23,7 +22,6 @@ using PosSmartDevices.Pages.TicketItemsOperations;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.PageModels.GridViewModels;
 using PosSmartDevices.PageModels.SqlLiteViewModels;
-using PosSmartDevices.Res;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Round;
 using PosSmartDevices.Utilities;
@@ -33,13 +31,13 @@ using Rg.Plugins.Popup.Services;
 using Syncfusion.ListView.XForms;
 using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.SfDataGrid.XForms.DataPager;
+using ScrollToPosition = Xamarin.Forms.ScrollToPosition;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XFormsControl.Gestures;
 
 namespace PosSmartDevices.Pages
 {
@@ -1028,7 +1026,7 @@ namespace PosSmartDevices.Pages
         {
             StackLayout leftBtnLayout;
 
-            if ((_stationPaymentAction & (int)StationPaymentAction.Payment) == 0)
+            if ((_stationPaymentAction & (int)PaymentAction.Payment) == 0)
             {
                 // payment layout
                 leftBtnLayout = PaymentLayout();
@@ -1079,7 +1077,7 @@ namespace PosSmartDevices.Pages
                     // With both actions, cash is shown only when requested and allowed. The
                     // payment button then stacks its title over the amount to fit in half the
                     // width.
-                    case (int)StationPaymentAction.Both:
+                    case (int)PaymentAction.All:
                         paymentGrid.ColumnDefinitions[0].Width = GridLength.Star;
                         paymentGrid.ColumnDefinitions[1].Width = show && CashPaymentIsEnabled ? GridLength.Star : (GridLength)0;
                         paymentLayout.Orientation = show && CashPaymentIsEnabled ? StackOrientation.Vertical : StackOrientation.Horizontal;
@@ -1089,7 +1087,7 @@ namespace PosSmartDevices.Pages
                         break;
                     // With cash only, the two columns swap, so exactly one of them is visible at
                     // any time.
-                    case (int)StationPaymentAction.Cash:
+                    case (int)PaymentAction.Cash:
                         paymentGrid.ColumnDefinitions[0].Width = show ? (GridLength)0 : GridLength.Star;
                         paymentGrid.ColumnDefinitions[1].Width = show ? GridLength.Star : (GridLength)0;
                         paymentLayout.Orientation = StackOrientation.Horizontal;
@@ -1097,7 +1095,7 @@ namespace PosSmartDevices.Pages
                         paymentTitleLabel.HorizontalOptions = LayoutOptions.StartAndExpand;
                         paymentGrid.ColumnSpacing = 0;
                         break;
-                    case (int)StationPaymentAction.Payment:
+                    case (int)PaymentAction.Payment:
                         paymentGrid.ColumnDefinitions[0].Width = GridLength.Star;
                         paymentGrid.ColumnDefinitions[1].Width = (GridLength)0;
                         paymentLayout.Orientation = StackOrientation.Horizontal;
@@ -1758,9 +1756,9 @@ namespace PosSmartDevices.Pages
 
                     ViewModel.IsNavigationFromNoSale = true;
                     // Navigation continues only when neither the item offer state nor the ticket
-                    // offer state is NoOffer.
-                    if (ViewModel.CurrentTicket.ApplySpecialOfferState != ApplyOfferState.NoOffer
-                      && ViewModel.CurrentTicket.ApplySpecialOfferStateforTicket != ApplyOfferState.NoOffer)
+                    // offer state is ThereIsNoOfferToApply.
+                    if (ViewModel.CurrentTicket.ApplySpecialOfferState != ApplyOfferState.ThereIsNoOfferToApply
+                      && ViewModel.CurrentTicket.ApplySpecialOfferStateforTicket != ApplyOfferState.ThereIsNoOfferToApply)
                     {
                         // Items are locked and the ticket is rounded before the payment or cash
                         // page reads the totals.

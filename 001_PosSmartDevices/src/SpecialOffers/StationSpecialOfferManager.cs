@@ -1,9 +1,10 @@
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.SpecialOffers;
+using PosSmartDevices.PageModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

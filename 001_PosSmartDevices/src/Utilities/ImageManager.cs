@@ -1,7 +1,7 @@
 #region Namespaces importing
 using PCLStorage;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.PrintDesigns;
 using ResImage = PosSmartDevices.MarkupExtensions;
@@ -509,7 +509,7 @@ namespace PosSmartDevices.Utilities
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        public static async Task<bool> SetDefaultImagePath(ImageLoaderModel model, List<Guid> matGuid)
+        public static async Task<bool> SetDefaultImagePath(ImageLoaderModel model, List<Guid> matGuid = null)
         {
             bool result = false;
 

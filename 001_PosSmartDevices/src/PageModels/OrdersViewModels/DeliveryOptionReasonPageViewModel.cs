@@ -1,8 +1,6 @@
-using PosSmartDevices.Data.RestService;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels.Base;
-using PosSmartDevices.Repository.EndOfDay.Data;
 using PosSmartDevices.Resources;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -44,7 +42,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                         ErrorMessageRequest(AppResources.ForceCancelReasonError);
                         return;
                     }
-                    Parent.Ordr.State = (int)OrderState.Canceled;
+                    Parent.Ordr.State = (int)TicketState.Canceled;
                     break;
                 case OrderEventType.ToWaiting:
                     if (OptionsService.GetOrdersOptions().ForceBackToWaitingReason && Reason.Trim() == string.Empty)
@@ -52,7 +50,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                         ErrorMessageRequest(AppResources.ForceToWaitingReasonError);
                         return;
                     }
-                    Parent.Ordr.State = (int)OrderState.WAITING;
+                    Parent.Ordr.State = (int)TicketState.Waiting;
                     // Sending an order back to waiting also detaches its driver.
                     Parent.Ordr.OrderInfo.DriverGUID = Guid.Empty;
                     break;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using PosSmartDevices.Data.DataRepository;
+using static PosSmartDevices.Data.DataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Interfaces;
@@ -181,7 +181,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             SearchCriteria = new OrderSearchCriteria
             {
                 StationGuid = InMemoryDataRepository.CurrentPosCard.Guid,
-                OrderType = (int)OrderType.OrderDelivery,
+                OrderType = (int)OrderType.Delivery,
             };
 
             // When offline, only the visible list is cleared; AllOrders keeps its last contents.
@@ -285,10 +285,10 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             Orders.Clear();
             foreach (var order in AllOrders)
             {
-                // An area filter applies only to orders still in DeliveryArea state; with no
+                // An area filter applies only to orders still in Waiting state; with no
                 // filter list or an empty one, every such order passes. Other states are never
                 // hidden by area.
-                if (order.State == (int)TicketState.DeliveryArea && (_selectedDeliveryAreas != null && _selectedDeliveryAreas.Count != 0 && _selectedDeliveryAreas.FirstOrDefault(a => a.Guid == order.OrderInfo.AreaGUID && a.IsSelected) == null))
+                if (order.State == (int)TicketState.Waiting && (_selectedDeliveryAreas != null && _selectedDeliveryAreas.Count != 0 && _selectedDeliveryAreas.FirstOrDefault(a => a.Guid == order.OrderInfo.AreaGUID && a.IsSelected) == null))
                     continue;
                 else if (SelectedDriver.Guid.IsNullOrEmpty() || order.OrderInfo.DriverGUID == SelectedDriver.Guid || order.OrderInfo.DriverGUID == System.Guid.Empty)
                     Orders.Add(order.Copy());
@@ -446,7 +446,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
 
         public async Task<OrderChangeStateResult> ChangeOrderState(System.Guid selectedOrderGuid, OrderChangeStateType changeStateType)
         {
-            if (!await IsInternetConnected(false)) return new OrderChangeStateResult { Result = (int)ResultCode.CanNotConnectToServer };
+            if (!await IsInternetConnected(false)) return new OrderChangeStateResult { Result = (int)ChangeOrderStateResult.NoInternetConnection };
             return await OrderEventService.ChangeState(PrepareChangeStateParameters(selectedOrderGuid, changeStateType));
         }
 

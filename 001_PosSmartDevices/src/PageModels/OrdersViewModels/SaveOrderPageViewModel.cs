@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Interfaces;
 using PosSmartDevices.MarkupExtensions;
@@ -207,7 +207,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                     // operation only gets its note updated; on failure the list is reloaded from
                     // the server.
                     if (prevState == 6 || prevState == 5)
-                        if (await UpdateDownPaymentExternalOperation() != UpdateDownPaymentExternalOperationResult.Success)
+                        if (await UpdateDownPaymentExternalOperation() != UpdateDownPaymentExternalOperationResult.Updated)
                             RefreshExternalOperationList();
                     
                     await SaveOrderPermissions(CurrentTicket);

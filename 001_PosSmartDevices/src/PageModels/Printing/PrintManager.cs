@@ -1,7 +1,6 @@
-using PosSmartDevices.Business;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
@@ -16,8 +15,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using static PosSmartDevices.Controls.CustomListViewMultiSelect;
-using static PosSmartDevices.Views.AdditionalCouponReturnPopup;
 using PosSmartDevices.Models.Print;
 using PosSmartDevices.PageModels.OrdersViewModels;
 using PCLStorage;
@@ -115,23 +112,23 @@ namespace PosSmartDevices.PageModels.Printing
         }
 
         /// <summary>
-        /// Maps a PosTransactionType value to the GUID of the current bill type for it. Any other
+        /// Maps a TicketType value to the GUID of the current bill type for it. Any other
         /// value gives Guid.Empty.
         /// </summary>
         private Guid GetTicketTypeGuid(int type) {
             Guid TicketTypeGuid = Guid.Empty;
             switch (type)
             {
-                case (int)PosTransactionType.Sale:
+                case (int)TicketType.Sales:
                     TicketTypeGuid = memoryData.CurrentSalesBillType.GUID;
                     break;
-                case (int)PosTransactionType.SalesReturn:
+                case (int)TicketType.ReturnedSales:
                     TicketTypeGuid = memoryData.CurrentSalesReturnBillType.GUID;
                     break;
-                case (int)PosTransactionType.Purchase:
+                case (int)TicketType.Purchases:
                     TicketTypeGuid = memoryData.CurrentPurchasesBillType.GUID;
                     break;
-                case (int)PosTransactionType.PurchasesReturn:
+                case (int)TicketType.ReturnedPurchases:
                     TicketTypeGuid = memoryData.CurrentPurchasesReturnBillType.GUID;
                     break;
             }
@@ -148,10 +145,10 @@ namespace PosSmartDevices.PageModels.Printing
             if (memoryData.MainPrinter == null) return PrintCopyCount;
             switch (type)
             {
-                case (int)PosTransactionType.Sale:
+                case (int)TicketType.Sales:
                     PrintCopyCount = GetTypePrintCopyCount();
                     break;
-                case (int)PosTransactionType.SalesReturn:
+                case (int)TicketType.ReturnedSales:
                     PrintCopyCount = memoryData.MainPrinter.RSalesMainCopyCount;
                     break;
             }
@@ -642,7 +639,7 @@ namespace PosSmartDevices.PageModels.Printing
                 // case.
                 if (PrintRetrunCoupon && (this.memoryData.PrinterManager != null || printFullCopyUsingPrintManager)
                     && ((this.Document.TicketModel.ReturnCoupon != null && this.Document.TicketModel.ReturnCoupon.Type == 0) || (this.Document.TicketModel.ReturnCard != null && this.Document.TicketModel.ReturnCard.Type == 1))
-                    && (this.Document.Type == (int)PosTransactionType.SalesReturn || this.Document.Type == (int)PosTransactionType.Sale && IsExchangeForSale))
+                    && (this.Document.Type == (int)TicketType.ReturnedSales || this.Document.Type == (int)TicketType.Sales && IsExchangeForSale))
                 {
                     if (printFullCopyUsingPrintManager || socketPrintingEnabled)
                         memoryData.PrinterManager.ClearPrintItemList();
@@ -1143,15 +1140,15 @@ namespace PosSmartDevices.PageModels.Printing
 
         /// <summary>
         /// Decides whether an additional-copy header applies to the ticket. Delivery matches
-        /// TakeAway and pickup matches Dinning. A ticket that is not an order matches when its
+        /// SalesOrderDelivery and pickup matches SalesOrderPickup. A ticket that is not an order matches when its
         /// transaction type equals OperationType.
         /// </summary>
         private bool isValidOperationPrintDesignType(TicketViewModel TicketModel, int? OperationType)
         {
-            if (TicketModel.IsDelivery && OperationType == (int)OrderType.TakeAway)
+            if (TicketModel.IsDelivery && OperationType == (int)TicketType.SalesOrderDelivery)
                 return true;
 
-            if (TicketModel.IsPickup && OperationType == (int)OrderType.Dinning)
+            if (TicketModel.IsPickup && OperationType == (int)TicketType.SalesOrderPickup)
                 return true;
 
             if (TicketModel.IsOrder == false && TicketModel.Type == OperationType)

@@ -7,11 +7,9 @@ using System.Collections.Generic;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Data;
 using PosSmartDevices.Models;
-using PosSmartDevices.Helpers;
 using PosSmartDevices.Resources;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.MarkupExtensions;
-using PosSmartDevices.Helpers.LogServiceHelper;
 using PosSmartDevices.Models.Reports;
 
 namespace PosSmartDevices.PageModels.Reports
@@ -265,7 +263,7 @@ namespace PosSmartDevices.PageModels.Reports
             foreach (var item in data)
             {
                 // Quantity rankings format TopSale as a quantity, value rankings as a price.
-                item.TopSaleText = saleBy == TopSalesReportSaleBy.Qty ? ((double)item.TopSale).ToQty() : item.TopSale.ToPrice();
+                item.TopSaleText = saleBy == TopSalesReportSaleBy.Qty ? ((double)item.TopSale).ToQty() : ((double)item.TopSale).ToPrice();
             }
             return data;
         }

@@ -1,5 +1,6 @@
 using System;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using PosSmartDevices.Data;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using PosSmartDevices.Enum;
@@ -11,8 +12,6 @@ using Xamarin.Forms;
 using PosSmartDevices.Resources;
 using System.Linq;
 using PosSmartDevices.PageModels;
-using PosSmartDevices.Enum.Synchronization;
-using PosSmartDevices.Enum.Failover;
 
 namespace PosSmartDevices.PageModels.SqlLiteViewModels
 {
@@ -58,11 +57,11 @@ namespace PosSmartDevices.PageModels.SqlLiteViewModels
             BillType billType;
             foreach (TicketModel ticket in localTickets)
             {
-                billType = ticket.Type == (int)TicketType.SalesReturns
+                billType = ticket.Type == (int)TicketType.ReturnedSales
                     ? InMemoryDataRepository.CurrentSalesReturnBillType
                     : ticket.Type == (int)TicketType.Purchases
                     ? InMemoryDataRepository.CurrentPurchasesBillType
-                    : ticket.Type == (int)TicketType.PurchaseReturns
+                    : ticket.Type == (int)TicketType.ReturnedPurchases
                     ? InMemoryDataRepository.CurrentPurchasesReturnBillType
                     : InMemoryDataRepository.CurrentSalesBillType;
 

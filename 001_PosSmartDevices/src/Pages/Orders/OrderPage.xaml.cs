@@ -1,5 +1,6 @@
 using PosSmartDevices.PageModels.OrdersViewModels;
 using Syncfusion.XForms.Buttons;
+using SelectionChangedEventArgs = Syncfusion.XForms.Buttons.SelectionChangedEventArgs;
 using PosSmartDevices.Controls.CustomControls;
 using System.Collections.Generic;
 using PosSmartDevices.Resources;
@@ -12,7 +13,6 @@ using PosSmartDevices.PageModels;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using PosSmartDevices.Models.Customers;
 using System.Linq;
 using PosSmartDevices.Pages.Base;
 using PosSmartDevices.Controls;
@@ -148,7 +148,7 @@ namespace PosSmartDevices.Pages.Orders
                 PermissionIdList.Add(EmployeePermissionType.AddDeliveryValue);
             // Credit payment on a delivery order needs approval unless the employee already holds
             // that permission.
-            if (ViewModel.IsDelivery && !ViewModel.AddCreditDeliveryOrderPermission && ViewModel.SelectedPaymentType == (int)PaymentType.Credit)
+            if (ViewModel.IsDelivery && !ViewModel.AddCreditDeliveryOrderPermission && ViewModel.SelectedPaymentType == (int)OrderPaymentMethods.Credit)
                 PermissionIdList.Add(EmployeePermissionType.AddCreditDeliveryOrder);
 
             // With nothing to approve the order is saved at once; otherwise saving waits for the
@@ -165,7 +165,7 @@ namespace PosSmartDevices.Pages.Orders
             foreach (var supervisorPermission in supervisorPermissions)
             {
                 if (supervisorPermission.Key == EmployeePermissionType.AddCreditDeliveryOrder && supervisorPermission.Value == false)
-                    ViewModel.SelectedPaymentType = (int)PaymentType.Cash;
+                    ViewModel.SelectedPaymentType = (int)OrderPaymentMethods.Cash;
                 else if (supervisorPermission.Key == EmployeePermissionType.AddDeliveryValue && supervisorPermission.Value == false)
                 {
                     ViewModel.AreaDeliveryFee = ViewModel.GetInitialAreaDeliveryFeeValue();
@@ -388,7 +388,7 @@ namespace PosSmartDevices.Pages.Orders
                 ShowNoInternetConnectionAlert();
                 return;
             }
-            var _addCustomerPage = new Pages.Customer.AddCustomerPage(new CustomerViewModel(ViewModel.Customer, isForNewAddressPopup: true));
+            var _addCustomerPage = new Pages.Customer.AddCustomerPage(new CustomerViewModel(ViewModel.Customer, readCustomerAddresses: true));
             _addCustomerPage._onDone += _onCustomerAddressDoned;
             // This popup is removed before the add-customer page is shown.
             await PopupNavigation.Instance.PopAsync();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
-using PosSmartDevices.Data.SqlLiteDataRepository;
+using PosSmartDevices.Data;
+using static PosSmartDevices.Data.SqlLiteDataRepository;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels;

@@ -11,7 +11,6 @@ using PosSmartDevices.Controls.CustomControls.CustomRadioButton;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels;
-using PosSmartDevices.PageModels.SalesItemOperationViewModel;
 using PosSmartDevices.PageModels.TicketItemOperationViewModel;
 using PosSmartDevices.Pages.Base;
 using PosSmartDevices.Resources;
@@ -19,6 +18,7 @@ using PosSmartDevices.Models;
 using PosSmartDevices.Utilities;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.XForms.Buttons;
+using SelectionChangedEventArgs = Syncfusion.XForms.Buttons.SelectionChangedEventArgs;
 using Xamarin.Forms;
 using PosSmartDevices.Extenstions;
 

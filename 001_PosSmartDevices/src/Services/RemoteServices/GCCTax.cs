@@ -5,8 +5,8 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using PosSmartDevices.Common;
-using PosSmartDevices.Models.TicketModels;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.GCCTax))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     /// <summary>

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 using RestClient.Client;
 using PosSmartDevices.Models;
 using PosSmartDevices.Common;
-using PosSmartDevices.Central;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Data;
 using System.Security.Cryptography;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.RemoteServices.ShiftService))]
 namespace PosSmartDevices.Services.RemoteServices
 {
     public class ShiftService : Data.DataService<Shift>

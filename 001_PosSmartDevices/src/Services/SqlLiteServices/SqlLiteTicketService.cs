@@ -11,6 +11,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using static PosSmartDevices.Data.SqlLiteDataRepository;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqlLiteTicketService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     /// <summary>
@@ -127,8 +128,8 @@ namespace PosSmartDevices.Services.SqlLiteServices
             // together with their full child data.
             var tickets = await AsyncConnection.QueryAsync<TicketModel>("SELECT * FROM Ticket " +
                                            string.Format("WHERE ShiftGuid ='{0}' ", shiftGuid) +
-                                           string.Format(" AND OrderType = {0} ", (int)TicketOrderType.Normal) +
-                                           string.Format(" AND TransferState = {0} ", (int)TransferTicketState.Default) +
+                                           string.Format(" AND OrderType = {0} ", (int)OrderType.None) +
+                                           string.Format(" AND TransferState = {0} ", (int)TransferTicketState.NotTransferred) +
                                            ConvertTicketStateConditionToSQLString(ticketStateList));
 
             foreach (var ticket in tickets)
@@ -299,7 +300,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                 {
                     ticket.ReturnCard.CustomerName = CustomersService.GetCustomerName(ticket.ReturnCard.CustomerGUID);
                 }
-                if (ticket.Type == (int)TicketType.OutPayment && ticket.OrderType != (int)TicketOrderType.Normal)
+                if (ticket.Type == (int)TicketType.Sales && ticket.OrderType != (int)OrderType.None)
                 {
                     POSSDTicketOrderInfo orderInfo = this.GetOrderInfoByTicketGuid(ticket.Guid);
                     if (orderInfo != null)
@@ -537,7 +538,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                     }
 
                     //get Order Info for the order ticket.
-                    if (ticket.Type == (int)TicketType.OutPayment && ticket.OrderType != (int)TicketOrderType.Normal)
+                    if (ticket.Type == (int)TicketType.Sales && ticket.OrderType != (int)OrderType.None)
                     {
                         POSSDTicketOrderInfo orderInfo = this.GetOrderInfoByTicketGuid(ticket.Guid);
                         if (orderInfo != null)
@@ -907,7 +908,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                             // A return coupon record is issued only when the ticket is Closed and
                             // the row is not a receipt. This is done before the row is saved, so
                             // the row stores the issued coupon's GUID.
-                            if (ticket.State == (int)TicketState.Closed && !ticketTicketReturnCoupon.IsReceipt)
+                            if (ticket.State == (int)TicketState.Paid && !ticketTicketReturnCoupon.IsReceipt)
                             {
                                 bool isReturnCard = ticketTicketReturnCoupon.Type == (int)CouponType.Card;
                                 ticketTicketReturnCoupon.ReturnCouponGUID = this.InsertReturnCoupon(ticket, isReturnCard);
@@ -1023,7 +1024,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                         // ReturnCouponGUID.
                         if (!TicketReturnCoupon.IsReceipt)
                         {
-                            if (ticket.State == (int)TicketState.Closed)
+                            if (ticket.State == (int)TicketState.Paid)
                             {
                                 bool isReturnCard = TicketReturnCoupon.Type == (int)CouponType.Card;
                                 TicketReturnCoupon.ReturnCouponGUID = this.InsertReturnCoupon(ticket, isReturnCard);
@@ -1387,9 +1388,9 @@ namespace PosSmartDevices.Services.SqlLiteServices
             // The UPDATE is sent through QueryAsync, and the returned list is not used. The same
             // state exclusions as GetAllUnTransfaredTicketsExcept apply.
             var tickets = await AsyncConnection.QueryAsync<TicketModel>("UPDATE Ticket "+ 
-                string.Format("SET TransferState = '{0}' ",(int)TransferTicketState.Default) +
+                string.Format("SET TransferState = '{0}' ",(int)TransferTicketState.NotTransferred) +
                 string.Format("WHERE ShiftGuid = '{0}' ",shiftGuid)+
-                string.Format("AND OrderType = {0} ", (int)TicketOrderType.Normal) +
+                string.Format("AND OrderType = {0} ", (int)OrderType.None) +
                 ConvertTicketStateConditionToSQLString(ticketStateList));
         }
     }

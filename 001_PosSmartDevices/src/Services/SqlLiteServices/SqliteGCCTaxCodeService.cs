@@ -1,8 +1,8 @@
-using PosSmartDevices.Data.Interface;
 using PosSmartDevices.Models;
 using PosSmartDevices.Data;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteGCCTaxCodeService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteGCCTaxCodeService : SqlLiteDataService<GCCTaxCode>

@@ -1,13 +1,12 @@
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.Interface;
 using PosSmartDevices.Models;
-using PosSmartDevices.Models.Promotion;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using PosSmartDevices.Models.MatSegmentation;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteMaterialElementService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteMaterialElementService : SqlLiteDataService<MaterialElement>

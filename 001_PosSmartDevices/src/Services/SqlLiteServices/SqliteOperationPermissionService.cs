@@ -1,5 +1,4 @@
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.Interface;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels;
@@ -7,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteOperationPermissionService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteOperationPermissionService : SqlLiteDataService<OperationPermission> 

@@ -2,7 +2,6 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
-using PosSmartDevices.Models.BaseModels;
 using PosSmartDevices.Models.SpecialOffers;
 using PosSmartDevices.PageModels.GridViewModels;
 using System;
@@ -10,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Services.SqlLiteServices.SqliteSpecialOffersService))]
 namespace PosSmartDevices.Services.SqlLiteServices
 {
     public class SqliteSpecialOffersService : SqlLiteDataService<SpecialOffer>
