@@ -3,14 +3,12 @@ using System;
 using System.Globalization;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
-using PosSmartDevices.Data.Listeners;
 using PosSmartDevices.Interfaces;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Pages;
-using PosSmartDevices.Pages.ProductPickingViews;
 using PosSmartDevices.Pages.SettingViews;
 using PosSmartDevices.Resources;
-using PosSmartDevices.SQLite;
+using PosSmartDevices.SqlLite;
 using PosSmartDevices.Utilities;
 using Xamarin.Forms;
 

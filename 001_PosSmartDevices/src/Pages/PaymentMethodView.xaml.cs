@@ -7,11 +7,8 @@ using FFImageLoading.Forms;
 using PosSmartDevices.Controls;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Extenstions;
-using PosSmartDevices.Core;
 using PosSmartDevices.Data;
-using PosSmartDevices.Utility;
 using PosSmartDevices.Enum;
-using PosSmartDevices.Model;
 
 namespace PosSmartDevices.Pages
 {

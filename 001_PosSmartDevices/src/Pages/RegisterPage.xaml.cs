@@ -13,6 +13,7 @@ using PosSmartDevices.Pages.ExternalOperations;
 using PosSmartDevices.PageModels.SqlLiteViewModels;
 using PosSmartDevices.Data;
 using PosSmartDevices.PageModels.Printing;
+using Rg.Plugins.Popup.Extensions;
 
 namespace PosSmartDevices.Pages
 {

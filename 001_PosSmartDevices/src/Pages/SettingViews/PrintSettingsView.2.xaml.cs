@@ -1,6 +1,5 @@
 using FFImageLoading.Forms;
 using PosSmartDevices.MarkupExtensions;
-using PosSmartDevices.Model;
 using PosSmartDevices.Utilities;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

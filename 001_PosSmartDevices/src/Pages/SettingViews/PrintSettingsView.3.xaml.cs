@@ -1,12 +1,8 @@
 namespace PosSmartDevices.Pages.SettingViews
 {
-    using System.Collections.Generic;
-    using System.Threading.Tasks;
     using FFImageLoading.Forms;
-    using PosSmartDevices.Constants;
     using PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates;
     using PosSmartDevices.MarkupExtensions;
-    using PosSmartDevices.PopupPages;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     public partial class PrintSettingsView : ContentView

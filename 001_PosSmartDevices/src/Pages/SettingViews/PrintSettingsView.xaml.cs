@@ -335,9 +335,9 @@ namespace PosSmartDevices.Pages.SettingViews
         private void OnAddPrinterClicked(object sender, EventArgs e)
         {
             if (addPrinterPage == null)
-                addPrinterPage = new AddPrinterPage();
+                addPrinterPage = new AddPrinterPage(false);
             else
-                addPrinterPage.Initialize();
+                addPrinterPage.Initialize(false);
 
             // The handler is added on every open and removed only after the add callback runs. The
             // removal is what stops one add from being processed several times on later opens.
@@ -475,9 +475,9 @@ namespace PosSmartDevices.Pages.SettingViews
                     }
 
                     if (addPrinterPage == null)
-                        addPrinterPage = new AddPrinterPage(isUpdate: true, printerInfo: SwipedItem.deviceConnectionInfo);
+                        addPrinterPage = new AddPrinterPage(isEdit: true, deviceConnectionInformation: SwipedItem.deviceConnectionInfo);
                     else
-                        addPrinterPage.Initialize(isUpdate: true, printerInfo: SwipedItem.deviceConnectionInfo);
+                        addPrinterPage.Initialize(isEdit: true, deviceConnectionInformation: SwipedItem.deviceConnectionInfo);
 
                     // Both callbacks are added together, and both callbacks remove both handlers.
                     // Whichever way the popup closes, nothing stays subscribed for the next edit.
