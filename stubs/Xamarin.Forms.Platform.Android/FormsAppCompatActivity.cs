@@ -1,0 +1,81 @@
+// Stand-in for Xamarin.Forms' Android activity: LoadApplication shows the app. Its pages, and
+// each page added later, are attached to the platform (so their dialogs reach PageDialogs), and
+// the lifecycle reaches the app: the first OnResume starts it, later ones resume it.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Android.Content.PM;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public class FormsAppCompatActivity : global::Android.App.Activity
+    {
+        private Application application;
+        private bool started;
+
+        public static int TabLayoutResource { get; set; }
+
+        public static int ToolbarResource { get; set; }
+
+        protected void LoadApplication(Application application)
+        {
+            if (application == null)
+                throw new ArgumentNullException(nameof(application));
+
+            this.application = application;
+            Application.Current = application;
+            application.DescendantAdded += (sender, e) => Attach(e.Element);
+            application.ModalPushed += (sender, e) => Attach(e.Modal);
+            Attach(application.MainPage);
+        }
+
+        private static void Attach(Element element)
+        {
+            if (element == null)
+                return;
+            if (element is VisualElement visualElement)
+                visualElement.IsPlatformEnabled = true;
+            foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
+                Attach(child);
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (application == null)
+                return;
+            if (started)
+                application.SendResume();
+            else
+                application.SendStart();
+            started = true;
+        }
+
+        /// <summary>
+        /// The page on top handles back first: a modal page that doesn't is closed, and the
+        /// activity finishes when no page is left to go back from.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            Page page = application?.MainPage;
+            if (page != null)
+            {
+                Page modal = page.Navigation.ModalStack.LastOrDefault();
+                if ((modal ?? page).SendBackButtonPressed())
+                    return;
+                if (modal != null)
+                {
+                    page.Navigation.PopModalAsync();
+                    return;
+                }
+            }
+            base.OnBackPressed();
+        }
+
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
+        {
+            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+        }
+    }
+}
