@@ -11,7 +11,7 @@ using Syncfusion.Licensing;
 using Acr.UserDialogs;
 using POSSmartDevices.Droid.Services;
 using ImageCircle.Forms.Plugin.Droid;
-using PosSmartDevices.SQLite;
+using PosSmartDevices.SqlLite;
 using PosSmartDevices.Utilities;
 using Plugin.Toasts;
 using Xamarin.Forms;

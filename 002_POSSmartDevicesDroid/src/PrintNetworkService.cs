@@ -12,6 +12,7 @@ using System.Net.Sockets;
 using System.Collections.Generic;
 using System.Collections;
 using PosSmartDevices.Common;
+using BitArray = System.Collections.BitArray;
 
 namespace PosSmartDevices.Droid
 {
@@ -87,7 +88,7 @@ namespace PosSmartDevices.Droid
                             case Enum.PrintSectionItemType.Image:
                                 imgBytes.AddRange(GetImageBytes(printItem.ItemValueStream));
                                 break;
-                            case Enum.PrintSectionItemType.BarcodeImage:
+                            case Enum.PrintSectionItemType.Barcode:
                                 var barcodeImage = convertBarcodeToSKBitmap(printItem.ItemValueString);
                                 if (barcodeImage != null)
                                 {

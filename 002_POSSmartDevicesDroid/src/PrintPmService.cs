@@ -3,12 +3,11 @@ using Xamarin.Forms;
 using Android.Content;
 using Android.OS;
 using Android.Print;
-using Android.Print.Pdf;
-using Android.Graphics.Pdf;
 using Android.Graphics;
 using PrintContentType = Android.Print.PrintContentType;
 using PosSmartDevices.PageModels.Printing;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Droid.PrintPMService))]
 namespace PosSmartDevices.Droid
 {
     /// <summary>

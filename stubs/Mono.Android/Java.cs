@@ -28,6 +28,20 @@ namespace Java.Lang
             Console.Error.WriteLine(ToString());
         }
     }
+
+    /// <summary>
+    /// The process's managed heap, in bytes.
+    /// </summary>
+    public class Runtime : Object
+    {
+        public static Runtime GetRuntime() => new Runtime();
+
+        public long TotalMemory() => GC.GetGCMemoryInfo().HeapSizeBytes;
+
+        public long FreeMemory() => Math.Max(0, TotalMemory() - GC.GetTotalMemory(false));
+
+        public long MaxMemory() => GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
+    }
 }
 
 namespace Java.IO

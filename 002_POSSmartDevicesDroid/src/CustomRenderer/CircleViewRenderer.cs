@@ -4,6 +4,7 @@ using PosSmartDevices.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CircleView), typeof(PosSmartDevices.Droid.CustomRenderer.CircleViewRenderer))]
 namespace PosSmartDevices.Droid.CustomRenderer
 {
     public class CircleViewRenderer : BoxRenderer

@@ -1,8 +1,8 @@
-using PosSmartDevices.CustomRenderer;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Content;
 
+[assembly: ExportRenderer(typeof(PosSmartDevices.Controls.CustomControls.CustomButton), typeof(PosSmartDevices.Droid.CustomRenderer.CustomButtonRenderer))]
 namespace PosSmartDevices.Droid.CustomRenderer
 {
     public class CustomButtonRenderer : ButtonRenderer

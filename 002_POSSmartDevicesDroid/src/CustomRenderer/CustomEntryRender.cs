@@ -1,7 +1,5 @@
 using Android.Content;
-using Android.Graphics.Drawables;
 using Android.Text;
-using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 using PosSmartDevices.Controls.CustomControls.ExtendEntry;
@@ -9,7 +7,6 @@ using PosSmartDevices.Droid.CustomRenderer;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(ExtendedEntry), typeof(CustomEntryRender))]
 namespace PosSmartDevices.Droid.CustomRenderer
 {
     /// <summary>

@@ -12,10 +12,10 @@ using Xamarin.Forms.Platform.Android;
 namespace PosSmartDevices.Droid.CustomRenderer
 {
     /// <summary>
-    /// Also registered for ExtendedEntry; adds padding, select-all on focus and focusing with the
-    /// soft keyboard hidden.
+    /// Registered for ExtendedEntry; adds padding, select-all on focus and focusing with the
+    /// soft keyboard hidden to CustomEntryRender's text colour and keypad.
     /// </summary>
-    public class ExtendedEntryRenderer : EntryRenderer
+    public class ExtendedEntryRenderer : CustomEntryRender
     {
         public ExtendedEntryRenderer(Context context) : base(context) { }
 

@@ -22,7 +22,7 @@ namespace PosSmartDevices.Droid.CustomRenderer
             if (Control != null)
             {
                 // The settings are reapplied on every layout change, as layout can reset them.
-                Control.LayoutChange += new EventHandler<View.LayoutChangeEventArgs>((s, args) => {
+                Control.LayoutChange += new EventHandler<Android.Views.View.LayoutChangeEventArgs>((s, args) => {
 
                     Control.Ellipsize = Android.Text.TextUtils.TruncateAt.End;
                     Control.SetSingleLine(false);

@@ -4,6 +4,7 @@ using Android.Views;
 using PosSmartDevices.Pages.Base;
 using Rg.Plugins.Popup.Droid.Renderers;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(PopupPageBase), typeof(PosSmartDevices.Droid.CustomRenderer.PopupPageBaseRenderer))]
 namespace PosSmartDevices.Droid.CustomRenderer
 {
     public class PopupPageBaseRenderer : PopupPageRenderer

@@ -13,7 +13,7 @@ namespace PosSmartDevices.Droid.CustomRenderer
     /// Keeps a native RadioButton and CustomTwoTextRadioButton.Checked in step both ways; the
     /// native text is always empty.
     /// </summary>
-    public class RadioButtonRenderer : ViewRenderer<CustomTwoTextRadioButton, RadioButton>
+    public class RadioButtonRenderer : ViewRenderer<CustomTwoTextRadioButton, Android.Widget.RadioButton>
     {
         public RadioButtonRenderer(Context context): base(context) {}
 
@@ -30,7 +30,7 @@ namespace PosSmartDevices.Droid.CustomRenderer
             if (Control == null)
             {
                 // The native button is created once and reused when the element changes.
-                var radButton = new RadioButton(Context);
+                var radButton = new Android.Widget.RadioButton(Context);
                 radButton.CheckedChange += radButton_CheckedChange;
                 SetNativeControl(radButton);
             }

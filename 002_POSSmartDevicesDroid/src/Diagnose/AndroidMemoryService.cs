@@ -1,5 +1,7 @@
 using Xamarin.Essentials;
 using PosSmartDevices.Diagnose;
+
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Droid.Diagnose.AndroidMemoryService))]
 namespace PosSmartDevices.Droid.Diagnose
 {
     public class AndroidMemoryService : IMemoryService

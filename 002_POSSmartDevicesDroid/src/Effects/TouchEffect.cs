@@ -6,11 +6,13 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Views;
 
+[assembly: ResolutionGroupName("Effects")]
+[assembly: ExportEffect(typeof(PosSmartDevices.Droid.Effects.TouchEffect), "TouchEffect")]
 namespace PosSmartDevices.Droid.Effects
 {
     /// <summary>
     /// Reports Pressed on touch down, and on release either Released or, after a hold longer than
-    /// 500 ms, a long press sent as Moving.
+    /// 500 ms, LongPress.
     /// </summary>
     public class TouchEffect : PlatformEffect
     {
@@ -124,12 +126,12 @@ namespace PosSmartDevices.Droid.Effects
         private void Cancel()
         {
             this.stopWatch.Reset();
-            this.FireEvent(this, TouchActionType.Canceled);
+            this.FireEvent(this, TouchActionType.Cancelled);
         }
 
         private void LongClick()
         {
-            this.FireEvent(this, TouchActionType.Moving);
+            this.FireEvent(this, TouchActionType.LongPress);
         }
     }
 }

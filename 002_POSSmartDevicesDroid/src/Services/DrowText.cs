@@ -4,12 +4,12 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Graphics;
 using Android.Widget;
-using Java.Text;
 using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels.Printing;
 using PosSmartDevices.Printing;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Droid.Services.DrowText))]
 namespace PosSmartDevices.Droid.Services
 {
     /// <summary>
@@ -418,8 +418,8 @@ namespace PosSmartDevices.Droid.Services
                     {
 
 
-                        case PrintItemType.Header:
-                        case PrintItemType.Footer:
+                        case PrintItemType.TextSingleColumn:
+                        case PrintItemType.LineBreak:
                             {
                                 TypefaceStyle bold = Text1Bold ? TypefaceStyle.Bold : TypefaceStyle.Normal;
                                 Typeface tf = Typeface.Create(Typeface.SansSerif, bold);
@@ -429,7 +429,7 @@ namespace PosSmartDevices.Droid.Services
                                 break;
                             }
 
-                        case PrintItemType.Label:
+                        case PrintItemType.TextTwoColumns:
                             {
 
                                 TypefaceStyle bold = Text1Bold ? TypefaceStyle.Bold : TypefaceStyle.Normal;
@@ -455,7 +455,7 @@ namespace PosSmartDevices.Droid.Services
                             }
 
 
-                        case PrintItemType.Total:
+                        case PrintItemType.TextTotal:
                             {
 
                                 TypefaceStyle bold = Text1Bold ? TypefaceStyle.Bold : TypefaceStyle.Normal;
@@ -501,7 +501,7 @@ namespace PosSmartDevices.Droid.Services
                             }
 
 
-                        case PrintItemType.DescList:
+                        case PrintItemType.TextLineItem:
                             {
 
                                 TypefaceStyle bold = Text1Bold ? TypefaceStyle.Bold : TypefaceStyle.Normal;
@@ -577,7 +577,7 @@ namespace PosSmartDevices.Droid.Services
                             }
 
 
-                        case PrintItemType.Table:
+                        case PrintItemType.TextFourColumns:
                             {
 
                                 TypefaceStyle bold = Text1Bold ? TypefaceStyle.Bold : TypefaceStyle.Normal;

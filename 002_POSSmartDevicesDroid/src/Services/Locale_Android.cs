@@ -4,6 +4,7 @@ using System.Threading;
 using Java.Util;
 using PosSmartDevices.Printing;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Droid.Services.Locale_Android))]
 namespace PosSmartDevices.Droid.Services
 {
 

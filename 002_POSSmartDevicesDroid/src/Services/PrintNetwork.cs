@@ -17,7 +17,9 @@ using ZXing;
 using ZXing.Common;
 using ZXing.Mobile;
 using Bitmap = Android.Graphics.Bitmap;
+using BitArray = System.Collections.BitArray;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Droid.Services.PrintNetwork))]
 namespace PosSmartDevices.Droid.Services
 {
     /// <summary>
@@ -127,11 +129,11 @@ namespace PosSmartDevices.Droid.Services
                 {
                     switch (item.PrintType)
                     {
-                        case PrintItemType.Text:
-                        case PrintItemType.PrintValueAsTextWithDots_Two_Columns:
-                        case PrintItemType.PrintValueAsTextWithDots_Three_Columns:
-                        case PrintItemType.Print_Three_Columns:
-                        case PrintItemType.PrintHeadingValue_5Percent_30percent_65Percent:
+                        case PrintItemType.TextSingleColumn:
+                        case PrintItemType.TextTwoColumns:
+                        case PrintItemType.TextTotal:
+                        case PrintItemType.TextLineItem:
+                        case PrintItemType.TextFourColumns:
                             // This returns null for blank text or the empty-column marker, and for
                             // any drawing failure. The item is then skipped and adds no blank
                             // band.
@@ -182,7 +184,7 @@ namespace PosSmartDevices.Droid.Services
                                 }
                             }
                             break;
-                        case PrintItemType.DirectText:
+                        case PrintItemType.LineBreak:
                             // Sent as raw UTF-8 bytes, not drawn as an image, so it uses the
                             // printer's own font.
                             outputList.AddRange(Encoding.UTF8.GetBytes(item.ItemValueString));
@@ -355,8 +357,8 @@ namespace PosSmartDevices.Droid.Services
                             {
                                 break;
                             }
-                        case PrintItemType.Text:
-                        case PrintItemType.DirectText:
+                        case PrintItemType.TextSingleColumn:
+                        case PrintItemType.LineBreak:
                             {
                                 bold = (Text1Bold) ? TypefaceStyle.Bold : TypefaceStyle.Normal;
                                 tf = Typeface.Create(Typeface.SansSerif, bold);
@@ -364,7 +366,7 @@ namespace PosSmartDevices.Droid.Services
                                 DrawTextOnCanvas(alignedWidth, txt, canvas, paint, rect.Height());
                                 break;
                             }
-                        case PrintItemType.PrintValueAsTextWithDots_Two_Columns:
+                        case PrintItemType.TextTwoColumns:
                             {
 
                                 bold = (Text1Bold) ? TypefaceStyle.Bold : TypefaceStyle.Normal;
@@ -390,7 +392,7 @@ namespace PosSmartDevices.Droid.Services
                                 }
                                 break;
                             }
-                        case PrintItemType.PrintValueAsTextWithDots_Three_Columns:
+                        case PrintItemType.TextTotal:
                             {
 
                                 bold = (Text1Bold) ? TypefaceStyle.Bold : TypefaceStyle.Normal;
@@ -425,7 +427,7 @@ namespace PosSmartDevices.Droid.Services
                                 }
                                 break;
                             }
-                        case PrintItemType.Print_Three_Columns:
+                        case PrintItemType.TextLineItem:
                             {
 
                                 bold = (Text1Bold) ? TypefaceStyle.Bold : TypefaceStyle.Normal;
@@ -503,7 +505,7 @@ namespace PosSmartDevices.Droid.Services
                                 }
                                 break;
                             }
-                        case PrintItemType.PrintHeadingValue_5Percent_30percent_65Percent:
+                        case PrintItemType.TextFourColumns:
                             {
 
                                 bold = (Text1Bold) ? TypefaceStyle.Bold : TypefaceStyle.Normal;
