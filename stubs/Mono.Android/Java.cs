@@ -36,9 +36,9 @@ namespace Java.Lang
     {
         public static Runtime GetRuntime() => new Runtime();
 
-        public long TotalMemory() => GC.GetGCMemoryInfo().HeapSizeBytes;
+        public long TotalMemory() => Math.Max(GC.GetGCMemoryInfo().HeapSizeBytes, GC.GetTotalMemory(false));
 
-        public long FreeMemory() => Math.Max(0, TotalMemory() - GC.GetTotalMemory(false));
+        public long FreeMemory() => TotalMemory() - GC.GetTotalMemory(false);
 
         public long MaxMemory() => GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
     }
