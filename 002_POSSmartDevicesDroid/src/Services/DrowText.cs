@@ -75,11 +75,12 @@ namespace PosSmartDevices.Droid.Services
         }
 
         /// <summary>
-        /// These interface members are stubs and always complete with null.
+        /// The PNG of DrowTextAsImage. The line members, which only UWP calls, are stubs and
+        /// always complete with null.
         /// </summary>
         Task<byte[]> IDrowText.DrowTextAsImageByteArray(string Text, bool Bold, int Align)
         {
-            return Task.FromResult<byte[]>(null);
+            return Task.FromResult(DrowTextAsImage(Text, Bold, Align));
         } 
 
         Task<byte[]> IDrowText.DrowLineAsImageByteArray(string Text, bool Bold, int Align)

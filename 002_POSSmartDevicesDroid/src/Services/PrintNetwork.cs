@@ -158,6 +158,19 @@ namespace PosSmartDevices.Droid.Services
                             }
                             break;
                         case PrintItemType.Image:
+                            // Rows listed by item type keep the default PrintType, Image; their
+                            // ItemType tells a drawn text line, a barcode or a line break from an
+                            // image file.
+                            if (item.ItemType == PrintSectionItemType.ImageStream)
+                            {
+                                if (item.ItemValueByteArray != null)
+                                    outputList.AddRange(GetImageBytes(item.ItemValueByteArray));
+                                break;
+                            }
+                            if (item.ItemType == PrintSectionItemType.Barcode)
+                                goto case PrintItemType.Barcode;
+                            if (item.ItemType == PrintSectionItemType.LineBreak)
+                                goto case PrintItemType.LineBreak;
                             Stream stm=null;
                             // A missing or unreadable image file is skipped silently, and the rest
                             // of the job still prints.
