@@ -3,6 +3,8 @@ using Xamarin.Forms;
 using Android.Content;
 using Android.OS;
 using Android.Print;
+using Android.Print.Pdf;
+using Android.Graphics.Pdf;
 using Android.Graphics;
 using PrintContentType = Android.Print.PrintContentType;
 using PosSmartDevices.PageModels.Printing;

@@ -1,5 +1,7 @@
 using Android.Content;
+using Android.Graphics.Drawables;
 using Android.Text;
+using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 using PosSmartDevices.Controls.CustomControls.ExtendEntry;

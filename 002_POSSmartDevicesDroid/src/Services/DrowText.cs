@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Graphics;
 using Android.Widget;
+using Java.Text;
 using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels.Printing;
 using PosSmartDevices.Printing;
