@@ -49,6 +49,9 @@ namespace Xamarin.Forms
             if (IsInitialized)
                 return;
 
+            // The thread that starts the app is its main thread, which has a context to post to.
+            if (SynchronizationContext.Current == null)
+                SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
             Device.SetFlags(flags);
             Device.SetIdiom(TargetIdiom.Tablet);
             Device.PlatformServices = new AndroidPlatformServices();
@@ -198,6 +201,34 @@ namespace Xamarin.Forms.Platform.Android
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
         {
             return new SizeRequest(new Size(0, 0));
+        }
+    }
+
+    /// <summary>
+    /// The main thread's context: work posted to it runs on the thread pool with this context
+    /// current, so awaits in it come back to the main thread's context as they do on a device.
+    /// </summary>
+    internal class MainThreadContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                SetSynchronizationContext(this);
+                try
+                {
+                    d(state);
+                }
+                finally
+                {
+                    SetSynchronizationContext(null);
+                }
+            });
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
         }
     }
 
