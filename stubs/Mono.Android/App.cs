@@ -65,9 +65,6 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
-        Portrait = 1,
         SensorLandscape = 6
     }
 
@@ -89,9 +86,7 @@ namespace Android.Util
 
     public enum ComplexUnitType
     {
-        Px = 0,
-        Dip = 1,
-        Sp = 2
+        Px = 0
     }
 
     /// <summary>

@@ -137,9 +137,7 @@ namespace Android.Graphics
     public enum TypefaceStyle
     {
         Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        BoldItalic = 3
+        Bold = 1
     }
 
     public class Typeface : Java.Lang.Object
@@ -149,8 +147,8 @@ namespace Android.Graphics
         private Typeface(string family, TypefaceStyle style)
         {
             this.family = family;
-            SK = SKTypeface.FromFamilyName(family, style == TypefaceStyle.Bold || style == TypefaceStyle.BoldItalic ? SKFontStyleWeight.Bold : SKFontStyleWeight.Normal,
-                SKFontStyleWidth.Normal, style >= TypefaceStyle.Italic ? SKFontStyleSlant.Italic : SKFontStyleSlant.Upright) ?? SKTypeface.Default;
+            SK = SKTypeface.FromFamilyName(family, style == TypefaceStyle.Bold ? SKFontStyleWeight.Bold : SKFontStyleWeight.Normal,
+                SKFontStyleWidth.Normal, SKFontStyleSlant.Upright) ?? SKTypeface.Default;
         }
 
         internal SKTypeface SK { get; }
@@ -191,7 +189,6 @@ namespace Android.Graphics
             internal SKPaintStyle SK { get; }
 
             public static Style Fill { get; } = new Style(SKPaintStyle.Fill);
-            public static Style Stroke { get; } = new Style(SKPaintStyle.Stroke);
         }
 
         public sealed class Align : Java.Lang.Object

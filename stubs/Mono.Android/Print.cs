@@ -6,8 +6,7 @@ namespace Android.Print
     public enum PrintContentType
     {
         Unknown = -1,
-        Document = 0,
-        Photo = 1
+        Document = 0
     }
 
     public class PrintAttributes : Java.Lang.Object

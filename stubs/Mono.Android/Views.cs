@@ -43,7 +43,6 @@ namespace Android.Views
     [Flags]
     public enum SoftInput
     {
-        AdjustResize = 0x10,
         AdjustPan = 0x20
     }
 
@@ -290,8 +289,6 @@ namespace Android.Text
     {
         public enum TruncateAt
         {
-            Start,
-            Middle,
             End
         }
     }
@@ -317,9 +314,7 @@ namespace Android.Widget
     {
         public enum BufferType
         {
-            Normal,
-            Spannable,
-            Editable
+            Normal
         }
 
         private float textSize = 14f;
