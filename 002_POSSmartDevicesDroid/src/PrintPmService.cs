@@ -9,6 +9,7 @@ using Android.Graphics;
 using PrintContentType = Android.Print.PrintContentType;
 using PosSmartDevices.PageModels.Printing;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Droid.PrintPMService))]
 namespace PosSmartDevices.Droid
 {
     /// <summary>

@@ -9,7 +9,6 @@ using PosSmartDevices.Droid.CustomRenderer;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(ExtendedEntry), typeof(CustomEntryRender))]
 namespace PosSmartDevices.Droid.CustomRenderer
 {
     /// <summary>

@@ -10,6 +10,7 @@ using PosSmartDevices.PageModels.Printing;
 using PosSmartDevices.Printing;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PosSmartDevices.Droid.Services.DrowText))]
 namespace PosSmartDevices.Droid.Services
 {
     /// <summary>
@@ -75,11 +76,12 @@ namespace PosSmartDevices.Droid.Services
         }
 
         /// <summary>
-        /// These interface members are stubs and always complete with null.
+        /// The PNG of DrowTextAsImage. The line members, which only UWP calls, are stubs and
+        /// always complete with null.
         /// </summary>
         Task<byte[]> IDrowText.DrowTextAsImageByteArray(string Text, bool Bold, int Align)
         {
-            return Task.FromResult<byte[]>(null);
+            return Task.FromResult(DrowTextAsImage(Text, Bold, Align));
         } 
 
         Task<byte[]> IDrowText.DrowLineAsImageByteArray(string Text, bool Bold, int Align)
@@ -418,8 +420,8 @@ namespace PosSmartDevices.Droid.Services
                     {
 
 
-                        case PrintItemType.Header:
-                        case PrintItemType.Footer:
+                        case PrintItemType.TextSingleColumn:
+                        case PrintItemType.LineBreak:
                             {
                                 TypefaceStyle bold = Text1Bold ? TypefaceStyle.Bold : TypefaceStyle.Normal;
                                 Typeface tf = Typeface.Create(Typeface.SansSerif, bold);
@@ -429,7 +431,7 @@ namespace PosSmartDevices.Droid.Services
                                 break;
                             }
 
-                        case PrintItemType.Label:
+                        case PrintItemType.TextTwoColumns:
                             {
 
                                 TypefaceStyle bold = Text1Bold ? TypefaceStyle.Bold : TypefaceStyle.Normal;
@@ -455,7 +457,7 @@ namespace PosSmartDevices.Droid.Services
                             }
 
 
-                        case PrintItemType.Total:
+                        case PrintItemType.TextTotal:
                             {
 
                                 TypefaceStyle bold = Text1Bold ? TypefaceStyle.Bold : TypefaceStyle.Normal;
@@ -501,7 +503,7 @@ namespace PosSmartDevices.Droid.Services
                             }
 
 
-                        case PrintItemType.DescList:
+                        case PrintItemType.TextLineItem:
                             {
 
                                 TypefaceStyle bold = Text1Bold ? TypefaceStyle.Bold : TypefaceStyle.Normal;
@@ -577,7 +579,7 @@ namespace PosSmartDevices.Droid.Services
                             }
 
 
-                        case PrintItemType.Table:
+                        case PrintItemType.TextFourColumns:
                             {
 
                                 TypefaceStyle bold = Text1Bold ? TypefaceStyle.Bold : TypefaceStyle.Normal;
