@@ -1,6 +1,8 @@
 // Stand-in for Xamarin.Forms' Android activity: LoadApplication shows the app. Its pages, and
 // each page added later, are attached to the platform (so their dialogs reach PageDialogs), and
-// the lifecycle reaches the app: the first OnResume starts it, later ones resume it.
+// the lifecycle reaches the app: the first OnResume starts it, later ones resume it. As the
+// platform does, a page that comes on screen (main page, navigation push or pop, modal page)
+// appears, and the one it covers disappears.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -11,6 +13,8 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
+        private static readonly BindableProperty ShownProperty = BindableProperty.CreateAttached("Shown", typeof(bool), typeof(FormsAppCompatActivity), false);
+
         private Application application;
         private bool started;
 
@@ -26,8 +30,41 @@ namespace Xamarin.Forms.Platform.Android
             this.application = application;
             Application.Current = application;
             application.DescendantAdded += (sender, e) => Attach(e.Element);
-            application.ModalPushed += (sender, e) => Attach(e.Modal);
+            application.ModalPushed += (sender, e) =>
+            {
+                Attach(e.Modal);
+                Below(e.Modal)?.SendDisappearing();
+                e.Modal.SendAppearing();
+            };
+            application.ModalPopped += (sender, e) =>
+            {
+                e.Modal.SendDisappearing();
+                Top()?.SendAppearing();
+            };
+            application.PropertyChanging += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage) && started)
+                    application.MainPage?.SendDisappearing();
+            };
+            application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage) && started)
+                    application.MainPage?.SendAppearing();
+            };
             Attach(application.MainPage);
+        }
+
+        private Page Top()
+        {
+            Page page = application.MainPage;
+            return page?.Navigation.ModalStack.LastOrDefault() ?? page;
+        }
+
+        private Page Below(Page modal)
+        {
+            var stack = application.MainPage?.Navigation.ModalStack.ToList() ?? new List<Page>();
+            int index = stack.IndexOf(modal);
+            return index > 0 ? stack[index - 1] : application.MainPage;
         }
 
         private static void Attach(Element element)
@@ -36,6 +73,27 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             if (element is VisualElement visualElement)
                 visualElement.IsPlatformEnabled = true;
+            if (element is NavigationPage navigation && !navigation.IsSet(ShownProperty))
+            {
+                navigation.SetValue(ShownProperty, true);
+                navigation.Pushed += (sender, e) =>
+                {
+                    var stack = navigation.Navigation.NavigationStack;
+                    if (stack.Count > 1)
+                        stack[stack.Count - 2].SendDisappearing();
+                    e.Page.SendAppearing();
+                };
+                navigation.Popped += (sender, e) =>
+                {
+                    e.Page.SendDisappearing();
+                    navigation.CurrentPage?.SendAppearing();
+                };
+                navigation.PoppedToRoot += (sender, e) =>
+                {
+                    (e as PoppedToRootEventArgs)?.PoppedPages.LastOrDefault()?.SendDisappearing();
+                    navigation.CurrentPage?.SendAppearing();
+                };
+            }
             foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
                 Attach(child);
         }
@@ -48,7 +106,10 @@ namespace Xamarin.Forms.Platform.Android
             if (started)
                 application.SendResume();
             else
+            {
                 application.SendStart();
+                Top()?.SendAppearing();
+            }
             started = true;
         }
 
