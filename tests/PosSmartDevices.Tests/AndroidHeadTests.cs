@@ -9,7 +9,9 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Diagnose;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Interfaces;
+using PosSmartDevices.Models;
 using PosSmartDevices.Models.PrintDesigns;
+using PosSmartDevices.PageModels;
 using PosSmartDevices.PageModels.Printing;
 using PosSmartDevices.Pages.Base;
 using PosSmartDevices.Printing;
@@ -21,37 +23,27 @@ using Xunit;
 namespace PosSmartDevices.Tests
 {
     /// <summary>
-    /// The receipt printer stand-in (stubs/NetworkPrinter) as a process on 127.0.0.1 and a free
-    /// port, keeping each job in a folder of its own; stopped on Dispose.
+    /// A stand-in of stubs/ (built by the solution, in the tests' configuration) run as a process
+    /// on 127.0.0.1 and a free port; stopped on Dispose.
     /// </summary>
-    public sealed class NetworkPrinter : IDisposable
+    public class StandIn : IDisposable
     {
         private readonly Process _process;
-        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "pos-tests", "printed-" + Guid.NewGuid().ToString("N"));
         public int Port { get; }
 
-        public NetworkPrinter()
+        public StandIn(string name, params string[] arguments)
         {
-            // The stand-in is built beside the tests, in the same configuration.
             string bin = AppContext.BaseDirectory, root = bin;
             while (!File.Exists(Path.Combine(root, "PosSmartDevices.sln")))
                 root = Path.GetDirectoryName(root);
-            string configuration = new DirectoryInfo(bin).Parent.Name;
-            string dll = Path.Combine(root, "stubs", "NetworkPrinter", "bin", configuration, "net10.0", "NetworkPrinter.dll");
-            _process = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { dll, "--port", "0", "--folder", Folder }, RedirectStandardOutput = true });
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            start.ArgumentList.Add(Path.Combine(root, "stubs", name, "bin", new DirectoryInfo(bin).Parent.Name, "net10.0", name + ".dll"));
+            foreach (string argument in new[] { "--port", "0" }.Concat(arguments))
+                start.ArgumentList.Add(argument);
+            _process = Process.Start(start);
+            // Its first line says where it listens; what it prints later is read away.
             Port = int.Parse(_process.StandardOutput.ReadLine().Split(':').Last());
-        }
-
-        /// <summary>
-        /// The bytes of each job printed so far, waiting until there are as many as expected.
-        /// </summary>
-        public List<byte[]> Jobs(int count = 1)
-        {
-            var until = DateTime.UtcNow.AddSeconds(20);
-            string[] files;
-            while ((files = Directory.Exists(Folder) ? Directory.GetFiles(Folder, "job-*.bin") : new string[0]).Length < count && DateTime.UtcNow < until)
-                System.Threading.Thread.Sleep(20);
-            return files.OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(4))).Select(File.ReadAllBytes).ToList();
+            _process.StandardOutput.ReadToEndAsync();
         }
 
         public void Dispose()
@@ -61,14 +53,42 @@ namespace PosSmartDevices.Tests
         }
     }
 
+    /// <summary>
+    /// The receipt printer stand-in, keeping each job in a folder of its own.
+    /// </summary>
+    public sealed class NetworkPrinter : StandIn
+    {
+        private readonly string _folder;
+
+        public NetworkPrinter() : this(Path.Combine(Path.GetTempPath(), "pos-tests", "printed-" + Guid.NewGuid().ToString("N")))
+        {
+        }
+
+        private NetworkPrinter(string folder) : base("NetworkPrinter", "--folder", folder)
+        {
+            _folder = folder;
+        }
+
+        /// <summary>
+        /// The bytes of each job printed so far, waiting until there are as many as expected.
+        /// </summary>
+        public List<byte[]> Jobs(int count = 1)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            string[] files;
+            while ((files = Directory.GetFiles(_folder, "job-*.bin")).Length < count && DateTime.UtcNow < until)
+                System.Threading.Thread.Sleep(20);
+            return files.OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(4))).Select(File.ReadAllBytes).ToList();
+        }
+    }
+
     public static class Bytes
     {
-        public static int IndexOf(this byte[] data, params byte[] part)
+        public static IEnumerable<int> Places(this byte[] data, params byte[] part)
         {
             for (int i = 0; i + part.Length <= data.Length; i++)
                 if (data.Skip(i).Take(part.Length).SequenceEqual(part))
-                    return i;
-            return -1;
+                    yield return i;
         }
     }
 
@@ -111,6 +131,44 @@ namespace PosSmartDevices.Tests
             Assert.Equal(typeof(PosSmartDevices.Droid.CustomRenderer.MultiLineLabelRenderer), Registrar.Registered.GetHandlerType(typeof(MultiLineLabel)));
             Assert.Equal(typeof(PosSmartDevices.Droid.CustomRenderer.PopupPageBaseRenderer), Registrar.Registered.GetHandlerType(typeof(PopupPageBase)));
             Assert.IsType<PosSmartDevices.Droid.Effects.TouchEffect>(Effect.Resolve("Effects.TouchEffect"));
+        }
+
+        [Fact]
+        public void ATicketPrintsOnTheNetworkPrinter()
+        {
+            // The station's sales design, as the sync stores it: a header with a text row and the
+            // ticket number as a barcode.
+            Guid station = Guid.NewGuid(), sales = Guid.NewGuid(), design = Guid.NewGuid(), section = Guid.NewGuid();
+            var items = new List<PrintSectionItem>
+            {
+                new PrintSectionItem { GUID = Guid.NewGuid(), ParentGUID = section, Type = PrintSectionItemType.Text, RowNumber = 0, Value = "Thank you" },
+                new PrintSectionItem { GUID = Guid.NewGuid(), ParentGUID = section, Type = PrintSectionItemType.Barcode, RowNumber = 1, Key = PrintSectionItemKey.TicketNumberBarcode },
+            };
+            var printDesign = new PrintDesign { GUID = design, LanguageType = LanguageType.English, Sections = new List<PrintSection> { new PrintSection { GUID = section, ParentGUID = design, Type = PrintSectionType.Header, Number = 1, RowsCount = 2, Items = items } } };
+            var designs = new List<RelatedPrintDesign> { new RelatedPrintDesign { GUID = Guid.NewGuid(), StationGUID = station, PrintDesignGUID = design, BillTypeGUID = sales, PrintDesigns = new List<PrintDesign> { printDesign } } };
+            // The back office is where the ticket is marked printed.
+            using (var backOffice = new StandIn("BackOffice"))
+            using (var printer = new NetworkPrinter())
+            {
+                var repository = PrinterSettingsTests.Station(new PosCard { Guid = station, SaleBillTypeGUID = sales }, designs, backOffice.Port);
+                repository.AddPrinter(new DeviceConnectionInformation { Name = "Counter", IpAddress = "127.0.0.1", PortNumber = printer.Port.ToString(), SocketPrintingEnabled = true, IntefaceType = DeviceConnectionType.CONNECTION_ETHERNET }).Wait();
+                var setting = repository.PrinterSettings.Single();
+                setting.IsDefault = true;
+                SqlLiteDataRepository.PrinterSettingService.UpdatePrintSettings(setting);
+                repository.FetchAllPrinterSetting();
+
+                var ticket = new TicketViewModel(null, null, repository.CurrentSalesBillType, TicketType.Sales) { Number = 17 };
+                var manager = new PrintManager(ticket, repository);
+                Assert.True(manager.Print(true).Result, manager.ErrorMessage);
+
+                byte[] job = printer.Jobs().Single();
+                // The drawer kick, then one raster image (ESC @, ESC * bands) for the text row and
+                // one for the barcode with its number under it, then the cut.
+                Assert.Equal(0, job.Places(0x1B, 0x70, 0x00, 0x19, 0xFA).Single());
+                Assert.Equal(2, job.Places(0x1B, 0x40).Count());
+                Assert.True(job.Places(0x1B, 0x2A, 33).First() < job.Places(System.Text.Encoding.ASCII.GetBytes(" 17 ")).Single());
+                Assert.Equal(job.Length - 3, job.Places(0x1D, 0x56, 0x01).Single());
+            }
         }
     }
 }

@@ -20,16 +20,18 @@ namespace PosSmartDevices.Tests
     public class PrinterSettingsTests
     {
         /// <summary>
-        /// A registered station whose data the sync has stored (its POS card and the given print
-        /// designs, through the sync's own calls), loaded as the login loads it.
+        /// A registered station whose data the sync has stored (its POS card, its sales bill type
+        /// and the given print designs, through the sync's own calls), loaded as the login loads it.
         /// </summary>
-        internal static InMemoryDataRepository Station(PosCard posCard = null, List<RelatedPrintDesign> printDesigns = null)
+        internal static InMemoryDataRepository Station(PosCard posCard = null, List<RelatedPrintDesign> printDesigns = null, int backOfficePort = 5080)
         {
             AppStart.Wipe();
             AppStart.Start();
-            AppStart.StoreRegistration(5080);
+            AppStart.StoreRegistration(backOfficePort);
             AppStart.Start();
-            SqlLiteDataRepository.TypesService.Add(posCard ?? new PosCard { Guid = Guid.NewGuid() }).Wait();
+            posCard = posCard ?? new PosCard { Guid = Guid.NewGuid(), SaleBillTypeGUID = Guid.NewGuid() };
+            SqlLiteDataRepository.TypesService.Add(posCard).Wait();
+            SqlLiteDataRepository.BillTypeService.AddAll(new[] { new BillType { GUID = posCard.SaleBillTypeGUID.Value } }).Wait();
             if (printDesigns != null)
                 SqlLiteDataRepository.RelatedPrintDesignService.AddRelatedPrintDesign(printDesigns).Wait();
             var repository = InMemoryDataRepository.GetInMemoryDataRepository();
