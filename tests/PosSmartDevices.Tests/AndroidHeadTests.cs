@@ -127,9 +127,17 @@ namespace PosSmartDevices.Tests
         public void RenderersAndTheTouchEffectAreExported()
         {
             AppStart.Start();
-            Assert.Equal(typeof(PosSmartDevices.Droid.CustomRenderer.ExtendedEntryRenderer), Registrar.Registered.GetHandlerType(typeof(ExtendedEntry)));
-            Assert.Equal(typeof(PosSmartDevices.Droid.CustomRenderer.MultiLineLabelRenderer), Registrar.Registered.GetHandlerType(typeof(MultiLineLabel)));
-            Assert.Equal(typeof(PosSmartDevices.Droid.CustomRenderer.PopupPageBaseRenderer), Registrar.Registered.GetHandlerType(typeof(PopupPageBase)));
+            var renderers = new Dictionary<Type, Type>
+            {
+                [typeof(ExtendedEntry)] = typeof(PosSmartDevices.Droid.CustomRenderer.ExtendedEntryRenderer),
+                [typeof(MultiLineLabel)] = typeof(PosSmartDevices.Droid.CustomRenderer.MultiLineLabelRenderer),
+                [typeof(PopupPageBase)] = typeof(PosSmartDevices.Droid.CustomRenderer.PopupPageBaseRenderer),
+                [typeof(CircleView)] = typeof(PosSmartDevices.Droid.CustomRenderer.CircleViewRenderer),
+                [typeof(PosSmartDevices.Controls.CustomControls.CustomButton)] = typeof(PosSmartDevices.Droid.CustomRenderer.CustomButtonRenderer),
+                [typeof(PosSmartDevices.Controls.CustomControls.CustomRadioButton.CustomTwoTextRadioButton)] = typeof(PosSmartDevices.Droid.CustomRenderer.RadioButtonRenderer),
+            };
+            foreach (var renderer in renderers)
+                Assert.Equal(renderer.Value, Registrar.Registered.GetHandlerType(renderer.Key));
             Assert.IsType<PosSmartDevices.Droid.Effects.TouchEffect>(Effect.Resolve("Effects.TouchEffect"));
         }
 

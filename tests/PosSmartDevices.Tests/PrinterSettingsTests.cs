@@ -89,10 +89,14 @@ namespace PosSmartDevices.Tests
                 var stored = SqlLiteDataRepository.PrinterService.GetAllModels().Single();
                 Assert.Equal(("Counter", "127.0.0.1", printer.Port.ToString(), true), (stored.Name, stored.IpAddress, stored.PortNumber, stored.SocketPrintingEnabled));
 
-                // Made the station's default printer on its settings panel, then the drawer test.
+                // Made the station's default printer, with two sales copies, on its settings
+                // panel; then the drawer test.
+                view.FindByName<CustomListView>("printersListView").Tap(view.ViewModel.Printers.Single());
+                Assert.True(view.ViewModel.IsPrinterInfoVisible);
                 view.ViewModel.CurrentPrinter.IsDefault = true;
+                view.ViewModel.CurrentPrinter.SalesMainCopyCount = 2;
                 view.SavePrintingSettings();
-                Assert.NotNull(AppStart.WaitFor(() => repository.MainPrinter));
+                Assert.Equal(2, AppStart.WaitFor(() => repository.MainPrinter)?.SalesMainCopyCount);
                 view.ViewModel.OpenCashDrawerCommand.Execute(null);
                 Assert.Equal(new byte[] { 0x1B, 0x70, 0x00, 0x19, 0xFA }, printer.Jobs().Single());
 
