@@ -124,6 +124,19 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
+        public void AReceiptRowIsDrawnWithBothItsColumns()
+        {
+            AppStart.Start();
+            // A two-column row as PrinterController writes it: label and value, split by its separator.
+            var row = new PrintItem { PrintType = PrintItemType.TextTwoColumns, ItemValueString = "Total" + "ZZ@99" + "12.50" };
+            var bitmap = (Android.Graphics.Bitmap)DependencyService.Get<IDrowText>().DrowTextAsBitmap(row).Result;
+            Func<int, int, bool> inked = (from, to) => Enumerable.Range(from, to - from).Any(x => Enumerable.Range(0, bitmap.Height).Any(y => (bitmap.GetPixel(x, y) & 0xFF) < 128));
+            // The value column begins at the middle of the paper.
+            Assert.True(inked(0, bitmap.Width / 2));
+            Assert.True(inked(bitmap.Width / 2, bitmap.Width));
+        }
+
+        [Fact]
         public void RenderersAndTheTouchEffectAreExported()
         {
             AppStart.Start();
