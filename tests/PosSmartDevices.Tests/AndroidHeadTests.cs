@@ -94,6 +94,20 @@ namespace PosSmartDevices.Tests
 
     public class AndroidHeadTests
     {
+        /// <summary>
+        /// The station's main printer as the printer settings leave it: a network printer at
+        /// 127.0.0.1 and the port, the default one, printing the given number of sales copies.
+        /// </summary>
+        private static void MainNetworkPrinter(InMemoryDataRepository repository, int port, int salesCopies)
+        {
+            repository.AddPrinter(new DeviceConnectionInformation { Name = "Counter", IpAddress = "127.0.0.1", PortNumber = port.ToString(), SocketPrintingEnabled = true, IntefaceType = DeviceConnectionType.CONNECTION_ETHERNET }).Wait();
+            var setting = repository.PrinterSettings.Single();
+            setting.IsDefault = true;
+            setting.SalesMainCopyCount = salesCopies;
+            SqlLiteDataRepository.PrinterSettingService.UpdatePrintSettings(setting);
+            repository.FetchAllPrinterSetting();
+        }
+
         [Fact]
         public void TheHeadsServicesResolveFromSharedCode()
         {
@@ -172,24 +186,36 @@ namespace PosSmartDevices.Tests
             using (var printer = new NetworkPrinter())
             {
                 var repository = PrinterSettingsTests.Station(new PosCard { Guid = station, SaleBillTypeGUID = sales }, designs, backOffice.Port);
-                repository.AddPrinter(new DeviceConnectionInformation { Name = "Counter", IpAddress = "127.0.0.1", PortNumber = printer.Port.ToString(), SocketPrintingEnabled = true, IntefaceType = DeviceConnectionType.CONNECTION_ETHERNET }).Wait();
-                var setting = repository.PrinterSettings.Single();
-                setting.IsDefault = true;
-                SqlLiteDataRepository.PrinterSettingService.UpdatePrintSettings(setting);
-                repository.FetchAllPrinterSetting();
+                MainNetworkPrinter(repository, printer.Port, 2);
 
                 var ticket = new TicketViewModel(null, null, repository.CurrentSalesBillType, TicketType.Sales) { Number = 17 };
                 var manager = new PrintManager(ticket, repository);
                 Assert.True(manager.Print(true).Result, manager.ErrorMessage);
 
                 byte[] job = printer.Jobs().Single();
-                // The drawer kick, then one raster image (ESC @, ESC * bands) for the text row and
-                // one for the barcode with its number under it, then the cut.
+                // One job for both sales copies: the drawer kick, then in each copy one raster image
+                // (ESC @, ESC * bands) for the text row and one for the barcode with its number
+                // under it, then the cut.
                 Assert.Equal(0, job.Places(0x1B, 0x70, 0x00, 0x19, 0xFA).Single());
-                Assert.Equal(2, job.Places(0x1B, 0x40).Count());
-                Assert.True(job.Places(0x1B, 0x2A, 33).First() < job.Places(System.Text.Encoding.ASCII.GetBytes(" 17 ")).Single());
+                Assert.Equal(4, job.Places(0x1B, 0x40).Count());
+                Assert.True(job.Places(0x1B, 0x2A, 33).First() < job.Places(System.Text.Encoding.ASCII.GetBytes(" 17 ")).First());
+                Assert.Equal(2, job.Places(System.Text.Encoding.ASCII.GetBytes(" 17 ")).Count());
                 Assert.Equal(job.Length - 3, job.Places(0x1D, 0x56, 0x01).Single());
             }
+        }
+
+        [Fact]
+        public void ADrawerTestWithThePrinterOffShowsTheAppsMessage()
+        {
+            var repository = PrinterSettingsTests.Station();
+            int port;
+            using (var printer = new NetworkPrinter())
+                port = printer.Port;
+            MainNetworkPrinter(repository, port, 1);
+
+            int shown = Acr.UserDialogs.UserDialogs.Shown.Count;
+            new PrintManager(repository).OpenCashDrawer().Wait();
+            Assert.Equal("Unable to connect to The Network Printer:127.0.0.1:" + port, Acr.UserDialogs.UserDialogs.Shown.Skip(shown).Single().Message);
         }
     }
 }
