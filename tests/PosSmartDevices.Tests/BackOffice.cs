@@ -1,0 +1,53 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+
+namespace PosSmartDevices.Tests
+{
+    /// <summary>
+    /// The back-office stand-in (stubs/BackOffice, built by the solution) run as a process on
+    /// 127.0.0.1 with a free port and a seed file (the tests' own seed.json by default); stopped
+    /// when disposed.
+    /// </summary>
+    public sealed class BackOffice : IDisposable
+    {
+        private readonly Process process;
+
+        public int Port { get; }
+
+        public BackOffice(string seed = null)
+        {
+            // The test runs from tests/PosSmartDevices.Tests/bin/<configuration>/net10.0.
+            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            string root = Path.GetFullPath(Path.Combine(output.FullName, "..", "..", "..", "..", ".."));
+            string dll = Path.Combine(root, "stubs", "BackOffice", "bin", output.Parent.Name, output.Name, "BackOffice.dll");
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+            foreach (string arg in new[] { dll, "--port", "0", "--seed", seed ?? Path.Combine(AppContext.BaseDirectory, "seed.json") })
+                start.ArgumentList.Add(arg);
+            process = Process.Start(start);
+            string line;
+            while ((line = process.StandardOutput.ReadLine()) != null)
+            {
+                var match = Regex.Match(line, @"listening on http://127\.0\.0\.1:(\d+)");
+                if (match.Success)
+                {
+                    Port = int.Parse(match.Groups[1].Value);
+                    // Keeps reading, so that what it prints later never fills the pipe.
+                    Task.Run(() => process.StandardOutput.ReadToEnd());
+                    return;
+                }
+            }
+            throw new InvalidOperationException("The back office did not start: " + dll);
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+            process.Dispose();
+        }
+    }
+}
