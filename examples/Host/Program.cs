@@ -29,15 +29,15 @@ namespace Host
         }
 
         /// <summary>
-        /// The page on screen: the top modal page, or the main page, down to the current page of
-        /// a navigation page.
+        /// The page on screen: the top modal page, or the main page, down to the detail of a
+        /// master-detail page and the current page of a navigation page.
         /// </summary>
         public static Page ShownPage()
         {
             Page page = Application.Current?.MainPage;
             page = page?.Navigation.ModalStack.LastOrDefault() ?? page;
-            while (page is NavigationPage navigation && navigation.CurrentPage != null)
-                page = navigation.CurrentPage;
+            while (page is MasterDetailPage || page is NavigationPage navigation && navigation.CurrentPage != null)
+                page = page is MasterDetailPage master ? master.Detail : ((NavigationPage)page).CurrentPage;
             return page;
         }
 

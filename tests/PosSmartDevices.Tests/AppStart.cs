@@ -46,6 +46,10 @@ namespace PosSmartDevices.Tests
         public static Page Start()
         {
             typeof(InMemoryDataRepository).GetField("_inMemoryDataRepository", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            // The root page of a former run holds the former repository.
+            typeof(App).GetProperty(nameof(App.Master)).SetValue(null, null);
+            typeof(App).GetProperty(nameof(App.Navigator)).SetValue(null, null);
+            Configuration.ServerName = Configuration.ServiceConnectionType = Configuration.DeviceId = null;
             Launcher.Start();
             return Launcher.ShownPage();
         }

@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
-using PosSmartDevices.Data;
+using PosSmartDevices.Common;
 using PosSmartDevices.Models;
 using PosSmartDevices.Pages;
+using PosSmartDevices.SqlLite;
+using SQLite;
 using Syncfusion.XForms.ComboBox;
 using Xamarin.Forms;
 using Xunit;
@@ -39,11 +43,55 @@ namespace PosSmartDevices.Tests
             page.ViewModel.DoneCommand.Execute(null);
         }
 
-        /// <summary>The station bound and fully synced: LaunchPage shown.</summary>
-        public static LaunchPage SyncedStation(BackOffice backOffice, Guid? station = null)
+        /// <summary>A fresh install behind registration, the station chosen and synced through ConnectionSettings: LaunchPage shown.</summary>
+        public static LaunchPage Synced(BackOffice backOffice, Guid station)
         {
-            ChooseStationAndSync(ConnectionSettings(backOffice), station ?? OnlineStation);
+            ChooseStationAndSync(ConnectionSettings(backOffice), station);
             return AppStart.WaitFor(() => Host.Launcher.ShownPage() as LaunchPage, 60) ?? throw new Xunit.Sdk.XunitException("no LaunchPage after sync");
         }
+
+        /// <summary>Copies of the database just after a station's first full sync in this test run.</summary>
+        private static readonly Dictionary<Guid, string> synced = new Dictionary<Guid, string>();
+
+        /// <summary>
+        /// The station bound and fully synced: LaunchPage shown. The first time a station is asked
+        /// for, the sync runs through ConnectionSettings; later, the database it left is put back
+        /// and the app started again on it, pointed at this back office (a sync paces its steps
+        /// for the eye, half a second each).
+        /// </summary>
+        public static LaunchPage SyncedStation(BackOffice backOffice, Guid? station = null)
+        {
+            var guid = station ?? OnlineStation;
+            var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
+            if (synced.TryGetValue(guid, out string copy))
+            {
+                using (var saved = new SQLiteConnection(copy))
+                    saved.Backup(connection.DatabasePath);
+                connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
+                return Assert.IsType<LaunchPage>(AppStart.Start());
+            }
+            var page = Synced(backOffice, guid);
+            connection.Backup(synced[guid] = Path.Combine(Path.GetTempPath(), "pos-tests", "synced-" + guid + "-" + Guid.NewGuid().ToString("N") + ".db3"));
+            return page;
+        }
+
+        /// <summary>Types the password on LaunchPage and taps Login, as the user does.</summary>
+        public static void TypePassword(LaunchPage page, string password)
+        {
+            page.ViewModel.Password = password;
+            page.ViewModel.LoginCommand.Execute(null);
+        }
+
+        /// <summary>Logs in on LaunchPage: RootPage shown, with MaterialView when the employee's shift is open, else RegisterPage.</summary>
+        public static RootPage LoggedIn(LaunchPage page, string password = CashierPassword)
+        {
+            TypePassword(page, password);
+            var root = AppStart.WaitFor(() => Application.Current.MainPage as RootPage) ?? throw new Xunit.Sdk.XunitException("no RootPage after login");
+            AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView || Host.Launcher.ShownPage() is RegisterPage ? root : null);
+            return root;
+        }
+
+        /// <summary>A synced station and its cashier logged in.</summary>
+        public static RootPage LoggedIn(BackOffice backOffice, Guid? station = null, string password = CashierPassword) => LoggedIn(SyncedStation(backOffice, station), password);
     }
 }

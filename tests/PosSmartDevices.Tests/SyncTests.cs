@@ -20,7 +20,7 @@ namespace PosSmartDevices.Tests
         public void FullSyncStoresEachGroupOfTheStation()
         {
             using var backOffice = new BackOffice();
-            Journey.SyncedStation(backOffice);
+            Journey.Synced(backOffice, Journey.OnlineStation);
 
             Assert.Equal(Journey.OnlineStation, SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<PosCard>().Single().Guid);
             // Each patch group, with the seed's rows for station 1.

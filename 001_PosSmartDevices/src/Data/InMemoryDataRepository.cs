@@ -1273,8 +1273,8 @@ namespace PosSmartDevices.Data
 
             Common.Configuration.DeviceId = Properties.DeviceId;
             Common.Configuration.ServerName = Properties.Server;
-            Common.Configuration.Port = Properties.Port;
             Common.Configuration.ServiceConnectionType = Properties.ConnectionType;
+            Common.Configuration.Port = Properties.Port;
         }
 
         /// <summary>
@@ -1285,8 +1285,8 @@ namespace PosSmartDevices.Data
             FetchProperties();
             Common.Configuration.DeviceId = Properties.DeviceId;
             Common.Configuration.ServerName = Properties.Server;
-            Common.Configuration.Port = Properties.Port;
             Common.Configuration.ServiceConnectionType = Properties.ConnectionType;
+            Common.Configuration.Port = Properties.Port;
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace PosSmartDevices.Pages
         
         /// <summary>
         /// Picks the next main page from the repository state after a sync. With no device info it
-        /// goes to registration; once sync is complete it rebuilds this page; otherwise it goes to
+        /// goes to registration; until sync is complete it rebuilds this page; then it goes to
         /// the launch page.
         /// </summary>
         private void OnSyncDone()
@@ -87,7 +87,7 @@ namespace PosSmartDevices.Pages
 
 	        if (repo.CurrentDeviceInfo == null)
 	            Application.Current.MainPage = new DeviceRegistration();
-            else if (repo.CurrentDeviceInfo.IsDataSyncCompleted)
+            else if (!repo.CurrentDeviceInfo.IsDataSyncCompleted)
                 Application.Current.MainPage = new ConnectionSettings();
             else
                 Application.Current.MainPage = new LaunchPage();
