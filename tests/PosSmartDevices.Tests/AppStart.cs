@@ -51,6 +51,8 @@ namespace PosSmartDevices.Tests
             typeof(App).GetProperty(nameof(App.Navigator)).SetValue(null, null);
             Configuration.ServerName = Configuration.ServiceConnectionType = Configuration.DeviceId = null;
             Launcher.Start();
+            // A class that keeps the repository it first met, as a new process would meet the new one.
+            typeof(Synchronizer).GetField("inMemoryDataRepository", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, InMemoryDataRepository.GetInMemoryDataRepository());
             return Launcher.ShownPage();
         }
 

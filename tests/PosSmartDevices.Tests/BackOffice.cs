@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
@@ -40,6 +42,14 @@ namespace PosSmartDevices.Tests
                 }
             }
             throw new InvalidOperationException("The back office did not start: " + dll);
+        }
+
+        /// <summary>Posts a JSON body to one of its paths (e.g. "api/POSShifts/OpenShift"), as another client of the back office would, and returns the reply.</summary>
+        public string Post(string path, string json)
+        {
+            using var client = new HttpClient();
+            var reply = client.PostAsync("http://127.0.0.1:" + Port + "/" + path, new StringContent(json, Encoding.UTF8, "application/json")).Result;
+            return reply.Content.ReadAsStringAsync().Result;
         }
 
         public void Dispose()

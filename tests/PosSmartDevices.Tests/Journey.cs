@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PosSmartDevices.Common;
+using PosSmartDevices.Data;
+using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.Pages;
 using PosSmartDevices.SqlLite;
@@ -24,6 +26,7 @@ namespace PosSmartDevices.Tests
         public static readonly Guid OnlineStation = new Guid("11111111-0000-0000-0000-000000000001");
         public const string CashierPassword = "1234";
         public const string SupervisorPassword = "9999";
+        public static readonly Guid Cashier = new Guid("e0000000-0000-0000-0000-000000000001");
 
         /// <summary>A fresh install behind registration, pointed at the back office: ConnectionSettings with its station list loaded.</summary>
         public static ConnectionSettings ConnectionSettings(BackOffice backOffice)
@@ -89,6 +92,29 @@ namespace PosSmartDevices.Tests
             var root = AppStart.WaitFor(() => Application.Current.MainPage as RootPage) ?? throw new Xunit.Sdk.XunitException("no RootPage after login");
             AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView || Host.Launcher.ShownPage() is RegisterPage ? root : null);
             return root;
+        }
+
+        /// <summary>
+        /// Opens the cashier's shift on the station for this device at the back office, as an
+        /// earlier open-shift on this device leaves it (the next login then finds it).
+        /// </summary>
+        public static void ShiftOpenOnBackOffice(BackOffice backOffice, Guid? station = null)
+        {
+            var card = SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<PosCard>().Single();
+            string reply = backOffice.Post("api/POSShifts/OpenShift", $"{{ \"PosGuid\": \"{station ?? OnlineStation}\", \"EmployeeId\": \"{Cashier}\", " +
+                $"\"DeviceId\": \"{InMemoryDataRepository.GetInMemoryDataRepository().DeviceId}\", \"SaleBillType\": \"{card.SaleBillTypeGUID}\" }}");
+            Assert.Equal("4", reply);
+        }
+
+        /// <summary>Picks a menu entry in RootPage's menu, as the user does, and returns the page then shown.</summary>
+        public static Page Menu(RootPage root, MenuType entry)
+        {
+            root.IsPresented = true;
+            var before = Host.Launcher.ShownPage();
+            var list = ((MenuPage)root.Master).FindByName<ListView>("ListViewMenu");
+            list.SelectedItem = ((MenuPage)root.Master).Menu.Single(m => m.MenuType == entry);
+            AppStart.WaitFor(() => root.IsPresented ? null : root);
+            return Host.Launcher.ShownPage();
         }
 
         /// <summary>A synced station and its cashier logged in.</summary>

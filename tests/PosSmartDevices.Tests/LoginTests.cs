@@ -1,7 +1,11 @@
-using System;
 using System.Linq;
+using Acr.UserDialogs;
+using PosSmartDevices.Common;
+using PosSmartDevices.Enum;
 using PosSmartDevices.Pages;
-using Xamarin.Forms;
+using PosSmartDevices.Pages.Orders;
+using PosSmartDevices.Pages.SpecialOffers;
+using PosSmartDevices.Resources;
 using Xunit;
 
 namespace PosSmartDevices.Tests
@@ -9,12 +13,65 @@ namespace PosSmartDevices.Tests
     public class LoginTests
     {
         [Fact]
+        public void CashierLogsInToTheSaleScreenOfTheOpenShift()
+        {
+            using var backOffice = new BackOffice();
+            var launch = Journey.SyncedStation(backOffice);
+            Journey.ShiftOpenOnBackOffice(backOffice);
+            var root = Journey.LoggedIn(launch);
+            Assert.IsType<MenuPage>(root.Master);
+            Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
+        }
+
+        [Fact]
         public void CashierWithNoShiftLogsInToTheShiftsPage()
         {
             using var backOffice = new BackOffice();
-            var root = Journey.LoggedIn(backOffice);
-            Assert.IsType<MenuPage>(root.Master);
+            Journey.LoggedIn(backOffice);
             Assert.IsType<RegisterPage>(Host.Launcher.ShownPage());
+        }
+
+        [Fact]
+        public void WrongOrNonNumericPasswordIsRefused()
+        {
+            using var backOffice = new BackOffice();
+            var launch = Journey.SyncedStation(backOffice);
+            foreach (string password in new[] { "4321", "12a4" })
+            {
+                int shown = UserDialogs.Shown.Count;
+                Journey.TypePassword(launch, password);
+                Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == AppResources.LoginFailedMsg)));
+                Assert.Same(launch, Host.Launcher.ShownPage());
+            }
+        }
+
+        [Fact]
+        public void AutoLockReturnsToLaunchPageAfterItsInterval()
+        {
+            using var backOffice = new BackOffice();
+            Journey.LoggedIn(backOffice);
+            Assert.IsType<RegisterPage>(Host.Launcher.ShownPage());
+            // The interval is whole minutes in Properties (2 by default); the timer the login
+            // started is shortened on the app's own timer.
+            Assert.Equal(2 * 60000, AutoLockTimer.Timer.Interval);
+            AutoLockTimer.Timer.Interval = 200;
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as LaunchPage));
+        }
+
+        [Fact]
+        public void EachMenuEntryOpensItsPageAndLogOutReturnsToLaunchPage()
+        {
+            using var backOffice = new BackOffice();
+            var launch = Journey.SyncedStation(backOffice);
+            Journey.ShiftOpenOnBackOffice(backOffice);
+            var root = Journey.LoggedIn(launch);
+            Assert.IsType<MaterialView>(Journey.Menu(root, MenuType.Products));
+            Assert.IsType<OrdersManagementPage>(Journey.Menu(root, MenuType.Orders));
+            Assert.IsType<SpecialOffersPage>(Journey.Menu(root, MenuType.SpecialOffers));
+            Assert.IsType<RegisterPage>(Journey.Menu(root, MenuType.Register));
+            Assert.IsType<ReportsPage>(Journey.Menu(root, MenuType.Reports));
+            Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings));
+            Assert.IsType<LaunchPage>(Journey.Menu(root, MenuType.LogOut));
         }
     }
 }
