@@ -46,7 +46,13 @@ namespace PosSmartDevices.Tests
         public static Page Start()
         {
             typeof(InMemoryDataRepository).GetField("_inMemoryDataRepository", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            // The root page of a former run holds the former repository.
+            typeof(App).GetProperty(nameof(App.Master)).SetValue(null, null);
+            typeof(App).GetProperty(nameof(App.Navigator)).SetValue(null, null);
+            Configuration.ServerName = Configuration.ServiceConnectionType = Configuration.DeviceId = null;
             Launcher.Start();
+            // A class that keeps the repository it first met, as a new process would meet the new one.
+            typeof(Synchronizer).GetField("inMemoryDataRepository", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, InMemoryDataRepository.GetInMemoryDataRepository());
             return Launcher.ShownPage();
         }
 
