@@ -42,10 +42,12 @@ namespace PosSmartDevices.Round
 
         private double CalcTargetValue(double ticketNet)
         {
+            // The quotient is rounded first: 12.35 / 0.05 gives 246.99999999999997 in doubles,
+            // which would floor a net already on the precision down a whole step.
             if (roundingType == RoundingType.RoundingDown)
-                return (Math.Floor(ticketNet / roundingPrecision) * roundingPrecision);
+                return (Math.Floor(Math.Round(ticketNet / roundingPrecision, 9)) * roundingPrecision);
             else if (roundingType == RoundingType.RoundingUp)
-                return (Math.Ceiling(ticketNet / roundingPrecision) * roundingPrecision);
+                return (Math.Ceiling(Math.Round(ticketNet / roundingPrecision, 9)) * roundingPrecision);
             else
                 return ticketNet; 
         }
