@@ -120,5 +120,144 @@ namespace PosSmartDevices.Tests
             Assert.Equal(12.40, sale.Net, 3);
             Assert.Equal(0.03, sale.ValueToAdd, 3);
         }
+
+        [Fact]
+        public void TheBillTypeAndTheGccSwitchPickTheTaxCalculator()
+        {
+            Station();
+            var vat = Ticket(Bill(TaxType.VAT), TicketType.Sales, (100, 2, 15)).TicketItems[0];
+            Assert.Equal(30, vat.Tax, 3);
+            Assert.Equal(230, vat.NetPriceWithTax, 3);
+            var ttc = Ticket(Bill(TaxType.TTC), TicketType.Sales, (115, 1, 15)).TicketItems[0];
+            Assert.Equal(100, ttc.Value, 3);
+            Assert.Equal(115, ttc.NetPriceWithTax, 3);
+            Assert.Equal(0, Ticket(Bill(TaxType.None), TicketType.Sales, (100, 1, 15)).TicketItems[0].Tax);
+
+            Station(gcc: true);
+            var bill = Bill(TaxType.VAT);
+            bill.GCCIsPriceIncludeTax = true;
+            var gcc = Ticket(bill, TicketType.Sales, (115, 1, 15));
+            Assert.Equal(15, gcc.TicketItems[0].Tax, 3);
+            Assert.Equal(TaxType.TTC, gcc.TaxType);
+        }
+
+        [Fact]
+        public void TheTicketDiscountIsSharedOverItemsAndLowersTheirTaxUnlessTaxComesFirst()
+        {
+            Station();
+            foreach (var (taxFirst, net) in new[] { (false, 218.5), (true, 220.0) })
+            {
+                var ticket = Ticket(Bill(TaxType.VAT, taxFirst), TicketType.Sales, (60, 1, 15), (140, 1, 15));
+                ticket.IsDiscountPercentage = false;
+                ticket.SetDiscountValue(10);
+                Assert.Equal(3, ticket.TicketItems[0].TaxState.ItemShareOfTotalDiscount, 3);
+                Assert.Equal(net, ticket.Net, 3);
+            }
+        }
+
+        [Fact]
+        public void AGccReturnFromASaleGivesBackTheOriginalTaxByQuantity()
+        {
+            var repository = Station(gcc: true);
+            var bill = Bill(TaxType.VAT);
+            var material = new Material { GUID = Guid.NewGuid(), TaxRatio = 15, TaxCoding = 1 };
+            var original = Ticket(bill);
+            Add(original, bill, material, 33, 3).Tax = 15;
+            repository.ExchangeTransaction = new ExchangeTransactionViewModel { OriginalSaleTicket = original };
+            var returned = Ticket(bill, TicketType.ReturnedSales);
+            returned.RelationType = TicketRelationType.ReturnFromSale;
+            var item = Add(returned, bill, material, 33, 2);
+            Assert.Equal(10, item.Tax, 3);
+            Assert.True(item.TaxState.IsGCCEnableWithReturnTicketOrExchangeFromSale);
+            Assert.Equal("SR", item.GCCTaxCode);
+        }
+
+        [Fact]
+        public void DiscountsAndAdditionsOutsideTheirBoundsBecomeZero()
+        {
+            Station();
+            var ticket = Ticket(Bill(TaxType.None), TicketType.Sales, (20, 5, 0), (100, 1, 0));
+            var item = ticket.TicketItems[0];
+            item.DiscountType = DiscountType.Value;
+            item.DiscountValue = 150;
+            Assert.Equal(0, item.DiscountValue);
+            // One of five given free: the percentage applies to the paid part, the gift is added.
+            item.PresentQty = 1;
+            item.DiscountType = DiscountType.Percentage;
+            item.DiscountValue = 10;
+            Assert.Equal(28, item.ValueToDiscount, 3);
+            item.AdditionValue = -5;
+            Assert.Equal(0, item.AdditionValue);
+            item.AdditionType = DiscountType.Percentage;
+            item.AdditionValue = 5;
+            Assert.Equal(5, item.ValueToAdd, 3);
+
+            ticket.SetDiscountValue(150);
+            Assert.Equal(0, ticket.DiscValue);
+            ticket.SetDiscountValue(10);
+            Assert.Equal(17.2, ticket.ValueToDiscount, 3);
+            ticket.IsAdditionPercentage = false;
+            ticket.AddedValue = 4;
+            Assert.Equal(4, ticket.ValueToAdd, 3);
+
+            ticket.IsDiscountPercentage = false;
+            ticket.SetDiscountValue(150);
+            Assert.Equal(150, ticket.DiscValue);
+            ticket.TicketItems.RemoveAt(1);
+            ticket.CalculateSubTotal();
+            Assert.Equal(0, ticket.DiscValue);
+            Assert.Contains(Plugin.Toasts.ToastNotificatorImplementation.Shown, t => t.Description == Resources.AppResources.TicketDiscountMsg);
+        }
+
+        [Fact]
+        public void PricesAreWrittenAndReadInTheChosenDigits()
+        {
+            var repository = Station(RoundingType.RoundingUp, 0.05);
+            Assert.Equal(1234.5.ToString("N2"), 1234.5.ToPrice());
+            Assert.True("12.5".CanConvertToDouble());
+            Assert.False("12a".CanConvertToDouble());
+            string code = Configuration.PlatformCultureLangCode;
+            try
+            {
+                Configuration.PlatformCultureLangCode = "ar";
+                repository.Properties.Update(Constants.IsArabicNumbers, false.ToString());
+                Assert.Equal("\u0661\u0662.\u0663\u0667", 12.37.ToPrice());
+                Assert.Equal(12.37, "\u0661\u0662.\u0663\u0667".ConvertToDouble(), 3);
+                var ticket = Ticket(Bill(TaxType.None), TicketType.Sales, (12.37, 1, 0));
+                RoundingFactory.Rounding(ticket);
+                Assert.Equal(12.40, ticket.Net, 3);
+            }
+            finally
+            {
+                Configuration.PlatformCultureLangCode = code;
+            }
+            repository.Properties.Update(Constants.IsShowZero, false.ToString());
+            Assert.Equal(string.Empty, 0.004.ToPrice());
+        }
+
+        [Fact]
+        public void TheTicketTypeGivesTheBillCodeAndThePrintFindsTheCustomer()
+        {
+            var repository = Station();
+            repository.CurrentShift = new Shift { Code = "12" };
+            var returned = Ticket(Bill(TaxType.None), TicketType.ReturnedSales);
+            returned.Number = 5;
+            returned.TicketModel.ComposeTicketCode();
+            Assert.Equal("007" + "0012" + "2" + "0005", returned.Code);
+            var order = Ticket(Bill(TaxType.None));
+            order.Number = 5;
+            order.OrderType = OrderType.Delivery;
+            order.TicketModel.ComposeTicketCode();
+            Assert.Equal("5" + "2" + "0005", order.Code);
+
+            Assert.Null(PrintItemMapping.GetValue(PrintSectionItemKey.CustomerName, order, false, false));
+            order.CustomerModel = new Customer { CustomerName = "Customer", Street = "Home street" };
+            Assert.Equal("Customer", PrintItemMapping.GetValue(PrintSectionItemKey.CustomerName, order, false, false));
+            Assert.Equal("Home street", PrintItemMapping.GetValue(PrintSectionItemKey.CustomerStreet, order, false, false));
+            order.CustomerModel.CustomerAddressModel = new Models.AddressModels.CustomerAddressModel { Street = "Delivery street", Name = "Name", LatinName = "Latin" };
+            Assert.Equal("Delivery street", PrintItemMapping.GetValue(PrintSectionItemKey.CustomerStreet, order, false, false));
+            Assert.Equal("Latin", PrintItemMapping.GetValue(PrintSectionItemKey.CustomerAddressName, order, false, false));
+            Assert.Equal("Name", PrintItemMapping.GetValue(PrintSectionItemKey.CustomerAddressName, order, true, false));
+        }
     }
 }

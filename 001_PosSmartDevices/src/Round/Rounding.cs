@@ -75,8 +75,8 @@ namespace PosSmartDevices.Round
             if (!converted2.CanConvertToDouble())
                 return false;
     
-            double convert1 = Convert.ToDouble(converted);
-            double convert2 = Convert.ToDouble(converted2);
+            double convert1 = converted.ConvertToDouble();
+            double convert2 = converted2.ConvertToDouble();
 
             if (convert1 != convert2)
                 return true;
