@@ -25,11 +25,11 @@ namespace PosSmartDevices.Tests
         /// <summary>
         /// A registered station whose POS card, stored as the sync stores it, carries the rounding.
         /// </summary>
-        internal static InMemoryDataRepository Station(RoundingType rounding = RoundingType.NoRounding, double precision = 0, bool gcc = false)
+        internal static InMemoryDataRepository Station(RoundingType rounding = RoundingType.NoRounding, double precision = 0, bool gcc = false, int port = 5080)
         {
             AppStart.Wipe();
             AppStart.Start();
-            AppStart.StoreRegistration(5080);
+            AppStart.StoreRegistration(port);
             AppStart.Start();
             SqlLiteDataRepository.TypesService.Add(new PosCard { Guid = Guid.NewGuid(), Code = "7", RoundingType = (int)rounding, RoundingPrecision = precision, IsGCCTaxSystemEnable = gcc }).Wait();
             var repository = InMemoryDataRepository.GetInMemoryDataRepository();
