@@ -127,5 +127,21 @@ namespace PosSmartDevices.Tests
                 PopupNavigation.Instance.PopAllAsync().Wait();
             }
         }
+
+        [Fact]
+        public void TappingAUnitOfTheRadioGroupPicksItAndClosesThePopup()
+        {
+            TicketRulesTests.Station();
+            var material = new Material { GUID = Guid.NewGuid(), Unity = "Piece", Unit2 = "Box", Unit2Fact = 12 };
+            var picked = new List<(Guid, object)>();
+            var page = new MaterialUnitsPage((guid, unit) => picked.Add((guid, unit)), new Dictionary<MaterialUnit, string> { { MaterialUnit.Unit1, "Piece" }, { MaterialUnit.Unit2, "Box" } }, material);
+            PopupNavigation.Instance.PushAsync(page).Wait();
+            var radios = Descendants<SfRadioButton>(page).ToList();
+            Assert.Equal(2, radios.Count);
+            radios[1].Tap();
+            Assert.Equal(new[] { (material.GUID, (object)MaterialUnit.Unit2) }, picked);
+            Assert.False(radios[0].IsChecked == true);
+            Assert.DoesNotContain(page, PopupNavigation.Instance.PopupStack);
+        }
     }
 }
