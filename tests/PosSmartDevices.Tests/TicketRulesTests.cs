@@ -119,6 +119,16 @@ namespace PosSmartDevices.Tests
             sale.ExchangeSaleTicketNet = repository.ExchangeTransaction.GetSaleTicketNet();
             Assert.Equal(12.40, sale.Net, 3);
             Assert.Equal(0.03, sale.ValueToAdd, 3);
+
+            // Returns worth more than the sale: the customer is paid, so rounding up is a discount.
+            RoundingFactory.CancelRounding(sale);
+            Add(returned, Bill(TaxType.None), new Material { GUID = Guid.NewGuid() }, 20, 1);
+            sale.ExchangeSaleTicketNet = repository.ExchangeTransaction.GetSaleTicketNet();
+            Assert.True(sale.IsPayTicket);
+            RoundingFactory.Rounding(sale);
+            sale.ExchangeSaleTicketNet = repository.ExchangeTransaction.GetSaleTicketNet();
+            Assert.Equal(7.65, sale.Net, 3);
+            Assert.Equal(0.02, sale.ValueToDiscount, 3);
         }
 
         [Fact]
