@@ -45,6 +45,7 @@ namespace PosSmartDevices.Tests
         /// </summary>
         public static Page Start()
         {
+            Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false).Wait();
             typeof(InMemoryDataRepository).GetField("_inMemoryDataRepository", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             // The root page of a former run holds the former repository.
             typeof(App).GetProperty(nameof(App.Master)).SetValue(null, null);
@@ -80,9 +81,25 @@ namespace PosSmartDevices.Tests
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
             T result;
-            while ((result = value()) == null && DateTime.UtcNow < until)
+            while ((result = Read(value)) == null && DateTime.UtcNow < until)
                 Task.Delay(20).Wait();
             return result;
+        }
+
+        /// <summary>
+        /// The app goes on in the thread pool after an await, so a page being changed there may
+        /// not be readable yet: that read counts as no value.
+        /// </summary>
+        private static T Read<T>(Func<T> value) where T : class
+        {
+            try
+            {
+                return value();
+            }
+            catch (NullReferenceException)
+            {
+                return null;
+            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Acr.UserDialogs;
+using PosSmartDevices.Controls.Progress;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
@@ -17,6 +18,7 @@ using PosSmartDevices.Pages;
 using PosSmartDevices.Pages.SettingViews;
 using PosSmartDevices.Resources;
 using PosSmartDevices.SqlLite;
+using Rg.Plugins.Popup.Services;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
 using Xunit;
@@ -31,7 +33,11 @@ namespace PosSmartDevices.Tests
         public void FullSyncStoresEachGroupOfTheStation()
         {
             using var backOffice = new BackOffice();
-            Journey.Synced(backOffice, Journey.OnlineStation);
+            Journey.ChooseStationAndSync(Journey.ConnectionSettings(backOffice), Journey.OnlineStation);
+            Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<SyncProgress>().FirstOrDefault()));
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as LaunchPage, 60));
+            // Closed on completion with no group failed.
+            Assert.Empty(PopupNavigation.Instance.PopupStack);
 
             Assert.Equal(Journey.OnlineStation, SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<PosCard>().Single().Guid);
             // Each patch group, with the seed's rows for station 1.
@@ -90,6 +96,8 @@ namespace PosSmartDevices.Tests
             Journey.Synced(backOffice, Journey.OnlineStation);
             var customerPatch = SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<SynchronizationPatch>().ToList().Single(p => !p.IsSuccess);
             Assert.Equal((int)SyncPatchType.Customer, customerPatch.PatchType);
+            var progress = (SyncProgressViewModel)PopupNavigation.Instance.PopupStack.OfType<SyncProgress>().Single().BindingContext;
+            Assert.Equal(1, progress.TotalFailedSyncCount);
 
             // Mended at the back office; the app started again: the login syncs the failed group first.
             ChangeCustomer(backOffice, "Customer");
