@@ -22,8 +22,10 @@ namespace PosSmartDevices.Tests
     /// </summary>
     public static class Journey
     {
-        /// <summary>The seed's Online station, its cashier's password and its supervisor's.</summary>
+        /// <summary>The seed's stations (DataTransferMode Online, Offline, Mix), its cashier's password and its supervisor's.</summary>
         public static readonly Guid OnlineStation = new Guid("11111111-0000-0000-0000-000000000001");
+        public static readonly Guid OfflineStation = new Guid("11111111-0000-0000-0000-000000000002");
+        public static readonly Guid MixStation = new Guid("11111111-0000-0000-0000-000000000003");
         public const string CashierPassword = "1234";
         public const string SupervisorPassword = "9999";
         public static readonly Guid Cashier = new Guid("e0000000-0000-0000-0000-000000000001");
@@ -110,7 +112,6 @@ namespace PosSmartDevices.Tests
         public static Page Menu(RootPage root, MenuType entry)
         {
             root.IsPresented = true;
-            var before = Host.Launcher.ShownPage();
             var list = ((MenuPage)root.Master).FindByName<ListView>("ListViewMenu");
             list.SelectedItem = ((MenuPage)root.Master).Menu.Single(m => m.MenuType == entry);
             AppStart.WaitFor(() => root.IsPresented ? null : root);
