@@ -5,6 +5,7 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Pages.SettingViews;
 using PosSmartDevices.Resources;
+using PosSmartDevices.Utilities;
 using Xunit;
 
 namespace PosSmartDevices.Tests
@@ -43,6 +44,17 @@ namespace PosSmartDevices.Tests
             AppStart.Start();
             AppStart.StoreRegistration(5080);
             Assert.IsType<ConnectionSettings>(AppStart.Start());
+        }
+
+        [Fact]
+        public void EveryServiceTheRepositoriesResolveIsRegistered()
+        {
+            AppStart.Start();
+            var missing = typeof(DataRepository).GetProperties().Concat(typeof(SqlLiteDataRepository).GetProperties())
+                .Where(property => property.GetValue(null) == null).Select(property => property.DeclaringType.Name + "." + property.Name);
+            Assert.Empty(missing);
+            Assert.NotNull(Xamarin.Forms.DependencyService.Get<DataSynchronizer>());
+            Assert.NotNull(Xamarin.Forms.DependencyService.Get<PosSmartDevices.Services.SqlLiteServices.SqlLiteMixModeService>());
         }
     }
 }
