@@ -223,12 +223,14 @@ namespace PosSmartDevices.Tests
         public void PricesAreWrittenAndReadInTheChosenDigits()
         {
             var repository = Station(RoundingType.RoundingUp, 0.05);
-            Assert.Equal(1234.5.ToString("N2"), 1234.5.ToPrice());
-            Assert.True("12.5".CanConvertToDouble());
-            Assert.False("12a".CanConvertToDouble());
             string code = Configuration.PlatformCultureLangCode;
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
             try
             {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                Assert.Equal("1,234.50", 1234.5.ToPrice());
+                Assert.True("12.5".CanConvertToDouble());
+                Assert.False("12a".CanConvertToDouble());
                 Configuration.PlatformCultureLangCode = "ar";
                 repository.Properties.Update(Constants.IsArabicNumbers, false.ToString());
                 Assert.Equal("\u0661\u0662.\u0663\u0667", 12.37.ToPrice());
@@ -240,6 +242,7 @@ namespace PosSmartDevices.Tests
             finally
             {
                 Configuration.PlatformCultureLangCode = code;
+                System.Globalization.CultureInfo.CurrentCulture = culture;
             }
             repository.Properties.Update(Constants.IsShowZero, false.ToString());
             Assert.Equal(string.Empty, 0.004.ToPrice());
