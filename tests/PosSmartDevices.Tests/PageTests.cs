@@ -32,6 +32,8 @@ namespace PosSmartDevices.Tests
             while ((line = server.StandardOutput.ReadLine()) != null && !line.StartsWith("BackOffice listening on "))
                 ;
             Port = new Uri(line.Substring("BackOffice listening on ".Length)).Port;
+            // Keeps reading, so that what it prints later never fills the pipe.
+            System.Threading.Tasks.Task.Run(() => server.StandardOutput.ReadToEnd());
         }
 
         public int Port { get; }
