@@ -39,6 +39,11 @@ namespace BackOffice
 			var spent = Rows(ticket, "ReturnCouponPaymentMethods").Where(p => B(p, "IsReceipt")).Select(p => S(p, "ReturnCouponGUID")).ToHashSet();
 			if (All("TicketModel").Any(t => !Is(t, "Guid", S(ticket, "Guid")) && S(t, "State") == "0" && Rows(t, "ReturnCouponPaymentMethods").Any(p => B(p, "IsReceipt") && spent.Contains(S(p, "ReturnCouponGUID")))))
 				return 3;
+			// A return from a sale, once paid, counts its quantities as returned on the sale's items.
+			if (I(ticket, "Type") == 2 && S(ticket, "State") == "0" && S(Ticket(S(ticket, "Guid")), "State") != "0" && Ticket(S(ticket, "RelatedFrom")) is JsonObject sale)
+				foreach (var item in Rows(ticket, "TicketItems"))
+					if (Rows(sale, "TicketItems").FirstOrDefault(i => Is(i, "MatGUID", S(item, "MatGUID"))) is JsonObject sold)
+						Set(sold, "ReturnedQty", D(sold, "ReturnedQty") + D(item, "Qty"));
 			Put("TicketModel", "Guid", ticket);
 			foreach (var coupon in new[] { "ReturnCoupon", "ReturnCard" }.Select(f => Get(ticket, f)).OfType<JsonObject>())
 				Put("POSSDReturnCoupon", "GUID", coupon);

@@ -134,5 +134,82 @@ namespace PosSmartDevices.Tests
             print.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
             Assert.NotEmpty(printer.Jobs().Single());
         }
+    
+        [Fact]
+        public void AGeneralReturnIsSavedAtTheBackOffice()
+        {
+            using var backOffice = new BackOffice();
+            var view = SaleScreen(backOffice);
+            // The station's return options allow general returns only.
+            view.ViewModel.InMemoryDataRepository.ReturenedSalesOptions.bAllowReturnFromSales = false;
+            view.ViewModel.HandelReturnedSaleTicket();
+            var ticket = Paid(view, (Tea, 2));
+            var saved = DataRepository.TicketsService.GetTicket(ticket.Guid).Result;
+            Assert.Equal(((int)TicketType.ReturnedSales, (int?)TicketState.Paid, TicketRelationType.None, 4d), (saved.Type, saved.State, saved.RelationType, saved.Net));
+        }
+
+        /// <summary>The sale screen's exchange from a sale: the back office's search, the sale picked, the quantities to return typed; returns the search page's model.</summary>
+        private static ExchangeFromSalePageViewModel ExchangeFromSale(MaterialView view, TicketViewModel sale, params (Guid material, double qty)[] returned)
+        {
+            // The station's return options allow exchanges from sales.
+            view.ViewModel.InMemoryDataRepository.ReturenedSalesOptions.bAllowExchangeFromSales = true;
+            view.ViewModel.HandelExchangeFromSaleTicket();
+            var page = AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.OfType<ExchangeFromSalePage>().LastOrDefault());
+            var search = (ExchangeFromSalePageViewModel)page.BindingContext;
+            page.FindByName<Entry>("ticketCode").Text = sale.Code;
+            search.SearchCommand.Execute(null);
+            var found = AppStart.WaitFor(() => search.ExpandedGroups?.SelectMany(g => g).SingleOrDefault(t => t.Guid == sale.Guid));
+            page.FindByName<ListView>("GroupedView").SelectedItem = found;
+            foreach (var item in returned)
+                search.SelectedTicket.TicketItems.Single(i => i.MatGuid == item.material).QtyToReturn = item.qty;
+            return search;
+        }
+
+        [Fact]
+        public void AnExchangeFromASaleSavesBothHalvesAndLeavesTheRestReturnable()
+        {
+            using var backOffice = new BackOffice();
+            var view = SaleScreen(backOffice);
+            var sale = Paid(view, (Coffee, 3));
+
+            // More than was sold is cut down to what is still returnable.
+            var search = ExchangeFromSale(view, sale, (Coffee, 5));
+            var sold = search.SelectedTicket.TicketItems.Single();
+            Assert.Equal(3d, sold.QtyToReturn);
+            sold.QtyToReturn = 1;
+            search.DoneCommand.Execute(null);
+            var returned = AppStart.WaitFor(() => view.ViewModel.CurrentTicket.IsExchangeReturnTicket ? view.ViewModel.CurrentTicket : null);
+            Assert.Equal((1f, 3d), (returned.TicketItems.Single().Qty, returned.Net));
+
+            // The return half done, the sale half takes the new items and is paid.
+            Assert.False(view.ViewModel.HandleExchangeTransaction().Result);
+            Assert.True(view.ViewModel.CurrentTicket.IsExchangeSaleTicket);
+            var exchanged = Paid(view, (Tea, 2));
+            var savedReturn = DataRepository.TicketsService.GetTicket(returned.Guid).Result;
+            var savedSale = DataRepository.TicketsService.GetTicket(exchanged.Guid).Result;
+            Assert.Equal(((int)TicketType.ReturnedSales, (int?)TicketState.Paid, sale.Guid, exchanged.Guid), (savedReturn.Type, savedReturn.State, savedReturn.RelatedFrom, savedReturn.RelatedTo));
+            // The sale half's net is what the customer pays: 4 less the 3 returned.
+            Assert.Equal(((int)TicketType.Sales, (int?)TicketState.Paid, 1d), (savedSale.Type, savedSale.State, savedSale.Net));
+
+            // The next search finds two of the three still returnable.
+            search = ExchangeFromSale(view, sale);
+            Assert.Equal(2d, search.SelectedTicket.TicketItems.Single().AvailableQty);
+        }
+
+        [Fact]
+        public void AnExchangeSaleBelowTheReturnIsRefused()
+        {
+            using var backOffice = new BackOffice();
+            var view = SaleScreen(backOffice);
+            var sale = Paid(view, (Coffee, 3));
+            var search = ExchangeFromSale(view, sale, (Coffee, 1));
+            search.DoneCommand.Execute(null);
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket.IsExchangeReturnTicket ? view : null);
+            view.ViewModel.HandleExchangeTransaction().Wait();
+            view.ViewModel.AddItem(Tea, qty: 1);
+            int shown = UserDialogs.Shown.Count;
+            Assert.False(view.ViewModel.HandleExchangeTransaction().Result);
+            Assert.Equal(AppResources.SalesMustGreaterThanReturns, UserDialogs.Shown.Skip(shown).Single().Message);
+        }
     }
 }
