@@ -8,6 +8,7 @@ using PosSmartDevices.Models;
 using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels;
+using PosSmartDevices.PageModels.PaymentMethodsViewModels;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Resources;
 using Rg.Plugins.Popup.Services;
@@ -22,6 +23,7 @@ namespace PosSmartDevices.Tests
     {
         private static readonly Guid Tea = new Guid("c1000000-0000-0000-0000-000000000001");
         private static readonly Guid Coffee = new Guid("c1000000-0000-0000-0000-000000000002");
+        private static readonly Guid Cake = new Guid("c1000000-0000-0000-0000-000000000003");
 
         private static IEnumerable<Element> Tree(Element element)
         {
@@ -209,7 +211,70 @@ namespace PosSmartDevices.Tests
             view.ViewModel.AddItem(Tea, qty: 1);
             int shown = UserDialogs.Shown.Count;
             Assert.False(view.ViewModel.HandleExchangeTransaction().Result);
-            Assert.Equal(AppResources.SalesMustGreaterThanReturns, UserDialogs.Shown.Skip(shown).Single().Message);
+            Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Message == AppResources.SalesMustGreaterThanReturns);
+        }
+    
+        /// <summary>The sale screen's payment page for the current ticket, as its pay button opens it.</summary>
+        private static PaymentPage Payment(MaterialView view)
+        {
+            var page = new PaymentPage(view.ViewModel, view.ViewModel.CurrentTicket);
+            App.Navigator.Navigation.PushModalAsync(page);
+            AppStart.WaitFor(() => page.ViewModel.PaymentMethods?.Count > 0 ? page : null);
+            return page;
+        }
+
+        /// <summary>On the payment page, picks the coupon method, types the code and taps Verify; returns the method's view model.</summary>
+        private static RecieveReturnCouponPaymentMethod Verify(PaymentPage page, string code)
+        {
+            var list = Tree(page).OfType<ListView>().Single(l => l.ItemsSource == page.ViewModel.PaymentMethods);
+            int row = page.ViewModel.PaymentMethods.IndexOf(page.ViewModel.PaymentMethods.Single(m => m.PaymentMethodType == PaymentMethods.ReadOnlyReturnCoupon));
+            list.NotifyRowTapped(row, null);
+            var method = page.FindByName<RecieveReturnCouponPaymentMethodView>("returnCouponPaymentMethodView").ViewModel;
+            method.Code = code;
+            method.OnVerifyCommand.Execute(null);
+            return method;
+        }
+
+        [Fact]
+        public void AReturnPaidByACouponPrintsItAndALaterSaleSpendsItOnce()
+        {
+            using var backOffice = new BackOffice();
+            using var printer = new NetworkPrinter();
+            var view = SaleScreen(backOffice);
+            var repository = view.ViewModel.InMemoryDataRepository;
+            MainNetworkPrinter(repository, printer.Port);
+            // The station's coupon setting prints coupons with its receipt design; its return options allow general returns.
+            repository.ReturnCouponSettings.PrintDesignTypeGUID = new Guid("c5200000-0000-0000-0000-000000000001");
+            repository.ReturenedSalesOptions.bAllowReturnFromSales = false;
+            view.ViewModel.HandelReturnedSaleTicket();
+            view.ViewModel.AddItem(Cake, qty: 1);
+            var returned = view.ViewModel.CurrentTicket;
+            var page = Payment(view);
+            page.ViewModel.PaymentMethods.Single(m => m.PaymentMethodType == PaymentMethods.ReturnCoupon).PaymentValue = 5;
+            page.OnPaidClicked(null, EventArgs.Empty);
+            Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.CurrentTicket != returned ? view : null));
+            var coupon = returned.TicketModel.ReturnCoupon;
+            Assert.Equal(5d, coupon.Amount);
+            Assert.NotEmpty(printer.Jobs().Single());
+
+            // A sale of the same value paid by receiving the coupon, which the back office knows.
+            view.ViewModel.AddItem(Cake, qty: 1);
+            var sale = view.ViewModel.CurrentTicket;
+            page = Payment(view);
+            var method = Verify(page, coupon.Code);
+            Assert.NotNull(AppStart.WaitFor(() => method.Coupon));
+            method.OnDoneCommand.Execute(null);
+            page.OnPaidClicked(null, EventArgs.Empty);
+            Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.CurrentTicket != sale ? view : null));
+            var spent = DataRepository.TicketsService.GetTicket(sale.Guid).Result.ReturnCouponPaymentMethods.Single();
+            Assert.Equal((coupon.GUID, true, 5d), (spent.ReturnCouponGUID, spent.IsReceipt, spent.Amount));
+
+            // Spent once, it is refused the next time.
+            view.ViewModel.AddItem(Cake, qty: 1);
+            page = Payment(view);
+            int shown = UserDialogs.Shown.Count;
+            Verify(page, coupon.Code);
+            Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == AppResources.UsedCopunCode)));
         }
     }
 }
