@@ -194,8 +194,6 @@ namespace BackOffice
 					return 5;
 				if (All("Customer").Any(c => Is(c, "CustomerName", S(customer, "CustomerName")) && !Is(c, "GUID", guid)))
 					return 2;
-				if (!Where("CustomerAddressModel", "CustomerGUID", guid).Any())
-					return 6;
 				var stored = Find("Customer", "GUID", guid);
 				var row = Put("Customer", "GUID", customer);
 				Set(row, "Stations", stored != null && Get(stored, "Stations") != null ? Get(stored, "Stations").DeepClone() : new JsonArray(r.B("StationGuid")));

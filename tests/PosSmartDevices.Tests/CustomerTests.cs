@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Effects;
 using PosSmartDevices.Effects.TouchTracking;
+using PosSmartDevices.Data;
+using PosSmartDevices.Enum;
+using PosSmartDevices.PageModels.Customers;
 using PosSmartDevices.Pages;
+using PosSmartDevices.Pages.Customer.AddCustomerViews;
 using PosSmartDevices.Pages.Customer;
 using PosSmartDevices.Resources;
 using Rg.Plugins.Popup.Services;
@@ -23,6 +28,24 @@ namespace PosSmartDevices.Tests
         private static void Click(Element page, string text)
         {
             ((IButtonController)Tree(page).OfType<Button>().First(b => b.Text == text)).SendClicked();
+        }
+
+        /// <summary>Types into the view's field of the given label, as a user does.</summary>
+        private static void Type(Element view, string label, string text)
+        {
+            Tree(Tree(view).OfType<EditText>().First(e => e.LabelText == label)).OfType<Entry>().Single().Text = text;
+        }
+
+        /// <summary>What the back office answers another client that asks for the path.</summary>
+        private static string Get(BackOffice backOffice, string path)
+        {
+            using var client = new HttpClient();
+            return client.GetStringAsync("http://127.0.0.1:" + backOffice.Port + "/" + path).Result;
+        }
+
+        private static T Modal<T>() where T : Page
+        {
+            return AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.OfType<T>().LastOrDefault());
         }
 
         /// <summary>The sale screen of the cashier's open shift.</summary>
@@ -66,6 +89,45 @@ namespace PosSmartDevices.Tests
             AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Contains(page) ? null : page);
             Assert.Equal(new Guid("70000000-0000-0000-0000-000000000001"), sale.ViewModel.CurrentTicket.CustomerGuid);
             Assert.Equal("Customer", sale.ViewModel.SelectedCustomerName);
+        }
+
+        [Fact]
+        public void ACustomerIsAddedWithAnAddressOnTheBackOfficeAndInSqlLite()
+        {
+            using var backOffice = new BackOffice();
+            var sale = Sale(backOffice);
+            Click(OpenCustomers(sale), AppResources.AddCustomer);
+            var page = Modal<AddCustomerPage>();
+            // Each tab in turn, as the user picks it in the page's list.
+            var tabs = page.FindByName<ListView>("CustomerTabsListView");
+            var model = (AddCustomerPageViewModel)page.BindingContext;
+            Type(page.FindByName<MainCustomerView>("mainCustomerView"), AppResources.Name, "Walk-in");
+            tabs.SelectedItem = model.CustomerInfoList.Single(t => t.MenuItem == CustomerMenuItem.General);
+            Assert.True(model.IsGeneralCustomerInfosVisible);
+            Type(page.FindByName<GeneralCustomerInfo>("generalInfoView"), AppResources.Notes, "Pays cash");
+            tabs.SelectedItem = model.CustomerInfoList.Single(t => t.MenuItem == CustomerMenuItem.Contact);
+            Tree(page.FindByName<ContactCustomerInfoView>("contactInfoView")).OfType<EditText>().First().EntryText = "555-0100";
+            tabs.SelectedItem = model.CustomerInfoList.Single(t => t.MenuItem == CustomerMenuItem.Address);
+            Assert.True(model.IsAddressCustomerInfoViewVisible);
+
+            // A new address: the area the station's order options name is filled in.
+            Click(page.FindByName<AddressCustomerInfoView>("addressInfoView"), AppResources.NewButtonText);
+            var address = Modal<CustomerAddressAddModifyPage>();
+            Type(address, AppResources.AddressName, "Home");
+            Click(address, AppResources.Save);
+            AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.Contains(address) ? null : address);
+            Assert.Equal("Home", model.Customer.CustomerAddresses.Single().Name);
+
+            Click(page, AppResources.Save);
+            AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.Contains(page) ? null : page);
+            Guid guid = model.Customer.GUID;
+            // Put on the ticket, saved on the back office, copied to SQLite.
+            Assert.Equal("Walk-in", sale.ViewModel.SelectedCustomerName);
+            Assert.Contains("\"Pays cash\"", Get(backOffice, "api/Customers/GetCustomer/?customerGuid=" + guid));
+            Assert.Contains("\"Home\"", AppStart.WaitFor(() => Get(backOffice, "api/Address/GetCustomerAddresses/?stationGUID=" + Journey.OnlineStation) is string s && s.Contains("Home") ? s : null));
+            var stored = SqlLiteDataRepository.CustomersService.GetCustomer(guid);
+            Assert.Equal(("Walk-in", "555-0100"), (stored.CustomerName, stored.Phone1));
+            Assert.Equal(new Guid("90000000-0000-0000-0000-000000000003"), SqlLiteDataRepository.CustomerAddressService.GetCustomerAddesses(guid).Single().AreaGUID);
         }
     }
 }

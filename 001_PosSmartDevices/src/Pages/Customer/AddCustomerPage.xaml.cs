@@ -38,13 +38,13 @@ namespace PosSmartDevices.Pages.Customer
                 IsEditMode = true;
                 // The customer is reloaded from the service by GUID, so edits start from the
                 // stored record rather than the caller's possibly stale copy.
-                ViewModel = new AddCustomerPageViewModel(new CustomerViewModel(cus), IsEditMode);
+                ViewModel = new AddCustomerPageViewModel(new CustomerViewModel(cus, true), IsEditMode);
                 this.BindingContext = ViewModel;
 
             }
             else
             {
-                ViewModel = new AddCustomerPageViewModel(new CustomerViewModel(), IsEditMode);
+                ViewModel = new AddCustomerPageViewModel(new CustomerViewModel(null, true), IsEditMode);
                 this.BindingContext = ViewModel;
             }
 
