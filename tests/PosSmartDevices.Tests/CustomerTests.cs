@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using Acr.UserDialogs;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Effects;
 using PosSmartDevices.Effects.TouchTracking;
@@ -13,6 +14,7 @@ using PosSmartDevices.Pages.Customer.AddCustomerViews;
 using PosSmartDevices.Pages.Customer;
 using PosSmartDevices.Resources;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.SfDataGrid.XForms;
 using Xamarin.Forms;
 using Xunit;
 
@@ -128,6 +130,58 @@ namespace PosSmartDevices.Tests
             var stored = SqlLiteDataRepository.CustomersService.GetCustomer(guid);
             Assert.Equal(("Walk-in", "555-0100"), (stored.CustomerName, stored.Phone1));
             Assert.Equal(new Guid("90000000-0000-0000-0000-000000000003"), SqlLiteDataRepository.CustomerAddressService.GetCustomerAddesses(guid).Single().AreaGUID);
+        }
+
+        [Fact]
+        public void AnAddressIsAddedAndModifiedWithTheDuplicateNameCheckAndItsFieldsCustomized()
+        {
+            using var backOffice = new BackOffice();
+            var customers = OpenCustomers(Sale(backOffice));
+            customers.FindByName<CustomListView>("customerListView").Tap(customers.ViewModel.FilterdCustomers.Last());
+            Click(customers, AppResources.EditCustomer);
+            var page = Modal<AddCustomerPage>();
+            var model = (AddCustomerPageViewModel)page.BindingContext;
+            // The edit opens on the customer's addresses, read from SQLite.
+            Assert.True(model.IsAddressCustomerInfoViewVisible);
+            var view = page.FindByName<AddressCustomerInfoView>("addressInfoView");
+            var grid = view.FindByName<SfDataGrid>("CustomerAddressInfoGrid");
+            Assert.Equal(new[] { "Home" }, model.Customer.CustomerAddresses.Select(a => a.Name));
+
+            Click(view, AppResources.NewButtonText);
+            var address = Modal<CustomerAddressAddModifyPage>();
+            Type(address, AppResources.AddressName, "Office");
+            Click(address, AppResources.Save);
+            AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.Contains(address) ? null : address);
+
+            // The new row modified: another address's name is refused, a new one taken.
+            grid.Tap(2);
+            Click(view, AppResources.Edit);
+            address = Modal<CustomerAddressAddModifyPage>();
+            Type(address, AppResources.AddressName, " home");
+            int shown = UserDialogs.Shown.Count;
+            Click(address, AppResources.Save);
+            Assert.Equal(AppResources.DuplicateNameErrorMessage, AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault())?.Message);
+            Assert.Contains(address, App.Navigator.Navigation.ModalStack);
+            Type(address, AppResources.AddressName, "Work");
+            Click(address, AppResources.Save);
+            AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.Contains(address) ? null : address);
+            Assert.Equal(new[] { "Home", "Work" }, model.Customer.CustomerAddresses.Select(a => a.Name));
+
+            // The zip code column shown in the grid, kept in SQLite.
+            Assert.True(grid.Columns["ZipCode"].IsHidden);
+            Click(view, AppResources.Customize);
+            var customize = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<CustomerAddressCustomizePage>().LastOrDefault());
+            Tree(customize).OfType<Switch>().ElementAt(4).IsToggled = true;
+            Click(customize, AppResources.Save);
+            Assert.True(SqlLiteDataRepository.CustomerAddressService.GetCustomerAddressCustomizeInfo().ZipCodeIsToggled);
+            Assert.False(grid.Columns["ZipCode"].IsHidden);
+
+            Click(page, AppResources.Save);
+            AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.Contains(page) ? null : page);
+            string stored = AppStart.WaitFor(() => Get(backOffice, "api/Address/GetCustomerAddresses/?stationGUID=" + Journey.OnlineStation) is string s && s.Contains("Work") ? s : null);
+            Assert.Contains("\"Home\"", stored);
+            Assert.DoesNotContain("Office", stored);
+            Assert.Equal(new[] { "Home", "Work" }, SqlLiteDataRepository.CustomerAddressService.GetCustomerAddesses(model.Customer.GUID).Select(a => a.Name).OrderBy(n => n));
         }
     }
 }
