@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text.Json.Nodes;
 using Acr.UserDialogs;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Effects;
@@ -12,6 +14,7 @@ using PosSmartDevices.PageModels.Customers;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Pages.Customer.AddCustomerViews;
 using PosSmartDevices.Pages.Customer;
+using PosSmartDevices.Pages.Orders;
 using PosSmartDevices.Resources;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.SfDataGrid.XForms;
@@ -45,17 +48,28 @@ namespace PosSmartDevices.Tests
             return client.GetStringAsync("http://127.0.0.1:" + backOffice.Port + "/" + path).Result;
         }
 
-        private static T Modal<T>() where T : Page
+        private static T Modal<T>(int seconds = 20) where T : Page
         {
-            return AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.OfType<T>().LastOrDefault());
+            return AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.OfType<T>().LastOrDefault(), seconds);
+        }
+
+        /// <summary>The first alert's message since the given count of dialogs.</summary>
+        private static string Message(int shown)
+        {
+            return AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => !string.IsNullOrEmpty(d.Message)))?.Message;
+        }
+
+        private static void Tap(FancyImage image)
+        {
+            image.Effects.OfType<TouchEffect>().Single().OnTouchAction(image, new TouchActionEventArgs(TouchActionType.Released));
         }
 
         /// <summary>The sale screen of the cashier's open shift.</summary>
-        internal static MaterialView Sale(BackOffice backOffice)
+        internal static MaterialView Sale(BackOffice backOffice, bool ownSync = false)
         {
             // The test run's own data folder is set before the database is first opened.
             AppStart.Wipe();
-            var launch = Journey.SyncedStation(backOffice);
+            var launch = ownSync ? Journey.Synced(backOffice, Journey.OnlineStation) : Journey.SyncedStation(backOffice);
             Journey.ShiftOpenOnBackOffice(backOffice);
             Journey.LoggedIn(launch);
             return AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView) ?? throw new Xunit.Sdk.XunitException("no sale screen: " + Host.Launcher.ShownPage());
@@ -65,8 +79,7 @@ namespace PosSmartDevices.Tests
         private static CustomersPage OpenCustomers(MaterialView sale)
         {
             var label = Tree(sale).OfType<Label>().First(l => l.Text == sale.ViewModel.SelectedCustomerName);
-            var plus = ((Grid)label.Parent).Children.OfType<FancyImage>().Single();
-            plus.Effects.OfType<TouchEffect>().Single().OnTouchAction(plus, new TouchActionEventArgs(TouchActionType.Released));
+            Tap(((Grid)label.Parent).Children.OfType<FancyImage>().Single());
             var page = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<CustomersPage>().LastOrDefault());
             Assert.NotNull(AppStart.WaitFor(() => page.ViewModel.Customers));
             return page;
@@ -160,7 +173,7 @@ namespace PosSmartDevices.Tests
             Type(address, AppResources.AddressName, " home");
             int shown = UserDialogs.Shown.Count;
             Click(address, AppResources.Save);
-            Assert.Equal(AppResources.DuplicateNameErrorMessage, AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault())?.Message);
+            Assert.Equal(AppResources.DuplicateNameErrorMessage, Message(shown));
             Assert.Contains(address, App.Navigator.Navigation.ModalStack);
             Type(address, AppResources.AddressName, "Work");
             Click(address, AppResources.Save);
@@ -182,6 +195,58 @@ namespace PosSmartDevices.Tests
             Assert.Contains("\"Home\"", stored);
             Assert.DoesNotContain("Office", stored);
             Assert.Equal(new[] { "Home", "Work" }, SqlLiteDataRepository.CustomerAddressService.GetCustomerAddesses(model.Customer.GUID).Select(a => a.Name).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void ACustomerWithoutANameIsRefused()
+        {
+            using var backOffice = new BackOffice();
+            Click(OpenCustomers(Sale(backOffice)), AppResources.AddCustomer);
+            var page = Modal<AddCustomerPage>();
+            int shown = UserDialogs.Shown.Count;
+            Click(page, AppResources.Save);
+            Assert.Equal(AppResources.EnterCustomerName, Message(shown));
+            Assert.Contains(page, App.Navigator.Navigation.ModalStack);
+        }
+
+        [Fact]
+        public void TheBackOfficesAccountRulesAndBlacklistAreChecked()
+        {
+            // The back office allows many customers to an account, whose station's debit account
+            // is a main one; its customer is blacklisted for orders, which the cashier may take.
+            var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            seed["Settings"][0]["AllowManyCustForAcc"] = true;
+            seed["Customer"][0]["BlacklistReason"] = "unpaid orders";
+            seed["EmployeePermission"].AsArray().Add(JsonNode.Parse("{ \"GUID\": \"" + Guid.NewGuid() + "\", \"EmployeeGUID\": \"" + Journey.Cashier + "\", \"Name\": \"AddPickupOrder\", \"HasPermission\": true }"));
+            string file = Path.Combine(Path.GetTempPath(), "pos-tests", Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(file, seed.ToJsonString());
+            using var backOffice = new BackOffice(file);
+            var sale = Sale(backOffice, true);
+            var customers = OpenCustomers(sale);
+            int shown = UserDialogs.Shown.Count;
+            Click(customers, AppResources.AddCustomer);
+            Assert.Equal(AppResources.StationDebitAccIsMain, Message(shown));
+            Assert.Null(Modal<AddCustomerPage>(1));
+
+            // For the ticket the blacklist doesn't count; for a sales order it refuses the customer.
+            var list = customers.FindByName<CustomListView>("customerListView");
+            list.Tap(customers.ViewModel.FilterdCustomers.Last());
+            Click(customers, AppResources.Ok);
+            Assert.Equal("Customer", AppStart.WaitFor(() => sale.ViewModel.CurrentTicket.CustomerName == "Customer" ? "Customer" : null));
+            Tap(Tree(sale).OfType<FancyImage>().Single(i => i.AutomationId == "FancyImage_MoreInfo"));
+            var menu = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<ExtraInfoPage>().LastOrDefault());
+            var salesOrder = menu.FindByName<Image>("SalesOrderImage");
+            salesOrder.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(salesOrder);
+            var order = Modal<OrderSalePage>();
+            var plus = order.FindByName<View>("addCustomerImg");
+            plus.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(plus);
+            customers = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<CustomersPage>().LastOrDefault());
+            AppStart.WaitFor(() => customers.ViewModel.Customers);
+            customers.FindByName<CustomListView>("customerListView").Tap(customers.ViewModel.FilterdCustomers.Last());
+            shown = UserDialogs.Shown.Count;
+            Click(customers, AppResources.Ok);
+            Assert.Equal(AppResources.CustomerInBlacklist + Environment.NewLine + AppResources.Because + "unpaid orders", Message(shown));
+            Assert.Contains(customers, PopupNavigation.Instance.PopupStack);
         }
     }
 }
