@@ -67,8 +67,10 @@ namespace PosSmartDevices.Tests
         /// <summary>The sale screen of the cashier's open shift.</summary>
         internal static MaterialView Sale(BackOffice backOffice, bool ownSync = false)
         {
-            // The test run's own data folder is set before the database is first opened.
+            // The test run's own data folder is set before the database is first opened; a new
+            // process shows no popup.
             AppStart.Wipe();
+            PopupNavigation.Instance.PopAllAsync().Wait();
             var launch = ownSync ? Journey.Synced(backOffice, Journey.OnlineStation) : Journey.SyncedStation(backOffice);
             Journey.ShiftOpenOnBackOffice(backOffice);
             Journey.LoggedIn(launch);
