@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
@@ -22,6 +23,9 @@ namespace PosSmartDevices.Tests
     /// </summary>
     public static class Journey
     {
+        /// <summary>The test run's own data folder is set before the database is first opened.</summary>
+        static Journey() => RuntimeHelpers.RunClassConstructor(typeof(AppStart).TypeHandle);
+
         /// <summary>The seed's stations (DataTransferMode Online, Offline, Mix), its cashier's password and its supervisor's.</summary>
         public static readonly Guid OnlineStation = new Guid("11111111-0000-0000-0000-000000000001");
         public static readonly Guid OfflineStation = new Guid("11111111-0000-0000-0000-000000000002");

@@ -90,7 +90,7 @@ namespace PosSmartDevices.Tests
         public void FailedGroupLogsOutAndSyncsAgainAtTheNextLogin()
         {
             // The back office holds a customer the app can't read: the Customer group fails.
-            string seed = Path.Combine(Path.GetTempPath(), "pos-tests", "seed-" + Guid.NewGuid().ToString("N") + ".json");
+            string seed = Path.GetTempFileName();
             File.WriteAllText(seed, File.ReadAllText("seed.json").Replace("\"Debit\": 0, \"Credit\": 0", "\"DiscRatio\": \"none\""));
             using var backOffice = new BackOffice(seed);
             Journey.Synced(backOffice, Journey.OnlineStation);
