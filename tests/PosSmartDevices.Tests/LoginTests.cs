@@ -1,8 +1,10 @@
 using System.Linq;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
 using PosSmartDevices.Common;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Pages;
+using PosSmartDevices.Pages.Base;
 using PosSmartDevices.Pages.Orders;
 using PosSmartDevices.Pages.SpecialOffers;
 using PosSmartDevices.Resources;
@@ -54,7 +56,15 @@ namespace PosSmartDevices.Tests
             // The interval is whole minutes in Properties (2 by default); the timer the login
             // started is shortened on the app's own timer.
             Assert.Equal(2 * 60000, AutoLockTimer.Timer.Interval);
-            AutoLockTimer.Timer.Interval = 200;
+            AutoLockTimer.Timer.Interval = 1000;
+            // Taps on the page restart the count: two seconds of taps keep it unlocked.
+            var page = (ContentPageBase)Host.Launcher.ShownPage();
+            for (int i = 0; i < 20; i++)
+            {
+                Task.Delay(100).Wait();
+                page.TappedCommand.Execute(null);
+            }
+            Assert.Same(page, Host.Launcher.ShownPage());
             Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as LaunchPage));
         }
 

@@ -93,6 +93,7 @@ namespace PosSmartDevices.Tests
             string seed = Path.GetTempFileName();
             File.WriteAllText(seed, File.ReadAllText("seed.json").Replace("\"Debit\": 0, \"Credit\": 0", "\"DiscRatio\": \"none\""));
             using var backOffice = new BackOffice(seed);
+            File.Delete(seed);
             Journey.Synced(backOffice, Journey.OnlineStation);
             var customerPatch = SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<SynchronizationPatch>().ToList().Single(p => !p.IsSuccess);
             Assert.Equal((int)SyncPatchType.Customer, customerPatch.PatchType);
