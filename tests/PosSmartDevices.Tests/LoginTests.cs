@@ -1,5 +1,5 @@
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using Acr.UserDialogs;
 using PosSmartDevices.Common;
 using PosSmartDevices.Enum;
@@ -61,7 +61,7 @@ namespace PosSmartDevices.Tests
             var page = (ContentPageBase)Host.Launcher.ShownPage();
             for (int i = 0; i < 20; i++)
             {
-                Task.Delay(100).Wait();
+                Thread.Sleep(100);
                 page.TappedCommand.Execute(null);
             }
             Assert.Same(page, Host.Launcher.ShownPage());

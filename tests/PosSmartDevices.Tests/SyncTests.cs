@@ -51,7 +51,7 @@ namespace PosSmartDevices.Tests
             Assert.Equal(2, Count<CurrencyItem>());
             Assert.Equal(new[] { 1, 1 }, new[] { Count<RelatedPrintDesign>(), Count<PrintDesign>() });
             Assert.Equal(1, Count<SpecialOffer>());
-            Assert.All(SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<SynchronizationPatch>().ToList(), p => Assert.True(p.IsSuccess, p.PatchName));
+            Assert.All(Patches(), p => Assert.True(p.IsSuccess, p.PatchName));
         }
 
         private static readonly string Customer = JsonNode.Parse(File.ReadAllText("seed.json"))["Customer"][0].ToJsonString();
@@ -66,25 +66,33 @@ namespace PosSmartDevices.Tests
 
         private static string StoredCustomerName() => SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<Customer>().Single(c => c.CustomerName != null && c.GUID == new Guid("70000000-0000-0000-0000-000000000001")).CustomerName;
 
+        /// <summary>Settings › Synchronization: the box checked and Sync tapped; returns once the sync is over (Done unchecks the boxes).</summary>
+        private static void SyncFromSettings(SynchronizationSettingsView view, string box)
+        {
+            var checkBox = Descendants(view).OfType<SfCheckBox>().Single(c => c.StyleId == box);
+            checkBox.IsChecked = true;
+            view.ViewModel.DoneCommand.Execute(null);
+            Assert.NotNull(AppStart.WaitFor(() => checkBox.IsChecked == false ? checkBox : null, 60));
+        }
+
+        private static SynchronizationSettingsView SynchronizationSettings(RootPage root) =>
+            ((SettingsPage)Journey.Menu(root, MenuType.Settings)).FindByName<SynchronizationSettingsView>("_synchronizationSettingsView");
+
+        private static IEnumerable<Element> Descendants(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+        private static List<SynchronizationPatch> Patches() => SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<SynchronizationPatch>().ToList();
+
         [Fact]
         public void CheckedGroupSyncsAgainFromSettings()
         {
             using var backOffice = new BackOffice();
             var root = Journey.LoggedIn(backOffice);
             ChangeCustomer(backOffice, "Customer B");
-            var view = ((SettingsPage)Journey.Menu(root, MenuType.Settings)).FindByName<SynchronizationSettingsView>("_synchronizationSettingsView");
-            var customers = Descendants(view).OfType<SfCheckBox>().Single(c => c.StyleId == "SynchronizeCustomers");
-            customers.IsChecked = true;
-            view.ViewModel.DoneCommand.Execute(null);
-
-            // Done unchecks the boxes once the sync is over; the customers are the server's again.
-            Assert.NotNull(AppStart.WaitFor(() => customers.IsChecked == false ? customers : null, 60));
+            SyncFromSettings(SynchronizationSettings(root), "SynchronizeCustomers");
             Assert.Equal("Customer B", StoredCustomerName());
-            Assert.True(SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<SynchronizationPatch>().ToList().All(p => p.IsSuccess));
+            Assert.True(Patches().All(p => p.IsSuccess));
         }
-
-        private static IEnumerable<Element> Descendants(Element element) =>
-            ((IElementController)element).LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
         [Fact]
         public void FailedGroupLogsOutAndSyncsAgainAtTheNextLogin()
@@ -95,7 +103,7 @@ namespace PosSmartDevices.Tests
             using var backOffice = new BackOffice(seed);
             File.Delete(seed);
             Journey.Synced(backOffice, Journey.OnlineStation);
-            var customerPatch = SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<SynchronizationPatch>().ToList().Single(p => !p.IsSuccess);
+            var customerPatch = Patches().Single(p => !p.IsSuccess);
             Assert.Equal((int)SyncPatchType.Customer, customerPatch.PatchType);
             var progress = (SyncProgressViewModel)PopupNavigation.Instance.PopupStack.OfType<SyncProgress>().Single().BindingContext;
             Assert.Equal(1, progress.TotalFailedSyncCount);
@@ -105,7 +113,7 @@ namespace PosSmartDevices.Tests
             var launch = Assert.IsType<LaunchPage>(AppStart.Start());
             Journey.LoggedIn(launch);
             Assert.Equal("Customer", StoredCustomerName());
-            Assert.True(SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<SynchronizationPatch>().ToList().All(p => p.IsSuccess));
+            Assert.True(Patches().All(p => p.IsSuccess));
         }
 
         [Fact]
