@@ -42,7 +42,7 @@ namespace PosSmartDevices.Tests
             Assert.Equal(Journey.OnlineStation, SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<PosCard>().Single().Guid);
             // Each patch group, with the seed's rows for station 1.
             Assert.Equal(new[] { 1, 3 }, new[] { Count<ShopInfo>(), Count<Options>() });
-            Assert.Equal(new[] { 2, 6 }, new[] { Count<PosEmployee>(), Count<EmployeePermission>() });
+            Assert.Equal(new[] { 2, 11 }, new[] { Count<PosEmployee>(), Count<EmployeePermission>() });
             Assert.Equal(new[] { 2, 1, 1 }, new[] { Count<BillType>(), Count<ReturenedSalesOptions>(), Count<StationReturnCouponSetting>() });
             Assert.Equal(new[] { 1, 1, 1 }, new[] { Count<OrdersOptions>(), Count<Driver>(), Count<DeliveryArea>() });
             Assert.Equal(new[] { 1, 1, 1 }, new[] { Count<CodingInfoModel>(), Count<BankCard>(), Count<Salesman>() });
