@@ -4,6 +4,8 @@ using System.Linq;
 using Acr.UserDialogs;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Data;
+using PosSmartDevices.Effects;
+using PosSmartDevices.Effects.TouchTracking;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Enum;
@@ -38,6 +40,8 @@ namespace PosSmartDevices.Tests
             Journey.LoggedIn(launch);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
             AppStart.WaitFor(() => view.ViewModel.CurrentTicket);
+            // The supervisor may approve what these jobs ask of the cashier (the sync tests count the seed's own grants).
+            view.ViewModel.InMemoryDataRepository.SuperVisors.Single().Permissions.AddRange(new[] { EmployeePermissionType.PrintClosedTransactions, EmployeePermissionType.SalesReturn, EmployeePermissionType.Change });
             return view;
         }
 
@@ -86,6 +90,17 @@ namespace PosSmartDevices.Tests
             page.ViewModel.DoneCommand.Execute(null);
         }
 
+        /// <summary>Taps the sale screen's extra-info icon, then one of the popup's entries, which a supervisor approves for the cashier.</summary>
+        private static void ExtraInfo(MaterialView view, string entry)
+        {
+            var more = Tree(view).OfType<FancyImage>().Single(i => i.AutomationId == "FancyImage_MoreInfo");
+            more.Effects.OfType<TouchEffect>().Single().OnTouchAction(more, new TouchActionEventArgs(TouchActionType.Released));
+            var page = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<ExtraInfoPage>().LastOrDefault());
+            var image = page.FindByName<Image>(entry);
+            image.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(image);
+            SupervisorApproves(Journey.SupervisorPassword);
+        }
+
         [Fact]
         public void AHeldTicketIsListedAndResumedOnTheSaleScreen()
         {
@@ -110,7 +125,7 @@ namespace PosSmartDevices.Tests
             Assert.Equal(2, ticket.TicketItems.Single().Qty);
             Assert.Equal(0, view.ViewModel.OpenTicketsCount);
         }
-    
+
         [Fact]
         public void AClosedTicketIsListedItsDigestShownAndReprintedWithASupervisor()
         {
@@ -136,7 +151,7 @@ namespace PosSmartDevices.Tests
             print.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
             Assert.NotEmpty(printer.Jobs().Single());
         }
-    
+
         [Fact]
         public void AGeneralReturnIsSavedAtTheBackOffice()
         {
@@ -144,7 +159,8 @@ namespace PosSmartDevices.Tests
             var view = SaleScreen(backOffice);
             // The station's return options allow general returns only.
             view.ViewModel.InMemoryDataRepository.ReturenedSalesOptions.bAllowReturnFromSales = false;
-            view.ViewModel.HandelReturnedSaleTicket();
+            ExtraInfo(view, "ReturnedSalesImage");
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket.Type == (int)TicketType.ReturnedSales ? view : null);
             var ticket = Paid(view, (Tea, 2));
             var saved = DataRepository.TicketsService.GetTicket(ticket.Guid).Result;
             Assert.Equal(((int)TicketType.ReturnedSales, (int?)TicketState.Paid, TicketRelationType.None, 4d), (saved.Type, saved.State, saved.RelationType, saved.Net));
@@ -155,7 +171,7 @@ namespace PosSmartDevices.Tests
         {
             // The station's return options allow exchanges from sales.
             view.ViewModel.InMemoryDataRepository.ReturenedSalesOptions.bAllowExchangeFromSales = true;
-            view.ViewModel.HandelExchangeFromSaleTicket();
+            ExtraInfo(view, "SwitchSalesImage");
             var page = AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.OfType<ExchangeFromSalePage>().LastOrDefault());
             var search = (ExchangeFromSalePageViewModel)page.BindingContext;
             page.FindByName<Entry>("ticketCode").Text = sale.Code;
@@ -246,7 +262,8 @@ namespace PosSmartDevices.Tests
             // The station's coupon setting prints coupons with its receipt design; its return options allow general returns.
             repository.ReturnCouponSettings.PrintDesignTypeGUID = new Guid("c5200000-0000-0000-0000-000000000001");
             repository.ReturenedSalesOptions.bAllowReturnFromSales = false;
-            view.ViewModel.HandelReturnedSaleTicket();
+            ExtraInfo(view, "ReturnedSalesImage");
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket.Type == (int)TicketType.ReturnedSales ? view : null);
             view.ViewModel.AddItem(Cake, qty: 1);
             var returned = view.ViewModel.CurrentTicket;
             var page = Payment(view);
