@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Acr.UserDialogs;
+using PosSmartDevices.Common;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Data;
 using PosSmartDevices.Effects;
@@ -23,6 +25,14 @@ namespace PosSmartDevices.Tests
 {
     public class TicketTests
     {
+        /// <summary>
+        /// Sets the test run's own data folder as the test assembly loads: the first test of a run
+        /// may begin in Journey.SyncedStation, which opens the database before AppStart is met, and
+        /// the database would then be the one in the user's home that every other run shares.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void DataFolder() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(AppStart).TypeHandle);
+
         private static readonly Guid Tea = new Guid("c1000000-0000-0000-0000-000000000001");
         private static readonly Guid Coffee = new Guid("c1000000-0000-0000-0000-000000000002");
         private static readonly Guid Cake = new Guid("c1000000-0000-0000-0000-000000000003");
@@ -40,6 +50,9 @@ namespace PosSmartDevices.Tests
             Journey.LoggedIn(launch);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
             AppStart.WaitFor(() => view.ViewModel.CurrentTicket);
+            // The approval page is made once a process and keeps the repository it first met; each
+            // start here plays a new process, as AppStart does for Synchronizer.
+            typeof(Supervisor).GetField("_supervisorPage", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new SuperVisorApprovalPage());
             // The supervisor may approve what these jobs ask of the cashier (the sync tests count the seed's own grants).
             view.ViewModel.InMemoryDataRepository.SuperVisors.Single().Permissions.AddRange(new[] { EmployeePermissionType.PrintClosedTransactions, EmployeePermissionType.SalesReturn, EmployeePermissionType.Change });
             return view;
