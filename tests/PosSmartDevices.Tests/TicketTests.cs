@@ -43,10 +43,10 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>The seed's Online station, the cashier's shift open at the back office, logged in: MaterialView.</summary>
-        private static MaterialView SaleScreen(BackOffice backOffice)
+        private static MaterialView SaleScreen(BackOffice backOffice, Guid? station = null)
         {
-            var launch = Journey.SyncedStation(backOffice);
-            Journey.ShiftOpenOnBackOffice(backOffice);
+            var launch = Journey.SyncedStation(backOffice, station);
+            Journey.ShiftOpenOnBackOffice(backOffice, station);
             Journey.LoggedIn(launch);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
             AppStart.WaitFor(() => view.ViewModel.CurrentTicket);
@@ -305,6 +305,24 @@ namespace PosSmartDevices.Tests
             int shown = UserDialogs.Shown.Count;
             Verify(page, coupon.Code);
             Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == AppResources.UsedCopunCode)));
+        }
+    
+        [Fact]
+        public void OfflineAHeldTicketIsKeptOnTheDeviceAndResumed()
+        {
+            using var backOffice = new BackOffice();
+            var view = SaleScreen(backOffice, new Guid("11111111-0000-0000-0000-000000000002"));
+            Assert.IsType<PosSmartDevices.PageModels.SqlLiteViewModels.SqlLiteMaterialViewModel>(view.ViewModel);
+            var held = view.ViewModel.CurrentTicket;
+            view.ViewModel.AddItem(Tea, qty: 2);
+            view.ViewModel.NewTicketCommand.Execute(null);
+            Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.OpenTicketsCount == 1 ? view : null));
+            // An Offline station keeps it on the device; the back office learns of it at close shift.
+            Assert.Null(DataRepository.TicketsService.GetTicket(held.Guid).Result);
+            var list = ShiftTickets(view).FindByName<OpenedTicketsPage>("openedTicketsPageView").FindByName<CustomListView>("ticketListView");
+            var ticket = AppStart.WaitFor(() => (list.ItemsSource as IEnumerable<TicketViewModel>)?.SingleOrDefault());
+            list.Tap(ticket);
+            Assert.Equal(held.Guid, AppStart.WaitFor(() => view.ViewModel.CurrentTicket.Guid == held.Guid ? view.ViewModel.CurrentTicket : null)?.Guid);
         }
     }
 }
