@@ -307,17 +307,22 @@ namespace PosSmartDevices.Tests
             Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == AppResources.UsedCopunCode)));
         }
     
-        [Fact]
-        public void OfflineAHeldTicketIsKeptOnTheDeviceAndResumed()
+        /// <summary>
+        /// Offline and Mix stations (each with its own page models) keep a held ticket on the
+        /// device, even with the back office reachable; it is uploaded later.
+        /// </summary>
+        [Theory]
+        [InlineData("11111111-0000-0000-0000-000000000002")]
+        [InlineData("11111111-0000-0000-0000-000000000003")]
+        public void OfflineOrMixAHeldTicketIsKeptOnTheDeviceAndResumed(string station)
         {
             using var backOffice = new BackOffice();
-            var view = SaleScreen(backOffice, new Guid("11111111-0000-0000-0000-000000000002"));
-            Assert.IsType<PosSmartDevices.PageModels.SqlLiteViewModels.SqlLiteMaterialViewModel>(view.ViewModel);
+            var view = SaleScreen(backOffice, new Guid(station));
+            Assert.NotEqual(typeof(MaterialViewModel), view.ViewModel.GetType());
             var held = view.ViewModel.CurrentTicket;
             view.ViewModel.AddItem(Tea, qty: 2);
             view.ViewModel.NewTicketCommand.Execute(null);
             Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.OpenTicketsCount == 1 ? view : null));
-            // An Offline station keeps it on the device; the back office learns of it at close shift.
             Assert.Null(DataRepository.TicketsService.GetTicket(held.Guid).Result);
             var list = ShiftTickets(view).FindByName<OpenedTicketsPage>("openedTicketsPageView").FindByName<CustomListView>("ticketListView");
             var ticket = AppStart.WaitFor(() => (list.ItemsSource as IEnumerable<TicketViewModel>)?.SingleOrDefault());
