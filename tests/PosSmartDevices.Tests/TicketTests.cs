@@ -242,7 +242,7 @@ namespace PosSmartDevices.Tests
             Assert.False(view.ViewModel.HandleExchangeTransaction().Result);
             Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Message == AppResources.SalesMustGreaterThanReturns);
         }
-    
+
         /// <summary>The sale screen's payment page for the current ticket, as its pay button opens it.</summary>
         private static PaymentPage Payment(MaterialView view)
         {
@@ -306,7 +306,7 @@ namespace PosSmartDevices.Tests
             Verify(page, coupon.Code);
             Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == AppResources.UsedCopunCode)));
         }
-    
+
         /// <summary>
         /// Offline and Mix stations (each with its own page models) keep a held ticket on the
         /// device, even with the back office reachable; it is uploaded later.
