@@ -30,6 +30,13 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>
+        /// The data folder is set as the test assembly loads: a test may open the database before
+        /// it meets AppStart, and would then use the one in the user's home that other runs share.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void DataFolder() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(AppStart).TypeHandle);
+
+        /// <summary>
         /// Empties the database, as a new install finds it.
         /// </summary>
         public static void Wipe()

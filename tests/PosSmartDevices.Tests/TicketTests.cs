@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Acr.UserDialogs;
+using PosSmartDevices.Common;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Data;
+using PosSmartDevices.Effects;
+using PosSmartDevices.Effects.TouchTracking;
 using PosSmartDevices.Models;
 using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Enum;
@@ -31,13 +35,18 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>The seed's Online station, the cashier's shift open at the back office, logged in: MaterialView.</summary>
-        private static MaterialView SaleScreen(BackOffice backOffice)
+        private static MaterialView SaleScreen(BackOffice backOffice, Guid? station = null)
         {
-            var launch = Journey.SyncedStation(backOffice);
-            Journey.ShiftOpenOnBackOffice(backOffice);
+            var launch = Journey.SyncedStation(backOffice, station);
+            Journey.ShiftOpenOnBackOffice(backOffice, station);
             Journey.LoggedIn(launch);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
             AppStart.WaitFor(() => view.ViewModel.CurrentTicket);
+            // The approval page is made once a process and keeps the repository it first met; each
+            // start here plays a new process, as AppStart does for Synchronizer.
+            typeof(Supervisor).GetField("_supervisorPage", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new SuperVisorApprovalPage());
+            // The supervisor may approve what these jobs ask of the cashier (the sync tests count the seed's own grants).
+            view.ViewModel.InMemoryDataRepository.SuperVisors.Single().Permissions.AddRange(new[] { EmployeePermissionType.PrintClosedTransactions, EmployeePermissionType.SalesReturn, EmployeePermissionType.Change });
             return view;
         }
 
@@ -86,6 +95,17 @@ namespace PosSmartDevices.Tests
             page.ViewModel.DoneCommand.Execute(null);
         }
 
+        /// <summary>Taps the sale screen's extra-info icon, then one of the popup's entries, which a supervisor approves for the cashier.</summary>
+        private static void ExtraInfo(MaterialView view, string entry)
+        {
+            var more = Tree(view).OfType<FancyImage>().Single(i => i.AutomationId == "FancyImage_MoreInfo");
+            more.Effects.OfType<TouchEffect>().Single().OnTouchAction(more, new TouchActionEventArgs(TouchActionType.Released));
+            var page = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<ExtraInfoPage>().LastOrDefault());
+            var image = page.FindByName<Image>(entry);
+            image.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(image);
+            SupervisorApproves(Journey.SupervisorPassword);
+        }
+
         [Fact]
         public void AHeldTicketIsListedAndResumedOnTheSaleScreen()
         {
@@ -110,7 +130,7 @@ namespace PosSmartDevices.Tests
             Assert.Equal(2, ticket.TicketItems.Single().Qty);
             Assert.Equal(0, view.ViewModel.OpenTicketsCount);
         }
-    
+
         [Fact]
         public void AClosedTicketIsListedItsDigestShownAndReprintedWithASupervisor()
         {
@@ -136,7 +156,7 @@ namespace PosSmartDevices.Tests
             print.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
             Assert.NotEmpty(printer.Jobs().Single());
         }
-    
+
         [Fact]
         public void AGeneralReturnIsSavedAtTheBackOffice()
         {
@@ -144,7 +164,8 @@ namespace PosSmartDevices.Tests
             var view = SaleScreen(backOffice);
             // The station's return options allow general returns only.
             view.ViewModel.InMemoryDataRepository.ReturenedSalesOptions.bAllowReturnFromSales = false;
-            view.ViewModel.HandelReturnedSaleTicket();
+            ExtraInfo(view, "ReturnedSalesImage");
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket.Type == (int)TicketType.ReturnedSales ? view : null);
             var ticket = Paid(view, (Tea, 2));
             var saved = DataRepository.TicketsService.GetTicket(ticket.Guid).Result;
             Assert.Equal(((int)TicketType.ReturnedSales, (int?)TicketState.Paid, TicketRelationType.None, 4d), (saved.Type, saved.State, saved.RelationType, saved.Net));
@@ -155,7 +176,7 @@ namespace PosSmartDevices.Tests
         {
             // The station's return options allow exchanges from sales.
             view.ViewModel.InMemoryDataRepository.ReturenedSalesOptions.bAllowExchangeFromSales = true;
-            view.ViewModel.HandelExchangeFromSaleTicket();
+            ExtraInfo(view, "SwitchSalesImage");
             var page = AppStart.WaitFor(() => App.Navigator.Navigation.ModalStack.OfType<ExchangeFromSalePage>().LastOrDefault());
             var search = (ExchangeFromSalePageViewModel)page.BindingContext;
             page.FindByName<Entry>("ticketCode").Text = sale.Code;
@@ -213,7 +234,7 @@ namespace PosSmartDevices.Tests
             Assert.False(view.ViewModel.HandleExchangeTransaction().Result);
             Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Message == AppResources.SalesMustGreaterThanReturns);
         }
-    
+
         /// <summary>The sale screen's payment page for the current ticket, as its pay button opens it.</summary>
         private static PaymentPage Payment(MaterialView view)
         {
@@ -246,7 +267,8 @@ namespace PosSmartDevices.Tests
             // The station's coupon setting prints coupons with its receipt design; its return options allow general returns.
             repository.ReturnCouponSettings.PrintDesignTypeGUID = new Guid("c5200000-0000-0000-0000-000000000001");
             repository.ReturenedSalesOptions.bAllowReturnFromSales = false;
-            view.ViewModel.HandelReturnedSaleTicket();
+            ExtraInfo(view, "ReturnedSalesImage");
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket.Type == (int)TicketType.ReturnedSales ? view : null);
             view.ViewModel.AddItem(Cake, qty: 1);
             var returned = view.ViewModel.CurrentTicket;
             var page = Payment(view);
@@ -275,6 +297,29 @@ namespace PosSmartDevices.Tests
             int shown = UserDialogs.Shown.Count;
             Verify(page, coupon.Code);
             Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == AppResources.UsedCopunCode)));
+        }
+
+        /// <summary>
+        /// Offline and Mix stations (each with its own page models) keep a held ticket on the
+        /// device, even with the back office reachable; it is uploaded later.
+        /// </summary>
+        [Theory]
+        [InlineData("11111111-0000-0000-0000-000000000002")]
+        [InlineData("11111111-0000-0000-0000-000000000003")]
+        public void OfflineOrMixAHeldTicketIsKeptOnTheDeviceAndResumed(string station)
+        {
+            using var backOffice = new BackOffice();
+            var view = SaleScreen(backOffice, new Guid(station));
+            Assert.NotEqual(typeof(MaterialViewModel), view.ViewModel.GetType());
+            var held = view.ViewModel.CurrentTicket;
+            view.ViewModel.AddItem(Tea, qty: 2);
+            view.ViewModel.NewTicketCommand.Execute(null);
+            Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.OpenTicketsCount == 1 ? view : null));
+            Assert.Null(DataRepository.TicketsService.GetTicket(held.Guid).Result);
+            var list = ShiftTickets(view).FindByName<OpenedTicketsPage>("openedTicketsPageView").FindByName<CustomListView>("ticketListView");
+            var ticket = AppStart.WaitFor(() => (list.ItemsSource as IEnumerable<TicketViewModel>)?.SingleOrDefault());
+            list.Tap(ticket);
+            Assert.Equal(held.Guid, AppStart.WaitFor(() => view.ViewModel.CurrentTicket.Guid == held.Guid ? view.ViewModel.CurrentTicket : null)?.Guid);
         }
     }
 }
