@@ -128,6 +128,8 @@ namespace PosSmartDevices.Tests
             var views = typeof(App).Assembly.GetTypes().Where(t => t.GetCustomAttribute<XamlFilePathAttribute>() != null && !t.IsAbstract && t.GetConstructors().Length > 0).ToList();
             Assert.True(views.Count > 100);
             var failed = views.Where(view => !leftToJobs.Contains(view.Name) && Build(view, 0) == null).Select(view => view.FullName + ": " + error).ToList();
+            // The settings view started the auto-lock: the user logs off as the app does.
+            App.CurrentApp.LogOff();
             Assert.Empty(failed);
         }
     }
