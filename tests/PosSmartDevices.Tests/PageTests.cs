@@ -40,6 +40,9 @@ namespace PosSmartDevices.Tests
 
         public void Dispose()
         {
+            // The calls the pages started in the background end first, as they would on a device
+            // whose back office stays up.
+            System.Threading.Thread.Sleep(3000);
             server.Kill();
             server.WaitForExit();
         }
