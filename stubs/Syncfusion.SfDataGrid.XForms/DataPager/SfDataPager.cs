@@ -1,6 +1,6 @@
 // Stand-in for the vendor's data pager (Syncfusion.SfDataGrid.XForms.DataPager). With on-demand
 // paging the app loads each page itself: every move to a page raises OnDemandLoading with that
-// page's start index and size. Nothing is drawn.
+// page's start index and size; placed in a layout, it loads the first page. Nothing is drawn.
 using System;
 using Xamarin.Forms;
 
@@ -71,6 +71,14 @@ namespace Syncfusion.SfDataGrid.XForms.DataPager
 
         /// <summary>The page shown, counted from 0; -1 before the first load.</summary>
         public int PageIndex { get; private set; } = -1;
+
+        /// <summary>Placed in a layout, the pager loads its first page, as the control does when first shown.</summary>
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent != null && PageIndex < 0 && PageCount > 0)
+                Load(0);
+        }
 
         /// <summary>Loads the first page, even when it is the page shown.</summary>
         public void MoveToFirstPage()
