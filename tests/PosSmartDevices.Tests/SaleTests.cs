@@ -189,7 +189,8 @@ namespace PosSmartDevices.Tests
                 if (pin != Journey.SupervisorPassword)
                 {
                     // Refused: the app says so and the discount is not set.
-                    Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault()));
+                    string refusal = string.Format(AppResources.SupervisorApprovalText, approval.ViewModel.GetCommandText(), string.Empty);
+                    Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == refusal)));
                     Assert.Equal(0, ticket.ValueToDiscount);
                     PopupNavigation.Instance.PopAllAsync().Wait();
                 }
