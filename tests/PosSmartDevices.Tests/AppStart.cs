@@ -46,14 +46,15 @@ namespace PosSmartDevices.Tests
         public static Page Start()
         {
             Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false).Wait();
-            typeof(InMemoryDataRepository).GetField("_inMemoryDataRepository", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            // The root page of a former run holds the former repository.
+            // The one repository begins as a new one (the services keep the instance they first met).
+            var repository = InMemoryDataRepository.GetInMemoryDataRepository();
+            var fresh = new InMemoryDataRepository();
+            foreach (var field in typeof(InMemoryDataRepository).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                field.SetValue(repository, field.GetValue(fresh));
             typeof(App).GetProperty(nameof(App.Master)).SetValue(null, null);
             typeof(App).GetProperty(nameof(App.Navigator)).SetValue(null, null);
             Configuration.ServerName = Configuration.ServiceConnectionType = Configuration.DeviceId = null;
             Launcher.Start();
-            // A class that keeps the repository it first met, as a new process would meet the new one.
-            typeof(Synchronizer).GetField("inMemoryDataRepository", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, InMemoryDataRepository.GetInMemoryDataRepository());
             return Launcher.ShownPage();
         }
 

@@ -8,8 +8,10 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
 using PosSmartDevices.Pages;
+using PosSmartDevices.Pages.SettingViews;
 using PosSmartDevices.SqlLite;
 using SQLite;
+using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.ComboBox;
 using Xamarin.Forms;
 using Xunit;
@@ -121,6 +123,22 @@ namespace PosSmartDevices.Tests
             AppStart.WaitFor(() => root.IsPresented ? null : root);
             return Host.Launcher.ShownPage();
         }
+
+        /// <summary>
+        /// Settings › Synchronization from the menu: the box (its StyleId, e.g. "SynchronizeCustomers")
+        /// checked and Sync tapped, as the user does; returns once the sync is over (Done unchecks the boxes).
+        /// </summary>
+        public static void SyncFromSettings(RootPage root, string box)
+        {
+            var view = ((SettingsPage)Menu(root, MenuType.Settings)).FindByName<SynchronizationSettingsView>("_synchronizationSettingsView");
+            var checkBox = Descendants(view).OfType<SfCheckBox>().Single(c => c.StyleId == box);
+            checkBox.IsChecked = true;
+            view.ViewModel.DoneCommand.Execute(null);
+            Assert.NotNull(AppStart.WaitFor(() => checkBox.IsChecked == false ? checkBox : null, 60));
+        }
+
+        private static IEnumerable<Element> Descendants(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
         /// <summary>A synced station and its cashier logged in.</summary>
         public static RootPage LoggedIn(BackOffice backOffice, Guid? station = null, string password = CashierPassword) => LoggedIn(SyncedStation(backOffice, station), password);

@@ -34,6 +34,21 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
+        public void OfflineStationLogsInToItsLocalShiftWithNoServer()
+        {
+            var backOffice = new BackOffice();
+            var root = Journey.LoggedIn(backOffice, Journey.OfflineStation);
+            Journey.ShiftOpenOnBackOffice(backOffice, Journey.OfflineStation);
+            // A sync brings the station's open shift into SQLite.
+            Journey.SyncFromSettings(root, "SynchronizeCustomers");
+            var launch = Assert.IsType<LaunchPage>(Journey.Menu(root, MenuType.LogOut));
+            backOffice.Dispose();
+
+            Journey.TypePassword(launch, Journey.CashierPassword);
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView));
+        }
+
+        [Fact]
         public void WrongOrNonNumericPasswordIsRefused()
         {
             using var backOffice = new BackOffice();

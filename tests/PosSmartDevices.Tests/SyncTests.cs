@@ -14,13 +14,9 @@ using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Models.ShopModels;
 using PosSmartDevices.Models.SpecialOffers;
 using PosSmartDevices.PageModels;
-using PosSmartDevices.Pages;
-using PosSmartDevices.Pages.SettingViews;
 using PosSmartDevices.Resources;
 using PosSmartDevices.SqlLite;
 using Rg.Plugins.Popup.Services;
-using Syncfusion.XForms.Buttons;
-using Xamarin.Forms;
 using Xunit;
 
 namespace PosSmartDevices.Tests
@@ -66,21 +62,6 @@ namespace PosSmartDevices.Tests
 
         private static string StoredCustomerName() => SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<Customer>().Single(c => c.CustomerName != null && c.GUID == new Guid("70000000-0000-0000-0000-000000000001")).CustomerName;
 
-        /// <summary>Settings › Synchronization: the box checked and Sync tapped; returns once the sync is over (Done unchecks the boxes).</summary>
-        private static void SyncFromSettings(SynchronizationSettingsView view, string box)
-        {
-            var checkBox = Descendants(view).OfType<SfCheckBox>().Single(c => c.StyleId == box);
-            checkBox.IsChecked = true;
-            view.ViewModel.DoneCommand.Execute(null);
-            Assert.NotNull(AppStart.WaitFor(() => checkBox.IsChecked == false ? checkBox : null, 60));
-        }
-
-        private static SynchronizationSettingsView SynchronizationSettings(RootPage root) =>
-            ((SettingsPage)Journey.Menu(root, MenuType.Settings)).FindByName<SynchronizationSettingsView>("_synchronizationSettingsView");
-
-        private static IEnumerable<Element> Descendants(Element element) =>
-            ((IElementController)element).LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
-
         private static List<SynchronizationPatch> Patches() => SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<SynchronizationPatch>().ToList();
 
         [Fact]
@@ -89,7 +70,7 @@ namespace PosSmartDevices.Tests
             using var backOffice = new BackOffice();
             var root = Journey.LoggedIn(backOffice);
             ChangeCustomer(backOffice, "Customer B");
-            SyncFromSettings(SynchronizationSettings(root), "SynchronizeCustomers");
+            Journey.SyncFromSettings(root, "SynchronizeCustomers");
             Assert.Equal("Customer B", StoredCustomerName());
             Assert.True(Patches().All(p => p.IsSuccess));
         }
