@@ -2,6 +2,9 @@ using System.Linq;
 using System.Threading;
 using Acr.UserDialogs;
 using PosSmartDevices.Common;
+using PosSmartDevices.Data;
+using PosSmartDevices.Models;
+using PosSmartDevices.SqlLite;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Pages.Base;
@@ -46,6 +49,18 @@ namespace PosSmartDevices.Tests
 
             Journey.TypePassword(launch, Journey.CashierPassword);
             Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView));
+        }
+
+        [Fact]
+        public void MixStationLoginKeepsItsShiftCountersLocally()
+        {
+            using var backOffice = new BackOffice();
+            var launch = Journey.SyncedStation(backOffice, Journey.MixStation);
+            Journey.ShiftOpenOnBackOffice(backOffice, Journey.MixStation);
+            Journey.LoggedIn(launch);
+            Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
+            var shift = InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift;
+            Assert.Equal(shift.GUID, SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<MixModeInfo>().Single().ShiftGuid);
         }
 
         [Fact]
