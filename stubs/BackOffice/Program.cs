@@ -53,6 +53,9 @@ app.Run(async context =>
 
 // One line when it is ready, with the port it took (port 0 picks a free one), for a caller that waits on it.
 app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine("BackOffice listening on " + string.Join(" ", app.Urls)));
+// Started with its input piped (by the tests), it stops when that pipe closes: its starter is gone.
+if (Console.IsInputRedirected)
+	Task.Run(() => { Console.In.ReadToEnd(); app.StopAsync(); });
 app.Run();
 
 namespace BackOffice

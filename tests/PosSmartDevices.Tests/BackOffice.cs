@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace PosSmartDevices.Tests
@@ -11,11 +12,13 @@ namespace PosSmartDevices.Tests
     /// <summary>
     /// The back-office stand-in (stubs/BackOffice, built by the solution) run as a process on
     /// 127.0.0.1 with a free port and a seed file (the tests' own seed.json by default); stopped
-    /// when disposed.
+    /// when disposed, or when the test run ends (its input pipe closes).
     /// </summary>
     public sealed class BackOffice : IDisposable
     {
         private readonly Process process;
+        private int open;
+        private DateTime last = DateTime.UtcNow;
 
         public int Port { get; }
 
@@ -25,7 +28,9 @@ namespace PosSmartDevices.Tests
             var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             string root = Path.GetFullPath(Path.Combine(output.FullName, "..", "..", "..", "..", ".."));
             string dll = Path.Combine(root, "stubs", "BackOffice", "bin", output.Parent.Name, output.Name, "BackOffice.dll");
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
+            // It then prints a line as each request starts and finishes.
+            start.Environment["Logging__LogLevel__Microsoft.AspNetCore.Hosting.Diagnostics"] = "Information";
             foreach (string arg in new[] { dll, "--port", "0", "--seed", seed ?? Path.Combine(AppContext.BaseDirectory, "seed.json") })
                 start.ArgumentList.Add(arg);
             process = Process.Start(start);
@@ -36,12 +41,27 @@ namespace PosSmartDevices.Tests
                 if (match.Success)
                 {
                     Port = int.Parse(match.Groups[1].Value);
-                    // Keeps reading, so that what it prints later never fills the pipe.
-                    Task.Run(() => process.StandardOutput.ReadToEnd());
+                    Task.Run(Watch);
                     return;
                 }
             }
             throw new InvalidOperationException("The back office did not start: " + dll);
+        }
+
+        /// <summary>Counts the requests under way (and keeps the pipe from filling).</summary>
+        private void Watch()
+        {
+            string line;
+            while ((line = process.StandardOutput.ReadLine()) != null)
+            {
+                if (line.Contains("Request starting"))
+                    Interlocked.Increment(ref open);
+                else if (line.Contains("Request finished"))
+                    Interlocked.Decrement(ref open);
+                else
+                    continue;
+                last = DateTime.UtcNow;
+            }
         }
 
         /// <summary>Posts a JSON body to one of its paths (e.g. "api/POSShifts/OpenShift"), as another client of the back office would, and returns the reply.</summary>
@@ -52,8 +72,15 @@ namespace PosSmartDevices.Tests
             return reply.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>
+        /// Stops it once the app has left it idle for half a second (a page goes on asking after a
+        /// test's last step; the app doesn't catch every failed call).
+        /// </summary>
         public void Dispose()
         {
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while ((open > 0 || DateTime.UtcNow - last < TimeSpan.FromMilliseconds(500)) && DateTime.UtcNow < until)
+                Thread.Sleep(50);
             if (!process.HasExited)
                 process.Kill();
             process.WaitForExit();

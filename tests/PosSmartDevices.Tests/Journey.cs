@@ -99,7 +99,17 @@ namespace PosSmartDevices.Tests
             TypePassword(page, password);
             var root = AppStart.WaitFor(() => Application.Current.MainPage as RootPage) ?? throw new Xunit.Sdk.XunitException("no RootPage after login");
             AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView || Host.Launcher.ShownPage() is RegisterPage ? root : null);
+            Settled();
             return root;
+        }
+
+        /// <summary>The page shown, once the sale screen has its ticket's number (asked of the back office as it opens).</summary>
+        private static Page Settled()
+        {
+            var page = Host.Launcher.ShownPage();
+            if (page is MaterialView sale)
+                AppStart.WaitFor(() => sale.ViewModel.CurrentTicket?.Number > 0 ? sale : null);
+            return page;
         }
 
         /// <summary>
@@ -121,7 +131,7 @@ namespace PosSmartDevices.Tests
             var list = ((MenuPage)root.Master).FindByName<ListView>("ListViewMenu");
             list.SelectedItem = ((MenuPage)root.Master).Menu.Single(m => m.MenuType == entry);
             AppStart.WaitFor(() => root.IsPresented ? null : root);
-            return Host.Launcher.ShownPage();
+            return Settled();
         }
 
         /// <summary>
