@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using System.Linq;
+using PosSmartDevices.Common;
+using PosSmartDevices.Controls.CustomControls;
+using PosSmartDevices.Enum;
+using PosSmartDevices.Models;
+using PosSmartDevices.Pages;
+using PosSmartDevices.Pages.SettingViews;
+using PosSmartDevices.Resources;
+using PosSmartDevices.SqlLite;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PosSmartDevices.Tests
+{
+    public class SettingsTests
+    {
+        private static IEnumerable<Element> Tree(Element element)
+        {
+            return new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+        }
+
+        /// <summary>The personalize view's toggle in the given row of its grid.</summary>
+        private static CustomSfSegmentControl Toggle(PersonalizeSettingsView view, int row)
+        {
+            return Tree(view).OfType<CustomSfSegmentControl>().Single(s => Grid.GetRow(s) == row);
+        }
+
+        private static string Stored(string key)
+        {
+            return SqlLiteDatabase.GetSqlLiteDataBase().Connection.Find<Models.Properties>(key)?.Value;
+        }
+
+        [Fact]
+        public void NumberAndLanguageSettingsAreStoredAndUsedByTheSaleScreen()
+        {
+            using var backOffice = new BackOffice();
+            var sale = CustomerTests.Sale(backOffice);
+            var root = (RootPage)Application.Current.MainPage;
+            Assert.Equal("0.00", sale.ViewModel.CurrentTicket.SubTotalText);
+            var settings = Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings));
+            var view = Tree(settings).OfType<PersonalizeSettingsView>().Single();
+            Tree(view).OfType<Slider>().Single().Value = 3;
+            Toggle(view, 2).Tap(1);
+            Assert.Equal(("3", "False"), (Stored(Constants.NumberPrecsion), Stored(Constants.IsArabicNumbers)));
+            sale = Assert.IsType<MaterialView>(Journey.Menu(root, MenuType.Products));
+            Assert.Equal("0.000", AppStart.WaitFor(() => sale.ViewModel.CurrentTicket)?.SubTotalText);
+
+            // Arabic: right to left with its digits, the texts from the resources' fallback.
+            settings = Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings));
+            try
+            {
+                Toggle(Tree(settings).OfType<PersonalizeSettingsView>().Single(), 8).Tap(1);
+                Assert.Equal(Constants.ArabicLanguageCode, Stored(Constants.Language));
+                Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is SettingsPage p && p != settings ? p : null));
+                Assert.True(Configuration.IsRtl());
+                Assert.Equal("Personalize", LocalizeManager.Localize(nameof(AppResources.Personalize)));
+                Assert.Matches("^٠.٠٠٠$", sale.ViewModel.CurrentTicket.SubTotalText);
+            }
+            finally
+            {
+                LocalizeManager.ChangeLocale(Constants.EnglishLanguageCode);
+                InMemoryDataRepository().Properties.Update(Constants.Language, Constants.EnglishLanguageCode);
+            }
+
+            // Zero shown no more.
+            settings = Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings));
+            Toggle(Tree(settings).OfType<PersonalizeSettingsView>().Single(), 4).Tap(1);
+            Assert.Equal("False", Stored(Constants.IsShowZero));
+            sale = Assert.IsType<MaterialView>(Journey.Menu(root, MenuType.Products));
+            Assert.Equal("", AppStart.WaitFor(() => sale.ViewModel.CurrentTicket)?.SubTotalText);
+        }
+
+        private static Data.InMemoryDataRepository InMemoryDataRepository() => Data.InMemoryDataRepository.GetInMemoryDataRepository();
+    }
+}
