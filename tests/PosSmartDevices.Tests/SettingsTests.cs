@@ -71,6 +71,27 @@ namespace PosSmartDevices.Tests
             Assert.Equal("", AppStart.WaitFor(() => sale.ViewModel.CurrentTicket)?.SubTotalText);
         }
 
+        [Fact]
+        public void AboutAndDeviceInfoShowTheAppVersionAndTheStoredDeviceData()
+        {
+            using var backOffice = new BackOffice();
+            CustomerTests.Sale(backOffice);
+            var settings = Assert.IsType<SettingsPage>(Journey.Menu((RootPage)Application.Current.MainPage, MenuType.Settings));
+            var list = Tree(settings).OfType<ListView>().Single(l => l.ItemsSource == settings.ViewModel.SettingsList);
+            list.SelectedItem = settings.ViewModel.SettingsList.Single(i => i.MenuItems == SettingMenuItem.About);
+            Assert.True(settings.ViewModel.IsAboutViewVisible);
+            var texts = Tree(Tree(settings).OfType<AboutView>().Single()).OfType<Label>().Select(l => l.Text).ToList();
+            Assert.Contains(typeof(PosSmartDevices.Droid.MainActivity).Assembly.GetName().Version.ToString(), texts);
+            Assert.Contains("Station 1", texts);
+
+            list.SelectedItem = settings.ViewModel.SettingsList.Single(i => i.MenuItems == SettingMenuItem.DeviceInfo);
+            Assert.True(settings.ViewModel.IsDeviceInfoVisible);
+            var stored = SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<DeviceInfo>().Single();
+            texts = Tree(Tree(settings).OfType<DeviceInfoView>().Single()).OfType<Label>().Select(l => l.Text).ToList();
+            Assert.Contains(stored.DeviceIdentifier, texts);
+            Assert.Contains(stored.DeviceModel, texts);
+        }
+
         private static Data.InMemoryDataRepository InMemoryDataRepository() => Data.InMemoryDataRepository.GetInMemoryDataRepository();
     }
 }
