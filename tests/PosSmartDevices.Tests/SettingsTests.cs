@@ -4,6 +4,7 @@ using PosSmartDevices.Common;
 using PosSmartDevices.Controls.CustomControls;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Models;
+using PosSmartDevices.PageModels.GridViewModels;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Pages.SettingViews;
 using PosSmartDevices.Resources;
@@ -69,6 +70,32 @@ namespace PosSmartDevices.Tests
             Assert.Equal("False", Stored(Constants.IsShowZero));
             sale = Assert.IsType<MaterialView>(Journey.Menu(root, MenuType.Products));
             Assert.Equal("", AppStart.WaitFor(() => sale.ViewModel.CurrentTicket)?.SubTotalText);
+        }
+
+        /// <summary>Searches the sale screen's materials by name, as its search button does, and returns the tiles shown.</summary>
+        private static List<string> Search(MaterialView sale, string name)
+        {
+            var bar = Tree(sale).Single(e => e.GetType().Name == "CustomSearchBar");
+            Tree(bar).OfType<Entry>().Single().Text = name;
+            ((IButtonController)Tree(bar).OfType<Button>().Single()).SendClicked();
+            return ((IEnumerable<MaterialCellViewModel>)sale.listView.ItemsSource ?? new MaterialCellViewModel[0]).Select(m => m.LocalizedName).ToList();
+        }
+
+        [Fact]
+        public void SearchOnlyInTheSelectedGroupIsStoredAndUsedByTheSaleScreen()
+        {
+            using var backOffice = new BackOffice();
+            var sale = CustomerTests.Sale(backOffice);
+            var root = (RootPage)Application.Current.MainPage;
+            // The station's default group, Drinks, is shown; Cake is in Food.
+            Assert.Equal("True", Stored(Constants.IsSearchOnlyInSelectedMatGroup));
+            Assert.Empty(Search(sale, "Cake"));
+            Assert.Equal(new[] { "Tea" }, Search(sale, "Tea"));
+            var view = Tree(Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings))).OfType<PersonalizeSettingsView>().Single();
+            Toggle(view, 11).Tap(1);
+            Assert.Equal("False", Stored(Constants.IsSearchOnlyInSelectedMatGroup));
+            sale = Assert.IsType<MaterialView>(Journey.Menu(root, MenuType.Products));
+            Assert.Equal(new[] { "Cake" }, Search(sale, "Cake"));
         }
 
         [Fact]
