@@ -64,7 +64,22 @@ namespace PosSmartDevices.Tests
             image.Effects.OfType<TouchEffect>().Single().OnTouchAction(image, new TouchActionEventArgs(TouchActionType.Released));
         }
 
-        /// <summary>The sale screen of the cashier's open shift.</summary>
+        /// <summary>
+        /// The back office with the tests' seed, changed as given, its cashier allowed to add and
+        /// modify customers and their addresses, and what else is given.
+        /// </summary>
+        private static BackOffice CustomerBackOffice(Action<JsonNode> change = null, params string[] permissions)
+        {
+            var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            foreach (string permission in permissions.Concat(new[] { "AddCustomer", "ModifyCustomer", "AddCustomerAddress", "ModifyCustomerAddress" }))
+                seed["EmployeePermission"].AsArray().Add(JsonNode.Parse("{ \"GUID\": \"" + Guid.NewGuid() + "\", \"EmployeeGUID\": \"" + Journey.Cashier + "\", \"Name\": \"" + permission + "\", \"HasPermission\": true }"));
+            change?.Invoke(seed);
+            string file = Path.Combine(Path.GetTempPath(), "pos-tests", Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(file, seed.ToJsonString());
+            return new BackOffice(file);
+        }
+
+        /// <summary>The sale screen of the cashier's open shift, its ticket made.</summary>
         internal static MaterialView Sale(BackOffice backOffice, bool ownSync = false)
         {
             // The test run's own data folder is set before the database is first opened; a new
@@ -74,7 +89,10 @@ namespace PosSmartDevices.Tests
             var launch = ownSync ? Journey.Synced(backOffice, Journey.OnlineStation) : Journey.SyncedStation(backOffice);
             Journey.ShiftOpenOnBackOffice(backOffice);
             Journey.LoggedIn(launch);
-            return AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView) ?? throw new Xunit.Sdk.XunitException("no sale screen: " + Host.Launcher.ShownPage());
+            var sale = AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView) ?? throw new Xunit.Sdk.XunitException("no sale screen: " + Host.Launcher.ShownPage());
+            // The ticket is made while the screen shows.
+            AppStart.WaitFor(() => sale.ViewModel.CurrentTicket);
+            return sale;
         }
 
         /// <summary>The customer row's + tapped on the sale screen: CustomersPage shown with its list loaded.</summary>
@@ -111,8 +129,8 @@ namespace PosSmartDevices.Tests
         [Fact]
         public void ACustomerIsAddedWithAnAddressOnTheBackOfficeAndInSqlLite()
         {
-            using var backOffice = new BackOffice();
-            var sale = Sale(backOffice);
+            using var backOffice = CustomerBackOffice();
+            var sale = Sale(backOffice, true);
             Click(OpenCustomers(sale), AppResources.AddCustomer);
             var page = Modal<AddCustomerPage>();
             // Each tab in turn, as the user picks it in the page's list.
@@ -150,8 +168,8 @@ namespace PosSmartDevices.Tests
         [Fact]
         public void AnAddressIsAddedAndModifiedWithTheDuplicateNameCheckAndItsFieldsCustomized()
         {
-            using var backOffice = new BackOffice();
-            var customers = OpenCustomers(Sale(backOffice));
+            using var backOffice = CustomerBackOffice();
+            var customers = OpenCustomers(Sale(backOffice, true));
             customers.FindByName<CustomListView>("customerListView").Tap(customers.ViewModel.FilterdCustomers.Last());
             Click(customers, AppResources.EditCustomer);
             var page = Modal<AddCustomerPage>();
@@ -202,8 +220,8 @@ namespace PosSmartDevices.Tests
         [Fact]
         public void ACustomerWithoutANameIsRefused()
         {
-            using var backOffice = new BackOffice();
-            Click(OpenCustomers(Sale(backOffice)), AppResources.AddCustomer);
+            using var backOffice = CustomerBackOffice();
+            Click(OpenCustomers(Sale(backOffice, true)), AppResources.AddCustomer);
             var page = Modal<AddCustomerPage>();
             int shown = UserDialogs.Shown.Count;
             Click(page, AppResources.Save);
@@ -216,13 +234,11 @@ namespace PosSmartDevices.Tests
         {
             // The back office allows many customers to an account, whose station's debit account
             // is a main one; its customer is blacklisted for orders, which the cashier may take.
-            var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
-            seed["Settings"][0]["AllowManyCustForAcc"] = true;
-            seed["Customer"][0]["BlacklistReason"] = "unpaid orders";
-            seed["EmployeePermission"].AsArray().Add(JsonNode.Parse("{ \"GUID\": \"" + Guid.NewGuid() + "\", \"EmployeeGUID\": \"" + Journey.Cashier + "\", \"Name\": \"AddPickupOrder\", \"HasPermission\": true }"));
-            string file = Path.Combine(Path.GetTempPath(), "pos-tests", Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(file, seed.ToJsonString());
-            using var backOffice = new BackOffice(file);
+            using var backOffice = CustomerBackOffice(seed =>
+            {
+                seed["Settings"][0]["AllowManyCustForAcc"] = true;
+                seed["Customer"][0]["BlacklistReason"] = "unpaid orders";
+            }, "AddPickupOrder");
             var sale = Sale(backOffice, true);
             var customers = OpenCustomers(sale);
             int shown = UserDialogs.Shown.Count;
