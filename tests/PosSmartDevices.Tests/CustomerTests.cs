@@ -90,8 +90,10 @@ namespace PosSmartDevices.Tests
             Journey.ShiftOpenOnBackOffice(backOffice);
             Journey.LoggedIn(launch);
             var sale = AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView) ?? throw new Xunit.Sdk.XunitException("no sale screen: " + Host.Launcher.ShownPage());
-            // The ticket is made while the screen shows.
-            AppStart.WaitFor(() => sale.ViewModel.CurrentTicket);
+            // The ticket is made while the screen shows; its number is asked of the back office
+            // again when its type is set, which a stopped back office would fail.
+            AppStart.WaitFor(() => sale.ViewModel.CurrentTicket?.Number > 0 ? sale : null);
+            System.Threading.Thread.Sleep(1000);
             return sale;
         }
 

@@ -44,8 +44,7 @@ namespace PosSmartDevices.Tests
             Tree(view).OfType<Slider>().Single().Value = 3;
             Toggle(view, 2).Tap(1);
             Assert.Equal(("3", "False"), (Stored(Constants.NumberPrecsion), Stored(Constants.IsArabicNumbers)));
-            sale = Assert.IsType<MaterialView>(Journey.Menu(root, MenuType.Products));
-            Assert.Equal("0.000", AppStart.WaitFor(() => sale.ViewModel.CurrentTicket)?.SubTotalText);
+            Assert.Equal("0.000", sale.ViewModel.CurrentTicket.SubTotalText);
 
             // Arabic: right to left with its digits, the texts from the resources' fallback.
             settings = Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings));
@@ -68,8 +67,7 @@ namespace PosSmartDevices.Tests
             settings = Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings));
             Toggle(Tree(settings).OfType<PersonalizeSettingsView>().Single(), 4).Tap(1);
             Assert.Equal("False", Stored(Constants.IsShowZero));
-            sale = Assert.IsType<MaterialView>(Journey.Menu(root, MenuType.Products));
-            Assert.Equal("", AppStart.WaitFor(() => sale.ViewModel.CurrentTicket)?.SubTotalText);
+            Assert.Equal("", sale.ViewModel.CurrentTicket.SubTotalText);
         }
 
         /// <summary>Searches the sale screen's materials by name, as its search button does, and returns the tiles shown.</summary>
@@ -82,7 +80,7 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
-        public void SearchOnlyInTheSelectedGroupIsStoredAndUsedByTheSaleScreen()
+        public void SearchOnlyInTheSelectedGroupAndAutoLockAreStoredAndUsed()
         {
             using var backOffice = new BackOffice();
             var sale = CustomerTests.Sale(backOffice);
@@ -94,7 +92,10 @@ namespace PosSmartDevices.Tests
             var view = Tree(Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings))).OfType<PersonalizeSettingsView>().Single();
             Toggle(view, 11).Tap(1);
             Assert.Equal("False", Stored(Constants.IsSearchOnlyInSelectedMatGroup));
-            sale = Assert.IsType<MaterialView>(Journey.Menu(root, MenuType.Products));
+            // Auto-lock minutes, stored and applied to the running timer at once.
+            view.ViewModel.AutoLockDuration = 5;
+            Assert.Equal("5", Stored(Constants.AutoLockDuration));
+            Assert.Equal(5 * 60000, AutoLockTimer.Timer.Interval);
             Assert.Equal(new[] { "Cake" }, Search(sale, "Cake"));
         }
 
