@@ -10,6 +10,10 @@ using PosSmartDevices.Extenstions;
 using PosSmartDevices.Enum;
 using PosSmartDevices.PageModels.Reports;
 using PosSmartDevices.Pages;
+using PosSmartDevices.Pages.Orders;
+using PosSmartDevices.PageModels.OrdersViewModels;
+using PosSmartDevices.Controls;
+using FFImageLoading.Forms;
 using PosSmartDevices.Pages.SpecialOffers;
 using PosSmartDevices.PageModels.GridViewModels;
 using PosSmartDevices.PageModels.SpecialOfferViewModels;
@@ -30,6 +34,7 @@ namespace PosSmartDevices.Tests
         private static readonly Guid Cake = new Guid("c1000000-0000-0000-0000-000000000003");
         private const string ClosedShift = "c7000000-0000-0000-0000-000000000001";
         private const string Station = "11111111-0000-0000-0000-000000000001", Cashier = "e0000000-0000-0000-0000-000000000001";
+        private const string Driver = "5d000000-0000-0000-0000-000000000001";
         private const string Offer = "c6000000-0000-0000-0000-0000000000f1", TeaBox = "c1000000-0000-0000-0000-0000000000f1", GreenTeaBox = "c1000000-0000-0000-0000-0000000000f2";
 
         /// <summary>
@@ -42,7 +47,7 @@ namespace PosSmartDevices.Tests
         {
             var root = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
             void Add(string entity, string json) => root[entity].AsArray().Add(JsonNode.Parse(json));
-            foreach (string permission in new[] { "ViewSalesAnalysisReport", "ViewInventoryMaterials" })
+            foreach (string permission in new[] { "ViewSalesAnalysisReport", "ViewInventoryMaterials", "ManageDeliveryOrder", "ShowDriverOrdersReport" })
                 Add("EmployeePermission", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{Cashier}\", \"Name\": \"{permission}\", \"HasPermission\": true }}");
             Add("Options", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"StationGUID\": \"{Station}\", \"Name\": \"POSSD_Station_Inventory_Materials\", \"Value\": \"1\" }}");
             Add("Material", $"{{ \"GUID\": \"{TeaBox}\", \"Code\": \"f1\", \"Name\": \"Tea box\", \"DefUnit\": 1, \"GroupGUID\": \"c0000000-0000-0000-0000-000000000001\", \"EndUser\": 9, \"HasSegments\": true }}");
@@ -51,10 +56,13 @@ namespace PosSmartDevices.Tests
             Add("SegmentElement", "{ \"Id\": \"c9100000-0000-0000-0000-0000000000f1\", \"SegmentId\": \"c9000000-0000-0000-0000-0000000000f1\", \"Name\": \"Green\", \"Number\": 1 }");
             Add("MaterialSegment", $"{{ \"Id\": \"c9200000-0000-0000-0000-0000000000f1\", \"MaterialId\": \"{TeaBox}\", \"SegmentId\": \"c9000000-0000-0000-0000-0000000000f1\", \"Number\": 1 }}");
             Add("MaterialElement", $"{{ \"Id\": \"c9300000-0000-0000-0000-0000000000f1\", \"MaterialId\": \"{GreenTeaBox}\", \"ElementId\": \"c9100000-0000-0000-0000-0000000000f1\", \"Order\": 1 }}");
+            // The seed's offer, with the dates every offer carries (its date range stays off).
+            foreach (string date in new[] { "StartDate", "EndDate" })
+                root["SpecialOffer"][0][date] = "2020-01-01T00:00:00";
             string Group(string item, int type, string parent) => $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"SpecialOfferGUID\": \"{Offer}\", \"ItemGUID\": \"{item}\", \"ParentItemGUID\": \"{parent}\", " +
                 $"\"IsOfferGroup\": true, \"SpecialOfferGrpType\": {type}, \"UnitType\": 4, \"PriceType\": 252, \"Qty\": 1, \"RelatedMaterials\": [], \"RelatedGroups\": [] }}";
-            Add("SpecialOffer", $"{{ \"GUID\": \"{Offer}\", \"StationGUID\": \"{Station}\", \"Number\": 2, \"Name\": \"Tea 2+1\", \"Type\": 2, \"State\": 0, \"MaxQty\": 100, " +
-                "\"OfferQty\": 2, \"GrantQty\": 1, \"IsNotifyWhenclosetoOffer\": true, \"Saturday\": true, \"Sunday\": true, \"Monday\": true, \"Tuesday\": true, \"Wednesday\": true, \"Thursday\": true, \"Friday\": true, " +
+            Add("SpecialOffer", $"{{ \"GUID\": \"{Offer}\", \"StationGUID\": \"{Station}\", \"Number\": 2, \"Name\": \"Tea 2+1\", \"Type\": 2, \"State\": 0, \"MaxQty\": 100, \"ExpireQty\": 0, " +
+                "\"OfferQty\": 2, \"GrantQty\": 1, \"IsNotifyWhenclosetoOffer\": true, \"IsDateRange\": true, \"StartDate\": \"2020-01-01T00:00:00\", \"EndDate\": \"2099-12-31T00:00:00\", \"Saturday\": true, \"Sunday\": true, \"Monday\": true, \"Tuesday\": true, \"Wednesday\": true, \"Thursday\": true, \"Friday\": true, " +
                 $"\"SpecialOfferGroups\": [ {Group(Tea.ToString(), 2, Guid.Empty.ToString())}, {Group(GreenTeaBox, 3, TeaBox)} ], \"SpecialOfferMaterialConditions\": [], \"SpecialOfferSlides\": [] }}");
             string path = Path.Combine(Path.GetTempPath(), "pos-tests", "reports-seed-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(path, root.ToJsonString());
@@ -145,6 +153,12 @@ namespace PosSmartDevices.Tests
             var grid = page.FindByName<SfDataGrid>("MaterialsInventoryDataGrid");
             Assert.Contains(grid.Columns, c => c.MappingName.Contains("DefQty"));
             Assert.NotNull(grid.ItemsSource);
+            // Refresh opens the report anew; Close returns to the reports.
+            ((IButtonController)Tree(page).OfType<Button>().Single(b => b.Text == AppResources.Refresh)).SendClicked();
+            var again = AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialsInventoryReport shown && shown != page ? shown : null, 5);
+            Assert.Single(Assert.IsType<MaterialsInventoryReport>(again).Navigation.ModalStack);
+            ((IButtonController)Tree(again).OfType<Button>().Single(b => b.Text == AppResources.Close)).SendClicked();
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as ReportsPage, 5));
         }
 
         [Fact]
@@ -169,6 +183,66 @@ namespace PosSmartDevices.Tests
             var compound = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<MaterialCompoundPage>().LastOrDefault());
             var model = (MaterialCompoundPageViewModel)compound.BindingContext;
             Assert.Equal(new[] { new List<string> { "Colour" }, new List<string> { "Green" } }, model.CompundMatGrid);
+            PopupNavigation.Instance.PopAllAsync().Wait();
+        }
+
+        [Fact]
+        public void OffersCloseToApplyingShowWhenTheSaleIsPaid()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            LoggedIn(backOffice);
+            var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
+            // One tea of the buy-2-get-1 offer; then what Pay runs: the ticket's offers, and, once
+            // the payment page is up (the sale's part, tested with the sale), the offers close to applying.
+            view.ViewModel.AddItem(Tea);
+            view.ViewModel.HandleTicketSpecialOffers().Wait();
+            view.ViewModel.ShowSpecialOfferPageCloseToApplied().Wait();
+            var popup = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<SpecialOffersCloseToApplyPage>().LastOrDefault());
+            Assert.Equal(new[] { "Tea 2+1" }, popup.FindByName<ExpandableContentView>("Main").DataSource.Select(o => o.Name));
+            PopupNavigation.Instance.PopAllAsync().Wait();
+        }
+
+        [Fact]
+        public void DriverOrdersReportShowsTheDriversOrdersOfTheDayFromOrdersManagement()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var root = LoggedIn(backOffice);
+            // A delivery order of 25 (10 teas, and 5 the fee), assigned to the driver, who then starts the trip.
+            Guid shift = InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID, ticket = Guid.NewGuid();
+            Assert.Equal("2", backOffice.Post("api/Tickets/Save", $"{{ \"Guid\": \"{ticket}\", \"ShiftGUID\": \"{shift}\", \"Type\": 4, \"State\": 6, \"OrderType\": 2, \"Net\": 25, " +
+                $"\"TicketItems\": [ {{ \"Guid\": \"{Guid.NewGuid()}\", \"TicketGUID\": \"{ticket}\", \"MatGUID\": \"{Tea}\", \"Qty\": 10, \"Value\": 20 }} ], " +
+                $"\"CustomerGUID\": \"70000000-0000-0000-0000-000000000001\", \"OrderInfo\": {{ \"GUID\": \"{Guid.NewGuid()}\", \"TicketGUID\": \"{ticket}\", \"StationGUID\": \"{Station}\", " +
+                $"\"CustomerAddressGUID\": \"71000000-0000-0000-0000-000000000001\", \"DriverGUID\": \"{Driver}\", \"Number\": 7, \"DeliveryFee\": 5 }} }}"));
+            Assert.Contains("\"Result\":1", backOffice.Post("api/OrderEvent/ChangeState", $"{{ \"ChangeStateType\": 3, \"DriverGuid\": \"{Driver}\", \"ShiftGuid\": \"{shift}\", \"UserGuid\": \"{Cashier}\" }}"));
+
+            // Delivery management as the Orders page opens it (its Manage Delivery tap).
+            Assert.IsType<OrdersManagementPage>(Journey.Menu(root, MenuType.Orders));
+            var delivery = new DeliveryOrdersManagementPage(() => { });
+            App.Navigator.Navigation.PushModalAsync(delivery).Wait();
+            // A right swipe on the driver shows the report action.
+            var list = Tree(delivery).OfType<CustomListView>().Single(l => l.ItemsSource is IEnumerable<DriverTabItemModel>);
+            var driver = AppStart.WaitFor(() => ((IEnumerable<DriverTabItemModel>)list.ItemsSource).FirstOrDefault(d => d.Guid == new Guid(Driver)));
+            list.Swipe(driver, Syncfusion.ListView.XForms.SwipeDirection.Right, 100);
+            var action = Tree(list.SwipedView).OfType<BoxView>().Single();
+            action.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(action);
+
+            var report = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DriverOrdersReport);
+            var model = (DriverOrdersReportViewModel)report.BindingContext;
+            var order = AppStart.WaitFor(() => model.Orders.SingleOrDefault());
+            Assert.Equal((7, "Customer", 20.0, 5.0, 25.0), (order.OrderNumber, order.CustomerName, order.OrderValue, order.OrderDeliveryFeeValue, order.TotalOrderValue));
+            Assert.Equal((1.ToString(), 1.ToString(), 5.0.ToPrice(), 25.0.ToPrice()), (model.NumberOfTripsText, model.NumberOfOrdersText, model.TotalDeliveryFeesText, model.TotalOrdersValueText));
+        }
+
+        [Fact]
+        public void AReportTheCashierMayNotSeeSaysSoAndOpensNothing()
+        {
+            // The shared seed: the station shows sales analysis, but the cashier lacks its
+            // permission; the station doesn't show the inventory.
+            using var backOffice = new BackOffice();
+            var reports = Assert.IsType<ReportsPage>(Journey.Menu(Journey.LoggedIn(backOffice), MenuType.Reports));
+            var item = Assert.Single(reports.ViewModel.ReportsList);
+            Assert.Equal((ReportMenuItem.SalesAnalysis, false, AppResources.YouDoNotHaveAccessReport), (item.MenuItem, item.IsEnabled, item.PreviewAccess));
+            Assert.Null(Tap(reports, ReportMenuItem.SalesAnalysis));
         }
     }
 }

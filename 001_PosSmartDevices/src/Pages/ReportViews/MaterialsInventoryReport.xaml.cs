@@ -210,16 +210,16 @@ namespace PosSmartDevices.Pages.ReportViews
 
         private void CloseButton_Clicked(object sender, EventArgs e)
         {
-            Navigation.PopAsync();
+            Navigation.PopModalAsync();
         }
 
         private void RefreshButton_Clicked(object sender, EventArgs e)
         {
-            // Refresh inserts a new page below this one and pops this one, so the report reloads
-            // from scratch with default filters.
-            Navigation.InsertPageBefore(new MaterialsInventoryReport(), this) ;
+            // Refresh pops this modal page and pushes a new one, so the report reloads from
+            // scratch with default filters.
+            Navigation.PopModalAsync();
 
-            Navigation.PopAsync();
+            App.Navigator.Navigation.PushModalAsync(new MaterialsInventoryReport());
         }
 
         private void ShowUnitRelatedColumn()
