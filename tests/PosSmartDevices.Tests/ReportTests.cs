@@ -3,25 +3,24 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using PosSmartDevices.Controls;
 using PosSmartDevices.Controls.CustomControls;
+using PosSmartDevices.Controls.ExpandableContentView;
 using PosSmartDevices.Controls.Reports;
 using PosSmartDevices.Data;
-using PosSmartDevices.Extenstions;
 using PosSmartDevices.Enum;
+using PosSmartDevices.Extenstions;
+using PosSmartDevices.PageModels.GridViewModels;
+using PosSmartDevices.PageModels.OrdersViewModels;
 using PosSmartDevices.PageModels.Reports;
+using PosSmartDevices.PageModels.SpecialOfferViewModels;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Pages.Orders;
-using PosSmartDevices.PageModels.OrdersViewModels;
-using PosSmartDevices.Controls;
-using FFImageLoading.Forms;
+using PosSmartDevices.Pages.ReportViews;
 using PosSmartDevices.Pages.SpecialOffers;
-using PosSmartDevices.PageModels.GridViewModels;
-using PosSmartDevices.PageModels.SpecialOfferViewModels;
-using PosSmartDevices.Controls.ExpandableContentView;
+using PosSmartDevices.Resources;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.ListView.XForms;
-using PosSmartDevices.Pages.ReportViews;
-using PosSmartDevices.Resources;
 using Syncfusion.SfDataGrid.XForms;
 using Xamarin.Forms;
 using Xunit;
@@ -203,7 +202,7 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
-        public void DriverOrdersReportShowsTheDriversOrdersOfTheDayFromOrdersManagement()
+        public void DriverOrdersReportShowsTheDriversOrdersOfTheDayFromDeliveryManagement()
         {
             using var backOffice = new BackOffice(seed.Value);
             var root = LoggedIn(backOffice);
@@ -215,7 +214,7 @@ namespace PosSmartDevices.Tests
                 $"\"CustomerAddressGUID\": \"71000000-0000-0000-0000-000000000001\", \"DriverGUID\": \"{Driver}\", \"Number\": 7, \"DeliveryFee\": 5 }} }}"));
             Assert.Contains("\"Result\":1", backOffice.Post("api/OrderEvent/ChangeState", $"{{ \"ChangeStateType\": 3, \"DriverGuid\": \"{Driver}\", \"ShiftGuid\": \"{shift}\", \"UserGuid\": \"{Cashier}\" }}"));
 
-            // Delivery management as the Orders page opens it (its Manage Delivery tap).
+            // Delivery management, pushed as the Orders page's Manage Delivery tap pushes it.
             Assert.IsType<OrdersManagementPage>(Journey.Menu(root, MenuType.Orders));
             var delivery = new DeliveryOrdersManagementPage(() => { });
             App.Navigator.Navigation.PushModalAsync(delivery).Wait();
@@ -231,6 +230,9 @@ namespace PosSmartDevices.Tests
             var order = AppStart.WaitFor(() => model.Orders.SingleOrDefault());
             Assert.Equal((7, "Customer", 20.0, 5.0, 25.0), (order.OrderNumber, order.CustomerName, order.OrderValue, order.OrderDeliveryFeeValue, order.TotalOrderValue));
             Assert.Equal((1.ToString(), 1.ToString(), 5.0.ToPrice(), 25.0.ToPrice()), (model.NumberOfTripsText, model.NumberOfOrdersText, model.TotalDeliveryFeesText, model.TotalOrdersValueText));
+            // Close brings delivery management back.
+            ((IButtonController)Tree(report).OfType<Button>().Single(b => b.Text == AppResources.Close)).SendClicked();
+            Assert.Same(delivery, AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryOrdersManagementPage, 5));
         }
 
         [Fact]
