@@ -255,7 +255,8 @@ namespace BackOffice
 				return true;
 			});
 			On("SpecialOffer/GetAvailableOfferQty", r => D(Find("SpecialOffer", "GUID", r.Q("offerGuid")), "MaxQty") - OfferItems(r.Q("offerGuid")).Sum(i => D(i, "Qty")));
-			On("SpecialOffer/GetCountOfOfferApplied", r => OfferItems(r.Q("offerGuid")).Sum(i => Math.Max(1, I(i, "NumberOfSpecialOfferApplied"))));
+			// Read by the app as the count of applications still available: the offer's ExpireQty less those made.
+			On("SpecialOffer/GetCountOfOfferApplied", r => I(Find("SpecialOffer", "GUID", r.Q("offerGuid")), "ExpireQty") - OfferItems(r.Q("offerGuid")).Sum(i => Math.Max(1, I(i, "NumberOfSpecialOfferApplied"))));
 
 			Pictures("POSShifts");
 			Pictures("BankCards");

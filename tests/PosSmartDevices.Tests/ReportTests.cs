@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using PosSmartDevices.Common;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Controls.CustomControls;
 using PosSmartDevices.Controls.ExpandableContentView;
@@ -10,6 +11,7 @@ using PosSmartDevices.Controls.Reports;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
+using PosSmartDevices.Models;
 using PosSmartDevices.PageModels.GridViewModels;
 using PosSmartDevices.PageModels.OrdersViewModels;
 using PosSmartDevices.PageModels.Reports;
@@ -19,7 +21,9 @@ using PosSmartDevices.Pages.Orders;
 using PosSmartDevices.Pages.ReportViews;
 using PosSmartDevices.Pages.SpecialOffers;
 using PosSmartDevices.Resources;
+using PosSmartDevices.SqlLite;
 using Rg.Plugins.Popup.Services;
+using SQLite;
 using Syncfusion.ListView.XForms;
 using Syncfusion.SfDataGrid.XForms;
 using Xamarin.Forms;
@@ -38,8 +42,8 @@ namespace PosSmartDevices.Tests
 
         /// <summary>
         /// The tests' seed with the cashier's report permissions, the station's inventory report,
-        /// and a buy-2-get-1 offer on tea and on a compound material (a tea box in colours), in a
-        /// file of its own; its station is synced afresh (Journey.Synced), so other tests' stations
+        /// and a buy-2-get-1 offer (5 uses) on tea and on a compound material (a tea box in colours), in a
+        /// file of its own; its station is synced apart (Synced below), so other tests' stations
         /// stay as the shared seed makes them.
         /// </summary>
         private static readonly Lazy<string> seed = new Lazy<string>(() =>
@@ -60,7 +64,7 @@ namespace PosSmartDevices.Tests
                 root["SpecialOffer"][0][date] = "2020-01-01T00:00:00";
             string Group(string item, int type, string parent) => $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"SpecialOfferGUID\": \"{Offer}\", \"ItemGUID\": \"{item}\", \"ParentItemGUID\": \"{parent}\", " +
                 $"\"IsOfferGroup\": true, \"SpecialOfferGrpType\": {type}, \"UnitType\": 4, \"PriceType\": 252, \"Qty\": 1, \"RelatedMaterials\": [], \"RelatedGroups\": [] }}";
-            Add("SpecialOffer", $"{{ \"GUID\": \"{Offer}\", \"StationGUID\": \"{Station}\", \"Number\": 2, \"Name\": \"Tea 2+1\", \"Type\": 2, \"State\": 0, \"MaxQty\": 100, \"ExpireQty\": 0, " +
+            Add("SpecialOffer", $"{{ \"GUID\": \"{Offer}\", \"StationGUID\": \"{Station}\", \"Number\": 2, \"Name\": \"Tea 2+1\", \"Type\": 2, \"State\": 0, \"MaxQty\": 100, \"ExpireQty\": 5, " +
                 "\"OfferQty\": 2, \"GrantQty\": 1, \"IsNotifyWhenclosetoOffer\": true, \"IsDateRange\": true, \"StartDate\": \"2020-01-01T00:00:00\", \"EndDate\": \"2099-12-31T00:00:00\", \"Saturday\": true, \"Sunday\": true, \"Monday\": true, \"Tuesday\": true, \"Wednesday\": true, \"Thursday\": true, \"Friday\": true, " +
                 $"\"SpecialOfferGroups\": [ {Group(Tea.ToString(), 2, Guid.Empty.ToString())}, {Group(GreenTeaBox, 3, TeaBox)} ], \"SpecialOfferMaterialConditions\": [], \"SpecialOfferSlides\": [] }}");
             string path = Path.Combine(Path.GetTempPath(), "pos-tests", "reports-seed-" + Guid.NewGuid().ToString("N") + ".json");
@@ -68,10 +72,32 @@ namespace PosSmartDevices.Tests
             return path;
         });
 
+        /// <summary>A copy of the database just after the first sync from that seed.</summary>
+        private static string synced;
+
+        /// <summary>
+        /// The Online station synced from that seed: LaunchPage shown. The first time through
+        /// ConnectionSettings, later on the database it left, as Journey.SyncedStation does.
+        /// </summary>
+        private static LaunchPage Synced(BackOffice backOffice)
+        {
+            var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
+            if (synced == null)
+            {
+                var page = Journey.Synced(backOffice, Journey.OnlineStation);
+                connection.Backup(synced = Path.Combine(Path.GetTempPath(), "pos-tests", "reports-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
+                return page;
+            }
+            using (var saved = new SQLiteConnection(synced))
+                saved.Backup(connection.DatabasePath);
+            connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
+            return Assert.IsType<LaunchPage>(AppStart.Start());
+        }
+
         /// <summary>The cashier logged in on the Online station synced from that seed, a shift open, MaterialView shown.</summary>
         private static RootPage LoggedIn(BackOffice backOffice)
         {
-            var launch = Journey.Synced(backOffice, Journey.OnlineStation);
+            var launch = Synced(backOffice);
             Journey.ShiftOpenOnBackOffice(backOffice);
             return Journey.LoggedIn(launch);
         }
@@ -88,7 +114,7 @@ namespace PosSmartDevices.Tests
         /// <summary>The cashier logged in on the Online station with a shift open, after a sale in the station's former shift.</summary>
         private static RootPage AfterASaleInTheFormerShift(BackOffice backOffice)
         {
-            var launch = Journey.Synced(backOffice, Journey.OnlineStation);
+            var launch = Synced(backOffice);
             backOffice.Post("api/POSShifts/UnCloseShift?shiftGuid=" + ClosedShift, "{}");
             Sale(backOffice, ClosedShift, (Tea, 2, 4));
             backOffice.Post("api/POSShifts/CloseShift", $"{{ \"GUID\": \"{ClosedShift}\", \"IsForcedClose\": true, \"CurrencyItems\": [] }}");
@@ -191,8 +217,11 @@ namespace PosSmartDevices.Tests
             using var backOffice = new BackOffice(seed.Value);
             LoggedIn(backOffice);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
-            // One tea of the buy-2-get-1 offer; then what Pay runs: the ticket's offers, and, once
-            // the payment page is up (the sale's part, tested with the sale), the offers close to applying.
+            // The new ticket ready (numbered by the back office); one tea of the buy-2-get-1 offer;
+            // then what Pay runs: the ticket's offers, and, once the payment page is up (the sale's
+            // part, tested with the sale), the offers close to applying.
+            var ticket = view.ViewModel.CurrentTicket;
+            Assert.NotNull(AppStart.WaitFor(() => ticket.Number > 0 && ticket.CustomerDiscount != null ? ticket : null));
             view.ViewModel.AddItem(Tea);
             view.ViewModel.HandleTicketSpecialOffers().Wait();
             view.ViewModel.ShowSpecialOfferPageCloseToApplied().Wait();
