@@ -33,23 +33,23 @@ namespace Xamarin.Forms.Platform.Android
             application.ModalPushed += (sender, e) =>
             {
                 Attach(e.Modal);
-                Below(e.Modal)?.SendDisappearing();
-                e.Modal.SendAppearing();
+                Show(Below(e.Modal), false);
+                Show(e.Modal, true);
             };
             application.ModalPopped += (sender, e) =>
             {
-                e.Modal.SendDisappearing();
-                Top()?.SendAppearing();
+                Show(e.Modal, false);
+                Show(Top(), true);
             };
             application.PropertyChanging += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage) && started)
-                    application.MainPage?.SendDisappearing();
+                    Show(application.MainPage, false);
             };
             application.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage) && started)
-                    application.MainPage?.SendAppearing();
+                    Show(application.MainPage, true);
             };
             Attach(application.MainPage);
         }
@@ -65,6 +65,19 @@ namespace Xamarin.Forms.Platform.Android
             var stack = application.MainPage?.Navigation.ModalStack.ToList() ?? new List<Page>();
             int index = stack.IndexOf(modal);
             return index > 0 ? stack[index - 1] : application.MainPage;
+        }
+
+        /// <summary>
+        /// A page comes on screen or leaves it; a master-detail page's renderer shows its master
+        /// and detail with it, so they appear and disappear with it.
+        /// </summary>
+        private static void Show(Page page, bool appears)
+        {
+            foreach (Page shown in new[] { page, (page as MasterDetailPage)?.Master, (page as MasterDetailPage)?.Detail })
+                if (appears)
+                    shown?.SendAppearing();
+                else
+                    shown?.SendDisappearing();
         }
 
         private static void Attach(Element element)
@@ -108,7 +121,7 @@ namespace Xamarin.Forms.Platform.Android
             else
             {
                 application.SendStart();
-                Top()?.SendAppearing();
+                Show(Top(), true);
             }
             started = true;
         }
