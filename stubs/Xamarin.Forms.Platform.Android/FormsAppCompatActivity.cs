@@ -33,23 +33,23 @@ namespace Xamarin.Forms.Platform.Android
             application.ModalPushed += (sender, e) =>
             {
                 Attach(e.Modal);
-                Show(Below(e.Modal), false);
-                Show(e.Modal, true);
+                Below(e.Modal)?.SendDisappearing();
+                e.Modal.SendAppearing();
             };
             application.ModalPopped += (sender, e) =>
             {
-                Show(e.Modal, false);
-                Show(Top(), true);
+                e.Modal.SendDisappearing();
+                Top()?.SendAppearing();
             };
             application.PropertyChanging += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage) && started)
-                    Show(application.MainPage, false);
+                    application.MainPage?.SendDisappearing();
             };
             application.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage) && started)
-                    Show(application.MainPage, true);
+                    application.MainPage?.SendAppearing();
             };
             Attach(application.MainPage);
         }
@@ -65,19 +65,6 @@ namespace Xamarin.Forms.Platform.Android
             var stack = application.MainPage?.Navigation.ModalStack.ToList() ?? new List<Page>();
             int index = stack.IndexOf(modal);
             return index > 0 ? stack[index - 1] : application.MainPage;
-        }
-
-        /// <summary>
-        /// A page comes on screen or leaves it; a master-detail page's renderer shows its master
-        /// and detail with it, so they appear and disappear with it.
-        /// </summary>
-        private static void Show(Page page, bool appears)
-        {
-            foreach (Page shown in new[] { page, (page as MasterDetailPage)?.Master, (page as MasterDetailPage)?.Detail })
-                if (appears)
-                    shown?.SendAppearing();
-                else
-                    shown?.SendDisappearing();
         }
 
         private static void Attach(Element element)
@@ -121,7 +108,7 @@ namespace Xamarin.Forms.Platform.Android
             else
             {
                 application.SendStart();
-                Show(Top(), true);
+                Top()?.SendAppearing();
             }
             started = true;
         }

@@ -14,6 +14,7 @@ using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Pages.ExternalOperations;
 using PosSmartDevices.Resources;
+using PosSmartDevices.Services.SqlLiteServices;
 using PosSmartDevices.SqlLite;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -48,10 +49,19 @@ namespace PosSmartDevices.Tests
             ?? throw new Xunit.Sdk.XunitException("not shown: " + message + "; shown: " + string.Join(" | ", UserDialogs.Shown.Skip(from).Select(d => d.Message)));
 
         /// <summary>Runs one of a page model's own steps (private in the app) and waits for it.</summary>
-        private static object Step(object model, string method) => ((dynamic)model.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model, null)).Result;
+        private static object Step(object model, string method) => ((dynamic)Declaring(model, method).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model, null)).Result;
+
+        /// <summary>The page model's class, or the base class of its mode's model, that declares the member.</summary>
+        private static Type Declaring(object model, string member)
+        {
+            var type = model.GetType();
+            while (type.GetMember(member, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Length == 0)
+                type = type.BaseType;
+            return type;
+        }
 
         /// <summary>Raises a page model's Done, as the model itself does once its work is done.</summary>
-        private static void RaiseDone(object model) => ((Action)model.GetType().GetField("Done", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(model)).Invoke();
+        private static void RaiseDone(object model) => ((Action)Declaring(model, "Done").GetField("Done", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(model)).Invoke();
 
         /// <summary>The tests' seed with some of its text replaced, for a back office of one test's own.</summary>
         private static string Seed(string from, string to)
@@ -66,15 +76,20 @@ namespace PosSmartDevices.Tests
         /// refused by the subscription service; then the steps the page model takes once the
         /// device is authenticated, with the open path the service's reply would name.
         /// </summary>
-        private static (RootPage, RegisterPage) OpenShift(BackOffice backOffice, bool freshSync = false)
+        private static (RootPage, RegisterPage) OpenShift(BackOffice backOffice, bool freshSync = false, Guid? station = null, double openingCash = 100)
         {
             AppStart.Wipe();
-            var root = Journey.LoggedIn(freshSync ? Journey.Synced(backOffice, Journey.OnlineStation) : Journey.SyncedStation(backOffice));
+            var root = Journey.LoggedIn(freshSync ? Journey.Synced(backOffice, Journey.OnlineStation) : Journey.SyncedStation(backOffice, station));
             var register = Assert.IsType<RegisterPage>(Host.Launcher.ShownPage());
+            // Android shows a master-detail page's detail with it, so the page in the detail appears
+            // (and hooks its page model's messages); the Android stand-in doesn't send that yet.
+            register.SendAppearing();
+            // A service that keeps the repository it first met, as a new process would meet the new one.
+            typeof(SqlLiteShiftService).GetField("_inMemoryDataRepository", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(SqlLiteDataRepository.ShiftService, InMemoryDataRepository.GetInMemoryDataRepository());
             Tap(register, "openShiftButton");
             var open = Popup<OpenShiftPage>();
             Assert.NotNull(AppStart.WaitFor(() => open.ViewModel.OpeningCashList?.Count == 2 ? open.ViewModel.OpeningCashList : null));
-            Assert.Equal(100, open.ViewModel.OpeningCashList.Single(c => c.CurrenceyGUID == Local).OpeningCash);
+            Assert.Equal(openingCash, open.ViewModel.OpeningCashList.Single(c => c.CurrenceyGUID == Local).OpeningCash);
 
             int shown = UserDialogs.Shown.Count;
             Constants.ShiftOpenURL = "";
@@ -86,7 +101,7 @@ namespace PosSmartDevices.Tests
             Assert.True((bool)Step(open.ViewModel, "SyncStationInfo"));
             Assert.True((bool)Step(open.ViewModel, "OpenShift"), string.Join(" | ", UserDialogs.Shown.Skip(shown).Select(d => d.Message)));
             RaiseDone(open.ViewModel);
-            Assert.NotNull(AppStart.WaitFor(() => register.ViewModel.ExternalOperationsListItems?.Count == 1 ? register : null));
+            Assert.NotNull(AppStart.WaitFor(() => register.ViewModel.ExternalOperationsListItems?.Count == (openingCash == 0 ? 0 : 1) ? register : null));
             return (root, register);
         }
 
@@ -117,17 +132,17 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>
-        /// A new cash-out to the central box from RegisterPage: the direction and type chosen on
+        /// A new cash move with the central box from RegisterPage (direction 1 out, 0 in): it and the type chosen on
         /// its info page, whose closing brings back the operation page with the central account of
         /// its currency; the amount typed. Returns the page, Done not yet pressed.
         /// </summary>
-        private static ExternalOperationPage2 NewCashOut(RegisterPage register, string amount)
+        private static ExternalOperationPage2 NewCashMove(RegisterPage register, string amount, int direction = 1)
         {
             Tap(register, "NewOperationImage");
             var page = Popup<ExternalOperationPage2>();
             Click(page, page.ViewModel.TransactionText);
             var info = Popup<ExternalOperationInfoPage>();
-            Tree(info).OfType<CustomSfSegmentControl>().Single().SelectedIndex = 1;
+            Tree(info).OfType<CustomSfSegmentControl>().Single().SelectedIndex = direction;
             Tree(info).OfType<SFCustomRadioButton>().Single(r => Convert.ToInt32(r.Value) == 4).IsChecked = true;
             PopupNavigation.Instance.PopAsync().Wait();
             page = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<ExternalOperationPage2>().LastOrDefault());
@@ -156,7 +171,7 @@ namespace PosSmartDevices.Tests
             MainNetworkPrinter(printer.Port);
 
             // An empty amount is refused with the app's message; the page stays.
-            var page = NewCashOut(register, "");
+            var page = NewCashMove(register, "");
             int shown = UserDialogs.Shown.Count;
             page.ViewModel.DoneCommand.Execute(null);
             Assert.NotNull(Dialog(shown, AppResources.AmountMustBeGreaterThanZero));
@@ -202,7 +217,7 @@ namespace PosSmartDevices.Tests
             using var backOffice = new BackOffice();
             var (_, register) = OpenShift(backOffice);
             Ticket(backOffice, 0, 50);
-            NewCashOut(register, "30").ViewModel.DoneCommand.Execute(null);
+            NewCashMove(register, "30").ViewModel.DoneCommand.Execute(null);
             Assert.NotNull(AppStart.WaitFor(() => register.ViewModel.ExternalOperationsListItems.FirstOrDefault(o => o.Type == ExternalOperationType.CentralCash)));
 
             Tap(register, "ShiftDigestImage");
@@ -301,6 +316,23 @@ namespace PosSmartDevices.Tests
             {
                 App.Timer.StopTimer();
             }
+        }
+    
+        [Fact]
+        public void OfflineStationKeepsItsCashInLocallyAndDigestsIt()
+        {
+            using var backOffice = new BackOffice();
+            var (_, register) = OpenShift(backOffice, station: new Guid("11111111-0000-0000-0000-000000000002"), openingCash: 0);
+            NewCashMove(register, "30", 0).ViewModel.DoneCommand.Execute(null);
+            var listed = AppStart.WaitFor(() => register.ViewModel.ExternalOperationsListItems.FirstOrDefault(o => o.Type == ExternalOperationType.CentralCash));
+            Assert.Equal((30, false), (listed.Amount, listed.IsPayment));
+            Assert.Null(Operation(backOffice, listed.Guid));
+            Assert.Equal(30, SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<ExternalOperationModel>().ToList().Single(o => o.GUID == listed.Guid).Amount);
+
+            Tap(register, "ShiftDigestImage");
+            var digest = AppStart.WaitFor(() => Host.Launcher.ShownPage() as ShiftDigestPage);
+            var groups = AppStart.WaitFor(() => digest.viewModel.ExpandedGroups);
+            Assert.Equal(30, groups.Single(g => g.Note == AppResources.CurrentCashBalance).SumTransactionTotal);
         }
     }
 }
