@@ -209,7 +209,7 @@ namespace PosSmartDevices.Tests
             $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"ShiftGUID\": \"{CurrentShift.GUID}\", \"State\": {state}, \"Type\": 0, \"Number\": 1, \"Net\": {cash}, " +
             $"\"CurrencyPaymentMethods\": [{{ \"CurrencyGUID\": \"{Local}\", \"PayType\": 1, \"Value\": {cash}, \"CurrencyVal\": 1 }}] }}"));
 
-        private static bool OpenOnBackOffice(BackOffice backOffice) => backOffice.Post("api/POSShifts/GetOpenShift/?stationGUID=" + Journey.OnlineStation, "").Contains(CurrentShift.GUID.ToString());
+        private static bool OpenOnBackOffice(BackOffice backOffice) => backOffice.Post("api/POSShifts/GetOpenShift/?stationGUID=" + InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.Guid, "").Contains(CurrentShift.GUID.ToString());
 
         [Fact]
         public void ShiftDigestTotalsTheShiftsTicketsAndOperations()
@@ -238,20 +238,24 @@ namespace PosSmartDevices.Tests
         /// authenticated, with the close path the reply would name (they stand in one private
         /// method with the check, so they are taken here as it takes them).
         /// </summary>
-        private static void CloseShift(BackOffice backOffice, RegisterPage register)
+        private static void CloseShift(BackOffice backOffice, RegisterPage register, double expected = 100, bool heldTicket = true)
         {
-            Ticket(backOffice, 1, 0);
             int shown = UserDialogs.Shown.Count;
+            if (heldTicket)
+                Ticket(backOffice, 1, 0);
             Tap(register, "closeShiftButton");
-            Dialog(shown, string.Format(AppResources.ThereIsOpenedTicket, 1)).PressOk();
-            Dialog(shown, AppResources.DeleteConfirmation).PressOk();
+            if (heldTicket)
+            {
+                Dialog(shown, string.Format(AppResources.ThereIsOpenedTicket, 1)).PressOk();
+                Dialog(shown, AppResources.DeleteConfirmation).PressOk();
+            }
             var close = Popup<CloseShiftPage>();
             var cash = AppStart.WaitFor(() => close.ViewModel.CurrencyItemsList?.SingleOrDefault());
-            Assert.Equal((Local, 100.0), (cash.CurrGUID, cash.ExpectedCash));
+            Assert.Equal((Local, expected), (cash.CurrGUID, cash.ExpectedCash));
             Assert.Equal("0", backOffice.Post("api/Tickets/GetOpenedTicketsCount?shiftGuid=" + CurrentShift.GUID, ""));
             // Counted as expected, all of it left as float: nothing withdrawn to the central box.
-            cash.CountedCash = 100;
-            cash.FloatCash = 100;
+            cash.CountedCash = expected;
+            cash.FloatCash = expected;
 
             shown = UserDialogs.Shown.Count;
             Constants.ShiftCloseURL = "";
@@ -260,6 +264,7 @@ namespace PosSmartDevices.Tests
             Assert.True(OpenOnBackOffice(backOffice));
 
             Constants.ShiftCloseURL = "api/POSShifts/CloseShift";
+            Assert.True((bool)Step(close.ViewModel, "TransferData"));
             var shift = close.ViewModel.CurrentShift;
             shift.CurrencyItems = close.ViewModel.CurrencyItemsList.Select(c => new POSSDShiftCashCurrency { ShiftGUID = shift.GUID, CurrencyGUID = c.CurrGUID, FloatCash = c.FloatCash, FloatCashCurVal = c.ExchangeAverage, CountedCash = c.CountedCash, CentralBoxReceiptId = "" }).ToList();
             var closed = DataRepository.ShiftService.CloseShiftsAsync(shift).Result;
@@ -317,9 +322,9 @@ namespace PosSmartDevices.Tests
                 App.Timer.StopTimer();
             }
         }
-    
+
         [Fact]
-        public void OfflineStationKeepsItsCashInLocallyAndDigestsIt()
+        public void OfflineStationKeepsItsCashInLocallyDigestsItAndUploadsItAtClose()
         {
             using var backOffice = new BackOffice();
             var (_, register) = OpenShift(backOffice, station: new Guid("11111111-0000-0000-0000-000000000002"), openingCash: 0);
@@ -333,6 +338,11 @@ namespace PosSmartDevices.Tests
             var digest = AppStart.WaitFor(() => Host.Launcher.ShownPage() as ShiftDigestPage);
             var groups = AppStart.WaitFor(() => digest.viewModel.ExpandedGroups);
             Assert.Equal(30, groups.Single(g => g.Note == AppResources.CurrentCashBalance).SumTransactionTotal);
+
+            // The close sends the shift's local operations to the back office first.
+            CloseShift(backOffice, register, 30, false);
+            Assert.Contains("\"Amount\":30", Operation(backOffice, listed.Guid));
+            Assert.False(OpenOnBackOffice(backOffice));
         }
     }
 }
