@@ -323,23 +323,30 @@ namespace PosSmartDevices.Tests
             }
         }
 
-        [Fact]
-        public void OfflineStationKeepsItsCashInLocallyDigestsItAndUploadsItAtClose()
+        /// <summary>
+        /// The Offline station keeps its cash-in locally and sends it at the close; the Mix
+        /// station, its server reachable, saves it on the back office at once. Both digest it and
+        /// close through their own page models.
+        /// </summary>
+        [Theory]
+        [InlineData(2, false)]
+        [InlineData(3, true)]
+        public void OfflineAndMixStationsTakeACashInDigestItAndClose(int station, bool savedAtOnce)
         {
             using var backOffice = new BackOffice();
-            var (_, register) = OpenShift(backOffice, station: new Guid("11111111-0000-0000-0000-000000000002"), openingCash: 0);
+            var (_, register) = OpenShift(backOffice, station: new Guid("11111111-0000-0000-0000-00000000000" + station), openingCash: 0);
             NewCashMove(register, "30", 0).ViewModel.DoneCommand.Execute(null);
             var listed = AppStart.WaitFor(() => register.ViewModel.ExternalOperationsListItems.FirstOrDefault(o => o.Type == ExternalOperationType.CentralCash));
             Assert.Equal((30, false), (listed.Amount, listed.IsPayment));
-            Assert.Null(Operation(backOffice, listed.Guid));
-            Assert.Equal(30, SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<ExternalOperationModel>().ToList().Single(o => o.GUID == listed.Guid).Amount);
+            Assert.Equal(savedAtOnce, Operation(backOffice, listed.Guid) != null);
+            Assert.Equal(!savedAtOnce, SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<ExternalOperationModel>().ToList().Any(o => o.GUID == listed.Guid));
 
             Tap(register, "ShiftDigestImage");
             var digest = AppStart.WaitFor(() => Host.Launcher.ShownPage() as ShiftDigestPage);
             var groups = AppStart.WaitFor(() => digest.viewModel.ExpandedGroups);
             Assert.Equal(30, groups.Single(g => g.Note == AppResources.CurrentCashBalance).SumTransactionTotal);
 
-            // The close sends the shift's local operations to the back office first.
+            // An Offline close sends the shift's local operations to the back office first.
             CloseShift(backOffice, register, 30, false);
             Assert.Contains("\"Amount\":30", Operation(backOffice, listed.Guid));
             Assert.False(OpenOnBackOffice(backOffice));
