@@ -132,9 +132,10 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>
-        /// A new cash move with the central box from RegisterPage (direction 1 out, 0 in): it and the type chosen on
-        /// its info page, whose closing brings back the operation page with the central account of
-        /// its currency; the amount typed. Returns the page, Done not yet pressed.
+        /// A new cash move with the central box from RegisterPage (direction 1 out, 0 in): it and
+        /// the type chosen on its info page, whose closing brings back the operation page; the
+        /// currency picked, which sets the central account; the amount typed. Returns the page,
+        /// Done not yet pressed.
         /// </summary>
         private static ExternalOperationPage2 NewCashMove(RegisterPage register, string amount, int direction = 1)
         {
