@@ -36,13 +36,16 @@ namespace PosSmartDevices.Tests
             string bin = AppContext.BaseDirectory, root = bin;
             while (!File.Exists(Path.Combine(root, "PosSmartDevices.sln")))
                 root = Path.GetDirectoryName(root);
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true };
             start.ArgumentList.Add(Path.Combine(root, "stubs", name, "bin", new DirectoryInfo(bin).Parent.Name, "net10.0", name + ".dll"));
             foreach (string argument in new[] { "--port", "0" }.Concat(arguments))
                 start.ArgumentList.Add(argument);
             _process = Process.Start(start);
             // Its first line says where it listens; what it prints later is read away.
-            Port = int.Parse(_process.StandardOutput.ReadLine().Split(':').Last());
+            string line;
+            while (!(line = _process.StandardOutput.ReadLine()).Contains(" listening on "))
+                ;
+            Port = int.Parse(line.Split(':').Last());
             _process.StandardOutput.ReadToEndAsync();
         }
 

@@ -21,31 +21,11 @@ namespace PosSmartDevices.Tests
     /// </summary>
     public sealed class BackOfficeServer : IDisposable
     {
-        private readonly Process server;
+        private readonly BackOffice backOffice = new BackOffice(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(BackOfficeServer).Assembly.Location), "../../../../../stubs/BackOffice/seed.sample.json")));
 
-        public BackOfficeServer()
-        {
-            string folder = Path.GetDirectoryName(typeof(BackOfficeServer).Assembly.Location);
-            string backOffice = Path.GetFullPath(Path.Combine(folder, "../../../../../stubs/BackOffice/bin/Debug/net10.0/BackOffice.dll"));
-            server = Process.Start(new ProcessStartInfo("dotnet", "\"" + backOffice + "\" --port 0") { RedirectStandardOutput = true });
-            string line;
-            while ((line = server.StandardOutput.ReadLine()) != null && !line.StartsWith("BackOffice listening on "))
-                ;
-            Port = new Uri(line.Substring("BackOffice listening on ".Length)).Port;
-            // Keeps reading, so that what it prints later never fills the pipe.
-            System.Threading.Tasks.Task.Run(() => server.StandardOutput.ReadToEnd());
-        }
+        public int Port => backOffice.Port;
 
-        public int Port { get; }
-
-        public void Dispose()
-        {
-            // The calls the pages started in the background end first, as they would on a device
-            // whose back office stays up.
-            System.Threading.Thread.Sleep(3000);
-            server.Kill();
-            server.WaitForExit();
-        }
+        public void Dispose() => backOffice.Dispose();
     }
 
     public class PageTests : IClassFixture<BackOfficeServer>

@@ -26,13 +26,6 @@ namespace PosSmartDevices.Tests
     {
         private static readonly Guid Local = new Guid("c4000000-0000-0000-0000-000000000001");
 
-        /// <summary>
-        /// The test run's own data folder is set when the tests load, before any test (Journey's
-        /// steps among them) opens the app's database; else the process keeps the user's shared one.
-        /// </summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void OwnDataFolder() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(AppStart).TypeHandle);
-
         private static T Popup<T>() where T : class => AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<T>().LastOrDefault());
 
         private static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));

@@ -602,7 +602,7 @@ namespace PosSmartDevices.PageModels
 
         public Guid? SpecialOfferGUID
         {
-            get { return new Guid?(TicketModel.SpecialOfferGUID.Value); }
+            get { return TicketModel.SpecialOfferGUID; }
             set
             {
                 TicketModel.SpecialOfferGUID = value;
