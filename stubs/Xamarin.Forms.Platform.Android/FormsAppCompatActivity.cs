@@ -48,6 +48,9 @@ namespace Xamarin.Forms.Platform.Android
             };
             application.PropertyChanged += (sender, e) =>
             {
+                // A new main page is not added as a descendant: its navigation is attached here.
+                if (e.PropertyName == nameof(Application.MainPage))
+                    Attach(application.MainPage);
                 if (e.PropertyName == nameof(Application.MainPage) && started)
                     application.MainPage?.SendAppearing();
             };

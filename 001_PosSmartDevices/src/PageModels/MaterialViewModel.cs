@@ -1588,7 +1588,7 @@ namespace PosSmartDevices.PageModels
                     // DefaultUnit is resolved to the material's real default unit, so lines can be
                     // matched by unit later.
                     unitType = unitType == MaterialUnit.DefaultUnit ? ticketItem.Material.GetActualDefaultUnit() : unitType;
-                    ticketItem.Qty = qty;
+                    ticketItem.Qty = qty == 0 ? 1 : qty;
                     ticketItem.UnitType = unitType;
                     InitializeTicketItem(ticketItem);
                     InsertAccordingToUnit(ticketItem, materialGuid, unitType);

@@ -1756,9 +1756,9 @@ namespace PosSmartDevices.Pages
 
                     ViewModel.IsNavigationFromNoSale = true;
                     // Navigation continues only when neither the item offer state nor the ticket
-                    // offer state is ThereIsNoOfferToApply.
-                    if (ViewModel.CurrentTicket.ApplySpecialOfferState != ApplyOfferState.ThereIsNoOfferToApply
-                      && ViewModel.CurrentTicket.ApplySpecialOfferStateforTicket != ApplyOfferState.ThereIsNoOfferToApply)
+                    // offer state waits on an offer question, whose answer navigates itself.
+                    if (ViewModel.CurrentTicket.ApplySpecialOfferState != ApplyOfferState.OfferNotApplyUserReject
+                      && ViewModel.CurrentTicket.ApplySpecialOfferStateforTicket != ApplyOfferState.OfferNotApplyUserReject)
                     {
                         // Items are locked and the ticket is rounded before the payment or cash
                         // page reads the totals.

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Acr.UserDialogs;
+using PosSmartDevices.Controls;
+using PosSmartDevices.Effects;
+using PosSmartDevices.Effects.TouchTracking;
+using PosSmartDevices.Enum;
+using PosSmartDevices.Models;
+using PosSmartDevices.SqlLite;
+using PosSmartDevices.Pages;
+using PosSmartDevices.Pages.Customer;
+using PosSmartDevices.Pages.Orders;
+using PosSmartDevices.Resources;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PosSmartDevices.Tests
+{
+    /// <summary>
+    /// Delivery and pickup orders, order management, drivers and trips, from a logged-in cashier
+    /// with an open shift, each from its entry point as the user reaches it.
+    /// </summary>
+    public class OrderTests
+    {
+        private static readonly Guid OfflineStation = new Guid("11111111-0000-0000-0000-000000000002");
+        private static readonly Guid Tea = new Guid("c1000000-0000-0000-0000-000000000001");
+        private static readonly Guid Customer = new Guid("70000000-0000-0000-0000-000000000001");
+
+        // The run's own data folder is set before the app's database is first opened.
+        static OrderTests() => AppStart.Wipe();
+
+        private static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+        private static T Popup<T>() where T : class => AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<T>().LastOrDefault());
+
+        /// <summary>Taps an image that takes touches through the app's touch effect.</summary>
+        private static void Touch(Element image) => ((VisualElement)image).Effects.OfType<TouchEffect>().Single().OnTouchAction(image, new TouchActionEventArgs(TouchActionType.Released));
+
+        private static void Tap(View view) => AppStart.WaitFor(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault()).SendTapped(view);
+
+        private static void Press(Element page, string text) => ((IButtonController)Tree(page).OfType<Button>().First(b => b.Text == text && b.IsVisible)).SendClicked();
+
+        /// <summary>An enum value as the app or the back office writes it: by name or by number.</summary>
+        private static bool Is(JsonNode value, System.Enum expected) => value.ToString() == expected.ToString() || value.ToString() == Convert.ToInt32(expected).ToString();
+
+        /// <summary>The cashier logged in on a station whose shift is open: the sale screen.</summary>
+        private static MaterialView SaleScreen(BackOffice backOffice, Guid? station = null)
+        {
+            var launch = Journey.SyncedStation(backOffice, station);
+            // The back office grants the cashier the order permissions; here they stand in the
+            // station's synced data.
+            foreach (var permission in new[] { EmployeePermissionType.AddPickupOrder, EmployeePermissionType.AddDeliveryOrder, EmployeePermissionType.PayPickupOrder, EmployeePermissionType.PayDeliveryOrder,
+                EmployeePermissionType.ReceivePaymentFromCustomer, EmployeePermissionType.CancelOrderFromOrderTab, EmployeePermissionType.ManageDeliveryOrder })
+                SqlLiteDatabase.GetSqlLiteDataBase().Connection.Insert(new EmployeePermission { GUID = Guid.NewGuid(), EmployeeGUID = Journey.Cashier, Name = permission.ToString(), HasPermission = true });
+            Journey.ShiftOpenOnBackOffice(backOffice, station);
+            Journey.LoggedIn(launch);
+            return Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
+        }
+
+        /// <summary>The ticket menu of the sale screen (its options icon), then one of its entries.</summary>
+        private static void TicketMenu(MaterialView sale, string entry)
+        {
+            Touch(Tree(sale).Single(e => e.AutomationId == "FancyImage_MoreInfo"));
+            Tap(Popup<ExtraInfoPage>().FindByName<View>(entry));
+        }
+
+        /// <summary>Taps the sale screen's pay button.</summary>
+        private static void Pay(MaterialView sale) => Tap((View)typeof(MaterialView).GetField("paymentLayout", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sale));
+
+        [Fact]
+        public void OrdersAreRefusedOnAnOfflineStation()
+        {
+            using var backOffice = new BackOffice();
+            var launch = Journey.SyncedStation(backOffice, OfflineStation);
+            Journey.ShiftOpenOnBackOffice(backOffice, OfflineStation);
+            var root = Journey.LoggedIn(launch);
+            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu(root, MenuType.Orders));
+            int shown = UserDialogs.Shown.Count;
+            Tap(orders.FindByName<View>("OrderImage"));
+            Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == AppResources.CannotUserSalesOrders)));
+            Assert.Same(orders, Host.Launcher.ShownPage());
+        }
+
+        [Fact]
+        public void SalesOrderIsSavedWithItsEventsOnTheBackOffice()
+        {
+            using var backOffice = new BackOffice();
+            var sale = SaleScreen(backOffice);
+            TicketMenu(sale, "SalesOrderImage");
+            var orderSale = AppStart.WaitFor(() => Host.Launcher.ShownPage() as OrderSalePage);
+            Assert.NotNull(orderSale);
+            Tap(orderSale.FindByName<View>("addCustomerImg"));
+            var customers = Popup<CustomersPage>();
+            var list = customers.FindByName<CustomListView>("customerListView");
+            AppStart.WaitFor(() => ((System.Collections.IEnumerable)list.ItemsSource)?.Cast<object>().FirstOrDefault());
+            list.Tap(((System.Collections.IEnumerable)list.ItemsSource).Cast<PageModels.Customers.CustomerViewModel>().Single(c => c.GUID == Customer));
+            Press(customers, AppResources.Ok);
+            var orderSaleModel = (PageModels.OrdersViewModels.OrderSalePageViewModel)orderSale.BindingContext;
+            Assert.NotNull(AppStart.WaitFor(() => orderSaleModel.IsNewOrderEnable ? orderSaleModel : null));
+            Press(orderSale, AppResources.NewTransaction);
+            var order = Popup<OrderPage>();
+
+            // A delivery to the customer's default address from the station's shop: the area's
+            // fee, a defined delivery time and a down payment.
+            var segments = Tree(order).OfType<Syncfusion.XForms.Buttons.SfSegmentedControl>().ToList();
+            segments[0].Tap(0);
+            segments[1].Tap(1);
+            Assert.NotNull(AppStart.WaitFor(() => order.ViewModel.AreaDeliveryFee == 5 ? order : null));
+            Tree(order).OfType<TimePicker>().Single().Time = new TimeSpan(20, 30, 0);
+            Tree(order).OfType<Entry>().Last().Text = "1";
+            Press(order, AppResources.Done);
+            Assert.NotNull(AppStart.WaitFor(() => sale.ViewModel.IsOrder ? sale : null));
+            sale.ViewModel.AddItem(Tea);
+            Pay(sale);
+            var save = AppStart.WaitFor(() => Host.Launcher.ShownPage() as SaveOrderPage);
+            Press(save, AppResources.NewTransaction);
+            // Back on the sale screen with a new sales ticket, numbered after the order's.
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 2 ? sale : null));
+
+            var saved = JsonNode.Parse(backOffice.Post("api/Tickets/GetOrders", $"{{ \"StationGuid\": \"{Journey.OnlineStation}\" }}")).AsArray().Single();
+            Assert.True(Is(saved["OrderType"], OrderType.Delivery));
+            Assert.Equal(Customer.ToString(), (string)saved["CustomerGUID"]);
+            var info = saved["OrderInfo"];
+            Assert.Equal((5.0, 1.0), ((double)info["DeliveryFee"], (double)info["DownPayment"]));
+            Assert.Equal(("71000000-0000-0000-0000-000000000001", "5a000000-0000-0000-0000-000000000001"), ((string)info["CustomerAddressGUID"], (string)info["ShopGUID"]));
+            Assert.Equal(new TimeSpan(20, 30, 0), DateTime.Parse((string)info["ETD"]).TimeOfDay);
+            var events = JsonNode.Parse(backOffice.Post("api/OrderEvent/GetOrderEvents/?OrderGuid=" + info["GUID"], "{}")).AsArray();
+            Assert.Contains(events, e => Is(e["Event"], OrderEventType.AddOrder));
+        }
+    }
+}
