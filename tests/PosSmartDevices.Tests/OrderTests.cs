@@ -12,6 +12,7 @@ using PosSmartDevices.SqlLite;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Pages.Customer;
 using PosSmartDevices.Pages.Orders;
+using PosSmartDevices.PageModels.OrdersViewModels;
 using PosSmartDevices.Resources;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -67,6 +68,11 @@ namespace PosSmartDevices.Tests
             Tap(Popup<ExtraInfoPage>().FindByName<View>(entry));
         }
 
+        /// <summary>The station's orders on the back office.</summary>
+        private static JsonArray Orders(BackOffice backOffice) => JsonNode.Parse(backOffice.Post("api/Tickets/GetOrders", $"{{ \"StationGuid\": \"{Journey.OnlineStation}\" }}")).AsArray();
+
+        private static JsonArray Events(BackOffice backOffice, JsonNode order) => JsonNode.Parse(backOffice.Post("api/OrderEvent/GetOrderEvents/?OrderGuid=" + order["OrderInfo"]["GUID"], "{}")).AsArray();
+
         /// <summary>Taps the sale screen's pay button.</summary>
         private static void Pay(MaterialView sale) => Tap((View)typeof(MaterialView).GetField("paymentLayout", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sale));
 
@@ -84,11 +90,12 @@ namespace PosSmartDevices.Tests
             Assert.Same(orders, Host.Launcher.ShownPage());
         }
 
-        [Fact]
-        public void SalesOrderIsSavedWithItsEventsOnTheBackOffice()
+        /// <summary>
+        /// A delivery order for the customer made from the ticket menu's sales order entry and
+        /// saved, as the user does it: back on the sale screen.
+        /// </summary>
+        private static void SaveDeliveryOrder(MaterialView sale)
         {
-            using var backOffice = new BackOffice();
-            var sale = SaleScreen(backOffice);
             TicketMenu(sale, "SalesOrderImage");
             var orderSale = AppStart.WaitFor(() => Host.Launcher.ShownPage() as OrderSalePage);
             Assert.NotNull(orderSale);
@@ -98,7 +105,7 @@ namespace PosSmartDevices.Tests
             AppStart.WaitFor(() => ((System.Collections.IEnumerable)list.ItemsSource)?.Cast<object>().FirstOrDefault());
             list.Tap(((System.Collections.IEnumerable)list.ItemsSource).Cast<PageModels.Customers.CustomerViewModel>().Single(c => c.GUID == Customer));
             Press(customers, AppResources.Ok);
-            var orderSaleModel = (PageModels.OrdersViewModels.OrderSalePageViewModel)orderSale.BindingContext;
+            var orderSaleModel = (OrderSalePageViewModel)orderSale.BindingContext;
             Assert.NotNull(AppStart.WaitFor(() => orderSaleModel.IsNewOrderEnable ? orderSaleModel : null));
             Press(orderSale, AppResources.NewTransaction);
             var order = Popup<OrderPage>();
@@ -119,16 +126,47 @@ namespace PosSmartDevices.Tests
             Press(save, AppResources.NewTransaction);
             // Back on the sale screen with a new sales ticket, numbered after the order's.
             Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 2 ? sale : null));
+        }
 
-            var saved = JsonNode.Parse(backOffice.Post("api/Tickets/GetOrders", $"{{ \"StationGuid\": \"{Journey.OnlineStation}\" }}")).AsArray().Single();
+        [Fact]
+        public void SalesOrderIsSavedWithItsEventsOnTheBackOffice()
+        {
+            using var backOffice = new BackOffice();
+            SaveDeliveryOrder(SaleScreen(backOffice));
+
+            var saved = Orders(backOffice).Single();
             Assert.True(Is(saved["OrderType"], OrderType.Delivery));
             Assert.Equal(Customer.ToString(), (string)saved["CustomerGUID"]);
             var info = saved["OrderInfo"];
             Assert.Equal((5.0, 1.0), ((double)info["DeliveryFee"], (double)info["DownPayment"]));
             Assert.Equal(("71000000-0000-0000-0000-000000000001", "5a000000-0000-0000-0000-000000000001"), ((string)info["CustomerAddressGUID"], (string)info["ShopGUID"]));
             Assert.Equal(new TimeSpan(20, 30, 0), DateTime.Parse((string)info["ETD"]).TimeOfDay);
-            var events = JsonNode.Parse(backOffice.Post("api/OrderEvent/GetOrderEvents/?OrderGuid=" + info["GUID"], "{}")).AsArray();
-            Assert.Contains(events, e => Is(e["Event"], OrderEventType.AddOrder));
+            Assert.Contains(Events(backOffice, saved), e => Is(e["Event"], OrderEventType.AddOrder));
+        }
+
+        [Fact]
+        public void OrdersTabListsAnOrderThatIsReviewedAndCancelledWithAReason()
+        {
+            using var backOffice = new BackOffice();
+            SaveDeliveryOrder(SaleScreen(backOffice));
+            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu((RootPage)Application.Current.MainPage, MenuType.Orders));
+            var model = (OrdersManagementPageViewModel)orders.BindingContext;
+            var order = AppStart.WaitFor(() => model.Orders?.SingleOrDefault());
+            Assert.Equal(Customer, order.CustomerGuid);
+
+            var grid = orders.FindByName<Controls.DataGrid>("orderGrid");
+            AppStart.WaitFor(() => grid.Rows.FirstOrDefault(r => r.RowData == order));
+            grid.Tap(grid.Rows.Single(r => r.RowData == order).RowIndex);
+            var review = Popup<OrderReviewPage>();
+            // The down payment goes back to the customer: the app asks first.
+            UserDialogs.Answers.Enqueue(AppResources.Yes);
+            ((IButtonController)review.FindByName<Button>("CancelOrderButton")).SendClicked();
+            var reason = Popup<CancelOrderReasonPage>();
+            Tree(reason).OfType<Editor>().Single().Text = "Customer left";
+            Press(reason, AppResources.Done);
+            Assert.NotNull(AppStart.WaitFor(() => Is(Orders(backOffice).Single()["State"], TicketState.Canceled) ? orders : null));
+            Assert.Contains(Events(backOffice, Orders(backOffice).Single()), e => Is(e["Event"], OrderEventType.CancelOrder));
+            Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 ? orders : null));
         }
     }
 }
