@@ -68,10 +68,22 @@ namespace PosSmartDevices.Tests
             Tap(Popup<ExtraInfoPage>().FindByName<View>(entry));
         }
 
+        /// <summary>
+        /// Lets the app's fire-and-forget calls (a new ticket asks for its number) end before the
+        /// test stops the back office.
+        /// </summary>
+        private static void Settle() => System.Threading.Tasks.Task.Delay(2000).Wait();
+
         /// <summary>The station's orders on the back office.</summary>
         private static JsonArray Orders(BackOffice backOffice) => JsonNode.Parse(backOffice.Post("api/Tickets/GetOrders", $"{{ \"StationGuid\": \"{Journey.OnlineStation}\" }}")).AsArray();
 
         private static JsonArray Events(BackOffice backOffice, JsonNode order) => JsonNode.Parse(backOffice.Post("api/OrderEvent/GetOrderEvents/?OrderGuid=" + order["OrderInfo"]["GUID"], "{}")).AsArray();
+
+        private static void TapRow(Controls.DataGrid grid, object row)
+        {
+            AppStart.WaitFor(() => grid.Rows.FirstOrDefault(r => r.RowData == row));
+            grid.Tap(grid.Rows.Single(r => r.RowData == row).RowIndex);
+        }
 
         /// <summary>Taps the sale screen's pay button.</summary>
         private static void Pay(MaterialView sale) => Tap((View)typeof(MaterialView).GetField("paymentLayout", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sale));
@@ -91,10 +103,10 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>
-        /// A delivery order for the customer made from the ticket menu's sales order entry and
-        /// saved, as the user does it: back on the sale screen.
+        /// A delivery (or pickup) order for the customer made from the ticket menu's sales order
+        /// entry and saved, as the user does it: back on the sale screen.
         /// </summary>
-        private static void SaveDeliveryOrder(MaterialView sale)
+        private static void SaveOrder(MaterialView sale, bool pickup = false)
         {
             TicketMenu(sale, "SalesOrderImage");
             var orderSale = AppStart.WaitFor(() => Host.Launcher.ShownPage() as OrderSalePage);
@@ -113,9 +125,9 @@ namespace PosSmartDevices.Tests
             // A delivery to the customer's default address from the station's shop: the area's
             // fee, a defined delivery time and a down payment.
             var segments = Tree(order).OfType<Syncfusion.XForms.Buttons.SfSegmentedControl>().ToList();
-            segments[0].Tap(0);
+            segments[0].Tap(pickup ? 1 : 0);
             segments[1].Tap(1);
-            Assert.NotNull(AppStart.WaitFor(() => order.ViewModel.AreaDeliveryFee == 5 ? order : null));
+            Assert.NotNull(AppStart.WaitFor(() => pickup || order.ViewModel.AreaDeliveryFee == 5 ? order : null));
             Tree(order).OfType<TimePicker>().Single().Time = new TimeSpan(20, 30, 0);
             Tree(order).OfType<Entry>().Last().Text = "1";
             Press(order, AppResources.Done);
@@ -132,7 +144,7 @@ namespace PosSmartDevices.Tests
         public void SalesOrderIsSavedWithItsEventsOnTheBackOffice()
         {
             using var backOffice = new BackOffice();
-            SaveDeliveryOrder(SaleScreen(backOffice));
+            SaveOrder(SaleScreen(backOffice));
 
             var saved = Orders(backOffice).Single();
             Assert.True(Is(saved["OrderType"], OrderType.Delivery));
@@ -142,21 +154,20 @@ namespace PosSmartDevices.Tests
             Assert.Equal(("71000000-0000-0000-0000-000000000001", "5a000000-0000-0000-0000-000000000001"), ((string)info["CustomerAddressGUID"], (string)info["ShopGUID"]));
             Assert.Equal(new TimeSpan(20, 30, 0), DateTime.Parse((string)info["ETD"]).TimeOfDay);
             Assert.Contains(Events(backOffice, saved), e => Is(e["Event"], OrderEventType.AddOrder));
+            Settle();
         }
 
         [Fact]
         public void OrdersTabListsAnOrderThatIsReviewedAndCancelledWithAReason()
         {
             using var backOffice = new BackOffice();
-            SaveDeliveryOrder(SaleScreen(backOffice));
+            SaveOrder(SaleScreen(backOffice));
             var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu((RootPage)Application.Current.MainPage, MenuType.Orders));
             var model = (OrdersManagementPageViewModel)orders.BindingContext;
             var order = AppStart.WaitFor(() => model.Orders?.SingleOrDefault());
             Assert.Equal(Customer, order.CustomerGuid);
 
-            var grid = orders.FindByName<Controls.DataGrid>("orderGrid");
-            AppStart.WaitFor(() => grid.Rows.FirstOrDefault(r => r.RowData == order));
-            grid.Tap(grid.Rows.Single(r => r.RowData == order).RowIndex);
+            TapRow(orders.FindByName<Controls.DataGrid>("orderGrid"), order);
             var review = Popup<OrderReviewPage>();
             // The down payment goes back to the customer: the app asks first.
             UserDialogs.Answers.Enqueue(AppResources.Yes);
@@ -167,6 +178,32 @@ namespace PosSmartDevices.Tests
             Assert.NotNull(AppStart.WaitFor(() => Is(Orders(backOffice).Single()["State"], TicketState.Canceled) ? orders : null));
             Assert.Contains(Events(backOffice, Orders(backOffice).Single()), e => Is(e["Event"], OrderEventType.CancelOrder));
             Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 ? orders : null));
+            Settle();
+        }
+
+        [Fact]
+        public void PickupOrderIsClosedOutThroughPayment()
+        {
+            using var backOffice = new BackOffice();
+            var sale = SaleScreen(backOffice);
+            SaveOrder(sale, pickup: true);
+            TicketMenu(sale, "PickupOrderTypeImage");
+            var closing = AppStart.WaitFor(() => Host.Launcher.ShownPage() as OrderSalePage);
+            var order = AppStart.WaitFor(() => ((OrderSalePageViewModel)closing.BindingContext).Orders?.SingleOrDefault());
+            TapRow(closing.FindByName<Controls.DataGrid>("orderGrid"), order);
+            ((IButtonController)Popup<OrderReviewPage>().FindByName<Button>("DoneButton")).SendClicked();
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && sale.ViewModel.CurrentTicket.IsClosingOut ? sale : null));
+
+            Pay(sale);
+            // Paid in cash: the ticket's net taken, Enter, then the new transaction on the print panel.
+            var cash = AppStart.WaitFor(() => Host.Launcher.ShownPage() as CashPage);
+            Press(cash, sale.ViewModel.CurrentTicket.NetText);
+            Press(cash, AppResources.Enter);
+            ((IButtonController)Tree(cash.FindByName<PrinterSettingView>("printSettingView")).OfType<Button>().Single()).SendClicked();
+            Assert.NotNull(AppStart.WaitFor(() => Is(Orders(backOffice).Single()["State"], TicketState.Paid) ? cash : null));
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.CurrentTicket.IsClosingOut ? sale : null));
+            Assert.Contains(Events(backOffice, Orders(backOffice).Single()), e => Is(e["Event"], OrderEventType.ClosingOut));
+            Settle();
         }
     }
 }
