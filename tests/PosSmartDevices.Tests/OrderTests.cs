@@ -205,5 +205,26 @@ namespace PosSmartDevices.Tests
             Assert.Contains(Events(backOffice, Orders(backOffice).Single()), e => Is(e["Event"], OrderEventType.ClosingOut));
             Settle();
         }
+
+        [Fact]
+        public void DeliveryBoardAssignsAWaitingOrderToADriver()
+        {
+            using var backOffice = new BackOffice();
+            SaveOrder(SaleScreen(backOffice));
+            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu((RootPage)Application.Current.MainPage, MenuType.Orders));
+            Tap(orders.FindByName<View>("ManageDeliveryImage"));
+            var delivery = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryOrdersManagementPage);
+
+            // The driver picked in the list, then the waiting order dragged to the driver's column.
+            var drivers = Tree(delivery).OfType<CustomListView>().First();
+            drivers.Tap(AppStart.WaitFor(() => ((System.Collections.IEnumerable)drivers.ItemsSource)?.Cast<DriverTabItemModel>().FirstOrDefault(d => d.Guid == new Guid("5d000000-0000-0000-0000-000000000001"))));
+            var board = Tree(delivery).OfType<Syncfusion.SfKanban.XForms.SfKanban>().Single();
+            var order = AppStart.WaitFor(() => board.Columns[0].Items.FirstOrDefault());
+            board.Move(order, board.Columns[1]);
+            Assert.NotNull(AppStart.WaitFor(() => Is(Orders(backOffice).Single()["State"], TicketState.Assigned) ? delivery : null));
+            Assert.Equal("5d000000-0000-0000-0000-000000000001", (string)Orders(backOffice).Single()["OrderInfo"]["DriverGUID"]);
+            Assert.Contains(Events(backOffice, Orders(backOffice).Single()), e => Is(e["Event"], OrderEventType.AssignToDriver));
+            Settle();
+        }
     }
 }
