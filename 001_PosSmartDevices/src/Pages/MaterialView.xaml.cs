@@ -1756,7 +1756,8 @@ namespace PosSmartDevices.Pages
 
                     ViewModel.IsNavigationFromNoSale = true;
                     // Navigation continues only when neither the item offer state nor the ticket
-                    // offer state waits on an offer question, whose answer navigates itself.
+                    // offer state is OfferNotApplyUserReject: then a confirmation is open, and its
+                    // accept handler opens payment itself.
                     if (ViewModel.CurrentTicket.ApplySpecialOfferState != ApplyOfferState.OfferNotApplyUserReject
                       && ViewModel.CurrentTicket.ApplySpecialOfferStateforTicket != ApplyOfferState.OfferNotApplyUserReject)
                     {
