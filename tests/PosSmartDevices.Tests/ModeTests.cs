@@ -1,0 +1,56 @@
+using System;
+using System.Reflection;
+using PosSmartDevices.Data;
+using PosSmartDevices.Enum;
+using PosSmartDevices.PageModels;
+using PosSmartDevices.Pages;
+using PosSmartDevices.Utilities;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PosSmartDevices.Tests
+{
+    public class ModeTests
+    {
+        private static readonly Guid Tea = new Guid("c1000000-0000-0000-0000-000000000001");
+
+        /// <summary>The station's cashier logged in with the shift open at the back office: the sale screen.</summary>
+        private static MaterialView SaleScreen(BackOffice backOffice, Guid station)
+        {
+            var launch = Journey.SyncedStation(backOffice, station);
+            Journey.ShiftOpenOnBackOffice(backOffice, station);
+            Journey.LoggedIn(launch);
+            var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket);
+            return view;
+        }
+
+        /// <summary>Adds tea and pays the ticket on the sale screen, without printing.</summary>
+        private static TicketViewModel Paid(MaterialView view)
+        {
+            view.ViewModel.AddItem(Tea, qty: 2);
+            var ticket = view.ViewModel.CurrentTicket;
+            Assert.Equal(ReturnCouponResultStatus.Success, view.ViewModel.PayCurrentTicket(false).Result);
+            return ticket;
+        }
+
+        /// <summary>
+        /// An Offline sale is saved on the device with the shift's own numbering, not at the back
+        /// office; the upload that closing the shift runs after the subscription check sends it.
+        /// </summary>
+        [Fact]
+        public void OfflineASaleIsSavedOnTheDeviceAndUploadedAtCloseShift()
+        {
+            using var backOffice = new BackOffice();
+            var view = SaleScreen(backOffice, Journey.OfflineStation);
+            var ticket = Paid(view);
+            var saved = SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(ticket.Guid);
+            Assert.Equal(((int?)TicketState.Paid, 1, (int)TransferTicketState.NotTransferred), (saved.State, saved.Number, saved.TransferState));
+            Assert.Null(DataRepository.TicketsService.GetTicket(ticket.Guid).Result);
+
+            Assert.Equal(string.Empty, DependencyService.Get<DataSynchronizer>().TransferData(false).Result);
+            Assert.Equal(4d, DataRepository.TicketsService.GetTicket(ticket.Guid).Result.Net);
+            Assert.Equal((int)TransferTicketState.Transferred, SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(ticket.Guid).TransferState);
+        }
+    }
+}
