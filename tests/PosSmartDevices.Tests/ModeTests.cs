@@ -1,7 +1,11 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using PosSmartDevices.Common;
 using System.Reflection;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
+using PosSmartDevices.Models;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Utilities;
@@ -51,6 +55,37 @@ namespace PosSmartDevices.Tests
             Assert.Equal(string.Empty, DependencyService.Get<DataSynchronizer>().TransferData(false).Result);
             Assert.Equal(4d, DataRepository.TicketsService.GetTicket(ticket.Guid).Result.Net);
             Assert.Equal((int)TransferTicketState.Transferred, SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(ticket.Guid).TransferState);
+        }
+
+        /// <summary>
+        /// A Mix sale goes to the back office while it is reachable; while it is not, the next one
+        /// is saved on the device with the shift's next number, and when it is back the page
+        /// model's check uploads it and marks it transferred.
+        /// </summary>
+        [Fact]
+        public void MixASaleWhileTheBackOfficeIsDownIsUploadedWhenItIsBack()
+        {
+            using var backOffice = new BackOffice();
+            var view = SaleScreen(backOffice, Journey.MixStation);
+            var online = Paid(view);
+            Assert.Equal(1, DataRepository.TicketsService.GetTicket(online.Guid).Result.Number);
+
+            // The network to the back office drops: the app is pointed at a port nothing listens on.
+            HttpRequests.WaitUntilQuiet();
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            Configuration.Port = ((IPEndPoint)closed.LocalEndpoint).Port.ToString();
+            closed.Stop();
+            var local = Paid(view);
+            var saved = SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(local.Guid);
+            Assert.Equal(((int?)TicketState.Paid, 2, (int)TransferTicketState.NotTransferred), (saved.State, saved.Number, saved.TransferState));
+            Assert.Equal(2, SqlLite.SqlLiteDatabase.GetSqlLiteDataBase().Connection.Find<MixModeInfo>(saved.ShiftGUID).MaxSalesTicketNumber);
+
+            HttpRequests.WaitUntilQuiet();
+            Configuration.Port = backOffice.Port.ToString();
+            Assert.True(view.ViewModel.IsInternetConnected().Result);
+            Assert.Equal(2, DataRepository.TicketsService.GetTicket(local.Guid).Result.Number);
+            Assert.Equal((int)TransferTicketState.Transferred, SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(local.Guid).TransferState);
         }
     }
 }
