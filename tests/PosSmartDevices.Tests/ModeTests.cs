@@ -25,7 +25,9 @@ namespace PosSmartDevices.Tests
             Journey.ShiftOpenOnBackOffice(backOffice, station);
             Journey.LoggedIn(launch);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
-            AppStart.WaitFor(() => view.ViewModel.CurrentTicket);
+            // The ticket shown has its number, and the calls the screen starts without awaiting them have come back.
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket?.Number > 0 ? view : null);
+            HttpRequests.WaitUntilQuiet();
             return view;
         }
 
