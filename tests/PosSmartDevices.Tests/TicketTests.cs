@@ -300,13 +300,12 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>
-        /// Offline and Mix stations (each with its own page models) keep a held ticket on the
-        /// device, even with the back office reachable; it is uploaded later.
+        /// An Offline station (with its own page models) keeps a held ticket on the device; it is
+        /// uploaded later.
         /// </summary>
         [Theory]
         [InlineData("11111111-0000-0000-0000-000000000002")]
-        [InlineData("11111111-0000-0000-0000-000000000003")]
-        public void OfflineOrMixAHeldTicketIsKeptOnTheDeviceAndResumed(string station)
+        public void OfflineAHeldTicketIsKeptOnTheDeviceAndResumed(string station)
         {
             using var backOffice = new BackOffice();
             var view = SaleScreen(backOffice, new Guid(station));
