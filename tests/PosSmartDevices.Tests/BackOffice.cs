@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -24,6 +25,7 @@ namespace PosSmartDevices.Tests
 
         public BackOffice(string seed = null)
         {
+            HttpRequests.Watch();
             // The test runs from tests/PosSmartDevices.Tests/bin/<configuration>/net10.0.
             var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             string root = Path.GetFullPath(Path.Combine(output.FullName, "..", "..", "..", "..", ".."));
@@ -85,6 +87,56 @@ namespace PosSmartDevices.Tests
                 process.Kill();
             process.WaitForExit();
             process.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Counts the HTTP requests of this process in flight, from the runtime's own diagnostic events.
+    /// </summary>
+    internal sealed class HttpRequests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        private static int inFlight;
+        private static long lastChange = Environment.TickCount64;
+
+        static HttpRequests()
+        {
+            DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
+        }
+
+        public static void Watch()
+        {
+        }
+
+        public static void WaitUntilQuiet()
+        {
+            var until = Environment.TickCount64 + 15000;
+            while (Environment.TickCount64 < until && (Volatile.Read(ref inFlight) > 0 || Environment.TickCount64 - Interlocked.Read(ref lastChange) < 500))
+                Thread.Sleep(20);
+        }
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                listener.Subscribe(this);
+        }
+
+        public void OnNext(KeyValuePair<string, object> value)
+        {
+            if (value.Key == "System.Net.Http.HttpRequestOut.Start")
+                Interlocked.Increment(ref inFlight);
+            else if (value.Key == "System.Net.Http.HttpRequestOut.Stop")
+                Interlocked.Decrement(ref inFlight);
+            else
+                return;
+            Interlocked.Exchange(ref lastChange, Environment.TickCount64);
+        }
+
+        public void OnCompleted()
+        {
+        }
+
+        public void OnError(Exception error)
+        {
         }
     }
 }
