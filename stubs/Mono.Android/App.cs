@@ -120,6 +120,7 @@ namespace Android.Content
     public class Context : Java.Lang.Object
     {
         public const string InputMethodService = "input_method";
+        public const string PrintService = "print";
 
         private static readonly Resources resources = new Resources();
         private static readonly ContentResolver contentResolver = new ContentResolver();
@@ -135,6 +136,8 @@ namespace Android.Content
             {
                 case InputMethodService:
                     return new Android.Views.InputMethods.InputMethodManager();
+                case PrintService:
+                    return new Android.Print.PrintManager();
                 default:
                     return null;
             }

@@ -278,6 +278,13 @@ namespace Android.Graphics
             canvas = new SKCanvas(bitmap.SK);
         }
 
+        internal Canvas(SKCanvas canvas, int width, int height)
+        {
+            Width = width;
+            Height = height;
+            this.canvas = canvas;
+        }
+
         public int Width { get; }
 
         public int Height { get; }
@@ -296,6 +303,13 @@ namespace Android.Graphics
             using (SKFont font = paint.Font())
             using (SKPaint skPaint = paint.ToSK())
                 canvas.DrawText(text, x, y, paint.TextAlign.SK, font, skPaint);
+            canvas.Flush();
+        }
+
+        public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint)
+        {
+            using (SKPaint skPaint = paint.ToSK())
+                canvas.DrawLine(startX, startY, stopX, stopY, skPaint);
             canvas.Flush();
         }
 

@@ -7,13 +7,6 @@ namespace Android.Graphics.Drawables
     }
 }
 
-namespace Android.Graphics.Pdf
-{
-    internal static class NamespacePlaceholder
-    {
-    }
-}
-
 namespace Android.Print.Pdf
 {
     internal static class NamespacePlaceholder

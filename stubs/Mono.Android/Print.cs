@@ -1,4 +1,8 @@
-// Stand-in for Android.Print: the document adapter's side of the print framework.
+// Stand-in for Android.Print: the document adapter's side of the print framework, and the
+// device's print service, which spools each job's document to a file (no printer is attached).
+using System;
+using System.Collections.Generic;
+using System.IO;
 using Android.OS;
 
 namespace Android.Print
@@ -83,6 +87,54 @@ namespace Android.Print
             public virtual void OnWriteFinished(PageRange[] pages)
             {
             }
+        }
+    }
+
+    /// <summary>
+    /// The device's print service. A job is laid out and written by its adapter as the print
+    /// dialog would ask, into a PDF file in SpoolFolder; Jobs lists those files, oldest first.
+    /// </summary>
+    public class PrintManager : Java.Lang.Object
+    {
+        private static readonly List<string> jobs = new List<string>();
+
+        public static string SpoolFolder { get; set; } = Path.Combine(Path.GetTempPath(), "android-print-spool");
+
+        public static IReadOnlyList<string> Jobs
+        {
+            get
+            {
+                lock (jobs)
+                    return jobs.ToArray();
+            }
+        }
+
+        public void Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes)
+        {
+            var layout = new Layout();
+            documentAdapter.OnLayout(null, attributes ?? new PrintAttributes(), new CancellationSignal(), layout, new Bundle());
+            if (layout.Info == null)
+                return;
+            Directory.CreateDirectory(SpoolFolder);
+            string file = Path.Combine(SpoolFolder, Guid.NewGuid().ToString("N") + "-" + Path.GetFileName(printJobName));
+            using (FileStream stream = File.Create(file))
+                documentAdapter.OnWrite(new[] { PageRange.AllPages }, new ParcelFileDescriptor(new Java.IO.FileDescriptor(stream)), new CancellationSignal(), new Written());
+            lock (jobs)
+                jobs.Add(file);
+        }
+
+        private sealed class Layout : PrintDocumentAdapter.LayoutResultCallback
+        {
+            public PrintDocumentInfo Info { get; private set; }
+
+            public override void OnLayoutFinished(PrintDocumentInfo info, bool changed)
+            {
+                Info = info;
+            }
+        }
+
+        private sealed class Written : PrintDocumentAdapter.WriteResultCallback
+        {
         }
     }
 }

@@ -128,6 +128,7 @@ namespace PosSmartDevices.Tests
             Assert.NotNull(DependencyService.Get<IFeedback>());
             Assert.NotNull(DependencyService.Get<IMetricsManager>());
             Assert.NotNull(DependencyService.Get<IDeviceDateFormatService>(DependencyFetchTarget.GlobalInstance));
+            Assert.IsType<PosSmartDevices.Droid.Services.PrintRichText>(DependencyService.Get<IPrintRichText>());
         }
 
         [Fact]
@@ -151,6 +152,24 @@ namespace PosSmartDevices.Tests
             // The value column begins at the middle of the paper.
             Assert.True(inked(0, bitmap.Width / 2));
             Assert.True(inked(bitmap.Width / 2, bitmap.Width));
+        }
+
+        [Fact]
+        public void RichTextRowsReachTheAndroidPrintManagerAsPdfPages()
+        {
+            AppStart.Start();
+            // A heading, a line under it, then more item rows than one page holds.
+            var rows = new List<PrintItemRowModel> { new PrintItemRowModel { ItemType = PrintSectionItemType.Text, Column1Value = "Receipt", Column1FontWeight = "Bold", Column1Alignment = TextAlignmentUWP.Center } };
+            rows.Add(new PrintItemRowModel { ItemType = PrintSectionItemType.LineBreak });
+            rows.AddRange(Enumerable.Range(1, 60).Select(i => new PrintItemRowModel { ItemType = PrintSectionItemType.Text, Column1Value = "Item " + i, Column2Value = "1.50", Column2Alignment = TextAlignmentUWP.Right }));
+            int printed = Android.Print.PrintManager.Jobs.Count;
+
+            DependencyService.Get<IPrintRichText>().Print(rows);
+
+            string pdf = File.ReadAllText(Android.Print.PrintManager.Jobs.Skip(printed).Single(), System.Text.Encoding.Latin1);
+            Assert.StartsWith("%PDF", pdf);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(pdf, @"/Type /Page\b").Count);
+            Assert.Contains("/Type /Font", pdf);
         }
 
         [Fact]
