@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using PosSmartDevices.Common;
+using PosSmartDevices.Controls;
+using PosSmartDevices.Data;
+using PosSmartDevices.Enum;
+using PosSmartDevices.Models;
+using PosSmartDevices.Models.PrintDesigns;
+using PosSmartDevices.PageModels.OrdersViewModels;
+using PosSmartDevices.Pages;
+using PosSmartDevices.Pages.Orders;
+using PosSmartDevices.Resources;
+using PosSmartDevices.SqlLite;
+using Rg.Plugins.Popup.Services;
+using SQLite;
+using Syncfusion.SfDataGrid.XForms;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PosSmartDevices.Tests
+{
+    /// <summary>
+    /// Delivery trips: a driver's assigned orders sent out on a trip from the delivery board, and a
+    /// trip in delivery closed out from the sale screen, each from its entry point as the user
+    /// reaches it, on the Online station with the cashier's shift open.
+    /// </summary>
+    public class DeliveryTests
+    {
+        private const string Station = "11111111-0000-0000-0000-000000000001", Cashier = "e0000000-0000-0000-0000-000000000001";
+        private const string Driver = "5d000000-0000-0000-0000-000000000001", Customer = "70000000-0000-0000-0000-000000000001", Tea = "c1000000-0000-0000-0000-000000000001";
+
+        /// <summary>
+        /// The tests' seed with the cashier's order permissions, the driver as the back office
+        /// keeps a regular (not transient) one, and the station's driver summary design (the
+        /// driver's name and the orders' count and value), in a file of its own.
+        /// </summary>
+        private static readonly Lazy<string> seed = new Lazy<string>(() =>
+        {
+            var root = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
+            void Add(string entity, string json) => root[entity].AsArray().Add(JsonNode.Parse(json));
+            foreach (string permission in new[] { "AddDeliveryOrder", "PayDeliveryOrder", "ManageDeliveryOrder" })
+                Add("EmployeePermission", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{Cashier}\", \"Name\": \"{permission}\", \"HasPermission\": true }}");
+            root["Driver"][0]["IsTransient"] = false;
+            Add("PrintDesignsType", "{ \"Guid\": \"c5000000-0000-0000-0000-0000000000d1\", \"Number\": 2, \"Name\": \"Driver summary\", \"DesignType\": 3 }");
+            string Item(int number, int key) => $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"ParentGUID\": \"c5300000-0000-0000-0000-0000000000d1\", \"Type\": 1, \"Key\": {key}, \"Value\": \"\", \"Label\": \"\", \"DisplayOrder\": {number}, \"RowNumber\": {number - 1} }}";
+            Add("RelatedPrintDesign", $"{{ \"GUID\": \"c5100000-0000-0000-0000-0000000000d1\", \"Number\": 2, \"StationGUID\": \"{Station}\", \"PrintDesignGUID\": \"c5200000-0000-0000-0000-0000000000d1\", " +
+                "\"BillTypeGUID\": \"c5000000-0000-0000-0000-0000000000d1\", \"PrintDesigns\": [ { \"GUID\": \"c5200000-0000-0000-0000-0000000000d1\", \"Number\": 2, \"Name\": \"Driver summary\", \"Type\": 4, \"LanguageType\": 0, " +
+                $"\"Sections\": [ {{ \"GUID\": \"c5300000-0000-0000-0000-0000000000d1\", \"ParentGUID\": \"c5200000-0000-0000-0000-0000000000d1\", \"Number\": 1, \"Type\": 8, \"RowsCount\": 3, \"Items\": [ {Item(1, 300)}, {Item(2, 401)}, {Item(3, 400)} ] }} ] }} ] }}");
+            string path = Path.Combine(Path.GetTempPath(), "pos-tests", "delivery-seed-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, root.ToJsonString());
+            return path;
+        });
+
+        /// <summary>A copy of the database just after the first sync from that seed.</summary>
+        private static string synced;
+
+        /// <summary>
+        /// The cashier logged in on the Online station synced from that seed (the first time
+        /// through ConnectionSettings, later on the database it left), a shift open, and the
+        /// station's main printer the network printer stand-in.
+        /// </summary>
+        private static RootPage LoggedIn(BackOffice backOffice, NetworkPrinter printer)
+        {
+            var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
+            LaunchPage launch;
+            if (synced == null)
+            {
+                launch = Journey.Synced(backOffice, Journey.OnlineStation);
+                connection.Backup(synced = Path.Combine(Path.GetTempPath(), "pos-tests", "delivery-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
+            }
+            else
+            {
+                using (var saved = new SQLiteConnection(synced))
+                    saved.Backup(connection.DatabasePath);
+                connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
+                launch = Assert.IsType<LaunchPage>(AppStart.Start());
+            }
+            Journey.ShiftOpenOnBackOffice(backOffice);
+            var root = Journey.LoggedIn(launch);
+            var repository = InMemoryDataRepository.GetInMemoryDataRepository();
+            repository.AddPrinter(new DeviceConnectionInformation { Name = "Counter", IpAddress = "127.0.0.1", PortNumber = printer.Port.ToString(), SocketPrintingEnabled = true, IntefaceType = DeviceConnectionType.CONNECTION_ETHERNET }).Wait();
+            var setting = repository.PrinterSettings.Single();
+            setting.IsDefault = true;
+            SqlLiteDataRepository.PrinterSettingService.UpdatePrintSettings(setting);
+            repository.FetchAllPrinterSetting();
+            return root;
+        }
+
+        /// <summary>
+        /// A delivery order of 25 (10 teas, and 5 the fee), 5 of it paid down, assigned to the
+        /// driver, as the delivery board leaves it on the back office; its OrderInfo guid.
+        /// </summary>
+        private static Guid AssignedOrder(BackOffice backOffice, out Guid ticket)
+        {
+            Guid shift = InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID, info = Guid.NewGuid();
+            ticket = Guid.NewGuid();
+            Assert.Equal("2", backOffice.Post("api/Tickets/Save", $"{{ \"Guid\": \"{ticket}\", \"ShiftGUID\": \"{shift}\", \"Type\": 4, \"State\": 6, \"OrderType\": 2, \"Net\": 25, " +
+                $"\"TicketItems\": [ {{ \"Guid\": \"{Guid.NewGuid()}\", \"TicketGUID\": \"{ticket}\", \"MatGUID\": \"{Tea}\", \"Qty\": 10, \"Price\": 2, \"Value\": 20 }} ], " +
+                $"\"CustomerGUID\": \"{Customer}\", \"OrderInfo\": {{ \"GUID\": \"{info}\", \"TicketGUID\": \"{ticket}\", \"StationGUID\": \"{Station}\", " +
+                $"\"CustomerAddressGUID\": \"71000000-0000-0000-0000-000000000001\", \"DriverGUID\": \"{Driver}\", \"Number\": 7, \"DeliveryFee\": 5, \"DownPayment\": 5 }} }}"));
+            return info;
+        }
+
+        private static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+        private static T Popup<T>() where T : class => AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<T>().LastOrDefault());
+
+        private static void Press(Element page, string text) => ((IButtonController)Tree(page).OfType<Button>().First(b => b.Text == text && b.IsVisible)).SendClicked();
+
+        private static JsonNode Order(BackOffice backOffice, Guid ticket) => JsonNode.Parse(backOffice.Post("api/Tickets/GetOrder?ticketGuid=" + ticket, "{}"));
+
+        private static JsonArray Events(BackOffice backOffice, Guid info) => JsonNode.Parse(backOffice.Post("api/OrderEvent/GetOrderEvents/?OrderGuid=" + info, "{}")).AsArray();
+
+        [Fact]
+        public void StartDeliveryTakesTheOrdersValueFromTheDriverAndPrintsTheTripSummary()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            using var printer = new NetworkPrinter();
+            var root = LoggedIn(backOffice, printer);
+            var info = AssignedOrder(backOffice, out var ticket);
+
+            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu(root, MenuType.Orders));
+            var manage = orders.FindByName<View>("ManageDeliveryImage");
+            manage.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(manage);
+            var delivery = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryOrdersManagementPage);
+            var drivers = Tree(delivery).OfType<CustomListView>().First();
+            // The driver picked once the board shows the assigned order.
+            var board = Tree(delivery).OfType<Syncfusion.SfKanban.XForms.SfKanban>().Single();
+            AppStart.WaitFor(() => board.Columns.SelectMany(c => c.Items).FirstOrDefault());
+            drivers.Tap(((IEnumerable<DriverTabItemModel>)drivers.ItemsSource).Single(d => d.Guid == new Guid(Driver)));
+            var start = Tree(delivery).OfType<Button>().Single(b => b.Text == AppResources.StartDelivery);
+            AppStart.WaitFor(() => start.IsEnabled ? start : null);
+            { object vm = delivery.BindingContext; object P(string n) => vm.GetType().GetProperty(n).GetValue(vm); var all = (System.Collections.ObjectModel.ObservableCollection<PosSmartDevices.PageModels.TicketViewModel>)P("AllOrders"); var sel = (DriverTabItemModel)P("SelectedDriver");
+              Console.WriteLine($"DBG sel={sel?.Name} {sel?.Guid} all={all?.Count} " + string.Join(";", all?.Select(o => o == null ? "null" : $"{o.Guid} {o.State} {o.OrderInfo?.DriverGUID}") ?? new string[0]) + $" en={P("IsStartDeliveryButtonEnable")} refresh={P("IsRefreshButtonEnable")}"); }
+            Assert.NotNull(AppStart.WaitFor(() => start.IsEnabled ? start : null));
+            ((IButtonController)start).SendClicked();
+
+            // The driver takes the order's value, less what was paid down, before leaving.
+            var collect = Popup<CollectOrdersValueFromDriverPage>();
+            Assert.Equal(ticket, collect.ViewModel.Orders.Single().Guid);
+            Press(collect, AppResources.Done);
+            Assert.NotNull(AppStart.WaitFor(() => (int)Order(backOffice, ticket)["State"] == (int)TicketState.InDelivery ? delivery : null));
+            Assert.Equal(1, (int)Order(backOffice, ticket)["OrderInfo"]["TripNumber"]);
+            Console.WriteLine("DBG2 " + Order(backOffice, ticket).ToJsonString() + " EV " + Events(backOffice, info).ToJsonString() + " info " + info);
+            Assert.Contains(Events(backOffice, info), e => (int)e["Event"] == (int)OrderEventType.StartDelivery);
+
+            // The trip's summary on the station's printer: raster rows with ink in them.
+            byte[] job = printer.Jobs().Single();
+            { var r = InMemoryDataRepository.GetInMemoryDataRepository(); var d = r.GetPrintDesignByType(r.CurrentSalesBillType.GUID, CustomePrintDesignType.DriverSummary); Console.WriteLine($"DBG4 rpd={r.RelatedPrintDesigns?.Count} pdt={r.PrintDesignsType?.Count} design={d?.Name} sections={d?.Sections?.Count} items={d?.Sections?.FirstOrDefault()?.Items?.Count}"); }
+            Console.WriteLine("DBG3 " + job.Length + " " + BitConverter.ToString(job.Take(200).ToArray()));
+            Assert.Contains(job.Places(0x1B, 0x2A, 33), at => job.Skip(at + 5).Take((job[at + 3] + 256 * job[at + 4]) * 3).Any(b => b != 0));
+        }
+    }
+}
