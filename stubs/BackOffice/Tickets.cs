@@ -156,7 +156,8 @@ namespace BackOffice
 			});
 			On("Tickets/GetTripClosingOutOrders", r => Orders("").Where(t => Is(OrderInfo(t), "TripGUID", r.Q("tripGuid"))));
 
-			// Drivers with the orders they hold now: OrderState 7 when one is in delivery, 6 when assigned.
+			// Drivers with the orders they hold now: OrderState 7 when one is in delivery, 6 when assigned;
+			// a driver not marked transient is a regular one.
 			On("Driver/GetDrivers", r => ForStation("Driver", r.Q("posGuid")).Select(d =>
 			{
 				var held = Orders("").Where(t => Is(OrderInfo(t), "DriverGUID", S(d, "GUID"))).ToList();
@@ -165,6 +166,7 @@ namespace BackOffice
 				Set(c, "OrderState", now.Any(t => I(t, "State") == 7) ? 7 : now.Any() ? 6 : 0);
 				Set(c, "OrderCount", now.Count);
 				Set(c, "LastTripNumber", held.Select(t => I(OrderInfo(t), "TripNumber")).DefaultIfEmpty(0).Max());
+				Set(c, "IsTransient", B(d, "IsTransient"));
 				return c;
 			}));
 

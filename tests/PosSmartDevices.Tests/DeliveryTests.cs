@@ -7,7 +7,9 @@ using PosSmartDevices.Common;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
+using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
+using PosSmartDevices.Models.Orders;
 using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.PageModels.OrdersViewModels;
 using PosSmartDevices.Pages;
@@ -33,8 +35,7 @@ namespace PosSmartDevices.Tests
         private const string Driver = "5d000000-0000-0000-0000-000000000001", Customer = "70000000-0000-0000-0000-000000000001", Tea = "c1000000-0000-0000-0000-000000000001";
 
         /// <summary>
-        /// The tests' seed with the cashier's order permissions, the driver as the back office
-        /// keeps a regular (not transient) one, and the station's driver summary design (the
+        /// The tests' seed with the cashier's order permissions, and the station's driver summary design (the
         /// driver's name and the orders' count and value), in a file of its own.
         /// </summary>
         private static readonly Lazy<string> seed = new Lazy<string>(() =>
@@ -43,7 +44,6 @@ namespace PosSmartDevices.Tests
             void Add(string entity, string json) => root[entity].AsArray().Add(JsonNode.Parse(json));
             foreach (string permission in new[] { "AddDeliveryOrder", "PayDeliveryOrder", "ManageDeliveryOrder" })
                 Add("EmployeePermission", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{Cashier}\", \"Name\": \"{permission}\", \"HasPermission\": true }}");
-            root["Driver"][0]["IsTransient"] = false;
             Add("PrintDesignsType", "{ \"Guid\": \"c5000000-0000-0000-0000-0000000000d1\", \"Number\": 2, \"Name\": \"Driver summary\", \"DesignType\": 3 }");
             string Item(int number, int key) => $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"ParentGUID\": \"c5300000-0000-0000-0000-0000000000d1\", \"Type\": 1, \"Key\": {key}, \"Value\": \"\", \"Label\": \"\", \"DisplayOrder\": {number}, \"RowNumber\": {number - 1} }}";
             Add("RelatedPrintDesign", $"{{ \"GUID\": \"c5100000-0000-0000-0000-0000000000d1\", \"Number\": 2, \"StationGUID\": \"{Station}\", \"PrintDesignGUID\": \"c5200000-0000-0000-0000-0000000000d1\", " +
@@ -100,7 +100,7 @@ namespace PosSmartDevices.Tests
             Assert.Equal("2", backOffice.Post("api/Tickets/Save", $"{{ \"Guid\": \"{ticket}\", \"ShiftGUID\": \"{shift}\", \"Type\": 4, \"State\": 6, \"OrderType\": 2, \"Net\": 25, " +
                 $"\"TicketItems\": [ {{ \"Guid\": \"{Guid.NewGuid()}\", \"TicketGUID\": \"{ticket}\", \"MatGUID\": \"{Tea}\", \"Qty\": 10, \"Price\": 2, \"Value\": 20 }} ], " +
                 $"\"CustomerGUID\": \"{Customer}\", \"OrderInfo\": {{ \"GUID\": \"{info}\", \"TicketGUID\": \"{ticket}\", \"StationGUID\": \"{Station}\", " +
-                $"\"CustomerAddressGUID\": \"71000000-0000-0000-0000-000000000001\", \"DriverGUID\": \"{Driver}\", \"Number\": 7, \"DeliveryFee\": 5, \"DownPayment\": 5 }} }}"));
+                $"\"CustomerAddressGUID\": \"71000000-0000-0000-0000-000000000001\", \"DriverGUID\": \"{Driver}\", \"Number\": 7, \"DeliveryFee\": 5, \"DownPayment\": 5, \"PayType\": 1 }} }}"));
             return info;
         }
 
@@ -113,6 +113,15 @@ namespace PosSmartDevices.Tests
         private static JsonNode Order(BackOffice backOffice, Guid ticket) => JsonNode.Parse(backOffice.Post("api/Tickets/GetOrder?ticketGuid=" + ticket, "{}"));
 
         private static JsonArray Events(BackOffice backOffice, Guid info) => JsonNode.Parse(backOffice.Post("api/OrderEvent/GetOrderEvents/?OrderGuid=" + info, "{}")).AsArray();
+
+        /// <summary>The order sent out on the driver's trip, as starting the delivery leaves it on the back office.</summary>
+        private static Guid OrderInDelivery(BackOffice backOffice, out Guid ticket)
+        {
+            var info = AssignedOrder(backOffice, out ticket);
+            Assert.Contains("\"Result\":1", backOffice.Post("api/OrderEvent/ChangeState", $"{{ \"ChangeStateType\": 3, \"DriverGuid\": \"{Driver}\", " +
+                $"\"ShiftGuid\": \"{InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID}\", \"UserGuid\": \"{Cashier}\" }}"));
+            return info;
+        }
 
         [Fact]
         public void StartDeliveryTakesTheOrdersValueFromTheDriverAndPrintsTheTripSummary()
@@ -132,26 +141,53 @@ namespace PosSmartDevices.Tests
             AppStart.WaitFor(() => board.Columns.SelectMany(c => c.Items).FirstOrDefault());
             drivers.Tap(((IEnumerable<DriverTabItemModel>)drivers.ItemsSource).Single(d => d.Guid == new Guid(Driver)));
             var start = Tree(delivery).OfType<Button>().Single(b => b.Text == AppResources.StartDelivery);
-            AppStart.WaitFor(() => start.IsEnabled ? start : null);
-            { object vm = delivery.BindingContext; object P(string n) => vm.GetType().GetProperty(n).GetValue(vm); var all = (System.Collections.ObjectModel.ObservableCollection<PosSmartDevices.PageModels.TicketViewModel>)P("AllOrders"); var sel = (DriverTabItemModel)P("SelectedDriver");
-              Console.WriteLine($"DBG sel={sel?.Name} {sel?.Guid} all={all?.Count} " + string.Join(";", all?.Select(o => o == null ? "null" : $"{o.Guid} {o.State} {o.OrderInfo?.DriverGUID}") ?? new string[0]) + $" en={P("IsStartDeliveryButtonEnable")} refresh={P("IsRefreshButtonEnable")}"); }
             Assert.NotNull(AppStart.WaitFor(() => start.IsEnabled ? start : null));
             ((IButtonController)start).SendClicked();
 
             // The driver takes the order's value, less what was paid down, before leaving.
             var collect = Popup<CollectOrdersValueFromDriverPage>();
             Assert.Equal(ticket, collect.ViewModel.Orders.Single().Guid);
+            Assert.Equal(20.0.ToPrice(), collect.ViewModel.NetWithoutDownPaymentTotalText);
             Press(collect, AppResources.Done);
             Assert.NotNull(AppStart.WaitFor(() => (int)Order(backOffice, ticket)["State"] == (int)TicketState.InDelivery ? delivery : null));
             Assert.Equal(1, (int)Order(backOffice, ticket)["OrderInfo"]["TripNumber"]);
-            Console.WriteLine("DBG2 " + Order(backOffice, ticket).ToJsonString() + " EV " + Events(backOffice, info).ToJsonString() + " info " + info);
             Assert.Contains(Events(backOffice, info), e => (int)e["Event"] == (int)OrderEventType.StartDelivery);
 
             // The trip's summary on the station's printer: raster rows with ink in them.
             byte[] job = printer.Jobs().Single();
-            { var r = InMemoryDataRepository.GetInMemoryDataRepository(); var d = r.GetPrintDesignByType(r.CurrentSalesBillType.GUID, CustomePrintDesignType.DriverSummary); Console.WriteLine($"DBG4 rpd={r.RelatedPrintDesigns?.Count} pdt={r.PrintDesignsType?.Count} design={d?.Name} sections={d?.Sections?.Count} items={d?.Sections?.FirstOrDefault()?.Items?.Count}"); }
-            Console.WriteLine("DBG3 " + job.Length + " " + BitConverter.ToString(job.Take(200).ToArray()));
             Assert.Contains(job.Places(0x1B, 0x2A, 33), at => job.Skip(at + 5).Take((job[at + 3] + 256 * job[at + 4]) * 3).Any(b => b != 0));
+        }
+    
+        [Fact]
+        public void TripInDeliveryIsClosedOutAsSalesAndTheDriverSettled()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            using var printer = new NetworkPrinter();
+            LoggedIn(backOffice, printer);
+            var sale = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
+            var info = OrderInDelivery(backOffice, out var ticket);
+            int number = sale.ViewModel.CurrentTicket.Number.Value;
+
+            // The ticket menu's delivery entry lists the drivers in delivery; the trip's row opens its closing out.
+            var more = (VisualElement)Tree(sale).Single(e => e.AutomationId == "FancyImage_MoreInfo");
+            more.Effects.OfType<Effects.TouchEffect>().Single().OnTouchAction(more, new Effects.TouchTracking.TouchActionEventArgs(Effects.TouchTracking.TouchActionType.Released));
+            var entry = AppStart.WaitFor(() => Popup<ExtraInfoPage>()?.FindByName<View>("DeliveryOrderTypeImage"));
+            AppStart.WaitFor(() => entry.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault()).SendTapped(entry);
+            var trips = Popup<DriversInDeliveryPage>();
+            var grid = trips.FindByName<SfDataGrid>("dgDeliveryTripsCounts");
+            Assert.NotNull(AppStart.WaitFor(() => grid.Rows.FirstOrDefault(r => r.RowData is DeliveryTripCount)));
+            grid.Tap(grid.Rows.Single(r => r.RowData is DeliveryTripCount).RowIndex);
+            var closing = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryTripClosingOutOrdersPage);
+            var model = (DeliveryTripClosingOutOrdersPageViewModel)closing.BindingContext;
+            Assert.NotNull(AppStart.WaitFor(() => model.Orders?.SingleOrDefault()));
+
+            // Every order delivered, then Done: each saved as a paid sale with the next sales number.
+            Press(closing, AppResources.Delivered);
+            Press(closing, AppResources.Done);
+            Assert.NotNull(AppStart.WaitFor(() => (int)Order(backOffice, ticket)["State"] == (int)TicketState.Paid ? closing : null));
+            Assert.Equal(number, (int)Order(backOffice, ticket)["Number"]);
+            Assert.Contains(Events(backOffice, info), e => (int)e["Event"] == (int)OrderEventType.Delivered);
+            Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<DriversInDeliveryPage>().FirstOrDefault()));
         }
     }
 }

@@ -391,9 +391,9 @@ namespace PosSmartDevices.Services.RemoteServices
         public async Task<List<DeliveryTripCount>> GetDeliveryTripsCountsAsync(bool isRTL)
         {
             var stationGuid = InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.Guid;
-            // Counts only trips whose tickets are in the Assigned state, sent as its integer
+            // Counts only trips whose tickets are in the InDelivery state, sent as its integer
             // value.
-            var url = string.Format("api/Tickets/GetDeliveryTripsCounts?stationGuid={0}&ticketState={1}&isRTL={2}", stationGuid, (int)TicketState.Assigned, isRTL);
+            var url = string.Format("api/Tickets/GetDeliveryTripsCounts?stationGuid={0}&ticketState={1}&isRTL={2}", stationGuid, (int)TicketState.InDelivery, isRTL);
             var restClient = new ApiClient<Guid, List<DeliveryTripCount>>();
             return await restClient.GetAsync(url, true, false);
         }
