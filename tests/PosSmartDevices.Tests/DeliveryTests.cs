@@ -97,7 +97,7 @@ namespace PosSmartDevices.Tests
         {
             Guid shift = InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID, info = Guid.NewGuid();
             ticket = Guid.NewGuid();
-            Assert.Equal("2", backOffice.Post("api/Tickets/Save", $"{{ \"Guid\": \"{ticket}\", \"ShiftGUID\": \"{shift}\", \"Type\": 4, \"State\": 6, \"OrderType\": 2, \"Net\": 25, " +
+            Assert.Equal("2", backOffice.Post("api/Tickets/Save", $"{{ \"Guid\": \"{ticket}\", \"ShiftGUID\": \"{shift}\", \"Type\": 0, \"State\": 6, \"OrderType\": 2, \"Net\": 25, " +
                 $"\"TicketItems\": [ {{ \"Guid\": \"{Guid.NewGuid()}\", \"TicketGUID\": \"{ticket}\", \"MatGUID\": \"{Tea}\", \"Qty\": 10, \"Price\": 2, \"Value\": 20 }} ], " +
                 $"\"CustomerGUID\": \"{Customer}\", \"OrderInfo\": {{ \"GUID\": \"{info}\", \"TicketGUID\": \"{ticket}\", \"StationGUID\": \"{Station}\", " +
                 $"\"CustomerAddressGUID\": \"71000000-0000-0000-0000-000000000001\", \"DriverGUID\": \"{Driver}\", \"Number\": 7, \"DeliveryFee\": 5, \"DownPayment\": 5, \"PayType\": 1 }} }}"));
@@ -186,8 +186,14 @@ namespace PosSmartDevices.Tests
             Press(closing, AppResources.Done);
             Assert.NotNull(AppStart.WaitFor(() => (int)Order(backOffice, ticket)["State"] == (int)TicketState.Paid ? closing : null));
             Assert.Equal(number, (int)Order(backOffice, ticket)["Number"]);
-            Assert.Contains(Events(backOffice, info), e => (int)e["Event"] == (int)OrderEventType.Delivered);
             Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<DriversInDeliveryPage>().FirstOrDefault()));
+            Assert.Equal(number + 1, sale.ViewModel.CurrentTicket.Number);
+            var events = Events(backOffice, info).Select(e => (OrderEventType)(int)e["Event"]).ToList();
+            Assert.Equal(new[] { OrderEventType.StartDelivery, OrderEventType.GetDriverPayment, OrderEventType.SettlementDownPayment, OrderEventType.Delivered }, events);
+            // The driver paid in the 20 he took for the order (25 less the 5 paid down), to the station's shift control account.
+            var operations = JsonNode.Parse(backOffice.Post("api/ExternalOperation/GetExternalOperations?shiftGuid=" + InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID, "{}")).AsArray();
+            var payment = Assert.Single(operations, o => (int)o["Type"] == (int)ExternalOperationType.DriverPayment);
+            Assert.Equal((20.0, info.ToString(), "a0000000-0000-0000-0000-000000000001"), ((double)payment["Amount"], (string)payment["RelatedToGUID"], (string)payment["DebitAccountGUID"]));
         }
     }
 }
