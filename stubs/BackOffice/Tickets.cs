@@ -213,6 +213,16 @@ namespace BackOffice
 						Set(info, "StartDeliveryDate", Now());
 					}
 					AddEvent(S(info, "GUID"), shift, driver, user, evt);
+					// A driver who takes the orders' value before leaving (the app then sends the notes)
+					// pays in each cash order's value now, to the station's shift control account.
+					if (kind == 3 && r.B("ExternalOperationNote1") != "" && I(info, "PayType") == 1)
+						All("ExternalOperationModel").Add(new JsonObject
+						{
+							["GUID"] = Guid.NewGuid().ToString(), ["Number"] = Operations(shift).Select(e => I(e, "Number")).DefaultIfEmpty(0).Max() + 1, ["ShiftGUID"] = shift,
+							["Amount"] = D(t, "Net"), ["Date"] = Now(), ["State"] = 0, ["IsPayment"] = false, ["Type"] = 9, ["CurrencyGUID"] = DefaultCurrency(station), ["CurrencyValue"] = 1,
+							["DebitAccountGUID"] = S(Station(station), "ShiftControlGUID"), ["CreditAccountGUID"] = S(d, "ReceiveAccGUID"), ["RelatedToGUID"] = S(info, "GUID"), ["RelatedToType"] = 2,
+							["Note"] = $"{r.B("ExternalOperationNote1")} {I(info, "Number")} {r.B("ExternalOperationNote2")}{S(Find("Customer", "GUID", S(t, "CustomerGUID")), "CustomerName")}"
+						});
 				}
 				return new { Result = 1, Event = evt, StationName = Name(Station(station)), StationLatinName = S(Station(station), "LatinName"), TicketState = state, DriverGuid = driver, DriverName = Name(d), DriverLatinName = S(d, "LatinName") };
 			});

@@ -90,14 +90,15 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>
-        /// A delivery order of 25 (10 teas, and 5 the fee), 5 of it paid down, assigned to the
-        /// driver, as the delivery board leaves it on the back office; its OrderInfo guid.
+        /// A delivery order of 25 (10 teas, and 5 the fee), 5 of it paid down (its net 20), paid
+        /// in cash, assigned to the driver, as the delivery board leaves it on the back office; its
+        /// OrderInfo guid.
         /// </summary>
         private static Guid AssignedOrder(BackOffice backOffice, out Guid ticket)
         {
             Guid shift = InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID, info = Guid.NewGuid();
             ticket = Guid.NewGuid();
-            Assert.Equal("2", backOffice.Post("api/Tickets/Save", $"{{ \"Guid\": \"{ticket}\", \"ShiftGUID\": \"{shift}\", \"Type\": 0, \"State\": 6, \"OrderType\": 2, \"Net\": 25, " +
+            Assert.Equal("2", backOffice.Post("api/Tickets/Save", $"{{ \"Guid\": \"{ticket}\", \"ShiftGUID\": \"{shift}\", \"Type\": 0, \"State\": 6, \"OrderType\": 2, \"Net\": 20, " +
                 $"\"TicketItems\": [ {{ \"Guid\": \"{Guid.NewGuid()}\", \"TicketGUID\": \"{ticket}\", \"MatGUID\": \"{Tea}\", \"Qty\": 10, \"Price\": 2, \"Value\": 20 }} ], " +
                 $"\"CustomerGUID\": \"{Customer}\", \"OrderInfo\": {{ \"GUID\": \"{info}\", \"TicketGUID\": \"{ticket}\", \"StationGUID\": \"{Station}\", " +
                 $"\"CustomerAddressGUID\": \"71000000-0000-0000-0000-000000000001\", \"DriverGUID\": \"{Driver}\", \"Number\": 7, \"DeliveryFee\": 5, \"DownPayment\": 5, \"PayType\": 1 }} }}"));
@@ -122,6 +123,10 @@ namespace PosSmartDevices.Tests
                 $"\"ShiftGuid\": \"{InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID}\", \"UserGuid\": \"{Cashier}\" }}"));
             return info;
         }
+
+        /// <summary>The external operations of the cashier's shift on the back office.</summary>
+        private static JsonArray Operations(BackOffice backOffice) =>
+            JsonNode.Parse(backOffice.Post("api/ExternalOperation/GetExternalOperations?shiftGuid=" + InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID, "{}")).AsArray();
 
         [Fact]
         public void StartDeliveryTakesTheOrdersValueFromTheDriverAndPrintsTheTripSummary()
@@ -152,6 +157,9 @@ namespace PosSmartDevices.Tests
             Assert.NotNull(AppStart.WaitFor(() => (int)Order(backOffice, ticket)["State"] == (int)TicketState.InDelivery ? delivery : null));
             Assert.Equal(1, (int)Order(backOffice, ticket)["OrderInfo"]["TripNumber"]);
             Assert.Contains(Events(backOffice, info), e => (int)e["Event"] == (int)OrderEventType.StartDelivery);
+            // The 20 the driver took is in the shift, from his account.
+            var receipt = Assert.Single(Operations(backOffice), o => (int)o["Type"] == (int)ExternalOperationType.DriverPayment);
+            Assert.Equal((20.0, false, info.ToString(), "a0000000-0000-0000-0000-000000000001"), ((double)receipt["Amount"], (bool)receipt["IsPayment"], (string)receipt["RelatedToGUID"], (string)receipt["CreditAccountGUID"]));
 
             // The trip's summary on the station's printer: raster rows with ink in them.
             byte[] job = printer.Jobs().Single();
@@ -191,8 +199,7 @@ namespace PosSmartDevices.Tests
             var events = Events(backOffice, info).Select(e => (OrderEventType)(int)e["Event"]).ToList();
             Assert.Equal(new[] { OrderEventType.StartDelivery, OrderEventType.GetDriverPayment, OrderEventType.SettlementDownPayment, OrderEventType.Delivered }, events);
             // The driver paid in the 20 he took for the order (25 less the 5 paid down), to the station's shift control account.
-            var operations = JsonNode.Parse(backOffice.Post("api/ExternalOperation/GetExternalOperations?shiftGuid=" + InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID, "{}")).AsArray();
-            var payment = Assert.Single(operations, o => (int)o["Type"] == (int)ExternalOperationType.DriverPayment);
+            var payment = Assert.Single(Operations(backOffice), o => (int)o["Type"] == (int)ExternalOperationType.DriverPayment);
             Assert.Equal((20.0, info.ToString(), "a0000000-0000-0000-0000-000000000001"), ((double)payment["Amount"], (string)payment["RelatedToGUID"], (string)payment["DebitAccountGUID"]));
         }
     }
