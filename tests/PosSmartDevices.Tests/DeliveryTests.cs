@@ -32,10 +32,11 @@ namespace PosSmartDevices.Tests
     public class DeliveryTests
     {
         private const string Station = "11111111-0000-0000-0000-000000000001", Cashier = "e0000000-0000-0000-0000-000000000001";
-        private const string Driver = "5d000000-0000-0000-0000-000000000001", Customer = "70000000-0000-0000-0000-000000000001", Tea = "c1000000-0000-0000-0000-000000000001";
+        private const string Driver = "5d000000-0000-0000-0000-000000000001", Walker = "5d000000-0000-0000-0000-000000000002", Customer = "70000000-0000-0000-0000-000000000001", Tea = "c1000000-0000-0000-0000-000000000001";
 
         /// <summary>
-        /// The tests' seed with the cashier's order permissions, and the station's driver summary design (the
+        /// The tests' seed with the cashier's order permissions, a second driver who has no account
+        /// to take the orders' value (Walker), and the station's driver summary design (the
         /// driver's name and the orders' count and value), in a file of its own.
         /// </summary>
         private static readonly Lazy<string> seed = new Lazy<string>(() =>
@@ -44,6 +45,7 @@ namespace PosSmartDevices.Tests
             void Add(string entity, string json) => root[entity].AsArray().Add(JsonNode.Parse(json));
             foreach (string permission in new[] { "AddDeliveryOrder", "PayDeliveryOrder", "ManageDeliveryOrder" })
                 Add("EmployeePermission", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{Cashier}\", \"Name\": \"{permission}\", \"HasPermission\": true }}");
+            Add("Driver", $"{{ \"GUID\": \"{Walker}\", \"Number\": 2, \"Name\": \"Walker\", \"ExtraAccGUID\": \"a0000000-0000-0000-0000-000000000007\", \"MinusAccGUID\": \"a0000000-0000-0000-0000-000000000008\" }}");
             Add("PrintDesignsType", "{ \"Guid\": \"c5000000-0000-0000-0000-0000000000d1\", \"Number\": 2, \"Name\": \"Driver summary\", \"DesignType\": 3 }");
             string Item(int number, int key) => $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"ParentGUID\": \"c5300000-0000-0000-0000-0000000000d1\", \"Type\": 1, \"Key\": {key}, \"Value\": \"\", \"Label\": \"\", \"DisplayOrder\": {number}, \"RowNumber\": {number - 1} }}";
             Add("RelatedPrintDesign", $"{{ \"GUID\": \"c5100000-0000-0000-0000-0000000000d1\", \"Number\": 2, \"StationGUID\": \"{Station}\", \"PrintDesignGUID\": \"c5200000-0000-0000-0000-0000000000d1\", " +
@@ -94,14 +96,14 @@ namespace PosSmartDevices.Tests
         /// in cash, assigned to the driver, as the delivery board leaves it on the back office; its
         /// OrderInfo guid.
         /// </summary>
-        private static Guid AssignedOrder(BackOffice backOffice, out Guid ticket)
+        private static Guid AssignedOrder(BackOffice backOffice, out Guid ticket, string driver = Driver)
         {
             Guid shift = InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID, info = Guid.NewGuid();
             ticket = Guid.NewGuid();
             Assert.Equal("2", backOffice.Post("api/Tickets/Save", $"{{ \"Guid\": \"{ticket}\", \"ShiftGUID\": \"{shift}\", \"Type\": 0, \"State\": 6, \"OrderType\": 2, \"Net\": 20, " +
                 $"\"TicketItems\": [ {{ \"Guid\": \"{Guid.NewGuid()}\", \"TicketGUID\": \"{ticket}\", \"MatGUID\": \"{Tea}\", \"Qty\": 10, \"Price\": 2, \"Value\": 20 }} ], " +
                 $"\"CustomerGUID\": \"{Customer}\", \"OrderInfo\": {{ \"GUID\": \"{info}\", \"TicketGUID\": \"{ticket}\", \"StationGUID\": \"{Station}\", " +
-                $"\"CustomerAddressGUID\": \"71000000-0000-0000-0000-000000000001\", \"DriverGUID\": \"{Driver}\", \"Number\": 7, \"DeliveryFee\": 5, \"DownPayment\": 5, \"PayType\": 1 }} }}"));
+                $"\"CustomerAddressGUID\": \"71000000-0000-0000-0000-000000000001\", \"DriverGUID\": \"{driver}\", \"Number\": 7, \"DeliveryFee\": 5, \"DownPayment\": 5, \"PayType\": 1 }} }}"));
             return info;
         }
 
@@ -128,6 +130,27 @@ namespace PosSmartDevices.Tests
         private static JsonArray Operations(BackOffice backOffice) =>
             JsonNode.Parse(backOffice.Post("api/ExternalOperation/GetExternalOperations?shiftGuid=" + InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID, "{}")).AsArray();
 
+        /// <summary>
+        /// The delivery board (the Orders page's manage delivery), the driver picked once the board
+        /// shows his assigned order, and Start delivery pressed.
+        /// </summary>
+        private static DeliveryOrdersManagementPage StartDelivery(RootPage root, string driver)
+        {
+            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu(root, MenuType.Orders));
+            var manage = orders.FindByName<View>("ManageDeliveryImage");
+            manage.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(manage);
+            var delivery = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryOrdersManagementPage);
+            var board = Tree(delivery).OfType<Syncfusion.SfKanban.XForms.SfKanban>().Single();
+            AppStart.WaitFor(() => board.Columns.SelectMany(c => c.Items).FirstOrDefault());
+            Drivers(delivery).Tap(((IEnumerable<DriverTabItemModel>)Drivers(delivery).ItemsSource).Single(d => d.Guid == new Guid(driver)));
+            var start = Tree(delivery).OfType<Button>().Single(b => b.Text == AppResources.StartDelivery);
+            Assert.NotNull(AppStart.WaitFor(() => start.IsEnabled ? start : null));
+            ((IButtonController)start).SendClicked();
+            return delivery;
+        }
+
+        private static CustomListView Drivers(DeliveryOrdersManagementPage delivery) => Tree(delivery).OfType<CustomListView>().First();
+
         [Fact]
         public void StartDeliveryTakesTheOrdersValueFromTheDriverAndPrintsTheTripSummary()
         {
@@ -136,18 +159,7 @@ namespace PosSmartDevices.Tests
             var root = LoggedIn(backOffice, printer);
             var info = AssignedOrder(backOffice, out var ticket);
 
-            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu(root, MenuType.Orders));
-            var manage = orders.FindByName<View>("ManageDeliveryImage");
-            manage.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(manage);
-            var delivery = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryOrdersManagementPage);
-            var drivers = Tree(delivery).OfType<CustomListView>().First();
-            // The driver picked once the board shows the assigned order.
-            var board = Tree(delivery).OfType<Syncfusion.SfKanban.XForms.SfKanban>().Single();
-            AppStart.WaitFor(() => board.Columns.SelectMany(c => c.Items).FirstOrDefault());
-            drivers.Tap(((IEnumerable<DriverTabItemModel>)drivers.ItemsSource).Single(d => d.Guid == new Guid(Driver)));
-            var start = Tree(delivery).OfType<Button>().Single(b => b.Text == AppResources.StartDelivery);
-            Assert.NotNull(AppStart.WaitFor(() => start.IsEnabled ? start : null));
-            ((IButtonController)start).SendClicked();
+            var delivery = StartDelivery(root, Driver);
 
             // The driver takes the order's value, less what was paid down, before leaving.
             var collect = Popup<CollectOrdersValueFromDriverPage>();
@@ -201,6 +213,37 @@ namespace PosSmartDevices.Tests
             // The driver paid in the 20 he took for the order (25 less the 5 paid down), to the station's shift control account.
             var payment = Assert.Single(Operations(backOffice), o => (int)o["Type"] == (int)ExternalOperationType.DriverPayment);
             Assert.Equal((20.0, info.ToString(), "a0000000-0000-0000-0000-000000000001"), ((double)payment["Amount"], (string)payment["RelatedToGUID"], (string)payment["DebitAccountGUID"]));
+        }
+    
+        [Fact]
+        public void ADriverWithoutAnAccountLeavesAtOnceAndHisShortfallGoesToHisMinusAccount()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            using var printer = new NetworkPrinter();
+            var root = LoggedIn(backOffice, printer);
+            AssignedOrder(backOffice, out var ticket, Walker);
+            var delivery = StartDelivery(root, Walker);
+            Assert.NotNull(AppStart.WaitFor(() => (int)Order(backOffice, ticket)["State"] == (int)TicketState.InDelivery ? delivery : null));
+            Assert.Empty(Operations(backOffice).Where(o => (int)o["Type"] == (int)ExternalOperationType.DriverPayment));
+
+            // A left swipe on the driver, en route, shows the trip settlement.
+            var walker = AppStart.WaitFor(() => ((IEnumerable<DriverTabItemModel>)Drivers(delivery).ItemsSource).SingleOrDefault(d => d.Guid == new Guid(Walker) && d.IsEnRoute));
+            Drivers(delivery).Swipe(walker, Syncfusion.ListView.XForms.SwipeDirection.Left, 100);
+            var action = Tree(Drivers(delivery).SwipedView).OfType<BoxView>().Single();
+            action.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(action);
+            var closing = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryTripClosingOutOrdersPage);
+            var model = (DeliveryTripClosingOutOrdersPageViewModel)closing.BindingContext;
+            Assert.NotNull(AppStart.WaitFor(() => model.Orders?.SingleOrDefault()));
+
+            // Delivered; the driver hands in 15 of the 20 he collected.
+            Press(closing, AppResources.Delivered);
+            Tree(closing).OfType<Entry>().Single().Text = "15";
+            Assert.True(model.IsDifict);
+            Press(closing, AppResources.Done);
+            Assert.Same(delivery, AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryOrdersManagementPage));
+            Assert.NotNull(AppStart.WaitFor(() => (int)Order(backOffice, ticket)["State"] == (int)TicketState.Paid ? delivery : null));
+            var shortfall = AppStart.WaitFor(() => Operations(backOffice).SingleOrDefault(o => (int)o["Type"] == (int)ExternalOperationType.RemainingDriverPayment));
+            Assert.Equal((5.0, true, "a0000000-0000-0000-0000-000000000008"), ((double)shortfall["Amount"], (bool)shortfall["IsPayment"], (string)shortfall["DebitAccountGUID"]));
         }
     }
 }
