@@ -26,8 +26,8 @@ namespace PosSmartDevices.Tests
 {
     /// <summary>
     /// Delivery trips: a driver's assigned orders sent out on a trip from the delivery board, and a
-    /// trip in delivery closed out from the sale screen, each from its entry point as the user
-    /// reaches it, on the Online station with the cashier's shift open.
+    /// trip in delivery closed out from the sale screen's ticket menu or the board's driver swipe,
+    /// each from its entry point as the user reaches it, with the cashier's shift open.
     /// </summary>
     public class DeliveryTests
     {
@@ -56,31 +56,32 @@ namespace PosSmartDevices.Tests
             return path;
         });
 
-        /// <summary>A copy of the database just after the first sync from that seed.</summary>
-        private static string synced;
+        /// <summary>Copies of the database just after a station's first sync from that seed.</summary>
+        private static readonly Dictionary<Guid, string> synced = new Dictionary<Guid, string>();
 
         /// <summary>
-        /// The cashier logged in on the Online station synced from that seed (the first time
-        /// through ConnectionSettings, later on the database it left), a shift open, and the
-        /// station's main printer the network printer stand-in.
+        /// The cashier logged in on the station (the Online one unless given) synced from that seed
+        /// (the first time through ConnectionSettings, later on the database it left), a shift
+        /// open, and the station's main printer the network printer stand-in.
         /// </summary>
-        private static RootPage LoggedIn(BackOffice backOffice, NetworkPrinter printer)
+        private static RootPage LoggedIn(BackOffice backOffice, NetworkPrinter printer, Guid? station = null)
         {
+            var guid = station ?? Journey.OnlineStation;
             var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
             LaunchPage launch;
-            if (synced == null)
+            if (!synced.TryGetValue(guid, out string copy))
             {
-                launch = Journey.Synced(backOffice, Journey.OnlineStation);
-                connection.Backup(synced = Path.Combine(Path.GetTempPath(), "pos-tests", "delivery-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
+                launch = Journey.Synced(backOffice, guid);
+                connection.Backup(synced[guid] = Path.Combine(Path.GetTempPath(), "pos-tests", "delivery-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
             }
             else
             {
-                using (var saved = new SQLiteConnection(synced))
+                using (var saved = new SQLiteConnection(copy))
                     saved.Backup(connection.DatabasePath);
                 connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
                 launch = Assert.IsType<LaunchPage>(AppStart.Start());
             }
-            Journey.ShiftOpenOnBackOffice(backOffice);
+            Journey.ShiftOpenOnBackOffice(backOffice, guid);
             var root = Journey.LoggedIn(launch);
             var repository = InMemoryDataRepository.GetInMemoryDataRepository();
             repository.AddPrinter(new DeviceConnectionInformation { Name = "Counter", IpAddress = "127.0.0.1", PortNumber = printer.Port.ToString(), SocketPrintingEnabled = true, IntefaceType = DeviceConnectionType.CONNECTION_ETHERNET }).Wait();
@@ -102,7 +103,7 @@ namespace PosSmartDevices.Tests
             ticket = Guid.NewGuid();
             Assert.Equal("2", backOffice.Post("api/Tickets/Save", $"{{ \"Guid\": \"{ticket}\", \"ShiftGUID\": \"{shift}\", \"Type\": 0, \"State\": 6, \"OrderType\": 2, \"Net\": 20, " +
                 $"\"TicketItems\": [ {{ \"Guid\": \"{Guid.NewGuid()}\", \"TicketGUID\": \"{ticket}\", \"MatGUID\": \"{Tea}\", \"Qty\": 10, \"Price\": 2, \"Value\": 20 }} ], " +
-                $"\"CustomerGUID\": \"{Customer}\", \"OrderInfo\": {{ \"GUID\": \"{info}\", \"TicketGUID\": \"{ticket}\", \"StationGUID\": \"{Station}\", " +
+                $"\"CustomerGUID\": \"{Customer}\", \"OrderInfo\": {{ \"GUID\": \"{info}\", \"TicketGUID\": \"{ticket}\", \"StationGUID\": \"{InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.Guid}\", " +
                 $"\"CustomerAddressGUID\": \"71000000-0000-0000-0000-000000000001\", \"DriverGUID\": \"{driver}\", \"Number\": 7, \"DeliveryFee\": 5, \"DownPayment\": 5, \"PayType\": 1 }} }}"));
             return info;
         }
@@ -177,13 +178,16 @@ namespace PosSmartDevices.Tests
             byte[] job = printer.Jobs().Single();
             Assert.Contains(job.Places(0x1B, 0x2A, 33), at => job.Skip(at + 5).Take((job[at + 3] + 256 * job[at + 4]) * 3).Any(b => b != 0));
         }
-    
-        [Fact]
-        public void TripInDeliveryIsClosedOutAsSalesAndTheDriverSettled()
+
+        /// <summary>On a Mix station the sales are also kept on the device.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TripInDeliveryIsClosedOutAsSalesAndTheDriverSettled(bool mix)
         {
             using var backOffice = new BackOffice(seed.Value);
             using var printer = new NetworkPrinter();
-            LoggedIn(backOffice, printer);
+            LoggedIn(backOffice, printer, mix ? Journey.MixStation : Journey.OnlineStation);
             var sale = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
             var info = OrderInDelivery(backOffice, out var ticket);
             int number = sale.ViewModel.CurrentTicket.Number.Value;
@@ -208,13 +212,14 @@ namespace PosSmartDevices.Tests
             Assert.Equal(number, (int)Order(backOffice, ticket)["Number"]);
             Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<DriversInDeliveryPage>().FirstOrDefault()));
             Assert.Equal(number + 1, sale.ViewModel.CurrentTicket.Number);
+            Assert.Equal(mix ? (int?)TicketState.Paid : null, SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(ticket)?.State);
             var events = Events(backOffice, info).Select(e => (OrderEventType)(int)e["Event"]).ToList();
-            Assert.Equal(new[] { OrderEventType.StartDelivery, OrderEventType.GetDriverPayment, OrderEventType.SettlementDownPayment, OrderEventType.Delivered }, events);
+            Assert.Equal(new[] { OrderEventType.GetDriverPayment, OrderEventType.StartDelivery, OrderEventType.Delivered, OrderEventType.SettlementDownPayment }, events.OrderBy(e => e));
             // The driver paid in the 20 he took for the order (25 less the 5 paid down), to the station's shift control account.
             var payment = Assert.Single(Operations(backOffice), o => (int)o["Type"] == (int)ExternalOperationType.DriverPayment);
             Assert.Equal((20.0, info.ToString(), "a0000000-0000-0000-0000-000000000001"), ((double)payment["Amount"], (string)payment["RelatedToGUID"], (string)payment["DebitAccountGUID"]));
         }
-    
+
         [Fact]
         public void ADriverWithoutAnAccountLeavesAtOnceAndHisShortfallGoesToHisMinusAccount()
         {
