@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using Acr.UserDialogs;
+using PosSmartDevices.Common;
 using PosSmartDevices.Controls.Progress;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
@@ -14,9 +17,13 @@ using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.Models.ShopModels;
 using PosSmartDevices.Models.SpecialOffers;
 using PosSmartDevices.PageModels;
+using PosSmartDevices.Pages;
+using PosSmartDevices.Pages.SettingViews;
 using PosSmartDevices.Resources;
 using PosSmartDevices.SqlLite;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.XForms.Buttons;
+using Xamarin.Forms;
 using Xunit;
 
 namespace PosSmartDevices.Tests
@@ -53,10 +60,12 @@ namespace PosSmartDevices.Tests
         private static readonly string Customer = JsonNode.Parse(File.ReadAllText("seed.json"))["Customer"][0].ToJsonString();
 
         /// <summary>The back office's customer 1 changed there, as its own users change it.</summary>
-        private static void ChangeCustomer(BackOffice backOffice, string name)
+        private static void ChangeCustomer(BackOffice backOffice, string name, string discRatio = null)
         {
             var customer = JsonNode.Parse(Customer);
             customer["CustomerName"] = name;
+            if (discRatio != null)
+                customer["DiscRatio"] = discRatio;
             Assert.Equal("1", backOffice.Post("api/Customers/AddOrUpdateCustomer", new JsonObject { ["Customer"] = customer, ["StationGuid"] = Journey.OnlineStation.ToString() }.ToJsonString()));
         }
 
@@ -97,6 +106,42 @@ namespace PosSmartDevices.Tests
             Assert.True(Patches().All(p => p.IsSuccess));
         }
 
+        /// <summary>
+        /// Settings › Synchronization with a customer the app can't read at the back office: the
+        /// Customer group fails, its progress stays shown with the error and the cashier is logged
+        /// out; once mended there, the next login syncs that group alone.
+        /// </summary>
+        [Fact]
+        public void FailedGroupFromSettingsIsTheOnlyOneSyncedAtTheNextLogin()
+        {
+            using var backOffice = new BackOffice();
+            var root = Journey.LoggedIn(backOffice);
+            ChangeCustomer(backOffice, "Customer B", "none");
+            var settings = Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings));
+            var view = settings.FindByName<SynchronizationSettingsView>("_synchronizationSettingsView");
+            Tree(view).OfType<SfCheckBox>().Single(c => c.StyleId == "SynchronizeCustomers").IsChecked = true;
+            view.ViewModel.DoneCommand.Execute(null);
+            var launch = AppStart.WaitFor(() => Host.Launcher.ShownPage() as LaunchPage, 60);
+            var failed = PopupNavigation.Instance.PopupStack.OfType<SyncProgress>().Single();
+            Assert.Equal((1, AppResources.SyncErrorMsg, true), (Progress(failed).TotalFailedSyncCount, Progress(failed).SyncErrorMsg, Progress(failed).IsDoneButtonEnable));
+            Assert.Equal((int)SyncPatchType.Customer, Patches().Single(p => !p.IsSuccess).PatchType);
+            ((IButtonController)failed.FindByName<Button>("Done")).SendClicked();
+            Assert.Empty(PopupNavigation.Instance.PopupStack);
+
+            ChangeCustomer(backOffice, "Customer");
+            Journey.TypePassword(launch, Journey.CashierPassword);
+            var again = Progress(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<SyncProgress>().FirstOrDefault()));
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as RegisterPage, 60));
+            Assert.Equal(new[] { SynchronizationOptionType.SyncCustomerOptions, SynchronizationOptionType.IsCustomersChecked, SynchronizationOptionType.IsAccountsChecked },
+                again.SynchronizationOptionCollection.Select(o => o.Type));
+            Assert.Equal("Customer", StoredCustomerName());
+            Assert.True(Patches().All(p => p.IsSuccess));
+        }
+
+        private static SyncProgressViewModel Progress(SyncProgress popup) => (SyncProgressViewModel)popup.BindingContext;
+
+        private static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
         [Fact]
         public void UnreachableServerGivesTheMessageAndWritesNoSyncState()
         {
@@ -112,6 +157,65 @@ namespace PosSmartDevices.Tests
             Assert.False(SqlLiteDataRepository.DeviceInfoService.Get().IsDataSyncCompleted);
             Assert.Equal(new[] { 0, 0, 0 }, new[] { Count<PosCard>(), Count<PosEmployee>(), Count<Material>() });
             Assert.Empty(connection.Table<SynchronizationPatch>().ToList());
+        }
+        /// <summary>
+        /// An Offline or Mix station with a ticket not yet sent (Mix: sold while its back office
+        /// didn't answer): the supervisor opens ConnectionSettings from LaunchPage after the
+        /// cashier logs out, points it at another back office and taps Sync; the app refuses with
+        /// the mode's message and keeps its station, its server and the ticket unsent.
+        /// </summary>
+        [Theory]
+        [InlineData("Offline")]
+        [InlineData("Mix")]
+        public void UnsentTicketsRefuseAServerChange(string mode)
+        {
+            using var backOffice = new BackOffice();
+            using var other = new BackOffice();
+            var station = mode == "Offline" ? Journey.OfflineStation : Journey.MixStation;
+            var launch = Journey.SyncedStation(backOffice, station);
+            Journey.ShiftOpenOnBackOffice(backOffice, station);
+            var root = Journey.LoggedIn(launch);
+            // Synced again with the shift open: the device keeps it, as one opened here leaves it.
+            Journey.SyncFromSettings(root, "SynchronizeCustomers");
+            var sale = Assert.IsType<MaterialView>(Journey.Menu(root, MenuType.Products));
+            HttpRequests.WaitUntilQuiet();
+            if (mode == "Mix")
+                Configuration.Port = ClosedPort();
+            sale.ViewModel.AddItem(new Guid("c1000000-0000-0000-0000-000000000001"), qty: 1);
+            var ticket = sale.ViewModel.CurrentTicket;
+            Assert.Equal(ReturnCouponResultStatus.Success, sale.ViewModel.PayCurrentTicket(false).Result);
+            Configuration.Port = backOffice.Port.ToString();
+            Assert.Equal((int)TransferTicketState.NotTransferred, SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(ticket.Guid).TransferState);
+
+            var back = Assert.IsType<LaunchPage>(Journey.Menu(root, MenuType.LogOut)).FindByName<View>("BackArrowImage");
+            back.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(back);
+            var approval = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<SuperVisorApprovalPage>().LastOrDefault());
+            foreach (var (box, digit) in new[] { "firstPinEntry", "secondPinEntry", "thirdPinEntry", "fourthPinEntry" }.Zip(Journey.SupervisorPassword))
+                approval.FindByName<Entry>(box).Text = digit.ToString();
+            approval.ViewModel.DoneCommand.Execute(null);
+            var page = AppStart.WaitFor(() => Host.Launcher.ShownPage() as ConnectionSettings);
+            AppStart.WaitFor(() => page.ViewModel.POSStationData);
+            HttpRequests.WaitUntilQuiet();
+
+            int shown = UserDialogs.Shown.Count;
+            page.ViewModel.Port = other.Port.ToString();
+            page.ViewModel.DoneCommand.Execute(null);
+            string message = mode == "Offline" ? AppResources.OfflineInvalidSyncInfo : AppResources.MixModeInvalidSyncInfo;
+            Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == message)));
+            HttpRequests.WaitUntilQuiet();
+            Assert.Same(page, Host.Launcher.ShownPage());
+            Assert.Equal(backOffice.Port.ToString(), SqlLiteDatabase.GetSqlLiteDataBase().Connection.Find<Properties>(Constants.Port).Value);
+            Assert.Equal(station, SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<PosCard>().Single().Guid);
+            Assert.Equal((int)TransferTicketState.NotTransferred, SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(ticket.Guid).TransferState);
+        }
+
+        /// <summary>A port on 127.0.0.1 that nothing listens on.</summary>
+        private static string ClosedPort()
+        {
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+            return ((IPEndPoint)closed.LocalEndpoint).Port.ToString();
         }
     }
 }
