@@ -183,6 +183,9 @@ namespace PosSmartDevices.Tests
                 Configuration.Port = ClosedPort();
             sale.ViewModel.AddItem(new Guid("c1000000-0000-0000-0000-000000000001"), qty: 1);
             var ticket = sale.ViewModel.CurrentTicket;
+            // The sale screen writes the ticket and its item to the device as they change; Pay comes after.
+            Assert.NotNull(AppStart.WaitFor(() => SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<TicketItemModel>().FirstOrDefault(i => i.TicketGUID == ticket.Guid)));
+            Assert.NotNull(AppStart.WaitFor(() => SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(ticket.Guid)));
             Assert.Equal(ReturnCouponResultStatus.Success, sale.ViewModel.PayCurrentTicket(false).Result);
             Configuration.Port = backOffice.Port.ToString();
             Assert.Equal((int)TransferTicketState.NotTransferred, SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(ticket.Guid).TransferState);
