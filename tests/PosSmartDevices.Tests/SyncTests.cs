@@ -158,6 +158,7 @@ namespace PosSmartDevices.Tests
             Assert.Equal(new[] { 0, 0, 0 }, new[] { Count<PosCard>(), Count<PosEmployee>(), Count<Material>() });
             Assert.Empty(connection.Table<SynchronizationPatch>().ToList());
         }
+
         /// <summary>
         /// An Offline or Mix station with a ticket not yet sent (Mix: sold while its back office
         /// didn't answer): the supervisor opens ConnectionSettings from LaunchPage after the
