@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using PosSmartDevices.Common;
@@ -32,10 +33,16 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>Adds tea and pays the ticket on the sale screen, without printing.</summary>
-        private static TicketViewModel Paid(MaterialView view)
+        private static TicketViewModel Paid(MaterialView view, bool onDevice = false)
         {
             view.ViewModel.AddItem(Tea, qty: 2);
             var ticket = view.ViewModel.CurrentTicket;
+            // The sale screen writes the ticket and its item to the device as they change; Pay comes after.
+            if (onDevice)
+            {
+                Assert.NotNull(AppStart.WaitFor(() => SqlLite.SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<TicketItemModel>().FirstOrDefault(i => i.TicketGUID == ticket.Guid)));
+                Assert.NotNull(AppStart.WaitFor(() => SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(ticket.Guid)));
+            }
             Assert.Equal(ReturnCouponResultStatus.Success, view.ViewModel.PayCurrentTicket(false).Result);
             return ticket;
         }
@@ -49,7 +56,7 @@ namespace PosSmartDevices.Tests
         {
             using var backOffice = new BackOffice();
             var view = SaleScreen(backOffice, Journey.OfflineStation);
-            var ticket = Paid(view);
+            var ticket = Paid(view, onDevice: true);
             var saved = SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(ticket.Guid);
             Assert.Equal(((int?)TicketState.Paid, 1, (int)TransferTicketState.NotTransferred), (saved.State, saved.Number, saved.TransferState));
             Assert.Null(DataRepository.TicketsService.GetTicket(ticket.Guid).Result);
@@ -78,7 +85,7 @@ namespace PosSmartDevices.Tests
             closed.Start();
             Configuration.Port = ((IPEndPoint)closed.LocalEndpoint).Port.ToString();
             closed.Stop();
-            var local = Paid(view);
+            var local = Paid(view, onDevice: true);
             var saved = SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(local.Guid);
             Assert.Equal(((int?)TicketState.Paid, 2, (int)TransferTicketState.NotTransferred), (saved.State, saved.Number, saved.TransferState));
             Assert.Equal(2, SqlLite.SqlLiteDatabase.GetSqlLiteDataBase().Connection.Find<MixModeInfo>(saved.ShiftGUID).MaxSalesTicketNumber);
