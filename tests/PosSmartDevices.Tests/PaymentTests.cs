@@ -8,6 +8,7 @@ using PosSmartDevices.Common;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
+using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Pages;
@@ -35,13 +36,16 @@ namespace PosSmartDevices.Tests
 
         /// <summary>
         /// The tests' seed with the cashier allowed to sell on credit, take foreign currencies and
-        /// change their rate, in a file of its own.
+        /// change their rate, and a second card on the station, taken from 5 with its verification
+        /// number, in a file of its own.
         /// </summary>
         private static readonly Lazy<string> seed = new Lazy<string>(() =>
         {
             var root = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
             foreach (string permission in new[] { "SaleOfInstallments", "UseCurrInMatTrns", "ChangeCurrVal" })
                 root["EmployeePermission"].AsArray().Add(JsonNode.Parse($"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{Journey.Cashier}\", \"Name\": \"{permission}\", \"HasPermission\": true }}"));
+            root["BankCard"].AsArray().Add(JsonNode.Parse($"{{ \"GUID\": \"{Guid.NewGuid()}\", \"Name\": \"Master\", \"LatinName\": \"Master\", \"POSGuid\": \"{Journey.OnlineStation}\", " +
+                "\"ReceiveAccGUID\": \"a0000000-0000-0000-0000-000000000001\", \"MinimumBalance\": 5, \"ForceVerificationNumber\": true }"));
             string path = Path.Combine(Path.GetTempPath(), "pos-tests", "payment-seed-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(path, root.ToJsonString());
             return path;
@@ -150,6 +154,15 @@ namespace PosSmartDevices.Tests
             AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Contains(customers) ? null : page);
         }
 
+        /// <summary>Taps OK in the method's view and waits for the app's refusal: the view stays.</summary>
+        private static void Refused(PaymentPage page, PaymentMethodView method, string message)
+        {
+            int shown = UserDialogs.Shown.Count;
+            ((IButtonController)Tree(method).OfType<Button>().Single(b => b.Text == AppResources.Ok)).SendClicked();
+            Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == message)));
+            Assert.True(page.ViewModel.IsPaymentMethodViewVisible);
+        }
+
         [Fact]
         public void ASaleIsPaidByBankCard()
         {
@@ -237,6 +250,91 @@ namespace PosSmartDevices.Tests
             Assert.Equal(new[] { ((int)PaymentMethods.Currencies, 1d, 3.5), ((int)PaymentMethods.Cash, 2.5, 1d) },
                 saved.CurrencyPaymentMethods.Select(p => (p.PayType, p.Value, p.CurrencyVal)).OrderByDescending(p => p.PayType));
             Assert.Equal(10, saved.CollectedValue);
+        }
+
+        [Fact]
+        public void AnAmountShortOrOverIsNotPaid()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+            view.ViewModel.AddItem(Cake, qty: 2);
+            var page = Pay(view);
+            foreach (var (cash, header) in new[] { (4d, AppResources.Remain + ": " + 6d.ToPrice()), (15d, AppResources.Refund + ": " + 5d.ToPrice()) })
+            {
+                Enter(page, Method(page, PaymentMethods.Cash), cash);
+                Assert.Equal(header, page.ViewModel.ExpectedLabelHeaderText);
+                Assert.False(page.ViewModel.MarkAsPaidCommand.CanExecute(null));
+                Paid(page);
+                Assert.Same(page, Host.Launcher.ShownPage());
+            }
+            Assert.Empty(DataRepository.TicketsService.GetShiftTickets(TicketState.Paid).Result);
+        }
+
+        [Fact]
+        public void StoreCreditNeedsTheTicketsCustomer()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+            view.ViewModel.AddItem(Cake, qty: 2);
+            var page = Pay(view);
+            int shown = UserDialogs.Shown.Count;
+            Method(page, PaymentMethods.StoreCredit);
+            Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Message == AppResources.MustSpecifyCustomer);
+            Assert.True(page.ViewModel.IsTransactionViewVisible);
+
+            // Given on credit to the customer, who is then taken off the ticket: Paid is refused.
+            ChooseCustomer(page, "Customer");
+            Enter(page, Method(page, PaymentMethods.StoreCredit), 6);
+            Enter(page, Method(page, PaymentMethods.Cash), 4);
+            ChooseCustomer(page, AppResources.NoneCustomer);
+            shown = UserDialogs.Shown.Count;
+            Paid(page);
+            Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Message == AppResources.MustSpecifyCustomer);
+            Assert.Same(page, Host.Launcher.ShownPage());
+            Assert.Empty(DataRepository.TicketsService.GetShiftTickets(TicketState.Paid).Result);
+        }
+
+        [Fact]
+        public void ACardIsRefusedBelowItsMinimumWithoutItsVerificationNumberOrAboveTheNet()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+            view.ViewModel.AddItem(Cake, qty: 2);
+            var page = Pay(view);
+            var master = Method(page, m => m.PaymentMethodName == "Master");
+            var amount = Tree(master).OfType<Entry>().First();
+            var number = Tree(master).OfType<Entry>().Single(e => e.Placeholder == AppResources.EnterBankCardVerificationNumber);
+            amount.Text = "3";
+            Refused(page, master, AppResources.PaymentAmountLessThanMinimumBalance + " \"" + 5d.ToPrice() + "\"");
+            amount.Text = "6";
+            Refused(page, master, AppResources.EnterBankCardVerificationNumber);
+            number.Text = "123";
+            Refused(page, master, AppResources.InvalidBankCardVerificationNumber);
+            number.Text = "123456";
+            Ok(page, master);
+            Assert.Equal(4, page.ViewModel.ExpectedChange);
+
+            // Cards and credit together may not go above the ticket's net.
+            var visa = Method(page, m => m.PaymentMethodName == "Visa");
+            Tree(visa).OfType<Entry>().First().Text = "5";
+            Refused(page, visa, AppResources.DefferedAmountGreaterThanTicketNet);
+            Assert.Equal(4, page.ViewModel.ExpectedChange);
+        }
+
+        [Fact]
+        public void WithoutTheCashiersPermissionsNeitherCreditNorForeignCurrencyIsOffered()
+        {
+            using var backOffice = new BackOffice();
+            AppStart.Wipe();
+            PopupNavigation.Instance.PopAllAsync().Wait();
+            var launch = Journey.SyncedStation(backOffice);
+            Journey.ShiftOpenOnBackOffice(backOffice);
+            Journey.LoggedIn(launch);
+            var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket?.Number > 0 ? view : null);
+            view.ViewModel.AddItem(Cake, qty: 2);
+            Assert.Equal(new[] { PaymentMethods.Cash, PaymentMethods.BankCards, PaymentMethods.ReadOnlyReturnCoupon }, Pay(view).ViewModel.PaymentMethods.Select(m => m.PaymentMethodType));
+            System.Threading.Tasks.Task.Delay(500).Wait();
         }
     }
 }
