@@ -33,13 +33,13 @@ namespace Xamarin.Forms.Platform.Android
             application.ModalPushed += (sender, e) =>
             {
                 Attach(e.Modal);
-                Below(e.Modal)?.SendDisappearing();
+                Shown(Below(e.Modal))?.SendDisappearing();
                 e.Modal.SendAppearing();
             };
             application.ModalPopped += (sender, e) =>
             {
                 e.Modal.SendDisappearing();
-                Top()?.SendAppearing();
+                Shown(Top())?.SendAppearing();
             };
             application.PropertyChanging += (sender, e) =>
             {
@@ -68,6 +68,14 @@ namespace Xamarin.Forms.Platform.Android
             var stack = application.MainPage?.Navigation.ModalStack.ToList() ?? new List<Page>();
             int index = stack.IndexOf(modal);
             return index > 0 ? stack[index - 1] : application.MainPage;
+        }
+
+        /// <summary>The page on screen within a page: a master-detail page shows its detail's, a navigation page its current one.</summary>
+        private static Page Shown(Page page)
+        {
+            while (page is MasterDetailPage master && master.Detail != null || page is NavigationPage navigation && navigation.CurrentPage != null)
+                page = page is MasterDetailPage detail ? detail.Detail : ((NavigationPage)page).CurrentPage;
+            return page;
         }
 
         private static void Attach(Element element)

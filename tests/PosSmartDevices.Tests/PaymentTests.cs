@@ -10,6 +10,7 @@ using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
 using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
+using PosSmartDevices.Models.PrintDesigns;
 using PosSmartDevices.PageModels;
 using PosSmartDevices.Pages;
 using PosSmartDevices.Resources;
@@ -250,6 +251,45 @@ namespace PosSmartDevices.Tests
             Assert.Equal(new[] { ((int)PaymentMethods.Currencies, 1d, 3.5), ((int)PaymentMethods.Cash, 2.5, 1d) },
                 saved.CurrencyPaymentMethods.Select(p => (p.PayType, p.Value, p.CurrencyVal)).OrderByDescending(p => p.PayType));
             Assert.Equal(10, saved.CollectedValue);
+        }
+
+        [Fact]
+        public void WhenTheReceiptAsksBeforePrintingThePrintViewPaysAndOpensTheDrawerUnlessAllIsOnCredit()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            using var printer = new NetworkPrinter();
+            var view = SaleScreen(backOffice);
+            // The station's main printer, and a receipt design that asks before printing.
+            var repository = view.ViewModel.InMemoryDataRepository;
+            repository.AddPrinter(new DeviceConnectionInformation { Name = "Counter", IpAddress = "127.0.0.1", PortNumber = printer.Port.ToString(), SocketPrintingEnabled = true, IntefaceType = DeviceConnectionType.CONNECTION_ETHERNET }).Wait();
+            var setting = repository.PrinterSettings.Single();
+            setting.IsDefault = true;
+            SqlLiteDataRepository.PrinterSettingService.UpdatePrintSettings(setting);
+            repository.FetchAllPrinterSetting();
+            repository.RelatedPrintDesigns.Single().AskBeforePrinting = true;
+
+            foreach (bool onCredit in new[] { true, false })
+            {
+                view.ViewModel.AddItem(Cake, qty: 2);
+                var ticket = view.ViewModel.CurrentTicket;
+                var page = Pay(view);
+                if (onCredit)
+                {
+                    ChooseCustomer(page, "Customer");
+                    Enter(page, Method(page, PaymentMethods.StoreCredit), 10);
+                }
+                else
+                    Enter(page, Method(page, m => m.PaymentMethodName == "Visa"), 10);
+                Paid(page);
+                Assert.True(page.ViewModel.IsPrintSettingViewVisible);
+                // No printer chosen: the ticket is paid without a receipt.
+                var print = page.FindByName<PrinterSettingView>("printSettingView").ViewModel;
+                Assert.False(print.IsSelectPrinterName);
+                print.NewTicketComand.Execute(null);
+                Saved(view, ticket);
+            }
+            // Only the card sale opened the drawer.
+            Assert.Equal(new byte[] { 0x1B, 0x70, 0x00, 0x19, 0xFA }, AppStart.WaitFor(() => printer.Jobs().SingleOrDefault()));
         }
 
         [Fact]
