@@ -33,18 +33,18 @@ namespace Xamarin.Forms.Platform.Android
             application.ModalPushed += (sender, e) =>
             {
                 Attach(e.Modal);
-                Shown(Below(e.Modal))?.SendDisappearing();
+                Disappear(Below(e.Modal));
                 e.Modal.SendAppearing();
             };
             application.ModalPopped += (sender, e) =>
             {
                 e.Modal.SendDisappearing();
-                Shown(Top())?.SendAppearing();
+                Appear(Top());
             };
             application.PropertyChanging += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage) && started)
-                    application.MainPage?.SendDisappearing();
+                    Disappear(application.MainPage);
             };
             application.PropertyChanged += (sender, e) =>
             {
@@ -52,7 +52,7 @@ namespace Xamarin.Forms.Platform.Android
                 if (e.PropertyName == nameof(Application.MainPage))
                     Attach(application.MainPage);
                 if (e.PropertyName == nameof(Application.MainPage) && started)
-                    application.MainPage?.SendAppearing();
+                    Appear(application.MainPage);
             };
             Attach(application.MainPage);
         }
@@ -70,12 +70,20 @@ namespace Xamarin.Forms.Platform.Android
             return index > 0 ? stack[index - 1] : application.MainPage;
         }
 
-        /// <summary>The page on screen within a page: a master-detail page shows its detail's, a navigation page its current one.</summary>
-        private static Page Shown(Page page)
+        /// <summary>
+        /// A master-detail page's detail is on screen with it, so it appears with it (Forms passes
+        /// this on from a navigation page to its current page, not from a master-detail page).
+        /// </summary>
+        private static void Appear(Page page)
         {
-            while (page is MasterDetailPage master && master.Detail != null || page is NavigationPage navigation && navigation.CurrentPage != null)
-                page = page is MasterDetailPage detail ? detail.Detail : ((NavigationPage)page).CurrentPage;
-            return page;
+            page?.SendAppearing();
+            (page as MasterDetailPage)?.Detail?.SendAppearing();
+        }
+
+        private static void Disappear(Page page)
+        {
+            (page as MasterDetailPage)?.Detail?.SendDisappearing();
+            page?.SendDisappearing();
         }
 
         private static void Attach(Element element)
@@ -119,7 +127,7 @@ namespace Xamarin.Forms.Platform.Android
             else
             {
                 application.SendStart();
-                Top()?.SendAppearing();
+                Appear(Top());
             }
             started = true;
         }

@@ -293,6 +293,28 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
+        public void BackFromThePaymentPageTheTicketIsChangedAndPaidOnAFreshPage()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+            view.ViewModel.AddItem(Cake, qty: 2);
+            var ticket = view.ViewModel.CurrentTicket;
+            var page = Pay(view);
+            Assert.All(ticket.TicketItems, i => Assert.True(i.IsReadOnly));
+            var back = page.FindByName<StackLayout>("TransactionViewContainer").Children.Single().FindByName<View>("backbuttonImg");
+            back.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(back);
+            // The sale screen shows the same ticket, its items open to change again.
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() == view && ticket.TicketItems.All(i => !i.IsReadOnly) ? view : null));
+            Assert.Same(ticket, view.ViewModel.CurrentTicket);
+
+            view.ViewModel.AddItem(Tea, qty: 1);
+            var again = Pay(view);
+            Assert.NotSame(page, again);
+            Assert.Equal(12d.ToPrice(), again.ViewModel.TicketNetText);
+            System.Threading.Tasks.Task.Delay(500).Wait();
+        }
+
+        [Fact]
         public void AnAmountShortOrOverIsNotPaid()
         {
             using var backOffice = new BackOffice(seed.Value);
