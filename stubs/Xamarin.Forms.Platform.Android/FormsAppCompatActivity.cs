@@ -33,18 +33,18 @@ namespace Xamarin.Forms.Platform.Android
             application.ModalPushed += (sender, e) =>
             {
                 Attach(e.Modal);
-                Disappear(Below(e.Modal));
+                Below(e.Modal)?.SendDisappearing();
                 e.Modal.SendAppearing();
             };
             application.ModalPopped += (sender, e) =>
             {
                 e.Modal.SendDisappearing();
-                Appear(Top());
+                Top()?.SendAppearing();
             };
             application.PropertyChanging += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage) && started)
-                    Disappear(application.MainPage);
+                    application.MainPage?.SendDisappearing();
             };
             application.PropertyChanged += (sender, e) =>
             {
@@ -52,7 +52,7 @@ namespace Xamarin.Forms.Platform.Android
                 if (e.PropertyName == nameof(Application.MainPage))
                     Attach(application.MainPage);
                 if (e.PropertyName == nameof(Application.MainPage) && started)
-                    Appear(application.MainPage);
+                    application.MainPage?.SendAppearing();
             };
             Attach(application.MainPage);
         }
@@ -68,22 +68,6 @@ namespace Xamarin.Forms.Platform.Android
             var stack = application.MainPage?.Navigation.ModalStack.ToList() ?? new List<Page>();
             int index = stack.IndexOf(modal);
             return index > 0 ? stack[index - 1] : application.MainPage;
-        }
-
-        /// <summary>
-        /// A master-detail page's detail is on screen with it, so it appears with it (Forms passes
-        /// this on from a navigation page to its current page, not from a master-detail page).
-        /// </summary>
-        private static void Appear(Page page)
-        {
-            page?.SendAppearing();
-            (page as MasterDetailPage)?.Detail?.SendAppearing();
-        }
-
-        private static void Disappear(Page page)
-        {
-            (page as MasterDetailPage)?.Detail?.SendDisappearing();
-            page?.SendDisappearing();
         }
 
         private static void Attach(Element element)
@@ -127,7 +111,7 @@ namespace Xamarin.Forms.Platform.Android
             else
             {
                 application.SendStart();
-                Appear(Top());
+                Top()?.SendAppearing();
             }
             started = true;
         }

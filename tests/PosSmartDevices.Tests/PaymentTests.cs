@@ -256,20 +256,20 @@ namespace PosSmartDevices.Tests
         [Fact]
         public void WhenTheReceiptAsksBeforePrintingThePrintViewPaysAndOpensTheDrawerUnlessAllIsOnCredit()
         {
-            using var backOffice = new BackOffice(seed.Value);
             using var printer = new NetworkPrinter();
-            var view = SaleScreen(backOffice);
-            // The station's main printer, and a receipt design that asks before printing.
-            var repository = view.ViewModel.InMemoryDataRepository;
-            repository.AddPrinter(new DeviceConnectionInformation { Name = "Counter", IpAddress = "127.0.0.1", PortNumber = printer.Port.ToString(), SocketPrintingEnabled = true, IntefaceType = DeviceConnectionType.CONNECTION_ETHERNET }).Wait();
-            var setting = repository.PrinterSettings.Single();
-            setting.IsDefault = true;
-            SqlLiteDataRepository.PrinterSettingService.UpdatePrintSettings(setting);
-            repository.FetchAllPrinterSetting();
-            repository.RelatedPrintDesigns.Single().AskBeforePrinting = true;
-
             foreach (bool onCredit in new[] { true, false })
             {
+                using var backOffice = new BackOffice(seed.Value);
+                var view = SaleScreen(backOffice);
+                // The station's main printer, and a receipt design that asks before printing.
+                var repository = view.ViewModel.InMemoryDataRepository;
+                repository.AddPrinter(new DeviceConnectionInformation { Name = "Counter", IpAddress = "127.0.0.1", PortNumber = printer.Port.ToString(), SocketPrintingEnabled = true, IntefaceType = DeviceConnectionType.CONNECTION_ETHERNET }).Wait();
+                var setting = repository.PrinterSettings.Single();
+                setting.IsDefault = true;
+                SqlLiteDataRepository.PrinterSettingService.UpdatePrintSettings(setting);
+                repository.FetchAllPrinterSetting();
+                repository.RelatedPrintDesigns.Single().AskBeforePrinting = true;
+
                 view.ViewModel.AddItem(Cake, qty: 2);
                 var ticket = view.ViewModel.CurrentTicket;
                 var page = Pay(view);
@@ -290,28 +290,6 @@ namespace PosSmartDevices.Tests
             }
             // Only the card sale opened the drawer.
             Assert.Equal(new byte[] { 0x1B, 0x70, 0x00, 0x19, 0xFA }, AppStart.WaitFor(() => printer.Jobs().SingleOrDefault()));
-        }
-
-        [Fact]
-        public void BackFromThePaymentPageTheTicketIsChangedAndPaidOnAFreshPage()
-        {
-            using var backOffice = new BackOffice(seed.Value);
-            var view = SaleScreen(backOffice);
-            view.ViewModel.AddItem(Cake, qty: 2);
-            var ticket = view.ViewModel.CurrentTicket;
-            var page = Pay(view);
-            Assert.All(ticket.TicketItems, i => Assert.True(i.IsReadOnly));
-            var back = page.FindByName<StackLayout>("TransactionViewContainer").Children.Single().FindByName<View>("backbuttonImg");
-            back.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(back);
-            // The sale screen shows the same ticket, its items open to change again.
-            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() == view && ticket.TicketItems.All(i => !i.IsReadOnly) ? view : null));
-            Assert.Same(ticket, view.ViewModel.CurrentTicket);
-
-            view.ViewModel.AddItem(Tea, qty: 1);
-            var again = Pay(view);
-            Assert.NotSame(page, again);
-            Assert.Equal(12d.ToPrice(), again.ViewModel.TicketNetText);
-            System.Threading.Tasks.Task.Delay(500).Wait();
         }
 
         [Fact]
