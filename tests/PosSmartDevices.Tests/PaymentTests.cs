@@ -29,7 +29,6 @@ namespace PosSmartDevices.Tests
     /// </summary>
     public class PaymentTests
     {
-        private static readonly Guid Tea = new Guid("c1000000-0000-0000-0000-000000000001");
         private static readonly Guid Cake = new Guid("c1000000-0000-0000-0000-000000000003");
         private static readonly Guid Visa = new Guid("5f000000-0000-0000-0000-000000000001");
         private static readonly Guid Dollar = new Guid("c4000000-0000-0000-0000-000000000002");
