@@ -182,6 +182,28 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
+        public void OrderFilterNarrowsTheOrdersTabToTheTypeLeftChecked()
+        {
+            using var backOffice = new BackOffice();
+            var sale = SaleScreen(backOffice);
+            SaveOrder(sale);
+            SaveOrder(sale, pickup: true);
+            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu((RootPage)Application.Current.MainPage, MenuType.Orders));
+            var model = (OrdersManagementPageViewModel)orders.BindingContext;
+            Assert.NotNull(AppStart.WaitFor(() => model.Orders?.Count == 2 ? model : null));
+
+            // Delivery unchecked on the filter page: the back office sends the pickup order alone.
+            Tap(orders.FindByName<View>("FilterImage"));
+            var filter = Popup<OrderFilterPage>();
+            Tree(filter).OfType<CheckBox>().First().IsChecked = false;
+            Press(filter, AppResources.Ok);
+            Assert.NotNull(AppStart.WaitFor(() => model.Orders?.Count == 1 ? model : null));
+            Assert.Equal(OrderType.Pickup, model.Orders.Single().OrderType);
+            Assert.Equal((int)FilterOrderType.Pickup, model.SearchCriteria.OrderType);
+            Settle();
+        }
+
+        [Fact]
         public void PickupOrderIsClosedOutThroughPayment()
         {
             using var backOffice = new BackOffice();
