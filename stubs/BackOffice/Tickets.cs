@@ -44,10 +44,23 @@ namespace BackOffice
 				foreach (var item in Rows(ticket, "TicketItems"))
 					if (Rows(sale, "TicketItems").FirstOrDefault(i => Is(i, "MatGUID", S(item, "MatGUID"))) is JsonObject sold)
 						Set(sold, "ReturnedQty", D(sold, "ReturnedQty") + D(item, "Qty"));
-			Put("TicketModel", "Guid", ticket);
+			Put("TicketModel", "Guid", Untracked(ticket));
 			foreach (var coupon in new[] { "ReturnCoupon", "ReturnCard" }.Select(f => Get(ticket, f)).OfType<JsonObject>())
 				Put("POSSDReturnCoupon", "GUID", coupon);
 			return 2;
+		}
+
+		/// <summary>The app's change tracking (TrackChange on the ticket and each of its parts) is its own state: it is not kept.</summary>
+		static JsonNode Untracked(JsonNode n)
+		{
+			if (n is JsonObject o)
+			{
+				o.Remove("TrackChange");
+				foreach (var p in o) Untracked(p.Value);
+			}
+			else if (n is JsonArray a)
+				foreach (var e in a) Untracked(e);
+			return n;
 		}
 
 		/// <summary>FilterOrderType bits: 2 delivery, 4 pickup; FilterOrderState bits: 2 waiting, 4 assigned,

@@ -54,7 +54,7 @@ namespace PosSmartDevices.Tests
             // The back office grants the cashier the order permissions; here they stand in the
             // station's synced data.
             foreach (var permission in new[] { EmployeePermissionType.AddPickupOrder, EmployeePermissionType.AddDeliveryOrder, EmployeePermissionType.PayPickupOrder, EmployeePermissionType.PayDeliveryOrder,
-                EmployeePermissionType.ReceivePaymentFromCustomer, EmployeePermissionType.CancelOrderFromOrderTab, EmployeePermissionType.ManageDeliveryOrder })
+                EmployeePermissionType.ReceivePaymentFromCustomer, EmployeePermissionType.CancelOrderFromOrderTab, EmployeePermissionType.ManageDeliveryOrder, EmployeePermissionType.ModifyOrderFromOrderTab })
                 SqlLiteDatabase.GetSqlLiteDataBase().Connection.Insert(new EmployeePermission { GUID = Guid.NewGuid(), EmployeeGUID = Journey.Cashier, Name = permission.ToString(), HasPermission = true });
             Journey.ShiftOpenOnBackOffice(backOffice, station);
             Journey.LoggedIn(launch);
@@ -200,6 +200,31 @@ namespace PosSmartDevices.Tests
             Assert.NotNull(AppStart.WaitFor(() => model.Orders?.Count == 1 ? model : null));
             Assert.Equal(OrderType.Pickup, model.Orders.Single().OrderType);
             Assert.Equal((int)FilterOrderType.Pickup, model.SearchCriteria.OrderType);
+            Settle();
+        }
+
+        [Fact]
+        public void OrderEditedFromItsReviewIsSavedWithTheNewQuantity()
+        {
+            using var backOffice = new BackOffice();
+            var sale = SaleScreen(backOffice);
+            SaveOrder(sale);
+            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu((RootPage)Application.Current.MainPage, MenuType.Orders));
+            var model = (OrdersManagementPageViewModel)orders.BindingContext;
+            TapRow(orders.FindByName<Controls.DataGrid>("orderGrid"), AppStart.WaitFor(() => model.Orders?.SingleOrDefault()));
+            var review = Popup<OrderReviewPage>();
+            Assert.NotNull(AppStart.WaitFor(() => review.ViewModel.IsEditOrderButtonEnable ? review : null));
+            ((IButtonController)review.FindByName<Button>("EditOrderButton")).SendClicked();
+
+            // The order back on the sale screen: one more tea, then saved again over the same order.
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 1 ? sale : null));
+            sale.ViewModel.AddItem(Tea);
+            Pay(sale);
+            var save = AppStart.WaitFor(() => Host.Launcher.ShownPage() as SaveOrderPage);
+            Press(save, AppResources.NewTransaction);
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.IsOrder ? sale : null));
+            var saved = Orders(backOffice).Single();
+            Assert.Equal(2.0, saved["TicketItems"].AsArray().Sum(i => (double)i["Qty"]));
             Settle();
         }
 
