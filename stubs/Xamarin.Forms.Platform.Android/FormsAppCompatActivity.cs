@@ -2,7 +2,7 @@
 // each page added later, are attached to the platform (so their dialogs reach PageDialogs), and
 // the lifecycle reaches the app: the first OnResume starts it, later ones resume it. As the
 // platform does, a page that comes on screen (main page, navigation push or pop, modal page)
-// appears, and the one it covers disappears; a flyout page's detail with it.
+// appears, and the one it covers disappears; a flyout page's detail appears with it.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -97,12 +97,11 @@ namespace Xamarin.Forms.Platform.Android
                     navigation.CurrentPage?.SendAppearing();
                 };
             }
-            // A flyout's detail is on screen with it: the platform shows and hides it with its flyout.
+            // A flyout's detail comes on screen with it (a modal page over the flyout leaves it be).
             if (element is FlyoutPage flyout && !flyout.IsSet(ShownProperty))
             {
                 flyout.SetValue(ShownProperty, true);
                 flyout.Appearing += (sender, e) => flyout.Detail?.SendAppearing();
-                flyout.Disappearing += (sender, e) => flyout.Detail?.SendDisappearing();
             }
             foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
                 Attach(child);
