@@ -44,6 +44,9 @@ namespace BackOffice
 				foreach (var item in Rows(ticket, "TicketItems"))
 					if (Rows(sale, "TicketItems").FirstOrDefault(i => Is(i, "MatGUID", S(item, "MatGUID"))) is JsonObject sold)
 						Set(sold, "ReturnedQty", D(sold, "ReturnedQty") + D(item, "Qty"));
+			// An order takes one number for the ticket and its OrderInfo.
+			if (I(ticket, "OrderType") != 0 && !B(ticket, "IsClosingOut") && OrderInfo(ticket) is JsonObject info && I(info, "Number") == 0)
+				Set(info, "Number", I(ticket, "Number"));
 			Put("TicketModel", "Guid", Untracked(ticket));
 			foreach (var coupon in new[] { "ReturnCoupon", "ReturnCard" }.Select(f => Get(ticket, f)).OfType<JsonObject>())
 				Put("POSSDReturnCoupon", "GUID", coupon);

@@ -135,9 +135,10 @@ namespace PosSmartDevices.Tests
             sale.ViewModel.AddItem(Tea);
             Pay(sale);
             var save = AppStart.WaitFor(() => Host.Launcher.ShownPage() as SaveOrderPage);
+            var number = sale.ViewModel.CurrentTicket.Number;
             Press(save, AppResources.NewTransaction);
             // Back on the sale screen with a new sales ticket, numbered after the order's.
-            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 2 ? sale : null));
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == number + 1 ? sale : null));
         }
 
         [Fact]
@@ -182,7 +183,7 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
-        public void OrderFilterNarrowsTheOrdersTabToTheTypeLeftChecked()
+        public void OrderFilterNarrowsTheOrdersTabByNumberAndType()
         {
             using var backOffice = new BackOffice();
             var sale = SaleScreen(backOffice);
@@ -192,14 +193,22 @@ namespace PosSmartDevices.Tests
             var model = (OrdersManagementPageViewModel)orders.BindingContext;
             Assert.NotNull(AppStart.WaitFor(() => model.Orders?.Count == 2 ? model : null));
 
-            // Delivery unchecked on the filter page: the back office sends the pickup order alone.
+            // The first order's number typed on the filter page: the back office sends that order alone.
             Tap(orders.FindByName<View>("FilterImage"));
             var filter = Popup<OrderFilterPage>();
-            Tree(filter).OfType<CheckBox>().First().IsChecked = false;
+            Tree(filter).OfType<Entry>().Single().Text = "1";
             Press(filter, AppResources.Ok);
             Assert.NotNull(AppStart.WaitFor(() => model.Orders?.Count == 1 ? model : null));
-            Assert.Equal(OrderType.Pickup, model.Orders.Single().OrderType);
-            Assert.Equal((int)FilterOrderType.Pickup, model.SearchCriteria.OrderType);
+            Assert.Equal((OrderType.Delivery, 1), (model.Orders.Single().OrderType, model.Orders.Single().OrderInfo.Number));
+
+            // No number, and delivery unchecked: the pickup order alone.
+            Tap(orders.FindByName<View>("FilterImage"));
+            filter = Popup<OrderFilterPage>();
+            Tree(filter).OfType<Entry>().Single().Text = "";
+            Tree(filter).OfType<CheckBox>().First().IsChecked = false;
+            Press(filter, AppResources.Ok);
+            Assert.NotNull(AppStart.WaitFor(() => model.Orders?.SingleOrDefault()?.OrderType == OrderType.Pickup ? model : null));
+            Assert.Equal(2, model.Orders.Single().OrderInfo.Number);
             Settle();
         }
 
