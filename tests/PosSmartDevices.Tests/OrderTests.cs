@@ -54,7 +54,7 @@ namespace PosSmartDevices.Tests
             // The back office grants the cashier the order permissions; here they stand in the
             // station's synced data.
             foreach (var permission in new[] { EmployeePermissionType.AddPickupOrder, EmployeePermissionType.AddDeliveryOrder, EmployeePermissionType.PayPickupOrder, EmployeePermissionType.PayDeliveryOrder,
-                EmployeePermissionType.ReceivePaymentFromCustomer, EmployeePermissionType.CancelOrderFromOrderTab, EmployeePermissionType.ManageDeliveryOrder })
+                EmployeePermissionType.ReceivePaymentFromCustomer, EmployeePermissionType.CancelOrderFromOrderTab, EmployeePermissionType.ManageDeliveryOrder, EmployeePermissionType.ModifyOrderFromOrderTab })
                 SqlLiteDatabase.GetSqlLiteDataBase().Connection.Insert(new EmployeePermission { GUID = Guid.NewGuid(), EmployeeGUID = Journey.Cashier, Name = permission.ToString(), HasPermission = true });
             Journey.ShiftOpenOnBackOffice(backOffice, station);
             Journey.LoggedIn(launch);
@@ -135,9 +135,10 @@ namespace PosSmartDevices.Tests
             sale.ViewModel.AddItem(Tea);
             Pay(sale);
             var save = AppStart.WaitFor(() => Host.Launcher.ShownPage() as SaveOrderPage);
+            var number = sale.ViewModel.CurrentTicket.Number;
             Press(save, AppResources.NewTransaction);
             // Back on the sale screen with a new sales ticket, numbered after the order's.
-            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 2 ? sale : null));
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == number + 1 ? sale : null));
         }
 
         [Fact]
@@ -178,6 +179,61 @@ namespace PosSmartDevices.Tests
             Assert.NotNull(AppStart.WaitFor(() => Is(Orders(backOffice).Single()["State"], TicketState.Canceled) ? orders : null));
             Assert.Contains(Events(backOffice, Orders(backOffice).Single()), e => Is(e["Event"], OrderEventType.CancelOrder));
             Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 ? orders : null));
+            Settle();
+        }
+
+        [Fact]
+        public void OrderFilterNarrowsTheOrdersTabByNumberAndType()
+        {
+            using var backOffice = new BackOffice();
+            var sale = SaleScreen(backOffice);
+            SaveOrder(sale);
+            SaveOrder(sale, pickup: true);
+            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu((RootPage)Application.Current.MainPage, MenuType.Orders));
+            var model = (OrdersManagementPageViewModel)orders.BindingContext;
+            Assert.NotNull(AppStart.WaitFor(() => model.Orders?.Count == 2 ? model : null));
+
+            // The first order's number typed on the filter page: the back office sends that order alone.
+            Tap(orders.FindByName<View>("FilterImage"));
+            var filter = Popup<OrderFilterPage>();
+            Tree(filter).OfType<Entry>().Single().Text = "1";
+            Press(filter, AppResources.Ok);
+            Assert.NotNull(AppStart.WaitFor(() => model.Orders?.Count == 1 ? model : null));
+            Assert.Equal((OrderType.Delivery, 1), (model.Orders.Single().OrderType, model.Orders.Single().OrderInfo.Number));
+
+            // No number, and delivery unchecked: the pickup order alone.
+            Tap(orders.FindByName<View>("FilterImage"));
+            filter = Popup<OrderFilterPage>();
+            Tree(filter).OfType<Entry>().Single().Text = "";
+            Tree(filter).OfType<CheckBox>().First().IsChecked = false;
+            Press(filter, AppResources.Ok);
+            Assert.NotNull(AppStart.WaitFor(() => model.Orders?.SingleOrDefault()?.OrderType == OrderType.Pickup ? model : null));
+            Assert.Equal(2, model.Orders.Single().OrderInfo.Number);
+            Settle();
+        }
+
+        [Fact]
+        public void OrderEditedFromItsReviewIsSavedWithTheNewQuantity()
+        {
+            using var backOffice = new BackOffice();
+            var sale = SaleScreen(backOffice);
+            SaveOrder(sale);
+            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu((RootPage)Application.Current.MainPage, MenuType.Orders));
+            var model = (OrdersManagementPageViewModel)orders.BindingContext;
+            TapRow(orders.FindByName<Controls.DataGrid>("orderGrid"), AppStart.WaitFor(() => model.Orders?.SingleOrDefault()));
+            var review = Popup<OrderReviewPage>();
+            Assert.NotNull(AppStart.WaitFor(() => review.ViewModel.IsEditOrderButtonEnable ? review : null));
+            ((IButtonController)review.FindByName<Button>("EditOrderButton")).SendClicked();
+
+            // The order back on the sale screen: one more tea, then saved again over the same order.
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 1 ? sale : null));
+            sale.ViewModel.AddItem(Tea);
+            Pay(sale);
+            var save = AppStart.WaitFor(() => Host.Launcher.ShownPage() as SaveOrderPage);
+            Press(save, AppResources.NewTransaction);
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.IsOrder ? sale : null));
+            var saved = Orders(backOffice).Single();
+            Assert.Equal(2.0, saved["TicketItems"].AsArray().Sum(i => (double)i["Qty"]));
             Settle();
         }
 
