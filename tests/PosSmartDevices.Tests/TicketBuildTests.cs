@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using PosSmartDevices.Common;
+using PosSmartDevices.Controls.CustomControls.CustomRadioButton;
+using PosSmartDevices.Controls.CustomControls.ExtendEntry;
+using PosSmartDevices.Data;
+using PosSmartDevices.Enum;
+using PosSmartDevices.Models;
+using PosSmartDevices.PageModels.GridViewModels;
+using PosSmartDevices.Pages;
+using PosSmartDevices.SqlLite;
+using Rg.Plugins.Popup.Services;
+using SQLite;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PosSmartDevices.Tests
+{
+    /// <summary>
+    /// Building a ticket on the sale screen beyond a plain tile: units, the ticket menu, serial
+    /// numbers, salesman, offers, compound items, up-sale and cross-sale.
+    /// </summary>
+    public class TicketBuildTests
+    {
+        private const string Drinks = "c0000000-0000-0000-0000-000000000001";
+        private static readonly Guid Water = new Guid("c1000000-0000-0000-0000-0000000000b1");
+
+        /// <summary>
+        /// The tests' seed with what these jobs need: the cashier may change units; water sold by
+        /// the bottle (1) or by the pack of six (5, its own barcode).
+        /// </summary>
+        private static readonly Lazy<string> seed = new Lazy<string>(() =>
+        {
+            var root = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
+            void Add(string entity, string json) => root[entity].AsArray().Add(JsonNode.Parse(json));
+            foreach (string permission in new[] { "ChagneUnit" })
+                Add("EmployeePermission", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{Journey.Cashier}\", \"Name\": \"{permission}\", \"HasPermission\": true }}");
+            Add("Material", $"{{ \"GUID\": \"{Water}\", \"Code\": \"b1\", \"Name\": \"Water\", \"LatinName\": \"Water\", \"GroupGUID\": \"{Drinks}\", \"DefUnit\": 1, \"SNFlag\": false, " +
+                "\"Unity\": \"Bottle\", \"Whole\": 1, \"Retail\": 1, \"EndUser\": 1, \"Unit2\": \"Pack\", \"Unit2Fact\": 6, \"Whole2\": 5, \"Retail2\": 5, \"EndUser2\": 5 }");
+            Add("MatExBarcode", $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"MatGuid\": \"{Water}\", \"MatUnit\": 1, \"Barcode\": \"3000000000002\", \"IsDefault\": 0 }}");
+            string path = Path.Combine(Path.GetTempPath(), "pos-tests", "ticket-build-seed-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, root.ToJsonString());
+            return path;
+        });
+
+        /// <summary>A copy of the database just after the first sync from that seed.</summary>
+        private static string synced;
+
+        /// <summary>
+        /// The cashier logged in on the Online station synced from that seed, the shift open: the
+        /// sale screen with its ticket numbered. The first time through ConnectionSettings, later
+        /// on the database it left, as Journey.SyncedStation does.
+        /// </summary>
+        private static MaterialView SaleScreen(BackOffice backOffice)
+        {
+            AppStart.Wipe();
+            PopupNavigation.Instance.PopAllAsync().Wait();
+            var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
+            LaunchPage launch;
+            if (synced == null)
+            {
+                launch = Journey.Synced(backOffice, Journey.OnlineStation);
+                connection.Backup(synced = Path.Combine(Path.GetTempPath(), "pos-tests", "ticket-build-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
+            }
+            else
+            {
+                using (var saved = new SQLiteConnection(synced))
+                    saved.Backup(connection.DatabasePath);
+                connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
+                launch = Assert.IsType<LaunchPage>(AppStart.Start());
+            }
+            Journey.ShiftOpenOnBackOffice(backOffice);
+            Journey.LoggedIn(launch);
+            var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
+            Numbered(view);
+            return view;
+        }
+
+        /// <summary>Waits for the ticket's number, then lets the calls the sale screen starts unawaited come back.</summary>
+        private static void Numbered(MaterialView view)
+        {
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket?.Number > 0 ? view : null);
+            System.Threading.Tasks.Task.Delay(500).Wait();
+        }
+
+        private static IEnumerable<Element> Tree(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+        private static MaterialCellViewModel Tile(MaterialView view, string name) =>
+            ((IEnumerable<MaterialCellViewModel>)view.listView.ItemsSource).Single(m => m.LocalizedName == name);
+
+        private static T Popup<T>() where T : class => AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<T>().LastOrDefault());
+
+        private static void Scan(MaterialView view, string barcode)
+        {
+            var entry = Tree(view).OfType<ExtendedEntry>().First();
+            entry.Text = barcode;
+            entry.SendCompleted();
+        }
+
+        private static (string, MaterialUnit, float, double)[] Lines(MaterialView view) =>
+            view.ViewModel.CurrentTicket.TicketItems.Select(i => (i.Material.LatinName, i.UnitType, i.Qty, i.Price)).ToArray();
+
+        [Fact]
+        public void AMaterialWithSeveralUnitsAsksWhichAndSellsAtThatUnitsPrice()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+
+            // A tap sells the default unit; holding the tile asks for another one.
+            view.listView.Tap(Tile(view, "Water"));
+            view.listView.Hold(Tile(view, "Water"));
+            var units = Popup<MaterialUnitsPage>();
+            var pack = Tree(units).OfType<SFCustomRadioButton>().Single();
+            Assert.Equal(MaterialUnit.Unit2, (MaterialUnit)pack.Value);
+            pack.IsChecked = true;
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket.TicketItems.Count == 2 ? view : null);
+            Assert.Empty(PopupNavigation.Instance.PopupStack);
+            // The pack's barcode adds a pack.
+            Scan(view, "3000000000002");
+
+            Assert.Equal(new[] { ("Water", MaterialUnit.Unit1, 1f, 1.0), ("Water", MaterialUnit.Unit2, 2f, 5.0) }, Lines(view));
+            Assert.Equal(11, view.ViewModel.CurrentTicket.Net, 6);
+            Numbered(view);
+        }
+    }
+}
