@@ -4,10 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using PosSmartDevices.Common;
+using PosSmartDevices.Controls;
 using PosSmartDevices.Controls.CustomControls.CustomRadioButton;
 using PosSmartDevices.Controls.CustomControls.ExtendEntry;
 using PosSmartDevices.Data;
+using PosSmartDevices.Effects;
+using PosSmartDevices.Effects.TouchTracking;
 using PosSmartDevices.Enum;
+using PosSmartDevices.Extenstions;
 using PosSmartDevices.Models;
 using PosSmartDevices.PageModels.GridViewModels;
 using PosSmartDevices.Pages;
@@ -103,6 +107,46 @@ namespace PosSmartDevices.Tests
 
         private static (string, MaterialUnit, float, double)[] Lines(MaterialView view) =>
             view.ViewModel.CurrentTicket.TicketItems.Select(i => (i.Material.LatinName, i.UnitType, i.Qty, i.Price)).ToArray();
+
+        /// <summary>Opens the ticket menu (the sale screen's options icon) and taps one of its entries.</summary>
+        private static void TicketMenu(MaterialView view, string entry)
+        {
+            var more = Tree(view).OfType<FancyImage>().Single(i => i.AutomationId == "FancyImage_MoreInfo");
+            more.Effects.OfType<TouchEffect>().Single().OnTouchAction(more, new TouchActionEventArgs(TouchActionType.Released));
+            var image = Popup<ExtraInfoPage>().FindByName<Image>(entry);
+            image.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(image);
+        }
+
+        [Fact]
+        public void TheTicketMenuWritesANoteShowsTheDigestAndTogglesTheBarcodeEntry()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+            view.listView.Tap(Tile(view, "Tea"));
+            var ticket = view.ViewModel.CurrentTicket;
+
+            TicketMenu(view, "TicketNoteImage");
+            var note = Popup<TicketNotePage>();
+            Tree(note).OfType<Editor>().Single().Text = "no sugar";
+            ((IButtonController)Tree(note).OfType<Button>().Single()).SendClicked();
+            Assert.Equal("no sugar", ticket.Note);
+            Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 ? view : null, 5));
+
+            TicketMenu(view, "TicketDigestImage");
+            var digest = Popup<TicketDigestPage>();
+            Assert.Equal(2.0.ToPrice(), ((PageModels.TicketDigestPageViewModel)digest.BindingContext).NetText);
+            PopupNavigation.Instance.PopAllAsync().Wait();
+
+            Assert.False(view.ViewModel.BarcodeEntryVisible);
+            TicketMenu(view, "BarcodeImage");
+            Assert.True(view.ViewModel.BarcodeEntryVisible);
+            // A ticket with items keeps its type: Sales is refused and the menu stays open.
+            TicketMenu(view, "SalesImage");
+            Assert.Same(ticket, view.ViewModel.CurrentTicket);
+            Assert.Single(PopupNavigation.Instance.PopupStack.OfType<ExtraInfoPage>());
+            PopupNavigation.Instance.PopAllAsync().Wait();
+            Numbered(view);
+        }
 
         [Fact]
         public void AMaterialWithSeveralUnitsAsksWhichAndSellsAtThatUnitsPrice()
