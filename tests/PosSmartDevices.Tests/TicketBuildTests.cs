@@ -31,6 +31,8 @@ namespace PosSmartDevices.Tests
     {
         private const string Drinks = "c0000000-0000-0000-0000-000000000001";
         private static readonly Guid Water = new Guid("c1000000-0000-0000-0000-0000000000b1");
+        private static readonly Guid Phone = new Guid("c1000000-0000-0000-0000-0000000000b2");
+        private static readonly Guid Salesman = new Guid("60000000-0000-0000-0000-000000000001");
 
         /// <summary>
         /// The tests' seed with what these jobs need: the cashier may change units; water sold by
@@ -45,6 +47,10 @@ namespace PosSmartDevices.Tests
             Add("Material", $"{{ \"GUID\": \"{Water}\", \"Code\": \"b1\", \"Name\": \"Water\", \"LatinName\": \"Water\", \"GroupGUID\": \"{Drinks}\", \"DefUnit\": 1, \"SNFlag\": false, " +
                 "\"Unity\": \"Bottle\", \"Whole\": 1, \"Retail\": 1, \"EndUser\": 1, \"Unit2\": \"Pack\", \"Unit2Fact\": 6, \"Whole2\": 5, \"Retail2\": 5, \"EndUser2\": 5 }");
             Add("MatExBarcode", $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"MatGuid\": \"{Water}\", \"MatUnit\": 1, \"Barcode\": \"3000000000002\", \"IsDefault\": 0 }}");
+            Add("Material", $"{{ \"GUID\": \"{Phone}\", \"Code\": \"b2\", \"Name\": \"Phone\", \"LatinName\": \"Phone\", \"GroupGUID\": \"{Drinks}\", \"DefUnit\": 1, \"SNFlag\": true, " +
+                "\"Unity\": \"Piece\", \"Whole\": 100, \"Retail\": 100, \"EndUser\": 100 }");
+            root["PosCard"][0]["CheckSerialNumbers"] = true;
+            root["PosCard"][0]["bForceSalesman"] = true;
             string path = Path.Combine(Path.GetTempPath(), "pos-tests", "ticket-build-seed-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(path, root.ToJsonString());
             return path;
@@ -115,6 +121,52 @@ namespace PosSmartDevices.Tests
             more.Effects.OfType<TouchEffect>().Single().OnTouchAction(more, new TouchActionEventArgs(TouchActionType.Released));
             var image = Popup<ExtraInfoPage>().FindByName<Image>(entry);
             image.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(image);
+        }
+
+        /// <summary>Types a serial number on the serial numbers page and taps Insert; returns the message it shows.</summary>
+        private static string Insert(SerialNumbersPage page, string sn)
+        {
+            // Clearing the entry clears the last refusal, as typing anew does.
+            page.FindByName<Entry>("InsertEntry").Text = string.Empty;
+            page.FindByName<Entry>("InsertEntry").Text = sn;
+            ((IButtonController)page.FindByName<Button>("InsertButton")).SendClicked();
+            return AppStart.WaitFor(() => page.FindByName<Entry>("InsertEntry").Text == "" || page.ViewModel.IsDuplicate ? page.ViewModel.ErrorMessage : null);
+        }
+
+        private static void Done(SerialNumbersPage page) => ((IButtonController)Tree(page).OfType<Button>().Single(b => Grid.GetRow(b) == 6)).SendClicked();
+
+        [Fact]
+        public void AMaterialSoldBySerialNumberAsksForOneEachAndRefusesRepeatsAndSoldOnes()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+            // A phone sold earlier in the shift, as the back office holds the paid sale.
+            string sold = Guid.NewGuid().ToString();
+            Assert.Equal("2", backOffice.Post("api/Tickets/Save", $"{{ \"Guid\": \"{sold}\", \"ShiftGUID\": \"{InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID}\", \"Type\": 0, \"State\": 0, \"TicketItems\": [ {{ \"Guid\": \"{Guid.NewGuid()}\", \"TicketGUID\": \"{sold}\", " +
+                $"\"MatGUID\": \"{Phone}\", \"Qty\": 1, \"SerialNumbers\": [ {{ \"SN\": \"sold-1\" }} ] }} ] }}"));
+
+            view.listView.Tap(Tile(view, "Phone"));
+            var page = Popup<SerialNumbersPage>();
+            Assert.Equal(string.Empty, Insert(page, "SN-1"));
+            Assert.Equal(Resources.AppResources.SerialNumberAlreadyInserted, Insert(page, "sn-1"));
+            Assert.Equal(Resources.AppResources.SerialNumberNotExist, Insert(page, "SOLD-1"));
+            // Done is enabled once the entry is empty again: one phone.
+            page.FindByName<Entry>("InsertEntry").Text = string.Empty;
+            Done(page);
+            Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.CurrentTicket.TicketItems.FirstOrDefault()));
+            Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 ? view : null, 5));
+            // The phone again: the page opens on its line, one more serial makes two phones.
+            view.listView.Tap(Tile(view, "Phone"));
+            page = Popup<SerialNumbersPage>();
+            Assert.NotNull(page.ViewModel.TicketItem);
+            Assert.Equal(string.Empty, Insert(page, "sn-2"));
+            Done(page);
+
+            var phone = AppStart.WaitFor(() => view.ViewModel.CurrentTicket.TicketItems.SingleOrDefault(i => i.Qty == 2));
+            Assert.Equal(new[] { "sn-1", "sn-2" }, phone.SerialNumbers.Select(n => n.SN));
+            Assert.Equal(200, view.ViewModel.CurrentTicket.Net, 6);
+            Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 ? view : null, 5));
+            Numbered(view);
         }
 
         [Fact]
