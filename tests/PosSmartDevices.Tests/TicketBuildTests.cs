@@ -169,6 +169,45 @@ namespace PosSmartDevices.Tests
             Numbered(view);
         }
 
+        /// <summary>Keys a value on the cash page's pad, then Enter.</summary>
+        private static void Cash(CashPage cash, params string[] keys)
+        {
+            var pad = cash.FindByName<KeyboardNumbersPad>("NumbersPad");
+            foreach (string key in keys.Append(Resources.AppResources.Enter))
+                ((IButtonController)Tree(pad).OfType<Button>().First(b => b.Text == key)).SendClicked();
+        }
+
+        [Fact]
+        public void TheStationWantsASalesmanOnEverySale()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+            view.listView.Tap(Tile(view, "Tea"));
+            ((System.Threading.Tasks.Task)typeof(MaterialView).GetMethod("OnPayment", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(view, new object[] { true })).Wait();
+            var cash = Assert.IsType<CashPage>(Host.Launcher.ShownPage());
+
+            // Paid without a salesman: refused.
+            int shown = Acr.UserDialogs.UserDialogs.Shown.Count;
+            Cash(cash, "2");
+            Assert.NotNull(AppStart.WaitFor(() => Acr.UserDialogs.UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == Resources.AppResources.MustSpecifySalesman)));
+            // The salesman button lists the station's salesmen; the one tapped is the ticket's.
+            var column = (StackLayout)cash.FindByName<KeyboardNumbersPad>("NumbersPad").Parent;
+            var row = column.Children.OfType<StackLayout>().Single(r => r.Children.OfType<Label>().Any(l => l.Text == Resources.AppResources.Salesman) && r.Children.OfType<Button>().Any());
+            ((IButtonController)row.Children.OfType<Button>().Single()).SendClicked();
+            var list = Popup<SalesmanListPage>().FindByName<SalesmanListView>("salesmanListView");
+            var salesmen = Tree(list).OfType<Syncfusion.ListView.XForms.SfListView>().Single();
+            salesmen.Tap(AppStart.WaitFor(() => list.ViewModel.FilterdSalesmen?.SingleOrDefault(s => s.GUID == Salesman)));
+            Assert.Equal(Salesman, view.ViewModel.CurrentTicket.SalesmanGuid);
+            Assert.Equal("Salesman", view.ViewModel.CurrentTicket.SalesmanName);
+            Cash(cash, "2");
+            cash.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
+
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView));
+            Numbered(view);
+            var saved = DataRepository.TicketsService.GetShiftTickets(TicketState.Paid).Result.Single();
+            Assert.Equal(Salesman, saved.SalesmanGUID);
+        }
+
         [Fact]
         public void TheTicketMenuWritesANoteShowsTheDigestAndTogglesTheBarcodeEntry()
         {
