@@ -32,6 +32,9 @@ namespace PosSmartDevices.Tests
         private const string Drinks = "c0000000-0000-0000-0000-000000000001";
         private static readonly Guid Water = new Guid("c1000000-0000-0000-0000-0000000000b1");
         private static readonly Guid Phone = new Guid("c1000000-0000-0000-0000-0000000000b2");
+        private static readonly Guid Sandwich = new Guid("c1000000-0000-0000-0000-0000000000b3");
+        private static readonly Guid Juice = new Guid("c1000000-0000-0000-0000-0000000000b4");
+        private static readonly Guid LargeJuice = new Guid("c1000000-0000-0000-0000-0000000000b5");
         private static readonly Guid Salesman = new Guid("60000000-0000-0000-0000-000000000001");
 
         /// <summary>
@@ -49,6 +52,13 @@ namespace PosSmartDevices.Tests
             Add("MatExBarcode", $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"MatGuid\": \"{Water}\", \"MatUnit\": 1, \"Barcode\": \"3000000000002\", \"IsDefault\": 0 }}");
             Add("Material", $"{{ \"GUID\": \"{Phone}\", \"Code\": \"b2\", \"Name\": \"Phone\", \"LatinName\": \"Phone\", \"GroupGUID\": \"{Drinks}\", \"DefUnit\": 1, \"SNFlag\": true, " +
                 "\"Unity\": \"Piece\", \"Whole\": 100, \"Retail\": 100, \"EndUser\": 100 }");
+            string Plain(Guid guid, string name, double price, string more = "") => $"{{ \"GUID\": \"{guid}\", \"Code\": \"{name}\", \"Name\": \"{name}\", \"LatinName\": \"{name}\", \"GroupGUID\": \"{Drinks}\", " +
+                $"\"DefUnit\": 1, \"SNFlag\": false, \"Unity\": \"Piece\", \"Whole\": {price}, \"Retail\": {price}, \"EndUser\": {price}{more} }}";
+            Add("Material", Plain(Sandwich, "Sandwich", 4, ", \"HasCrossSaleMaterials\": true, \"CrossSaleLatinQuestion\": \"A drink with it?\""));
+            Add("Material", Plain(Juice, "Juice", 2, ", \"HasUpSaleMaterials\": true, \"CrossSaleLatinQuestion\": \"A large one?\""));
+            Add("Material", Plain(LargeJuice, "Large juice", 3));
+            Add("CrossSaleMaterial", $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"Number\": 1, \"ParentGuid\": \"{Sandwich}\", \"MaterialGuid\": \"{Water}\" }}");
+            Add("UpSaleMaterial", $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"Number\": 1, \"ParentGuid\": \"{Juice}\", \"MaterialGuid\": \"{LargeJuice}\" }}");
             root["PosCard"][0]["CheckSerialNumbers"] = true;
             root["PosCard"][0]["bForceSalesman"] = true;
             string path = Path.Combine(Path.GetTempPath(), "pos-tests", "ticket-build-seed-" + Guid.NewGuid().ToString("N") + ".json");
@@ -206,6 +216,41 @@ namespace PosSmartDevices.Tests
             Numbered(view);
             var saved = DataRepository.TicketsService.GetShiftTickets(TicketState.Paid).Result.Single();
             Assert.Equal(Salesman, saved.SalesmanGUID);
+        }
+
+        /// <summary>Gives a quantity to a material the related-sale popup offers, and taps Done.</summary>
+        private static void Take(Element page, PageModels.MaterialsListViewModel offered, string name, int qty)
+        {
+            var item = offered.Materials.Single(m => m.LocalizedName == name);
+            item.Quantity = qty;
+            item.OnNumberChanged.Execute(null);
+            ((IButtonController)page.FindByName<MaterialsListView>("materialsList").FindByName<Button>("doneButton")).SendClicked();
+        }
+
+        [Fact]
+        public void ACrossSaleIsAddedAndAnUpSaleReplacesTheItemOnce()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+
+            // A sandwich asks for a drink: two waters come with it.
+            view.listView.Tap(Tile(view, "Sandwich"));
+            var cross = Popup<CrossSaleMaterialPage>();
+            Assert.Equal("A drink with it?", cross.ViewModel.Title);
+            Take(cross, cross.ViewModel, "Water", 2);
+            // A small juice offers the large one, which replaces it.
+            AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 ? view : null, 5);
+            view.listView.Tap(Tile(view, "Juice"));
+            var up = Popup<UpSaleMaterialPage>();
+            Take(up, up.ViewModel, "Large juice", 1);
+            AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 ? view : null, 5);
+            // Once on the ticket, the sandwich asks no more.
+            view.listView.Tap(Tile(view, "Sandwich"));
+
+            Assert.Empty(PopupNavigation.Instance.PopupStack);
+            Assert.Equal(new[] { ("Sandwich", MaterialUnit.Unit1, 2f, 4.0), ("Water", MaterialUnit.Unit1, 2f, 1.0), ("Large juice", MaterialUnit.Unit1, 1f, 3.0) }, Lines(view));
+            Assert.Equal(13, view.ViewModel.CurrentTicket.Net, 6);
+            Numbered(view);
         }
 
         [Fact]
