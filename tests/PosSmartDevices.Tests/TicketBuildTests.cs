@@ -35,6 +35,7 @@ namespace PosSmartDevices.Tests
         private static readonly Guid Sandwich = new Guid("c1000000-0000-0000-0000-0000000000b3");
         private static readonly Guid Juice = new Guid("c1000000-0000-0000-0000-0000000000b4");
         private static readonly Guid LargeJuice = new Guid("c1000000-0000-0000-0000-0000000000b5");
+        private static readonly Guid TeaBox = new Guid("c1000000-0000-0000-0000-0000000000b6");
         private static readonly Guid Salesman = new Guid("60000000-0000-0000-0000-000000000001");
 
         /// <summary>
@@ -59,6 +60,19 @@ namespace PosSmartDevices.Tests
             Add("Material", Plain(LargeJuice, "Large juice", 3));
             Add("CrossSaleMaterial", $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"Number\": 1, \"ParentGuid\": \"{Sandwich}\", \"MaterialGuid\": \"{Water}\" }}");
             Add("UpSaleMaterial", $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"Number\": 1, \"ParentGuid\": \"{Juice}\", \"MaterialGuid\": \"{LargeJuice}\" }}");
+            Add("Material", Plain(TeaBox, "Tea box", 0, ", \"HasSegments\": true"));
+            Add("Material", Plain(Guid.NewGuid(), "Gift box", 0, ", \"HasSegments\": true"));
+            string colour = Guid.NewGuid().ToString(), teaBoxColour = Guid.NewGuid().ToString();
+            Add("Segment", $"{{ \"Id\": \"{colour}\", \"Name\": \"Colour\", \"LatinName\": \"Colour\", \"Number\": 1 }}");
+            Add("MaterialSegment", $"{{ \"Id\": \"{teaBoxColour}\", \"MaterialId\": \"{TeaBox}\", \"SegmentId\": \"{colour}\", \"Number\": 1 }}");
+            foreach (var (name, price, number) in new[] { ("Green", 10, 1), ("Black", 12, 2) })
+            {
+                Guid element = Guid.NewGuid(), box = Guid.NewGuid();
+                Add("SegmentElement", $"{{ \"Id\": \"{element}\", \"SegmentId\": \"{colour}\", \"Name\": \"{name}\", \"LatinName\": \"{name}\", \"Number\": {number} }}");
+                Add("MaterialSegmentElement", $"{{ \"Id\": \"{Guid.NewGuid()}\", \"MaterialSegmentId\": \"{teaBoxColour}\", \"ElementId\": \"{element}\", \"Number\": {number} }}");
+                Add("Material", Plain(box, name + " tea box", price, $", \"Parent\": \"{TeaBox}\""));
+                Add("MaterialElement", $"{{ \"Id\": \"{Guid.NewGuid()}\", \"MaterialId\": \"{box}\", \"ElementId\": \"{element}\", \"Order\": 1 }}");
+            }
             root["PosCard"][0]["CheckSerialNumbers"] = true;
             root["PosCard"][0]["bForceSalesman"] = true;
             string path = Path.Combine(Path.GetTempPath(), "pos-tests", "ticket-build-seed-" + Guid.NewGuid().ToString("N") + ".json");
@@ -250,6 +264,34 @@ namespace PosSmartDevices.Tests
             Assert.Empty(PopupNavigation.Instance.PopupStack);
             Assert.Equal(new[] { ("Sandwich", MaterialUnit.Unit1, 2f, 4.0), ("Water", MaterialUnit.Unit1, 2f, 1.0), ("Large juice", MaterialUnit.Unit1, 1f, 3.0) }, Lines(view));
             Assert.Equal(13, view.ViewModel.CurrentTicket.Net, 6);
+            Numbered(view);
+        }
+
+        [Fact]
+        public void ACompoundItemAsksForItsSegmentsOnceAndSellsTheSubItem()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+
+            // The picker starts on the middle colour, black; the cashier turns it to green.
+            view.listView.Tap(Tile(view, "Tea box"));
+            var picker = Popup<CompoundSubItemPickerPage>();
+            var colours = picker.FindByName<SegmentElementPicker>("subItemPicker");
+            Assert.Equal("Black", colours.SelectedItem);
+            colours.SelectedItem = "Green";
+            ((IButtonController)picker.FindByName<Button>("InsertSubItemBtn")).SendClicked();
+            Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 ? view : null, 5));
+            // Once on the ticket, the box adds the same colour without asking.
+            view.listView.Tap(Tile(view, "Tea box"));
+            Assert.Empty(PopupNavigation.Instance.PopupStack);
+            Assert.Equal(new[] { ("Green tea box", MaterialUnit.Unit1, 2f, 10.0) }, Lines(view));
+            Assert.Equal(20, view.ViewModel.CurrentTicket.Net, 6);
+
+            // A compound item with no sub-items only warns.
+            int shown = Acr.UserDialogs.UserDialogs.Shown.Count;
+            view.listView.Tap(Tile(view, "Gift box"));
+            Assert.NotNull(AppStart.WaitFor(() => Acr.UserDialogs.UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == Resources.AppResources.CompoundItemHasNoSubItems)));
+            Assert.Single(view.ViewModel.CurrentTicket.TicketItems);
             Numbered(view);
         }
 
