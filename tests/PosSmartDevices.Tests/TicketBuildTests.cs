@@ -36,6 +36,7 @@ namespace PosSmartDevices.Tests
         private static readonly Guid Juice = new Guid("c1000000-0000-0000-0000-0000000000b4");
         private static readonly Guid LargeJuice = new Guid("c1000000-0000-0000-0000-0000000000b5");
         private static readonly Guid TeaBox = new Guid("c1000000-0000-0000-0000-0000000000b6");
+        private static readonly Guid Coffee = new Guid("c1000000-0000-0000-0000-000000000002");
         private static readonly Guid Salesman = new Guid("60000000-0000-0000-0000-000000000001");
 
         /// <summary>
@@ -73,6 +74,14 @@ namespace PosSmartDevices.Tests
                 Add("Material", Plain(box, name + " tea box", price, $", \"Parent\": \"{TeaBox}\""));
                 Add("MaterialElement", $"{{ \"Id\": \"{Guid.NewGuid()}\", \"MaterialId\": \"{box}\", \"ElementId\": \"{element}\", \"Order\": 1 }}");
             }
+            string Offer(Guid guid, int number, int type, double discount, string more) => $"{{ \"GUID\": \"{guid}\", \"StationGUID\": \"{Journey.OnlineStation}\", \"Number\": {number}, " +
+                $"\"Name\": \"Offer {number}\", \"LatinName\": \"Offer {number}\", \"Type\": {type}, \"Discount\": {discount}, \"IsDiscountPercentage\": true, \"State\": 0, \"MaxQty\": 0, \"ExpireQty\": 0, \"IsNotifyWhenclosetoOffer\": false, " +
+                "\"IsDateRange\": true, \"StartDate\": \"2020-01-01T00:00:00\", \"EndDate\": \"2099-12-31T00:00:00\", \"Saturday\": true, \"Sunday\": true, \"Monday\": true, \"Tuesday\": true, " +
+                $"\"Wednesday\": true, \"Thursday\": true, \"Friday\": true, \"SpecialOfferMaterialConditions\": [], \"SpecialOfferSlides\": [], {more} }}";
+            Guid halfOff = Guid.NewGuid();
+            Add("SpecialOffer", Offer(halfOff, 3, (int)SpecialOfferType.Discount, 50, $"\"SpecialOfferGroups\": [ {{ \"GUID\": \"{Guid.NewGuid()}\", \"SpecialOfferGUID\": \"{halfOff}\", \"ItemGUID\": \"{Coffee}\", \"ParentItemGUID\": \"{Guid.Empty}\", " +
+                "\"IsOfferGroup\": true, \"SpecialOfferGrpType\": 2, \"UnitType\": 4, \"PriceType\": 252, \"Qty\": 1, \"RelatedMaterials\": [], \"RelatedGroups\": [] } ]"));
+            Add("SpecialOffer", Offer(Guid.NewGuid(), 4, (int)SpecialOfferType.SXGD, 10, "\"OfferSpentAmount\": 10, \"IsCompoundWithOffers\": true, \"SpecialOfferGroups\": []"));
             root["PosCard"][0]["CheckSerialNumbers"] = true;
             root["PosCard"][0]["bForceSalesman"] = true;
             string path = Path.Combine(Path.GetTempPath(), "pos-tests", "ticket-build-seed-" + Guid.NewGuid().ToString("N") + ".json");
@@ -292,6 +301,28 @@ namespace PosSmartDevices.Tests
             view.listView.Tap(Tile(view, "Gift box"));
             Assert.NotNull(AppStart.WaitFor(() => Acr.UserDialogs.UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == Resources.AppResources.CompoundItemHasNoSubItems)));
             Assert.Single(view.ViewModel.CurrentTicket.TicketItems);
+            Numbered(view);
+        }
+
+        [Fact]
+        public void TheStationsOffersAreAppliedToTheTicketAsItGoesToPayment()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+            foreach (string name in new[] { "Coffee", "Coffee", "Large juice", "Large juice", "Large juice" })
+                view.listView.Tap(Tile(view, name));
+            var ticket = view.ViewModel.CurrentTicket;
+            Assert.Equal(15, ticket.Net, 6);
+
+            int toasts = Plugin.Toasts.ToastNotificatorImplementation.Shown.Count;
+            ((System.Threading.Tasks.Task)typeof(MaterialView).GetMethod("OnPayment", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(view, new object[] { true })).Wait();
+            Assert.IsType<CashPage>(AppStart.WaitFor(() => Host.Launcher.ShownPage() as CashPage));
+            // Half off the coffees (3), then 10% off the 12 left: 10.8.
+            var coffee = ticket.TicketItems.Single(i => i.MatGuid == Coffee);
+            Assert.Equal(3, coffee.ValueToDiscount, 6);
+            Assert.Equal(SpecialOfferType.SXGD, ticket.SpecialOfferType);
+            Assert.Equal(10.8, ticket.Net, 6);
+            Assert.Contains(Plugin.Toasts.ToastNotificatorImplementation.Shown.Skip(toasts), t => t.Description == Resources.AppResources.TransactionSpecialOffersApplied);
             Numbered(view);
         }
 
