@@ -379,5 +379,34 @@ namespace PosSmartDevices.Tests
             Assert.Equal(11, view.ViewModel.CurrentTicket.Net, 6);
             Numbered(view);
         }
+
+        [Fact]
+        public void ALinesUnitIsChangedOnItsUnitAndPricePageAndTakesThatUnitsPrice()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+            view.listView.Tap(Tile(view, "Water"));
+            view.listView.Tap(Tile(view, "Water"));
+            var water = view.ViewModel.CurrentTicket.TicketItems.Single();
+
+            // The line tapped opens its operations; its unit and price open the unit page.
+            var list = Tree(view).OfType<ListView>().Single(l => l.ItemsSource == view.ViewModel.CurrentTicket.TicketItems);
+            var cell = (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[0];
+            var row = Tree(cell.View).OfType<FFImageLoading.Forms.CachedImage>().Single(i => i.GestureRecognizers.Count > 0 && !i.IsSet(FFImageLoading.Forms.CachedImage.SourceProperty));
+            row.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(row);
+            var operations = Popup<Pages.TicketItemsOperations.TicketItemOperations>();
+            var unitPrice = operations.FindByName<StackLayout>("UnitPriceView");
+            unitPrice.GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
+            var page = Popup<Pages.TicketItemsOperations.UnitPricePage>();
+            var units = page.FindByName<SFBindableRadioGroup>("unitRadioGroup");
+            Tree(units).OfType<SFCustomRadioButton>().Single(r => (MaterialUnit)r.Value == MaterialUnit.Unit2).IsChecked = true;
+            ((IButtonController)Tree(page).OfType<Button>().Single(b => b.Text == Resources.AppResources.Done)).SendClicked();
+
+            Assert.Same(operations, Popup<Pages.TicketItemsOperations.TicketItemOperations>());
+            Assert.Equal(new[] { ("Water", MaterialUnit.Unit2, 2f, 5.0) }, Lines(view));
+            Assert.Equal(10, view.ViewModel.CurrentTicket.Net, 6);
+            PopupNavigation.Instance.PopAllAsync().Wait();
+            Numbered(view);
+        }
     }
 }
