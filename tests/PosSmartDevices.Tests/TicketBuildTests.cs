@@ -47,7 +47,7 @@ namespace PosSmartDevices.Tests
         {
             var root = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
             void Add(string entity, string json) => root[entity].AsArray().Add(JsonNode.Parse(json));
-            foreach (string permission in new[] { "ChagneUnit" })
+            foreach (string permission in new[] { "ChagneUnit", "Purchase" })
                 Add("EmployeePermission", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{Journey.Cashier}\", \"Name\": \"{permission}\", \"HasPermission\": true }}");
             Add("Material", $"{{ \"GUID\": \"{Water}\", \"Code\": \"b1\", \"Name\": \"Water\", \"LatinName\": \"Water\", \"GroupGUID\": \"{Drinks}\", \"DefUnit\": 1, \"SNFlag\": false, " +
                 "\"Unity\": \"Bottle\", \"Whole\": 1, \"Retail\": 1, \"EndUser\": 1, \"Unit2\": \"Pack\", \"Unit2Fact\": 6, \"Whole2\": 5, \"Retail2\": 5, \"EndUser2\": 5 }");
@@ -82,6 +82,8 @@ namespace PosSmartDevices.Tests
             Add("SpecialOffer", Offer(halfOff, 3, (int)SpecialOfferType.Discount, 50, $"\"SpecialOfferGroups\": [ {{ \"GUID\": \"{Guid.NewGuid()}\", \"SpecialOfferGUID\": \"{halfOff}\", \"ItemGUID\": \"{Coffee}\", \"ParentItemGUID\": \"{Guid.Empty}\", " +
                 "\"IsOfferGroup\": true, \"SpecialOfferGrpType\": 2, \"UnitType\": 4, \"PriceType\": 252, \"Qty\": 1, \"RelatedMaterials\": [], \"RelatedGroups\": [] } ]"));
             Add("SpecialOffer", Offer(Guid.NewGuid(), 4, (int)SpecialOfferType.SXGD, 10, "\"OfferSpentAmount\": 10, \"IsCompoundWithOffers\": true, \"SpecialOfferGroups\": []"));
+            Add("BillType", "{ \"GUID\": \"b0000000-0000-0000-0000-000000000003\", \"TaxType\": 0 }");
+            root["PosCard"][0]["PurchaseBillTypeGUID"] = "b0000000-0000-0000-0000-000000000003";
             root["PosCard"][0]["CheckSerialNumbers"] = true;
             root["PosCard"][0]["bForceSalesman"] = true;
             string path = Path.Combine(Path.GetTempPath(), "pos-tests", "ticket-build-seed-" + Guid.NewGuid().ToString("N") + ".json");
@@ -353,6 +355,36 @@ namespace PosSmartDevices.Tests
             TicketMenu(view, "SalesImage");
             Assert.Same(ticket, view.ViewModel.CurrentTicket);
             Assert.Single(PopupNavigation.Instance.PopupStack.OfType<ExtraInfoPage>());
+            PopupNavigation.Instance.PopAllAsync().Wait();
+            Numbered(view);
+        }
+
+        [Fact]
+        public void PurchasesAndTheMemoryViewThatTheTicketMenuListsAreReached()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice);
+            var sale = view.ViewModel.CurrentTicket;
+
+            // The station buys but takes no purchase returns: that entry is neither listed nor taken.
+            TicketMenu(view, "ReturnedPurchasesImage");
+            var menu = Popup<ExtraInfoPage>();
+            Assert.Equal(new[] { TicketMenuItem.Sales, TicketMenuItem.Purchases, TicketMenuItem.ReturnedSales, TicketMenuItem.ExchangeSales, TicketMenuItem.TicketDigest,
+                TicketMenuItem.Barcode, TicketMenuItem.TicketNote, TicketMenuItem.MemoryView }, menu.ViewModel.ExtraInfoList.Select(e => e.MenuItems));
+            Assert.Same(sale, view.ViewModel.CurrentTicket);
+            PopupNavigation.Instance.PopAllAsync().Wait();
+
+            TicketMenu(view, "PurchasesImage");
+            var purchase = AppStart.WaitFor(() => view.ViewModel.CurrentTicket.Type == (int)TicketType.Purchases ? view.ViewModel.CurrentTicket : null);
+            Assert.NotNull(purchase);
+            view.listView.Tap(Tile(view, "Tea"));
+            Assert.Equal(new[] { ("Tea", MaterialUnit.Unit1, 1f, 2.0) }, Lines(view));
+
+            var more = Tree(view).OfType<FancyImage>().Single(i => i.AutomationId == "FancyImage_MoreInfo");
+            more.Effects.OfType<TouchEffect>().Single().OnTouchAction(more, new TouchActionEventArgs(TouchActionType.Released));
+            var memory = Popup<ExtraInfoPage>().FindByName<Label>("MemoryLabel");
+            memory.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(memory);
+            Assert.NotNull(Popup<Diagnose.DiagnosePage>());
             PopupNavigation.Instance.PopAllAsync().Wait();
             Numbered(view);
         }

@@ -243,6 +243,17 @@ namespace PosSmartDevices.Pages
             PopupNavigation.Instance.RemovePageAsync(this);
         }
 
+        /// <summary>
+        /// Purchases, purchase returns and the memory view, which LoadData lists; a purchase type
+        /// is taken only while it is enabled.
+        /// </summary>
+        private void OnListedItemSelected(object sender, EventArgs e)
+        {
+            var item = (TicketMenuItem)((TappedEventArgs)e).Parameter;
+            if ((item == TicketMenuItem.Purchases && !ViewModel.EnablePurchasesBillType) || (item == TicketMenuItem.ReturnedPurchases && !ViewModel.EnableReturnedPurchasesBillType)) return;
+            OpenExtraInfoItemPage(item);
+        }
+
         void OnSupervisorSalesReturnApprovalDone(Dictionary<EmployeePermissionType, bool> supervisorHasPermissions)
         {
             // The indexer throws KeyNotFoundException if the supervisor result lacks the
