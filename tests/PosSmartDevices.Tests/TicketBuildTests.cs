@@ -171,7 +171,7 @@ namespace PosSmartDevices.Tests
         private static void Done(SerialNumbersPage page) => ((IButtonController)Tree(page).OfType<Button>().Single(b => Grid.GetRow(b) == 6)).SendClicked();
 
         [Fact]
-        public void AMaterialSoldBySerialNumberAsksForOneEachAndRefusesRepeatsAndSoldOnes()
+        public void AMaterialSoldBySerialNumberAsksForOneEachRefusesRepeatsAndSoldOnesAndGoesWithTheLast()
         {
             using var backOffice = new BackOffice(seed.Value);
             var view = SaleScreen(backOffice);
@@ -201,6 +201,16 @@ namespace PosSmartDevices.Tests
             Assert.Equal(new[] { "sn-1", "sn-2" }, phone.SerialNumbers.Select(n => n.SN));
             Assert.Equal(200, view.ViewModel.CurrentTicket.Net, 6);
             Assert.NotNull(AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 ? view : null, 5));
+
+            // Both serials deleted: the line goes, once the cashier confirms.
+            view.listView.Tap(Tile(view, "Phone"));
+            page = Popup<SerialNumbersPage>();
+            foreach (var serial in page.ViewModel.SerialNumbers.ToList())
+                serial.RaiseOnSerialNumberDeleted(serial.SerialNumber.SN);
+            int shown = Acr.UserDialogs.UserDialogs.Shown.Count;
+            Done(page);
+            AppStart.WaitFor(() => Acr.UserDialogs.UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == Resources.AppResources.DeleteItemForLackSerialNumber)).Press(Resources.AppResources.Yes);
+            Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.CurrentTicket.TicketItems.Count == 0 ? view : null, 5));
             Numbered(view);
         }
 
@@ -307,7 +317,7 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
-        public void TheStationsOffersAreAppliedToTheTicketAsItGoesToPayment()
+        public void TheStationsOffersAreAppliedAsTheTicketGoesToPaymentAndTakenOffByAChange()
         {
             using var backOffice = new BackOffice(seed.Value);
             var view = SaleScreen(backOffice);
@@ -318,13 +328,23 @@ namespace PosSmartDevices.Tests
 
             int toasts = Plugin.Toasts.ToastNotificatorImplementation.Shown.Count;
             ((System.Threading.Tasks.Task)typeof(MaterialView).GetMethod("OnPayment", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(view, new object[] { true })).Wait();
-            Assert.IsType<CashPage>(AppStart.WaitFor(() => Host.Launcher.ShownPage() as CashPage));
+            var cash = Assert.IsType<CashPage>(AppStart.WaitFor(() => Host.Launcher.ShownPage() as CashPage));
             // Half off the coffees (3), then 10% off the 12 left: 10.8.
             var coffee = ticket.TicketItems.Single(i => i.MatGuid == Coffee);
             Assert.Equal(3, coffee.ValueToDiscount, 6);
             Assert.Equal(SpecialOfferType.SXGD, ticket.SpecialOfferType);
             Assert.Equal(10.8, ticket.Net, 6);
             Assert.Contains(Plugin.Toasts.ToastNotificatorImplementation.Shown.Skip(toasts), t => t.Description == Resources.AppResources.TransactionSpecialOffersApplied);
+
+            // Back to the sale screen, one more coffee: the offers are taken off, and the cashier told.
+            int shown = Acr.UserDialogs.UserDialogs.Shown.Count;
+            Tree(cash).OfType<TransactionView>().Single().OnBackButton(null, EventArgs.Empty);
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView));
+            view.listView.Tap(Tile(view, "Coffee"));
+            Assert.NotNull(AppStart.WaitFor(() => Acr.UserDialogs.UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == Resources.AppResources.CancelSpecialOffers)));
+            Assert.Equal(0, coffee.ValueToDiscount, 6);
+            Assert.True(ticket.SpecialOfferGUID.IsNullOrEmpty());
+            Assert.Equal(18, ticket.Net, 6);
             Numbered(view);
         }
 
@@ -390,24 +410,26 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
-        public void AMaterialWithSeveralUnitsAsksWhichAndSellsAtThatUnitsPrice()
+        public void AMaterialWithSeveralUnitsAsksWhichSellsAtThatUnitsPriceAndKeepsItsLinesInUnitOrder()
         {
             using var backOffice = new BackOffice(seed.Value);
             var view = SaleScreen(backOffice);
 
-            // A tap sells the default unit; holding the tile asks for another one.
+            // The pack's barcode adds a pack; a tap sells the default unit, the bottle, which goes
+            // before it; holding the tile asks for another unit.
+            Scan(view, "3000000000002");
             view.listView.Tap(Tile(view, "Water"));
             view.listView.Hold(Tile(view, "Water"));
             var units = Popup<MaterialUnitsPage>();
             var pack = Tree(units).OfType<SFCustomRadioButton>().Single();
             Assert.Equal(MaterialUnit.Unit2, (MaterialUnit)pack.Value);
             pack.IsChecked = true;
-            AppStart.WaitFor(() => view.ViewModel.CurrentTicket.TicketItems.Count == 2 ? view : null);
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket.TicketItems.Any(i => i.Qty == 2) ? view : null);
             Assert.Empty(PopupNavigation.Instance.PopupStack);
-            // The pack's barcode adds a pack.
-            Scan(view, "3000000000002");
 
             Assert.Equal(new[] { ("Water", MaterialUnit.Unit1, 1f, 1.0), ("Water", MaterialUnit.Unit2, 2f, 5.0) }, Lines(view));
+            // A material in two units keeps each line's unit.
+            Assert.All(view.ViewModel.CurrentTicket.TicketItems, i => Assert.False(i.CanChangeUnit));
             Assert.Equal(11, view.ViewModel.CurrentTicket.Net, 6);
             Numbered(view);
         }
