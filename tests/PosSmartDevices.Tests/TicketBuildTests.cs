@@ -40,15 +40,21 @@ namespace PosSmartDevices.Tests
         private static readonly Guid Salesman = new Guid("60000000-0000-0000-0000-000000000001");
 
         /// <summary>
-        /// The tests' seed with what these jobs need: the cashier may change units; water sold by
-        /// the bottle (1) or by the pack of six (5, its own barcode).
+        /// The tests' seed with what these jobs need, in a file of its own: the cashier and the
+        /// supervisor may change units and buy; water sold by the bottle (1) or by the pack of six
+        /// (5, its own barcode); phones (100) sold by serial number, which the station checks with
+        /// the back office; a salesman on every sale; water offered with a sandwich (4), a large
+        /// juice (3) instead of a small one (2); a tea box in colours, green (10) or black (12),
+        /// and a gift box with no colours yet; half off coffee, and 10% off a ticket of 10 or
+        /// more; purchases (not their returns) at the station.
         /// </summary>
         private static readonly Lazy<string> seed = new Lazy<string>(() =>
         {
             var root = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
             void Add(string entity, string json) => root[entity].AsArray().Add(JsonNode.Parse(json));
             foreach (string permission in new[] { "ChagneUnit", "Purchase" })
-                Add("EmployeePermission", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{Journey.Cashier}\", \"Name\": \"{permission}\", \"HasPermission\": true }}");
+                foreach (string employee in new[] { "e0000000-0000-0000-0000-000000000001", "e0000000-0000-0000-0000-000000000002" })
+                    Add("EmployeePermission", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{employee}\", \"Name\": \"{permission}\", \"HasPermission\": true }}");
             Add("Material", $"{{ \"GUID\": \"{Water}\", \"Code\": \"b1\", \"Name\": \"Water\", \"LatinName\": \"Water\", \"GroupGUID\": \"{Drinks}\", \"DefUnit\": 1, \"SNFlag\": false, " +
                 "\"Unity\": \"Bottle\", \"Whole\": 1, \"Retail\": 1, \"EndUser\": 1, \"Unit2\": \"Pack\", \"Unit2Fact\": 6, \"Whole2\": 5, \"Retail2\": 5, \"EndUser2\": 5 }");
             Add("MatExBarcode", $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"MatGuid\": \"{Water}\", \"MatUnit\": 1, \"Barcode\": \"3000000000002\", \"IsDefault\": 0 }}");
@@ -97,9 +103,9 @@ namespace PosSmartDevices.Tests
         /// <summary>
         /// The cashier logged in on the Online station synced from that seed, the shift open: the
         /// sale screen with its ticket numbered. The first time through ConnectionSettings, later
-        /// on the database it left, as Journey.SyncedStation does.
+        /// on the database it left, as Journey.SyncedStation does; the permission named is withheld.
         /// </summary>
-        private static MaterialView SaleScreen(BackOffice backOffice)
+        private static MaterialView SaleScreen(BackOffice backOffice, string withheld = null)
         {
             AppStart.Wipe();
             PopupNavigation.Instance.PopAllAsync().Wait();
@@ -117,6 +123,8 @@ namespace PosSmartDevices.Tests
                 connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
                 launch = Assert.IsType<LaunchPage>(AppStart.Start());
             }
+            // A permission the back office has not granted the cashier this time.
+            connection.Execute("DELETE FROM EmployeePermission WHERE Name = ? AND EmployeeGUID = ?", withheld, Journey.Cashier);
             Journey.ShiftOpenOnBackOffice(backOffice);
             Journey.LoggedIn(launch);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
@@ -431,6 +439,23 @@ namespace PosSmartDevices.Tests
             // A material in two units keeps each line's unit.
             Assert.All(view.ViewModel.CurrentTicket.TicketItems, i => Assert.False(i.CanChangeUnit));
             Assert.Equal(11, view.ViewModel.CurrentTicket.Net, 6);
+            Numbered(view);
+        }
+
+        [Fact]
+        public void WithoutTheUnitPermissionTheSupervisorLetsTheCashierPickAnotherUnit()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            var view = SaleScreen(backOffice, "ChagneUnit");
+            view.listView.Hold(Tile(view, "Water"));
+            var approval = Popup<SuperVisorApprovalPage>();
+            foreach (var (box, digit) in new[] { "firstPinEntry", "secondPinEntry", "thirdPinEntry", "fourthPinEntry" }.Zip(Journey.SupervisorPassword, (b, d) => (b, d)))
+                approval.FindByName<Entry>(box).Text = digit.ToString();
+            approval.ViewModel.DoneCommand.Execute(null);
+            Tree(Popup<MaterialUnitsPage>()).OfType<SFCustomRadioButton>().Single().IsChecked = true;
+
+            Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.CurrentTicket.TicketItems.FirstOrDefault()));
+            Assert.Equal(new[] { ("Water", MaterialUnit.Unit2, 1f, 5.0) }, Lines(view));
             Numbered(view);
         }
 
