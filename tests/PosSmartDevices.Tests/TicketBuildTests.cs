@@ -157,12 +157,16 @@ namespace PosSmartDevices.Tests
         private static (string, MaterialUnit, float, double)[] Lines(MaterialView view) =>
             view.ViewModel.CurrentTicket.TicketItems.Select(i => (i.Material.LatinName, i.UnitType, i.Qty, i.Price)).ToArray();
 
-        /// <summary>Opens the ticket menu (the sale screen's options icon) and taps one of its entries.</summary>
+        /// <summary>
+        /// Opens the ticket menu (the sale screen's options icon, once its last fade is over, as a
+        /// hand does) and taps one of its entries.
+        /// </summary>
         private static void TicketMenu(MaterialView view, string entry)
         {
             var more = Tree(view).OfType<FancyImage>().Single(i => i.AutomationId == "FancyImage_MoreInfo");
+            AppStart.WaitFor(() => more.AnimationIsRunning("FadeTo") ? null : more);
             more.Effects.OfType<TouchEffect>().Single().OnTouchAction(more, new TouchActionEventArgs(TouchActionType.Released));
-            var image = Popup<ExtraInfoPage>().FindByName<Image>(entry);
+            var image = Popup<ExtraInfoPage>().FindByName<View>(entry);
             image.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(image);
         }
 
@@ -408,10 +412,7 @@ namespace PosSmartDevices.Tests
             view.listView.Tap(Tile(view, "Tea"));
             Assert.Equal(new[] { ("Tea", MaterialUnit.Unit1, 1f, 2.0) }, Lines(view));
 
-            var more = Tree(view).OfType<FancyImage>().Single(i => i.AutomationId == "FancyImage_MoreInfo");
-            more.Effects.OfType<TouchEffect>().Single().OnTouchAction(more, new TouchActionEventArgs(TouchActionType.Released));
-            var memory = Popup<ExtraInfoPage>().FindByName<Label>("MemoryLabel");
-            memory.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(memory);
+            TicketMenu(view, "MemoryLabel");
             Assert.NotNull(Popup<Diagnose.DiagnosePage>());
             PopupNavigation.Instance.PopAllAsync().Wait();
             Numbered(view);
