@@ -40,9 +40,9 @@ namespace PosSmartDevices.Tests
         private static readonly Guid Salesman = new Guid("60000000-0000-0000-0000-000000000001");
 
         /// <summary>
-        /// The tests' seed with what these jobs need, in a file of its own: the cashier and the
-        /// supervisor may change units and buy; water sold by the bottle (1) or by the pack of six
-        /// (5, its own barcode); phones (100) sold by serial number, which the station checks with
+        /// The tests' seed with what these jobs need, in a file of its own: the cashier may change
+        /// units and buy, the supervisor change units and give a manual price; water sold by the
+        /// bottle (1) or by the pack of six (5, its own barcode); phones (100) sold by serial number, which the station checks with
         /// the back office; a salesman on every sale; water offered with a sandwich (4), a large
         /// juice (3) instead of a small one (2); a tea box in colours, green (10) or black (12),
         /// and a gift box with no colours yet; half off coffee, and 10% off a ticket of 10 or
@@ -52,9 +52,9 @@ namespace PosSmartDevices.Tests
         {
             var root = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
             void Add(string entity, string json) => root[entity].AsArray().Add(JsonNode.Parse(json));
-            foreach (string permission in new[] { "ChagneUnit", "Purchase" })
-                foreach (string employee in new[] { "e0000000-0000-0000-0000-000000000001", "e0000000-0000-0000-0000-000000000002" })
-                    Add("EmployeePermission", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{employee}\", \"Name\": \"{permission}\", \"HasPermission\": true }}");
+            string supervisor = "e0000000-0000-0000-0000-000000000002";
+            foreach (var (employee, permission) in new[] { (Journey.Cashier.ToString(), "ChagneUnit"), (Journey.Cashier.ToString(), "Purchase"), (supervisor, "ChagneUnit"), (supervisor, "ChangeManualPrice") })
+                Add("EmployeePermission", $"{{ \"GUID\": \"{Guid.NewGuid()}\", \"EmployeeGUID\": \"{employee}\", \"Name\": \"{permission}\", \"HasPermission\": true }}");
             Add("Material", $"{{ \"GUID\": \"{Water}\", \"Code\": \"b1\", \"Name\": \"Water\", \"LatinName\": \"Water\", \"GroupGUID\": \"{Drinks}\", \"DefUnit\": 1, \"SNFlag\": false, " +
                 "\"Unity\": \"Bottle\", \"Whole\": 1, \"Retail\": 1, \"EndUser\": 1, \"Unit2\": \"Pack\", \"Unit2Fact\": 6, \"Whole2\": 5, \"Retail2\": 5, \"EndUser2\": 5 }");
             Add("MatExBarcode", $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"MatGuid\": \"{Water}\", \"MatUnit\": 1, \"Barcode\": \"3000000000002\", \"IsDefault\": 0 }}");
@@ -461,7 +461,7 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
-        public void ALinesUnitIsChangedOnItsUnitAndPricePageAndTakesThatUnitsPrice()
+        public void ALinesUnitAndPriceAreChangedOnItsUnitAndPricePage()
         {
             using var backOffice = new BackOffice(seed.Value);
             var view = SaleScreen(backOffice);
@@ -485,6 +485,20 @@ namespace PosSmartDevices.Tests
             Assert.Same(operations, Popup<Pages.TicketItemsOperations.TicketItemOperations>());
             Assert.Equal(new[] { ("Water", MaterialUnit.Unit2, 2f, 5.0) }, Lines(view));
             Assert.Equal(10, view.ViewModel.CurrentTicket.Net, 6);
+
+            // A manual price of 4 a pack, which the cashier may not give: the supervisor approves it.
+            unitPrice.GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
+            page = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<Pages.TicketItemsOperations.UnitPricePage>().LastOrDefault(p => p != page));
+            Tree(page).OfType<Syncfusion.XForms.Buttons.SfSegmentedControl>().Single().SelectedIndex = 1;
+            page.FindByName<Entry>("priceEntry").Text = "4";
+            ((IButtonController)Tree(page).OfType<Button>().Single(b => b.Text == Resources.AppResources.Done)).SendClicked();
+            var approval = Popup<SuperVisorApprovalPage>();
+            foreach (var (box, digit) in new[] { "firstPinEntry", "secondPinEntry", "thirdPinEntry", "fourthPinEntry" }.Zip(Journey.SupervisorPassword, (b, d) => (b, d)))
+                approval.FindByName<Entry>(box).Text = digit.ToString();
+            approval.ViewModel.DoneCommand.Execute(null);
+            Assert.NotNull(AppStart.WaitFor(() => water.IsManualPrice == 1 ? water : null));
+            Assert.Equal(new[] { ("Water", MaterialUnit.Unit2, 2f, 4.0) }, Lines(view));
+            Assert.Equal(8, view.ViewModel.CurrentTicket.Net, 6);
             PopupNavigation.Instance.PopAllAsync().Wait();
             Numbered(view);
         }
