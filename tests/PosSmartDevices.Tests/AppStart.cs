@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,6 +8,7 @@ using Host;
 using PosSmartDevices.Common;
 using PosSmartDevices.Data;
 using PosSmartDevices.Enum;
+using PosSmartDevices.Interfaces;
 using PosSmartDevices.SqlLite;
 using Xamarin.Forms;
 using Xunit;
@@ -47,11 +49,21 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>
+        /// Timers that tests saw the app start and that run until its process ends (the delivery
+        /// board's driver refresh); Start stops them with the old process.
+        /// </summary>
+        private static readonly List<IAdvancedTimer> Timers = new List<IAdvancedTimer>();
+
+        public static void StopAtNextStart(object model, string timerField) => Timers.Add((IAdvancedTimer)model.GetType().GetField(timerField).GetValue(model));
+
+        /// <summary>
         /// Starts the app and returns the page it shows. A start is a new process on the device:
         /// the app's in-memory state begins empty.
         /// </summary>
         public static Page Start()
         {
+            Timers.ForEach(timer => timer.StopTimer());
+            Timers.Clear();
             Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false).Wait();
             // The one repository begins as a new one (the services keep the instance they first met).
             var repository = InMemoryDataRepository.GetInMemoryDataRepository();

@@ -141,6 +141,7 @@ namespace PosSmartDevices.Tests
             var manage = orders.FindByName<View>("ManageDeliveryImage");
             manage.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(manage);
             var delivery = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryOrdersManagementPage);
+            AppStart.StopAtNextStart(delivery.BindingContext, "RefreshDriverListTimer");
             var board = Tree(delivery).OfType<Syncfusion.SfKanban.XForms.SfKanban>().Single();
             AppStart.WaitFor(() => board.Columns.SelectMany(c => c.Items).FirstOrDefault());
             Drivers(delivery).Tap(((IEnumerable<DriverTabItemModel>)Drivers(delivery).ItemsSource).Single(d => d.Guid == new Guid(driver)));

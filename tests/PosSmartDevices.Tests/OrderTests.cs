@@ -270,6 +270,7 @@ namespace PosSmartDevices.Tests
             var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu((RootPage)Application.Current.MainPage, MenuType.Orders));
             Tap(orders.FindByName<View>("ManageDeliveryImage"));
             var delivery = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryOrdersManagementPage);
+            AppStart.StopAtNextStart(delivery.BindingContext, "RefreshDriverListTimer");
 
             // The driver picked in the list, then the waiting order dragged to the driver's column.
             var drivers = Tree(delivery).OfType<CustomListView>().First();

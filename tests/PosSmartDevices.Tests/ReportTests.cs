@@ -246,6 +246,7 @@ namespace PosSmartDevices.Tests
             // Delivery management, pushed as the Orders page's Manage Delivery tap pushes it.
             Assert.IsType<OrdersManagementPage>(Journey.Menu(root, MenuType.Orders));
             var delivery = new DeliveryOrdersManagementPage(() => { });
+            AppStart.StopAtNextStart(delivery.BindingContext, "RefreshDriverListTimer");
             App.Navigator.Navigation.PushModalAsync(delivery).Wait();
             // A right swipe on the driver shows the report action.
             var list = Tree(delivery).OfType<CustomListView>().Single(l => l.ItemsSource is IEnumerable<DriverTabItemModel>);
