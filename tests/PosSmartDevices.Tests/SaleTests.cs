@@ -170,6 +170,37 @@ namespace PosSmartDevices.Tests
             Numbered(view);
         }
 
+        /// <summary>
+        /// Additions on their pages: the line's operations open its addition, 5% typed there;
+        /// the ticket addition icon opens the ticket's, 5% typed there; Done adds each to the net.
+        /// </summary>
+        [Fact]
+        public void AdditionsTypedOnTheirPagesAreAddedToTheNet()
+        {
+            using var backOffice = new BackOffice();
+            var view = SaleScreen(backOffice);
+            TapTile(view, "Coffee");
+            var list = Tree(view).OfType<ListView>().Single(l => l.ItemsSource == view.ViewModel.CurrentTicket.TicketItems);
+            var row = Tree(((ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[0]).View).OfType<FFImageLoading.Forms.CachedImage>().Single(i => i.GestureRecognizers.Count > 0 && !i.IsSet(FFImageLoading.Forms.CachedImage.SourceProperty));
+            row.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(row);
+            var operations = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<Pages.TicketItemsOperations.TicketItemOperations>().LastOrDefault());
+            operations.FindByName<View>("AdditionView").GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
+            var item = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<Pages.TicketItemsOperations.AdditionPage>().LastOrDefault());
+            item.FindByName<Entry>("additionEntry").Text = "5";
+            ((IButtonController)Tree(item).OfType<Button>().Single()).SendClicked();
+            Assert.Equal(3.15, AppStart.WaitFor(() => view.ViewModel.CurrentTicket.Net == 3 ? null : (object)view.ViewModel.CurrentTicket.Net));
+
+            typeof(MaterialView).GetMethod("TapGestureTicketAddition_Tapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { null, EventArgs.Empty });
+            var page = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<AdditionTicketPage>().LastOrDefault());
+            Tree(page).OfType<Syncfusion.XForms.Buttons.SfSegmentedControl>().Single().SelectedIndex = 1;
+            page.FindByName<Entry>("additionEntry").Text = "5";
+            ((IButtonController)Tree(page).OfType<Button>().Single()).SendClicked();
+
+            var ticket = view.ViewModel.CurrentTicket;
+            Assert.True(ticket.IsAdditionPercentage);
+            Assert.Equal(3.3075, ticket.Net, 6);
+        }
+
         [Fact]
         public void ADiscountAboveTheCashiersLimitNeedsTheSupervisorsPin()
         {

@@ -36,10 +36,9 @@ namespace PosSmartDevices.Pages
             // Segment index 0 is "$" and 1 is "%", matching the ItemsSource order, so the initial
             // index mirrors IsAdditionPercentage.
             _segment.SelectedIndex = AdditionTicketViewModel.IsAdditionPercentage ? 1 : 0;
-            // Binds to the page's BindingContext, which becomes AdditionTicketViewModel on the
-            // next line.
-            _segment.SetBinding(VisualElement.IsEnabledProperty, "IsAdditionEntryEnabled");
-            BindingContext = AdditionTicketViewModel;
+            // The page is its own BindingContext: its XAML binds Ticket and AdditionTicketViewModel.
+            _segment.SetBinding(VisualElement.IsEnabledProperty, "AdditionTicketViewModel.IsAdditionEntryEnabled");
+            BindingContext = this;
             SetFocus();
         }
 
