@@ -56,8 +56,6 @@ namespace PosSmartDevices.Tests
             return path;
         });
 
-        /// <summary>Copies of the database just after a station's first sync from that seed.</summary>
-        private static readonly Dictionary<Guid, string> synced = new Dictionary<Guid, string>();
 
         /// <summary>
         /// The cashier logged in on the station (the Online one unless given) synced from that seed
@@ -67,20 +65,7 @@ namespace PosSmartDevices.Tests
         private static RootPage LoggedIn(BackOffice backOffice, NetworkPrinter printer, Guid? station = null)
         {
             var guid = station ?? Journey.OnlineStation;
-            var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
-            LaunchPage launch;
-            if (!synced.TryGetValue(guid, out string copy))
-            {
-                launch = Journey.Synced(backOffice, guid);
-                connection.Backup(synced[guid] = Path.Combine(Path.GetTempPath(), "pos-tests", "delivery-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
-            }
-            else
-            {
-                using (var saved = new SQLiteConnection(copy))
-                    saved.Backup(connection.DatabasePath);
-                connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
-                launch = Assert.IsType<LaunchPage>(AppStart.Start());
-            }
+            var launch = Journey.SyncedStation(backOffice, guid, seed.Value);
             Journey.ShiftOpenOnBackOffice(backOffice, guid);
             var root = Journey.LoggedIn(launch);
             var repository = InMemoryDataRepository.GetInMemoryDataRepository();

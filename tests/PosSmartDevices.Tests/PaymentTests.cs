@@ -51,8 +51,6 @@ namespace PosSmartDevices.Tests
             return path;
         });
 
-        /// <summary>A copy of the database just after the first sync from that seed.</summary>
-        private static string synced;
 
         private static IEnumerable<Element> Tree(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
@@ -66,20 +64,7 @@ namespace PosSmartDevices.Tests
         {
             AppStart.Wipe();
             PopupNavigation.Instance.PopAllAsync().Wait();
-            var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
-            LaunchPage launch;
-            if (synced == null)
-            {
-                launch = Journey.Synced(backOffice, Journey.OnlineStation);
-                connection.Backup(synced = Path.Combine(Path.GetTempPath(), "pos-tests", "payment-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
-            }
-            else
-            {
-                using (var saved = new SQLiteConnection(synced))
-                    saved.Backup(connection.DatabasePath);
-                connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
-                launch = Assert.IsType<LaunchPage>(AppStart.Start());
-            }
+            var launch = Journey.SyncedStation(backOffice, seed: seed.Value);
             Journey.ShiftOpenOnBackOffice(backOffice);
             Journey.LoggedIn(launch);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
