@@ -56,6 +56,8 @@ namespace PosSmartDevices.Tests
             return path;
         });
 
+        /// <summary>Copies of the database just after a station's first sync from that seed.</summary>
+        private static readonly Dictionary<Guid, string> synced = new Dictionary<Guid, string>();
 
         /// <summary>
         /// The cashier logged in on the station (the Online one unless given) synced from that seed
@@ -65,7 +67,20 @@ namespace PosSmartDevices.Tests
         private static RootPage LoggedIn(BackOffice backOffice, NetworkPrinter printer, Guid? station = null)
         {
             var guid = station ?? Journey.OnlineStation;
-            var launch = Journey.SyncedStation(backOffice, guid, seed.Value);
+            var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
+            LaunchPage launch;
+            if (!synced.TryGetValue(guid, out string copy))
+            {
+                launch = Journey.Synced(backOffice, guid);
+                connection.Backup(synced[guid] = Path.Combine(Path.GetTempPath(), "pos-tests", "delivery-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
+            }
+            else
+            {
+                using (var saved = new SQLiteConnection(copy))
+                    saved.Backup(connection.DatabasePath);
+                connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
+                launch = Assert.IsType<LaunchPage>(AppStart.Start());
+            }
             Journey.ShiftOpenOnBackOffice(backOffice, guid);
             var root = Journey.LoggedIn(launch);
             var repository = InMemoryDataRepository.GetInMemoryDataRepository();

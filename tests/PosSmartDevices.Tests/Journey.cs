@@ -61,21 +61,20 @@ namespace PosSmartDevices.Tests
             return AppStart.WaitFor(() => Host.Launcher.ShownPage() as LaunchPage, 60) ?? throw new Xunit.Sdk.XunitException("no LaunchPage after sync");
         }
 
-        /// <summary>Copies of the database just after a station's first full sync from a seed in this test run.</summary>
-        private static readonly Dictionary<(string, Guid), string> synced = new Dictionary<(string, Guid), string>();
+        /// <summary>Copies of the database just after a station's first full sync in this test run.</summary>
+        private static readonly Dictionary<Guid, string> synced = new Dictionary<Guid, string>();
 
         /// <summary>
         /// The station bound and fully synced: LaunchPage shown. The first time a station is asked
-        /// for from a seed (a test class's own seed file; the shared seed when none is named), the
-        /// sync runs through ConnectionSettings; later, the database it left is put back
+        /// for, the sync runs through ConnectionSettings; later, the database it left is put back
         /// and the app started again on it, pointed at this back office (a sync paces its steps
         /// for the eye, half a second each).
         /// </summary>
-        public static LaunchPage SyncedStation(BackOffice backOffice, Guid? station = null, string seed = "")
+        public static LaunchPage SyncedStation(BackOffice backOffice, Guid? station = null)
         {
             var guid = station ?? OnlineStation;
             var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
-            if (synced.TryGetValue((seed, guid), out string copy))
+            if (synced.TryGetValue(guid, out string copy))
             {
                 using (var saved = new SQLiteConnection(copy))
                     saved.Backup(connection.DatabasePath);
@@ -83,19 +82,8 @@ namespace PosSmartDevices.Tests
                 return Assert.IsType<LaunchPage>(AppStart.Start());
             }
             var page = Synced(backOffice, guid);
-            connection.Backup(synced[(seed, guid)] = Path.Combine(Path.GetTempPath(), "pos-tests", "synced-" + guid + "-" + Guid.NewGuid().ToString("N") + ".db3"));
+            connection.Backup(synced[guid] = Path.Combine(Path.GetTempPath(), "pos-tests", "synced-" + guid + "-" + Guid.NewGuid().ToString("N") + ".db3"));
             return page;
-        }
-
-        /// <summary>
-        /// Waits until the ticket shown has its number from the back office, then lets the calls
-        /// the sale screen starts without awaiting them (the ticket number again, the held
-        /// tickets' count) come back, so that none is cut when the back office stops.
-        /// </summary>
-        public static void Numbered(MaterialView view)
-        {
-            AppStart.WaitFor(() => view.ViewModel.CurrentTicket?.Number > 0 ? view : null);
-            System.Threading.Tasks.Task.Delay(500).Wait();
         }
 
         /// <summary>Types the password on LaunchPage and taps Login, as the user does.</summary>

@@ -51,6 +51,8 @@ namespace PosSmartDevices.Tests
             return path;
         });
 
+        /// <summary>A copy of the database just after the first sync from that seed.</summary>
+        private static string synced;
 
         private static IEnumerable<Element> Tree(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
@@ -64,7 +66,20 @@ namespace PosSmartDevices.Tests
         {
             AppStart.Wipe();
             PopupNavigation.Instance.PopAllAsync().Wait();
-            var launch = Journey.SyncedStation(backOffice, seed: seed.Value);
+            var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
+            LaunchPage launch;
+            if (synced == null)
+            {
+                launch = Journey.Synced(backOffice, Journey.OnlineStation);
+                connection.Backup(synced = Path.Combine(Path.GetTempPath(), "pos-tests", "payment-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
+            }
+            else
+            {
+                using (var saved = new SQLiteConnection(synced))
+                    saved.Backup(connection.DatabasePath);
+                connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
+                launch = Assert.IsType<LaunchPage>(AppStart.Start());
+            }
             Journey.ShiftOpenOnBackOffice(backOffice);
             Journey.LoggedIn(launch);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());

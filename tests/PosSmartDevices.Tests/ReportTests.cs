@@ -72,6 +72,8 @@ namespace PosSmartDevices.Tests
             return path;
         });
 
+        /// <summary>A copy of the database just after the first sync from that seed.</summary>
+        private static string synced;
 
         /// <summary>
         /// The Online station synced from that seed: LaunchPage shown. The first time through
@@ -79,7 +81,17 @@ namespace PosSmartDevices.Tests
         /// </summary>
         private static LaunchPage Synced(BackOffice backOffice)
         {
-            return Journey.SyncedStation(backOffice, seed: seed.Value);
+            var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
+            if (synced == null)
+            {
+                var page = Journey.Synced(backOffice, Journey.OnlineStation);
+                connection.Backup(synced = Path.Combine(Path.GetTempPath(), "pos-tests", "reports-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
+                return page;
+            }
+            using (var saved = new SQLiteConnection(synced))
+                saved.Backup(connection.DatabasePath);
+            connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
+            return Assert.IsType<LaunchPage>(AppStart.Start());
         }
 
         /// <summary>The cashier logged in on the Online station synced from that seed, a shift open, MaterialView shown.</summary>

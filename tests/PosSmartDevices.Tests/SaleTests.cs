@@ -43,10 +43,20 @@ namespace PosSmartDevices.Tests
             Journey.ShiftOpenOnBackOffice(backOffice);
             Journey.LoggedIn(launch);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
-            Journey.Numbered(view);
+            Numbered(view);
             return view;
         }
 
+        /// <summary>
+        /// Waits until the ticket shown has its number from the back office, then lets the calls
+        /// the sale screen starts without awaiting them (the ticket number again, the held
+        /// tickets' count) come back, so that none is cut when the back office stops.
+        /// </summary>
+        private static void Numbered(MaterialView view)
+        {
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket?.Number > 0 ? view : null);
+            System.Threading.Tasks.Task.Delay(500).Wait();
+        }
 
         /// <summary>Taps the material's tile among those the sale screen shows.</summary>
         private static void TapTile(MaterialView view, string name) =>
@@ -123,7 +133,7 @@ namespace PosSmartDevices.Tests
             cash.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
 
             Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView));
-            Journey.Numbered(view);
+            Numbered(view);
             Assert.NotSame(ticket, view.ViewModel.CurrentTicket);
             Assert.Empty(view.ViewModel.CurrentTicket.TicketItems);
             var saved = DataRepository.TicketsService.GetShiftTickets(TicketState.Paid).Result.Single();
@@ -157,7 +167,7 @@ namespace PosSmartDevices.Tests
             ((IButtonController)common.FindByName<MaterialsListView>("materialsList").FindByName<Button>("doneButton")).SendClicked();
             Assert.Equal(new[] { ("Coffee", 2f) }, view.ViewModel.CurrentTicket.TicketItems.Select(i => (i.Material.LatinName, i.Qty)));
             Assert.Empty(PopupNavigation.Instance.PopupStack);
-            Journey.Numbered(view);
+            Numbered(view);
         }
 
         /// <summary>
@@ -218,7 +228,7 @@ namespace PosSmartDevices.Tests
             }
             Assert.Equal(0.4, ticket.ValueToDiscount, 6);
             Assert.Empty(PopupNavigation.Instance.PopupStack);
-            Journey.Numbered(view);
+            Numbered(view);
         }
     }
 }

@@ -97,6 +97,8 @@ namespace PosSmartDevices.Tests
             return path;
         });
 
+        /// <summary>A copy of the database just after the first sync from that seed.</summary>
+        private static string synced;
 
         /// <summary>
         /// The cashier logged in on the Online station synced from that seed, the shift open: the
@@ -108,16 +110,34 @@ namespace PosSmartDevices.Tests
             AppStart.Wipe();
             PopupNavigation.Instance.PopAllAsync().Wait();
             var connection = SqlLiteDatabase.GetSqlLiteDataBase().Connection;
-            var launch = Journey.SyncedStation(backOffice, seed: seed.Value);
+            LaunchPage launch;
+            if (synced == null)
+            {
+                launch = Journey.Synced(backOffice, Journey.OnlineStation);
+                connection.Backup(synced = Path.Combine(Path.GetTempPath(), "pos-tests", "ticket-build-synced-" + Guid.NewGuid().ToString("N") + ".db3"));
+            }
+            else
+            {
+                using (var saved = new SQLiteConnection(synced))
+                    saved.Backup(connection.DatabasePath);
+                connection.Update(new Properties { Key = Constants.Port, Value = backOffice.Port.ToString() });
+                launch = Assert.IsType<LaunchPage>(AppStart.Start());
+            }
             // A permission the back office has not granted the cashier this time.
             connection.Execute("DELETE FROM EmployeePermission WHERE Name = ? AND EmployeeGUID = ?", withheld, Journey.Cashier);
             Journey.ShiftOpenOnBackOffice(backOffice);
             Journey.LoggedIn(launch);
             var view = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
-            Journey.Numbered(view);
+            Numbered(view);
             return view;
         }
 
+        /// <summary>Waits for the ticket's number, then lets the calls the sale screen starts unawaited come back.</summary>
+        private static void Numbered(MaterialView view)
+        {
+            AppStart.WaitFor(() => view.ViewModel.CurrentTicket?.Number > 0 ? view : null);
+            System.Threading.Tasks.Task.Delay(500).Wait();
+        }
 
         private static IEnumerable<Element> Tree(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
@@ -203,7 +223,7 @@ namespace PosSmartDevices.Tests
             Done(page);
             AppStart.WaitFor(() => Acr.UserDialogs.UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == Resources.AppResources.DeleteItemForLackSerialNumber)).Press(Resources.AppResources.Yes);
             Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.CurrentTicket.TicketItems.Count == 0 ? view : null, 5));
-            Journey.Numbered(view);
+            Numbered(view);
         }
 
         /// <summary>Keys a value on the cash page's pad, then Enter.</summary>
@@ -240,7 +260,7 @@ namespace PosSmartDevices.Tests
             cash.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
 
             Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView));
-            Journey.Numbered(view);
+            Numbered(view);
             var saved = DataRepository.TicketsService.GetShiftTickets(TicketState.Paid).Result.Single();
             Assert.Equal(Salesman, saved.SalesmanGUID);
         }
@@ -277,7 +297,7 @@ namespace PosSmartDevices.Tests
             Assert.Empty(PopupNavigation.Instance.PopupStack);
             Assert.Equal(new[] { ("Sandwich", MaterialUnit.Unit1, 2f, 4.0), ("Water", MaterialUnit.Unit1, 2f, 1.0), ("Large juice", MaterialUnit.Unit1, 1f, 3.0) }, Lines(view));
             Assert.Equal(13, view.ViewModel.CurrentTicket.Net, 6);
-            Journey.Numbered(view);
+            Numbered(view);
         }
 
         [Fact]
@@ -305,7 +325,7 @@ namespace PosSmartDevices.Tests
             view.listView.Tap(Tile(view, "Gift box"));
             Assert.NotNull(AppStart.WaitFor(() => Acr.UserDialogs.UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == Resources.AppResources.CompoundItemHasNoSubItems)));
             Assert.Single(view.ViewModel.CurrentTicket.TicketItems);
-            Journey.Numbered(view);
+            Numbered(view);
         }
 
         [Fact]
@@ -337,7 +357,7 @@ namespace PosSmartDevices.Tests
             Assert.Equal(0, coffee.ValueToDiscount, 6);
             Assert.True(ticket.SpecialOfferGUID.IsNullOrEmpty());
             Assert.Equal(18, ticket.Net, 6);
-            Journey.Numbered(view);
+            Numbered(view);
         }
 
         [Fact]
@@ -368,7 +388,7 @@ namespace PosSmartDevices.Tests
             Assert.Same(ticket, view.ViewModel.CurrentTicket);
             Assert.Single(PopupNavigation.Instance.PopupStack.OfType<ExtraInfoPage>());
             PopupNavigation.Instance.PopAllAsync().Wait();
-            Journey.Numbered(view);
+            Numbered(view);
         }
 
         [Fact]
@@ -395,7 +415,7 @@ namespace PosSmartDevices.Tests
             TicketMenu(view, "MemoryLabel");
             Assert.NotNull(Popup<Diagnose.DiagnosePage>());
             PopupNavigation.Instance.PopAllAsync().Wait();
-            Journey.Numbered(view);
+            Numbered(view);
         }
 
         [Fact]
@@ -420,7 +440,7 @@ namespace PosSmartDevices.Tests
             // A material in two units keeps each line's unit.
             Assert.All(view.ViewModel.CurrentTicket.TicketItems, i => Assert.False(i.CanChangeUnit));
             Assert.Equal(11, view.ViewModel.CurrentTicket.Net, 6);
-            Journey.Numbered(view);
+            Numbered(view);
         }
 
         [Fact]
@@ -437,7 +457,7 @@ namespace PosSmartDevices.Tests
 
             Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.CurrentTicket.TicketItems.FirstOrDefault()));
             Assert.Equal(new[] { ("Water", MaterialUnit.Unit2, 1f, 5.0) }, Lines(view));
-            Journey.Numbered(view);
+            Numbered(view);
         }
 
         [Fact]
@@ -480,7 +500,7 @@ namespace PosSmartDevices.Tests
             Assert.Equal(new[] { ("Water", MaterialUnit.Unit2, 2f, 4.0) }, Lines(view));
             Assert.Equal(8, view.ViewModel.CurrentTicket.Net, 6);
             PopupNavigation.Instance.PopAllAsync().Wait();
-            Journey.Numbered(view);
+            Numbered(view);
         }
     }
 }
