@@ -2,7 +2,9 @@
 // each page added later, are attached to the platform (so their dialogs reach PageDialogs), and
 // the lifecycle reaches the app: the first OnResume starts it, later ones resume it. As the
 // platform does, a page that comes on screen (main page, navigation push or pop, modal page)
-// appears, and the one it covers disappears; a flyout page's detail appears with it.
+// appears, and the one it covers disappears; a flyout page's appearing and disappearing reach its
+// flyout and its detail, so the detail's page disappears under a modal page and appears again when
+// the modal page closes.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -97,11 +99,20 @@ namespace Xamarin.Forms.Platform.Android
                     navigation.CurrentPage?.SendAppearing();
                 };
             }
-            // A flyout's detail comes on screen with it (a modal page over the flyout leaves it be).
+            // A flyout page hands its appearing and disappearing on to its flyout and its detail.
             if (element is FlyoutPage flyout && !flyout.IsSet(ShownProperty))
             {
                 flyout.SetValue(ShownProperty, true);
-                flyout.Appearing += (sender, e) => flyout.Detail?.SendAppearing();
+                flyout.Appearing += (sender, e) =>
+                {
+                    flyout.Flyout?.SendAppearing();
+                    flyout.Detail?.SendAppearing();
+                };
+                flyout.Disappearing += (sender, e) =>
+                {
+                    flyout.Flyout?.SendDisappearing();
+                    flyout.Detail?.SendDisappearing();
+                };
             }
             foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
                 Attach(child);

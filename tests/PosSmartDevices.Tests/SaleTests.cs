@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Acr.UserDialogs;
+using PosSmartDevices.Common;
 using PosSmartDevices.Controls;
 using PosSmartDevices.Controls.CustomControls.ExtendEntry;
 using PosSmartDevices.Data;
@@ -142,6 +143,24 @@ namespace PosSmartDevices.Tests
             // The receipt: raster rows with ink in them.
             byte[] job = printer.Jobs().Single();
             Assert.Contains(job.Places(0x1B, 0x2A, 33), at => job.Skip(at + 5).Take((job[at + 3] + 256 * job[at + 4]) * 3).Any(b => b != 0));
+
+            // A second sale on the same screen, with Show zero off: a cash page of its own, whose
+            // 0 key still types 0; 10 for Tea's 2 gives 8 back.
+            view.ViewModel.InMemoryDataRepository.Properties.Update(Constants.IsShowZero, false.ToString());
+            Scan(view, "2000000000001");
+            var second = view.ViewModel.CurrentTicket;
+            ((System.Threading.Tasks.Task)typeof(MaterialView).GetMethod("OnPayment", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { true })).Wait();
+            var secondCash = Assert.IsType<CashPage>(Host.Launcher.ShownPage());
+            Assert.NotSame(cash, secondCash);
+            pad = secondCash.FindByName<KeyboardNumbersPad>("NumbersPad");
+            foreach (string key in new[] { "1", "0", AppResources.Enter })
+                ((IButtonController)Tree(pad).OfType<Button>().First(b => b.Text == key)).SendClicked();
+            Assert.Equal(8d.ToPrice(), secondCash.ViewModel.ChangeDueStr);
+            secondCash.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() == view && view.ViewModel.CurrentTicket != second ? view : null));
+            Numbered(view);
+            Assert.Equal(2, DataRepository.TicketsService.GetTicket(second.Guid).Result.Net, 6);
+            Assert.Equal(2, DataRepository.TicketsService.GetShiftTickets(TicketState.Paid).Result.Count);
         }
 
         [Fact]

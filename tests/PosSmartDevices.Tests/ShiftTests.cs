@@ -339,6 +339,8 @@ namespace PosSmartDevices.Tests
             var digest = AppStart.WaitFor(() => Host.Launcher.ShownPage() as ShiftDigestPage);
             var groups = AppStart.WaitFor(() => digest.viewModel.ExpandedGroups);
             Assert.Equal(30, groups.Single(g => g.Note == AppResources.CurrentCashBalance).SumTransactionTotal);
+            Click(digest, AppResources.Close);
+            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as RegisterPage));
 
             // An Offline close sends the shift's local operations to the back office first.
             CloseShift(backOffice, register, 30, false);

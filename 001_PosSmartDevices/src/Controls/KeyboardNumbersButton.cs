@@ -14,7 +14,7 @@ namespace PosSmartDevices.Controls
         {
             // Throws if the style key is absent from Application.Current.Resources.
             Style = (Style)Application.Current.Resources["KeyboardNumbersButtonStyle"];
-            Text = text.ToLocalizedString();
+            Text = text.ToLocalizedString(false);
             Clicked += onClick;
             // Uses the raw key text so that test ids stay the same across languages.
             AutomationId = $"Button_KeyboardNumbersPad_{text}";

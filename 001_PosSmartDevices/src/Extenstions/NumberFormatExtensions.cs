@@ -164,10 +164,11 @@ namespace PosSmartDevices.Extenstions
             return !GetIsArabicNumbers() && (Configuration.IsRtl());
         }
 
-        public static string ToLocalizedString(this string number)
+        public static string ToLocalizedString(this string number, bool blankZero = true)
         {
-            // Only the exact text "0" is blanked; "0.00" passes through.
-            if (!GetIsShowZero() && number == "0")
+            // Only the exact text "0" is blanked, and not where it is typed (a key's caption);
+            // "0.00" passes through.
+            if (blankZero && !GetIsShowZero() && number == "0")
                 return string.Empty;
 
             return IsIndianNumbers() ? ConvertToIndianNumerals(number) : number;
