@@ -92,6 +92,17 @@ namespace PosSmartDevices.Tests
             entry.SendCompleted();
         }
 
+        /// <summary>The sale screen's cash button: the cash page shown, the amount typed on its pad and Enter pressed.</summary>
+        private static CashPage CashPaid(MaterialView view, params string[] keys)
+        {
+            ((System.Threading.Tasks.Task)typeof(MaterialView).GetMethod("OnPayment", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { true })).Wait();
+            var cash = Assert.IsType<CashPage>(Host.Launcher.ShownPage());
+            var pad = cash.FindByName<KeyboardNumbersPad>("NumbersPad");
+            foreach (string key in keys.Append(AppResources.Enter))
+                ((IButtonController)Tree(pad).OfType<Button>().First(b => b.Text == key)).SendClicked();
+            return cash;
+        }
+
         [Fact]
         public void ATicketOfSeveralItemsIsPaidSavedAndPrinted()
         {
@@ -125,11 +136,7 @@ namespace PosSmartDevices.Tests
             Assert.Equal(14.4, ticket.Net, 6);
 
             // Cash: 20 typed on the pad and Enter give the change; the print view's button pays.
-            ((System.Threading.Tasks.Task)typeof(MaterialView).GetMethod("OnPayment", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { true })).Wait();
-            var cash = Assert.IsType<CashPage>(Host.Launcher.ShownPage());
-            var pad = cash.FindByName<KeyboardNumbersPad>("NumbersPad");
-            foreach (string key in new[] { "2", "0", AppResources.Enter })
-                ((IButtonController)Tree(pad).OfType<Button>().First(b => b.Text == key)).SendClicked();
+            var cash = CashPaid(view, "2", "0");
             Assert.Equal(5.6.ToPrice(), cash.ViewModel.ChangeDueStr);
             cash.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
 
@@ -149,12 +156,8 @@ namespace PosSmartDevices.Tests
             view.ViewModel.InMemoryDataRepository.Properties.Update(Constants.IsShowZero, false.ToString());
             Scan(view, "2000000000001");
             var second = view.ViewModel.CurrentTicket;
-            ((System.Threading.Tasks.Task)typeof(MaterialView).GetMethod("OnPayment", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { true })).Wait();
-            var secondCash = Assert.IsType<CashPage>(Host.Launcher.ShownPage());
+            var secondCash = CashPaid(view, "1", "0");
             Assert.NotSame(cash, secondCash);
-            pad = secondCash.FindByName<KeyboardNumbersPad>("NumbersPad");
-            foreach (string key in new[] { "1", "0", AppResources.Enter })
-                ((IButtonController)Tree(pad).OfType<Button>().First(b => b.Text == key)).SendClicked();
             Assert.Equal(8d.ToPrice(), secondCash.ViewModel.ChangeDueStr);
             secondCash.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
             Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() == view && view.ViewModel.CurrentTicket != second ? view : null));
