@@ -204,7 +204,8 @@ namespace PosSmartDevices.Tests
             grid.Tap(grid.Rows.Single(r => r.RowData is DeliveryTripCount).RowIndex);
             var closing = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryTripClosingOutOrdersPage);
             var model = (DeliveryTripClosingOutOrdersPageViewModel)closing.BindingContext;
-            Assert.NotNull(AppStart.WaitFor(() => model.Orders?.SingleOrDefault()));
+            // Loaded: the trip's order and its event, which each action sets.
+            Assert.NotNull(AppStart.WaitFor(() => model.OrdersEvents?.Count == 1 ? model.Orders.SingleOrDefault() : null));
 
             // Every order delivered, then Done: each saved as a paid sale with the next sales number.
             Press(closing, AppResources.Delivered);
@@ -239,7 +240,8 @@ namespace PosSmartDevices.Tests
             action.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(action);
             var closing = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryTripClosingOutOrdersPage);
             var model = (DeliveryTripClosingOutOrdersPageViewModel)closing.BindingContext;
-            Assert.NotNull(AppStart.WaitFor(() => model.Orders?.SingleOrDefault()));
+            // Loaded: the trip's order and its event, which each action sets.
+            Assert.NotNull(AppStart.WaitFor(() => model.OrdersEvents?.Count == 1 ? model.Orders.SingleOrDefault() : null));
 
             // Delivered; the driver hands in 15 of the 20 he collected.
             Press(closing, AppResources.Delivered);

@@ -85,6 +85,20 @@ namespace PosSmartDevices.Tests
             grid.Tap(grid.Rows.Single(r => r.RowData == row).RowIndex);
         }
 
+        /// <summary>
+        /// Does what takes the user back to the sale screen and waits until it has come on screen
+        /// (its appearing done) and shows what is expected, as the user sees it before touching it.
+        /// </summary>
+        private static void BackOnSaleScreen(MaterialView sale, Action action, Func<bool> expected)
+        {
+            bool appeared = false;
+            EventHandler handler = (sender, e) => appeared = true;
+            sale.Appearing += handler;
+            action();
+            Assert.NotNull(AppStart.WaitFor(() => appeared && expected() ? sale : null));
+            sale.Appearing -= handler;
+        }
+
         /// <summary>Taps the sale screen's pay button.</summary>
         private static void Pay(MaterialView sale) => Tap((View)typeof(MaterialView).GetField("paymentLayout", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sale));
 
@@ -117,8 +131,8 @@ namespace PosSmartDevices.Tests
             AppStart.WaitFor(() => ((System.Collections.IEnumerable)list.ItemsSource)?.Cast<object>().FirstOrDefault());
             list.Tap(((System.Collections.IEnumerable)list.ItemsSource).Cast<PageModels.Customers.CustomerViewModel>().Single(c => c.GUID == Customer));
             Press(customers, AppResources.Ok);
-            var orderSaleModel = (OrderSalePageViewModel)orderSale.BindingContext;
-            Assert.NotNull(AppStart.WaitFor(() => orderSaleModel.IsNewOrderEnable ? orderSaleModel : null));
+            var newOrder = orderSale.FindByName<Button>("newOrder");
+            Assert.NotNull(AppStart.WaitFor(() => newOrder.IsEnabled ? newOrder : null));
             Press(orderSale, AppResources.NewTransaction);
             var order = Popup<OrderPage>();
 
@@ -130,15 +144,13 @@ namespace PosSmartDevices.Tests
             Assert.NotNull(AppStart.WaitFor(() => pickup || order.ViewModel.AreaDeliveryFee == 5 ? order : null));
             Tree(order).OfType<TimePicker>().Single().Time = new TimeSpan(20, 30, 0);
             Tree(order).OfType<Entry>().Last().Text = "1";
-            Press(order, AppResources.Done);
-            Assert.NotNull(AppStart.WaitFor(() => sale.ViewModel.IsOrder ? sale : null));
+            BackOnSaleScreen(sale, () => Press(order, AppResources.Done), () => sale.ViewModel.IsOrder);
             sale.ViewModel.AddItem(Tea);
             Pay(sale);
             var save = AppStart.WaitFor(() => Host.Launcher.ShownPage() as SaveOrderPage);
             var number = sale.ViewModel.CurrentTicket.Number;
-            Press(save, AppResources.NewTransaction);
             // Back on the sale screen with a new sales ticket, numbered after the order's.
-            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == number + 1 ? sale : null));
+            BackOnSaleScreen(sale, () => Press(save, AppResources.NewTransaction), () => !sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == number + 1);
         }
 
         [Fact]
@@ -223,15 +235,12 @@ namespace PosSmartDevices.Tests
             TapRow(orders.FindByName<Controls.DataGrid>("orderGrid"), AppStart.WaitFor(() => model.Orders?.SingleOrDefault()));
             var review = Popup<OrderReviewPage>();
             Assert.NotNull(AppStart.WaitFor(() => review.ViewModel.IsEditOrderButtonEnable ? review : null));
-            ((IButtonController)review.FindByName<Button>("EditOrderButton")).SendClicked();
-
             // The order back on the sale screen: one more tea, then saved again over the same order.
-            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 1 ? sale : null));
+            BackOnSaleScreen(sale, () => ((IButtonController)review.FindByName<Button>("EditOrderButton")).SendClicked(), () => sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 1);
             sale.ViewModel.AddItem(Tea);
             Pay(sale);
             var save = AppStart.WaitFor(() => Host.Launcher.ShownPage() as SaveOrderPage);
-            Press(save, AppResources.NewTransaction);
-            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && !sale.ViewModel.IsOrder ? sale : null));
+            BackOnSaleScreen(sale, () => Press(save, AppResources.NewTransaction), () => !sale.ViewModel.IsOrder);
             var saved = Orders(backOffice).Single();
             Assert.Equal(2.0, saved["TicketItems"].AsArray().Sum(i => (double)i["Qty"]));
             Settle();
@@ -247,8 +256,7 @@ namespace PosSmartDevices.Tests
             var closing = AppStart.WaitFor(() => Host.Launcher.ShownPage() as OrderSalePage);
             var order = AppStart.WaitFor(() => ((OrderSalePageViewModel)closing.BindingContext).Orders?.SingleOrDefault());
             TapRow(closing.FindByName<Controls.DataGrid>("orderGrid"), order);
-            ((IButtonController)Popup<OrderReviewPage>().FindByName<Button>("DoneButton")).SendClicked();
-            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() is MaterialView && sale.ViewModel.CurrentTicket.IsClosingOut ? sale : null));
+            BackOnSaleScreen(sale, () => ((IButtonController)Popup<OrderReviewPage>().FindByName<Button>("DoneButton")).SendClicked(), () => sale.ViewModel.CurrentTicket.IsClosingOut);
 
             Pay(sale);
             // Paid in cash: the ticket's net taken, Enter, then the new transaction on the print panel.
