@@ -147,6 +147,20 @@ namespace PosSmartDevices.Tests
             Assert.NotNull(AppStart.WaitFor(() => checkBox.IsChecked == false ? checkBox : null, 60));
         }
 
+        /// <summary>
+        /// Does what takes the user back to the page and waits until it has come on screen (its
+        /// appearing done) and shows what is expected, as the user sees it before touching it.
+        /// </summary>
+        public static void BackOnScreen(Page page, Action action, Func<bool> expected)
+        {
+            bool appeared = false;
+            EventHandler handler = (sender, e) => appeared = true;
+            page.Appearing += handler;
+            action();
+            Assert.NotNull(AppStart.WaitFor(() => appeared && expected() ? page : null));
+            page.Appearing -= handler;
+        }
+
         private static IEnumerable<Element> Descendants(Element element) =>
             ((IElementController)element).LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));
 

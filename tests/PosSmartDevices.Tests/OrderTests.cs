@@ -85,20 +85,6 @@ namespace PosSmartDevices.Tests
             grid.Tap(grid.Rows.Single(r => r.RowData == row).RowIndex);
         }
 
-        /// <summary>
-        /// Does what takes the user back to the sale screen and waits until it has come on screen
-        /// (its appearing done) and shows what is expected, as the user sees it before touching it.
-        /// </summary>
-        private static void BackOnSaleScreen(MaterialView sale, Action action, Func<bool> expected)
-        {
-            bool appeared = false;
-            EventHandler handler = (sender, e) => appeared = true;
-            sale.Appearing += handler;
-            action();
-            Assert.NotNull(AppStart.WaitFor(() => appeared && expected() ? sale : null));
-            sale.Appearing -= handler;
-        }
-
         /// <summary>Taps the sale screen's pay button.</summary>
         private static void Pay(MaterialView sale) => Tap((View)typeof(MaterialView).GetField("paymentLayout", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sale));
 
@@ -144,13 +130,13 @@ namespace PosSmartDevices.Tests
             Assert.NotNull(AppStart.WaitFor(() => pickup || order.ViewModel.AreaDeliveryFee == 5 ? order : null));
             Tree(order).OfType<TimePicker>().Single().Time = new TimeSpan(20, 30, 0);
             Tree(order).OfType<Entry>().Last().Text = "1";
-            BackOnSaleScreen(sale, () => Press(order, AppResources.Done), () => sale.ViewModel.IsOrder);
+            Journey.BackOnScreen(sale, () => Press(order, AppResources.Done), () => sale.ViewModel.IsOrder);
             sale.ViewModel.AddItem(Tea);
             Pay(sale);
             var save = AppStart.WaitFor(() => Host.Launcher.ShownPage() as SaveOrderPage);
             var number = sale.ViewModel.CurrentTicket.Number;
             // Back on the sale screen with a new sales ticket, numbered after the order's.
-            BackOnSaleScreen(sale, () => Press(save, AppResources.NewTransaction), () => !sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == number + 1);
+            Journey.BackOnScreen(sale, () => Press(save, AppResources.NewTransaction), () => !sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == number + 1);
         }
 
         [Fact]
@@ -236,11 +222,11 @@ namespace PosSmartDevices.Tests
             var review = Popup<OrderReviewPage>();
             Assert.NotNull(AppStart.WaitFor(() => review.ViewModel.IsEditOrderButtonEnable ? review : null));
             // The order back on the sale screen: one more tea, then saved again over the same order.
-            BackOnSaleScreen(sale, () => ((IButtonController)review.FindByName<Button>("EditOrderButton")).SendClicked(), () => sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 1);
+            Journey.BackOnScreen(sale, () => ((IButtonController)review.FindByName<Button>("EditOrderButton")).SendClicked(), () => sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 1);
             sale.ViewModel.AddItem(Tea);
             Pay(sale);
             var save = AppStart.WaitFor(() => Host.Launcher.ShownPage() as SaveOrderPage);
-            BackOnSaleScreen(sale, () => Press(save, AppResources.NewTransaction), () => !sale.ViewModel.IsOrder);
+            Journey.BackOnScreen(sale, () => Press(save, AppResources.NewTransaction), () => !sale.ViewModel.IsOrder);
             var saved = Orders(backOffice).Single();
             Assert.Equal(2.0, saved["TicketItems"].AsArray().Sum(i => (double)i["Qty"]));
             Settle();
@@ -256,7 +242,7 @@ namespace PosSmartDevices.Tests
             var closing = AppStart.WaitFor(() => Host.Launcher.ShownPage() as OrderSalePage);
             var order = AppStart.WaitFor(() => ((OrderSalePageViewModel)closing.BindingContext).Orders?.SingleOrDefault());
             TapRow(closing.FindByName<Controls.DataGrid>("orderGrid"), order);
-            BackOnSaleScreen(sale, () => ((IButtonController)Popup<OrderReviewPage>().FindByName<Button>("DoneButton")).SendClicked(), () => sale.ViewModel.CurrentTicket.IsClosingOut);
+            Journey.BackOnScreen(sale, () => ((IButtonController)Popup<OrderReviewPage>().FindByName<Button>("DoneButton")).SendClicked(), () => sale.ViewModel.CurrentTicket.IsClosingOut);
 
             Pay(sale);
             // Paid in cash: the ticket's net taken, Enter, then the new transaction on the print panel.

@@ -138,9 +138,7 @@ namespace PosSmartDevices.Tests
             // Cash: 20 typed on the pad and Enter give the change; the print view's button pays.
             var cash = CashPaid(view, "2", "0");
             Assert.Equal(5.6.ToPrice(), cash.ViewModel.ChangeDueStr);
-            cash.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
-
-            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() as MaterialView));
+            Journey.BackOnScreen(view, () => cash.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null), () => Host.Launcher.ShownPage() == view);
             Numbered(view);
             Assert.NotSame(ticket, view.ViewModel.CurrentTicket);
             Assert.Empty(view.ViewModel.CurrentTicket.TicketItems);
@@ -159,8 +157,7 @@ namespace PosSmartDevices.Tests
             var secondCash = CashPaid(view, "1", "0");
             Assert.NotSame(cash, secondCash);
             Assert.Equal(8d.ToPrice(), secondCash.ViewModel.ChangeDueStr);
-            secondCash.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null);
-            Assert.NotNull(AppStart.WaitFor(() => Host.Launcher.ShownPage() == view && view.ViewModel.CurrentTicket != second ? view : null));
+            Journey.BackOnScreen(view, () => secondCash.FindByName<PrinterSettingView>("printSettingView").ViewModel.NewTicketComand.Execute(null), () => view.ViewModel.CurrentTicket != second);
             Numbered(view);
             Assert.Equal(2, DataRepository.TicketsService.GetTicket(second.Guid).Result.Net, 6);
             Assert.Equal(2, DataRepository.TicketsService.GetShiftTickets(TicketState.Paid).Result.Count);

@@ -238,8 +238,9 @@ namespace PosSmartDevices.Tests
         /// <summary>The sale screen's payment page for the current ticket, as its pay button opens it.</summary>
         private static PaymentPage Payment(MaterialView view)
         {
-            var page = new PaymentPage(view.ViewModel, view.ViewModel.CurrentTicket);
-            App.Navigator.Navigation.PushModalAsync(page);
+            var button = Tree(view).OfType<StackLayout>().First(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => Equals(t.CommandParameter, false)));
+            button.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(button);
+            var page = AppStart.WaitFor(() => Host.Launcher.ShownPage() as PaymentPage);
             AppStart.WaitFor(() => page.ViewModel.PaymentMethods?.Count > 0 ? page : null);
             return page;
         }
@@ -273,8 +274,7 @@ namespace PosSmartDevices.Tests
             var returned = view.ViewModel.CurrentTicket;
             var page = Payment(view);
             page.ViewModel.PaymentMethods.Single(m => m.PaymentMethodType == PaymentMethods.ReturnCoupon).PaymentValue = 5;
-            page.OnPaidClicked(null, EventArgs.Empty);
-            Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.CurrentTicket != returned ? view : null));
+            Journey.BackOnScreen(view, () => page.OnPaidClicked(null, EventArgs.Empty), () => view.ViewModel.CurrentTicket != returned);
             var coupon = returned.TicketModel.ReturnCoupon;
             Assert.Equal(5d, coupon.Amount);
             Assert.NotEmpty(printer.Jobs().Single());
@@ -286,8 +286,7 @@ namespace PosSmartDevices.Tests
             var method = Verify(page, coupon.Code);
             Assert.NotNull(AppStart.WaitFor(() => method.Coupon));
             method.OnDoneCommand.Execute(null);
-            page.OnPaidClicked(null, EventArgs.Empty);
-            Assert.NotNull(AppStart.WaitFor(() => view.ViewModel.CurrentTicket != sale ? view : null));
+            Journey.BackOnScreen(view, () => page.OnPaidClicked(null, EventArgs.Empty), () => view.ViewModel.CurrentTicket != sale);
             var spent = DataRepository.TicketsService.GetTicket(sale.Guid).Result.ReturnCouponPaymentMethods.Single();
             Assert.Equal((coupon.GUID, true, 5d), (spent.ReturnCouponGUID, spent.IsReceipt, spent.Amount));
 
