@@ -34,9 +34,10 @@ namespace Xamarin.Forms.Platform.Android
             application.DescendantAdded += (sender, e) => Attach(e.Element);
             application.ModalPushed += (sender, e) =>
             {
+                // As on Android, the modal page appears as it is attached, then the page it covers disappears.
                 Attach(e.Modal);
-                Below(e.Modal)?.SendDisappearing();
                 e.Modal.SendAppearing();
+                Below(e.Modal)?.SendDisappearing();
             };
             application.ModalPopped += (sender, e) =>
             {

@@ -259,7 +259,8 @@ namespace PosSmartDevices.Tests
             salesOrder.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(salesOrder);
             var order = Modal<OrderSalePage>();
             var plus = order.FindByName<View>("addCustomerImg");
-            plus.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(plus);
+            // Its tap is attached as the page appears.
+            AppStart.WaitFor(() => plus.GestureRecognizers.OfType<TapGestureRecognizer>().SingleOrDefault()).SendTapped(plus);
             customers = AppStart.WaitFor(() => PopupNavigation.Instance.PopupStack.OfType<CustomersPage>().LastOrDefault());
             AppStart.WaitFor(() => customers.ViewModel.Customers);
             customers.FindByName<CustomListView>("customerListView").Tap(customers.ViewModel.FilterdCustomers.Last());

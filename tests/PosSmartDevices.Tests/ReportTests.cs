@@ -144,7 +144,8 @@ namespace PosSmartDevices.Tests
 
             var page = Assert.IsType<SalesAnalysisReportPage>(Tap(reports, ReportMenuItem.SalesAnalysis));
             var model = page.ViewModel;
-            Assert.NotNull(AppStart.WaitFor(() => model.BestProfitMaterials));
+            // Loaded: the last figure the page model reads.
+            Assert.NotNull(AppStart.WaitFor(() => model.MaxProfitPercentLocale));
             // The shift against the former one (11 against 4: +175%), the month so far (15, none the month before).
             Assert.Equal("Local " + 11.0.ToPrice(), model.CurrentShiftSalesValue);
             Assert.Equal(string.Format(AppResources.SalesAnalysisRptCurrentShiftSalesValueVarianceDescription, 175.0.ToPrice(), 4.0.ToPrice()), model.PreviousShiftSalesValue);
