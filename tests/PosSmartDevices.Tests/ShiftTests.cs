@@ -74,9 +74,6 @@ namespace PosSmartDevices.Tests
             AppStart.Wipe();
             var root = Journey.LoggedIn(freshSync ? Journey.Synced(backOffice, Journey.OnlineStation) : Journey.SyncedStation(backOffice, station));
             var register = Assert.IsType<RegisterPage>(Host.Launcher.ShownPage());
-            // Android shows a master-detail page's detail with it, so the page in the detail appears
-            // (and hooks its page model's messages); the Android stand-in doesn't send that yet.
-            register.SendAppearing();
             // A service that keeps the repository it first met, as a new process would meet the new one.
             typeof(SqlLiteShiftService).GetField("_inMemoryDataRepository", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(SqlLiteDataRepository.ShiftService, InMemoryDataRepository.GetInMemoryDataRepository());
             Tap(register, "openShiftButton");
