@@ -89,7 +89,7 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>Taps the sale screen's pay button: PaymentPage shown with its methods.</summary>
-        private static PaymentPage Pay(MaterialView view)
+        internal static PaymentPage Pay(MaterialView view)
         {
             var button = Tree(view).OfType<StackLayout>().First(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => Equals(t.CommandParameter, false)));
             button.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(button);

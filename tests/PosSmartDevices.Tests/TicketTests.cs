@@ -235,16 +235,6 @@ namespace PosSmartDevices.Tests
             Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Message == AppResources.SalesMustGreaterThanReturns);
         }
 
-        /// <summary>The sale screen's payment page for the current ticket, as its pay button opens it.</summary>
-        private static PaymentPage Payment(MaterialView view)
-        {
-            var button = Tree(view).OfType<StackLayout>().First(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => Equals(t.CommandParameter, false)));
-            button.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(button);
-            var page = AppStart.WaitFor(() => Host.Launcher.ShownPage() as PaymentPage);
-            AppStart.WaitFor(() => page.ViewModel.PaymentMethods?.Count > 0 ? page : null);
-            return page;
-        }
-
         /// <summary>On the payment page, picks the coupon method, types the code and taps Verify; returns the method's view model.</summary>
         private static RecieveReturnCouponPaymentMethod Verify(PaymentPage page, string code)
         {
@@ -272,7 +262,7 @@ namespace PosSmartDevices.Tests
             AppStart.WaitFor(() => view.ViewModel.CurrentTicket.Type == (int)TicketType.ReturnedSales ? view : null);
             view.ViewModel.AddItem(Cake, qty: 1);
             var returned = view.ViewModel.CurrentTicket;
-            var page = Payment(view);
+            var page = PaymentTests.Pay(view);
             page.ViewModel.PaymentMethods.Single(m => m.PaymentMethodType == PaymentMethods.ReturnCoupon).PaymentValue = 5;
             Journey.BackOnScreen(view, () => page.OnPaidClicked(null, EventArgs.Empty), () => view.ViewModel.CurrentTicket != returned);
             var coupon = returned.TicketModel.ReturnCoupon;
@@ -282,7 +272,7 @@ namespace PosSmartDevices.Tests
             // A sale of the same value paid by receiving the coupon, which the back office knows.
             view.ViewModel.AddItem(Cake, qty: 1);
             var sale = view.ViewModel.CurrentTicket;
-            page = Payment(view);
+            page = PaymentTests.Pay(view);
             var method = Verify(page, coupon.Code);
             Assert.NotNull(AppStart.WaitFor(() => method.Coupon));
             method.OnDoneCommand.Execute(null);
@@ -292,7 +282,7 @@ namespace PosSmartDevices.Tests
 
             // Spent once, it is refused the next time.
             view.ViewModel.AddItem(Cake, qty: 1);
-            page = Payment(view);
+            page = PaymentTests.Pay(view);
             int shown = UserDialogs.Shown.Count;
             Verify(page, coupon.Code);
             Assert.NotNull(AppStart.WaitFor(() => UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == AppResources.UsedCopunCode)));
