@@ -23,7 +23,7 @@ namespace PosSmartDevices.Behaviors
             // TryParse fails on null, empty, a lone "-" and values beyond Int32, so an emptied
             // field gets its old text back.
             bool isValid = Int32.TryParse(args.NewTextValue, out result);
-            if (!isValid)
+            if (!isValid && (string.IsNullOrEmpty(args.OldTextValue) ? !string.IsNullOrEmpty(args.NewTextValue) : Int32.TryParse(args.OldTextValue, out result)))
                 ((Entry)sender).Text = args.OldTextValue;
         }
     }
