@@ -44,7 +44,7 @@ namespace PosSmartDevices.Common
         /// </summary>
         public void HandelAddedItem(TicketItemViewModel ticketItem)
         {
-            switch (GetCodingType())
+            switch (_itemCodingInfo == null ? CodingType.None : GetCodingType())
             {
                 case CodingType.None:
                     ticketItem.Qty = 1;
