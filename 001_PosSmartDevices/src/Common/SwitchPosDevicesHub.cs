@@ -40,6 +40,7 @@ namespace PosSmartDevices.Common
             try
             {
                 await _hubConnection.Start();
+                _hubConnection.Closed -= HubConnection_Closed;
                 _hubConnection.Closed += HubConnection_Closed;
             }
             catch (Exception ex)
