@@ -81,6 +81,7 @@ namespace PosSmartDevices.Controls.CustomControls.CustomRadioButton
                 }
                 else
                 {
+                    SelectedIndex = radioButton.Id;
                     CheckedChanged?.Invoke(sender, radioButton.Id);
                 }
             }
@@ -104,7 +105,7 @@ namespace PosSmartDevices.Controls.CustomControls.CustomRadioButton
                 // Only checks the matching button; unchecking the others is left to
                 // OnCheckedChanged. A SelectedIndex set before ItemsSource finds no buttons and
                 // checks nothing.
-                if (radioButton.Id == radioGroup.SelectedIndex)
+                if (radioButton.Id == radioGroup.SelectedIndex && !radioButton.Checked)
                 {
                     radioButton.Checked = true;
                 }
