@@ -112,9 +112,8 @@ namespace PosSmartDevices.Controls.CustomControls.CustomRadioButton
             {
                 this.Children.Add(this._label1, 1, 0);
                 this.Children.Add(this._label2, 2, 0);
-                // Column 2 is shared with the second caption, so in this layout the button
-                // overlaps the second caption rather than sitting in column 0.
-                this.Children.Add(this._customRadioButton, 2, 0);
+                // The button sits in the 20-wide column 0, as in the other layout.
+                this.Children.Add(this._customRadioButton, 0, 0);
             }
           }
         protected override void OnPropertyChanged(string propertyName)
