@@ -44,8 +44,8 @@ namespace PosSmartDevices.Controls.ExpandableContentView
 		}
 
         /// <summary>
-        /// Each call appends a new banner, notice and offer rows to the existing layout without
-        /// clearing it, so calling it twice shows everything twice.
+        /// Each call clears the existing layout and then adds a new banner, notice and offer rows,
+        /// so calling it again shows the current list once.
         /// </summary>
         public void DataBind(bool isViewAllOffers = true)
         {                      
@@ -58,6 +58,7 @@ namespace PosSmartDevices.Controls.ExpandableContentView
                 Source = ImageResourceExtension.GetImageSource("SpecialOffers128.png")
             };
 
+            vMainLayout.Children.Clear();
             vMainLayout.Children.Add(bannerImage);
 
             var offerLabel = new Xamarin.Forms.Label
