@@ -126,7 +126,7 @@ namespace PosSmartDevices.Controls
             try
             {
                 InvokeEvent(this.Tapped, sender, args); ;
-                ExecuteCommand(this.TappedCommand);
+                ExecuteCommand(this.TappedCommand, this.TappedCommandParameter);
             }
             catch (Exception e)
             { var innerMessage = e.InnerException?.Message; }
@@ -139,22 +139,22 @@ namespace PosSmartDevices.Controls
         void ExcuteLongPressTap(object sender, TouchTracking.TouchActionEventArgs args)
         {
             InvokeEvent(this.LongPressed, sender, args); ;
-            ExecuteCommand(this.LongPressedCommand);
+            ExecuteCommand(this.LongPressedCommand, this.LongPressedCommandParameter);
         }
         void InvokeEvent(Action<object, EventArgs> ev, object sender, EventArgs args)
         {
             ev?.Invoke(sender, args);
         }
         /// <summary>
-        /// The command is always called with a null parameter; a null command or CanExecute
+        /// The command is called with the given parameter; a null command or CanExecute
         /// returning false makes this a no-op.
         /// </summary>
-        void ExecuteCommand(Command command)
+        void ExecuteCommand(Command command, object parameter)
         {
             if (command == null) return;
-            if (command.CanExecute(null))
+            if (command.CanExecute(parameter))
             {
-                command.Execute(null);
+                command.Execute(parameter);
             }
         }
 
