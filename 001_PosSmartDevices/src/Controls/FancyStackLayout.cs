@@ -123,27 +123,27 @@ namespace PosSmartDevices.Controls
         void ExecuteTap(object sender,EventArgs args)
         {
             InvokeEvent(this.Tapped, sender, args); ;
-            ExecuteCommand(this.TappedCommand);
+            ExecuteCommand(this.TappedCommand, this.TappedCommandParameter);
         }
         void ExcuteLongPressTap(object sender, TouchTracking.TouchActionEventArgs args)
         {
             InvokeEvent(this.LongPressed, sender, args); ;
-            ExecuteCommand(this.LongPressedCommand);
+            ExecuteCommand(this.LongPressedCommand, this.LongPressedCommandParameter);
         }
         void InvokeEvent(Action<object, EventArgs> ev, object sender, EventArgs args)
         {
             ev?.Invoke(sender, args);
         }
         /// <summary>
-        /// The command runs with a null parameter after CanExecute(null) passes, and does nothing
+        /// The command runs with the given parameter after CanExecute passes, and does nothing
         /// when the command is null.
         /// </summary>
-        void ExecuteCommand(Command command)
+        void ExecuteCommand(Command command, object parameter)
         {
             if (command == null) return;
-            if (command.CanExecute(null))
+            if (command.CanExecute(parameter))
             {
-                command.Execute(null);
+                command.Execute(parameter);
             }
         }
 
