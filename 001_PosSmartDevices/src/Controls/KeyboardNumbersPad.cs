@@ -287,6 +287,7 @@ namespace PosSmartDevices.Controls
                 // Keeps _valueStr in step with an outside change, so later key presses continue
                 // from the new text.
                 _valueStr = DisplayText;
+                _commaIsUsed = DisplayText != null && DisplayText.Contains(".");
                 // An empty string reports 0. A null DisplayText is passed to ConvertToDouble.
                 OnChange(DisplayText == string.Empty ? 0 : DisplayText.ConvertToDouble());
             }
