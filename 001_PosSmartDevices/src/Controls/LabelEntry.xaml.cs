@@ -19,11 +19,11 @@ namespace PosSmartDevices.Controls
             BindableProperty.Create<LabelEntry, string>(w => w.EntryPlaceholder, null, BindingMode.OneWay);
 
         /// <summary>
-        /// Text typed in the entry is written back here through OnEntryTextChanged, even though the
-        /// mode is OneWay.
+        /// Text typed in the entry is written back here through OnEntryTextChanged, and the TwoWay
+        /// mode passes it on to the bound source.
         /// </summary>
         public static readonly BindableProperty EntryTextProperty =
-            BindableProperty.Create<LabelEntry, string>(w => w.EntryText, null, BindingMode.OneWay);
+            BindableProperty.Create<LabelEntry, string>(w => w.EntryText, null, BindingMode.TwoWay);
 
         public static readonly BindableProperty EntryKeyboardProperty =
             BindableProperty.Create<LabelEntry, Keyboard>(w => w.EntryKeyboard, null, BindingMode.OneWay);
@@ -133,6 +133,8 @@ namespace PosSmartDevices.Controls
             EntryText = e.NewTextValue;
         }
 
+        private EventHandler attachedEntryCompleted;
+
         protected override void OnPropertyChanged(string propertyName)
         {
             base.OnPropertyChanged(propertyName);
@@ -176,10 +178,11 @@ namespace PosSmartDevices.Controls
             }
             if (propertyName == EntryCompletedProperty.PropertyName)
             {
-                // Each time this property is set, one more handler is added and none is removed.
-                // The current handler is bound at the moment it is assigned, so it must not be
-                // null.
-                entry.Completed += EntryCompleted.Invoke;
+                // Each time this property is set, the previous handler is removed and the current
+                // one, if any, is added.
+                entry.Completed -= attachedEntryCompleted;
+                attachedEntryCompleted = EntryCompleted;
+                entry.Completed += attachedEntryCompleted;
             }
         }
 
