@@ -189,7 +189,9 @@ namespace PosSmartDevices.Controls
             var control = bindable as LabelSegmentControl;
             if (control == null)
                 return;
-            control.IsVisible = newValue;
+            control._segment.IsVisible = control.IsSegmentControlVisible;
+            control.copiesNumberEntryLayout.IsVisible = control.IsEntryVisible;
+            control.copiesNumberEntry.IsVisible = control.IsEntryVisible;
         }
 
         private static void OnSelectedSegmentPropertyChanged(BindableObject bindable, int oldValue, int newValue)
