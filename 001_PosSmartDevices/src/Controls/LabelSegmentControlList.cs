@@ -29,10 +29,10 @@ namespace PosSmartDevices.Controls
 		static void OnItemsSourceChanged(BindableObject bindable, List<StationPrinterAdditionalCopyViewModel> oldValue, List<StationPrinterAdditionalCopyViewModel> newValue)
 		{
 			// Children are cleared before the null check, so a non-LabelSegmentControlList
-			// bindable throws here; a null newValue also throws in the loop.
+			// bindable throws here; a null newValue just leaves the rows cleared.
 			var uc = bindable as LabelSegmentControlList;
 			uc.Children.Clear();
-			if (uc != null)
+			if (uc != null && newValue != null)
 			{
 				// One LabelSegmentControl per copy setting, bound to that item as Source rather
 				// than through BindingContext, so rows keep their item whatever context the list
