@@ -21,6 +21,8 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
+            gridView.Children.Clear();
+            gridView.ColumnDefinitions.Clear();
             // The 'as' cast yields null for any other item type or a null context. In that case no
             // currency columns are added.
             var bindItem = BindingContext as ShiftDiegstDetailItem;
