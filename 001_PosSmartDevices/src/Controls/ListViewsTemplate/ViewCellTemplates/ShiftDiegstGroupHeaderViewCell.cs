@@ -116,12 +116,15 @@ namespace PosSmartDevices.Controls.ListViewsTemplate.ViewCellTemplates
 
         /// <summary>
         /// Runs each time a context is assigned, including when the list reuses this cell. Columns
-        /// and labels are only ever added here, never cleared, so a reused cell keeps the previous
+        /// and labels from the previous context are cleared first, then rebuilt for the bound
         /// group's currencies. Any other context type is skipped.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
+
+            gridView.Children.Clear();
+            gridView.ColumnDefinitions.Clear();
 
             if (!(BindingContext is ShiftDiegstGroup parentGroup)) return;
 
