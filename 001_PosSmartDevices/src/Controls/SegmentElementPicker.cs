@@ -74,7 +74,7 @@ namespace PosSmartDevices.Controls
         /// <summary>
         /// LoadSegmentElementDataSource must run before SetDataSource, because SetDataSource reads
         /// the collections it fills. With an empty guid, or an item without segments,
-        /// SegmentElementDataSource stays null and SetDataSource would throw.
+        /// SegmentElementDataSource stays null and SetDataSource sets nothing.
         /// </summary>
         public void InitializeControl()
         {
@@ -92,7 +92,7 @@ namespace PosSmartDevices.Controls
 
         private void SetDataSource()
         {
-            if (SegmentElementDataSource.Count > 0)
+            if (SegmentElementDataSource != null && SegmentElementDataSource.Count > 0)
             {
                 // A single column is given as a flat list of strings instead of a list of columns,
                 // so the picker shows it as one column.
@@ -112,7 +112,7 @@ namespace PosSmartDevices.Controls
 
             // SelectedSegmentElement holds one initial value per column. With one column the value
             // itself is selected, not a one-element list.
-            if (SelectedSegmentElement.Count > 0)
+            if (SelectedSegmentElement != null && SelectedSegmentElement.Count > 0)
             {
                 if (SelectedSegmentElement.Count == 1)
                     this.SelectedItem = SelectedSegmentElement[0];
@@ -336,7 +336,7 @@ namespace PosSmartDevices.Controls
         }
         private void OnOkButtonClickHandler(object sender, Syncfusion.SfPicker.XForms.SelectionChangedEventArgs e)
         {
-            OnOkButtonClickHandler(e.NewValue as Collection<object>);
+            OnOkButtonClickHandler(e.NewValue as Collection<object> ?? (e.NewValue is string ? new Collection<object>() { e.NewValue } : null));
         }
 
         private void OnSegmentColumnLoaded(object sender, ColumnLoadedEventArgs e)
