@@ -337,7 +337,7 @@ namespace PosSmartDevices.Data
                 UpdateSyncProgressBarState(dialog, AppResources.UserSync);
 
                 //Get Bill Types
-                SyncBillTypes(posCard);
+                await SyncBillTypes(posCard);
                 UpdateSyncProgressBarState(dialog, AppResources.BillTypeSync);
 
                 //Get Returened Sales Options
@@ -548,7 +548,7 @@ namespace PosSmartDevices.Data
                     {
                         //Account Mode -- Main
                         var incomeAccountChildren = await DataRepository.AccountsService.GetPosChildrenAccounts(CurrentPosCard.IncomeAccGUID.Value);
-                        SqlLiteDataRepository.AccountsService.AddAll(incomeAccountChildren);
+                        await SqlLiteDataRepository.AccountsService.AddAll(incomeAccountChildren);
                     }
 
                     #region Get Parent Accounts
@@ -566,7 +566,7 @@ namespace PosSmartDevices.Data
                     //Fetch Currencies
                     await SyncCurrenciesRegularly();
                     //Get Currencies Accounts
-                    AddCurrencyAccounts();
+                    await AddCurrencyAccountsAsync();
                     UpdateSyncProgressBarState(dialog, AppResources.CurrencySync);
                 }
                 #endregion
@@ -1005,9 +1005,14 @@ namespace PosSmartDevices.Data
         /// </summary>
         public async void AddCurrencyAccounts()
         {
+            await AddCurrencyAccountsAsync();
+        }
+
+        private async Task AddCurrencyAccountsAsync()
+        {
             //Get Currencies Accounts
             List<AccountViewModel> currAccounts = await DataRepository.AccountsService.GetCurrencyAccounts(CurrentPosCard.Guid);
-            SqlLiteDataRepository.AccountsService.AddAll(currAccounts);
+            await SqlLiteDataRepository.AccountsService.AddAll(currAccounts);
         }
 
         /// <summary>
@@ -1029,7 +1034,7 @@ namespace PosSmartDevices.Data
         /// <summary>
         /// Synchronizes Bill Types
         /// </summary>
-        private async void SyncBillTypes(PosCard posCard)
+        private async Task SyncBillTypes(PosCard posCard)
         {
             if (posCard == null)
                 return;
