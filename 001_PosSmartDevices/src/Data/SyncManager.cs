@@ -193,11 +193,13 @@ namespace PosSmartDevices.Data
         /// <summary>
         /// Runs the whole sync. Steps before the patch groups throw and end the run. Each patch
         /// group instead catches its own failure and reports it to the progress popup, so the
-        /// remaining groups still run. The result is whatever syncValidation reports, and the user
-        /// is logged out when that is false.
+        /// remaining groups still run. The result is false when a step outside the patch groups
+        /// failed, and otherwise whatever syncValidation reports. The user is logged out when the
+        /// result is false, except after the price-check failure.
         /// </summary>
         public async Task<bool> SyncPOSStationData(string deviceId, string server, string port, SynchronizationOptions syncOptions)
         {
+            var syncFailed = false;
             try
             {
                 // Captured before GetSyncOptions runs, because that call can turn options off and
@@ -264,6 +266,7 @@ namespace PosSmartDevices.Data
                         return false;
                     }
                 }
+                syncFailed = true;
             }
             finally
             {
@@ -275,11 +278,11 @@ namespace PosSmartDevices.Data
                 if (m_SyncProgress != null)
                     await m_SyncProgress.EndSync(synchronizationOptions.CloseSyncProgressOnSyncComplete);
 
-                if (!syncValidation.AllSyncIsSuccess())
+                if (syncFailed || !syncValidation.AllSyncIsSuccess())
                     await Logout();
             }
            
-            return syncValidation.AllSyncIsSuccess();
+            return !syncFailed && syncValidation.AllSyncIsSuccess();
         }
 
         /// <summary>
