@@ -140,6 +140,18 @@ namespace PosSmartDevices
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
+			ViewModel.NoInternetConnectionEvent -= OnNoInternetConnectionEventHandler;
+			ViewModel.AcceptCancelMessageEvent -= AcceptCancelMessageEventHandler;
+			ViewModel.ErrorMessageEvent -= ErrorMessageEventHandler;
+			ViewModel.NoInternetConnectionEvent += OnNoInternetConnectionEventHandler;
+			ViewModel.AcceptCancelMessageEvent += AcceptCancelMessageEventHandler;
+			ViewModel.ErrorMessageEvent += ErrorMessageEventHandler;
+			if (BackArrowImage.GestureRecognizers.Count == 0)
+			{
+				var tap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+				tap.Tapped += OnBackClicked;
+				BackArrowImage.GestureRecognizers.Add(tap);
+			}
 			var rootpage = Application.Current.MainPage;
 			// Gesture navigation on the root page stays off while the login page is showing.
 			if (rootpage == null) return;
