@@ -373,6 +373,8 @@ namespace PosSmartDevices.Models
                 GUID = GUID,
                 GroupGUID = GroupGUID,
                 NewGUID = NewGUID,
+                OldGUID = OldGUID,
+                Type = Type,
                 Number = Number,
                 SellType = SellType,
                 BackgroundImage = BackgroundImage,
