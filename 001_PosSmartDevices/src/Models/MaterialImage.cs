@@ -9,6 +9,10 @@ namespace PosSmartDevices.Models
     public class MaterialImage
     {
         #region Constructor
+        public MaterialImage()
+        {
+        }
+
         public MaterialImage(Guid guid, string backgoudImage)
         {
             GUID = guid;
