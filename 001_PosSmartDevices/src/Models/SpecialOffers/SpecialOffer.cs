@@ -364,7 +364,7 @@ namespace PosSmartDevices.Models.SpecialOffers
                 string currentWeekDay = DateTime.Now.ToString("dddd", new CultureInfo("en-US"));
 
                 // Reads the weekday flag by its property name.
-                var permissionInCurrentWeekDay = this.GetPropertyValue(currentWeekDay).ToString();
+                var permissionInCurrentWeekDay = this.GetPropertyValue(currentWeekDay)?.ToString();
 
                 // Compares against the text "False", so only an explicit false blocks the day.
                 if (permissionInCurrentWeekDay != null && permissionInCurrentWeekDay == false.ToString())
