@@ -233,7 +233,7 @@ namespace PosSmartDevices.Models
                 {
                     var oldValue = taxRatio;
                     taxRatio = value;
-                    if (TrackChange) NotifyOnChangeEvent("taxRatio", oldValue, value);
+                    if (TrackChange) NotifyOnChangeEvent("TaxRatio", oldValue, value);
                 }
             }
         }
