@@ -668,15 +668,16 @@ namespace PosSmartDevices.Models
             }
         }
         /// <summary>
-        /// Reset deletes all stored ticket items for this ticket whichever collection raised it, so
-        /// clearing a payment collection also runs the item delete. Replace and Move are ignored.
+        /// Reset deletes all stored ticket items for this ticket only when the item collection
+        /// raised it. Replace and Move are ignored.
         /// </summary>
         void OnModelCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Reset:
-                    DeleteTicketItemsLocally();
+                    if (sender == TicketItems)
+                        DeleteTicketItemsLocally();
                     break;
                 case NotifyCollectionChangedAction.Add:
                     if (e.NewItems != null)
@@ -739,7 +740,7 @@ namespace PosSmartDevices.Models
         {
             if (!IsInitialStateSaved)
                 SaveTicketLocally();
-            InitTicketItemModel(item);
+            InitTicketItemModel(item, TicketItems.IndexOf(item) + 1);
             SqlLiteDataRepository.TicketsService.SaveMemroyTicketItem(item, action);
         }
 
