@@ -54,7 +54,8 @@ namespace PosSmartDevices.PageModels
             {
                 SetProperty(ref _paidValue, value);
                 // Each new paid value turns Enter back on, subject to the net check.
-                EnableEnter = true;
+                if (CurrentTicket != null)
+                    EnableEnter = true;
                 OnPropertyChanged(nameof(EnableEnter));
             }
         }
