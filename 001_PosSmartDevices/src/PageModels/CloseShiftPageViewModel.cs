@@ -229,7 +229,10 @@ namespace PosSmartDevices.PageModels
         public async Task CloseShift()
         {
             if (!await HandelCloseShift())
+            {
+                IsCloseShiftButtonEnable = true;
                 return;
+            }
 
             Done();
         }
@@ -384,7 +387,8 @@ namespace PosSmartDevices.PageModels
         private async void OnSupervisorForcedCloseShiftApprovalDone(Dictionary<EmployeePermissionType, bool> supervisorHasPermissions)
         {
             // Without supervisor approval, nothing happens.
-            if (!supervisorHasPermissions[EmployeePermissionType.ForcedCloseShift]) return;
+            if (supervisorHasPermissions == null ||
+                !supervisorHasPermissions.TryGetValue(EmployeePermissionType.ForcedCloseShift, out var granted) || !granted) return;
             await FourceCloseShift();
         }
 
@@ -425,6 +429,8 @@ namespace PosSmartDevices.PageModels
                 // On failure the list is left empty rather than null, so bindings and the Any()
                 // check in OnDone keep working.
                 CurrencyItemsList = new ObservableCollection<CurrencyItemViewModel>();
+                IsCloseShiftButtonEnable = false;
+                ErrorMessageRequest("Error in Service");
             }
         }
     }
