@@ -106,6 +106,7 @@ namespace PosSmartDevices.PageModels
 
             // init
             CurrentExternalOperation = externalOperation ?? new ExternalOperationViewModel();
+            _onDataTransferSuccessCallback = onDataTransferSuccessCallback;
 
             // get standard transactions list
             Transactions = new Dictionary<int, string>();
