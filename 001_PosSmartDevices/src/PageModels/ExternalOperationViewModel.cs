@@ -56,10 +56,10 @@ namespace PosSmartDevices.PageModels
 
             if (externalOperationModel != null)
             {
-                // FirstOrDefault returns null when no related currency matches the model's
-                // currency GUID, and the next line then throws.
-                Currency = CurrenciesService.GetRelatedCurrencies().Where(c => c.CurGUID == externalOperationModel.CurrencyGUID).FirstOrDefault();
-                Currency.CurrencyVal = externalOperationModel.CurrencyValue;
+                // When no related currency matches the model's currency GUID, a copy of the
+                // default currency is used instead.
+                Currency = CurrenciesService.GetRelatedCurrencies().Where(c => c.CurGUID == externalOperationModel.CurrencyGUID).FirstOrDefault() ?? InMemoryDataRepository.GetInMemoryDataRepository().DefaultCurrencyItem.Copy();
+                CurrencyValue = externalOperationModel.CurrencyValue;
                 // Shows an account name when there is no customer, when the type is Expense, or
                 // when the type is CentralCash; otherwise shows a customer or supplier name.
                 if (!(!externalOperationModel.CustomerGUID.IsNullOrEmpty() && externalOperationModel.Type != (int)ExternalOperationType.Expense) ||
@@ -113,14 +113,14 @@ namespace PosSmartDevices.PageModels
 
         /// <summary>
         /// Checks whether undoing the previous amount keeps shift cash at or above zero. For a
-        /// payment, or a positive receipt, PrevAmount is added back; for other receipts it is
-        /// subtracted. For example, cash 30 and receipt 50 gives 80.
+        /// payment, PrevAmount is added back; for a receipt it is
+        /// subtracted. For example, cash 30 and receipt 50 gives -20.
         /// </summary>
         public bool IsPrevAmountCanBeRemoved(double prevCurrencyShiftCash)
         {
             double cash = 0;
             if (WasItPayment == false && PrevAmount > 0)
-                cash = prevCurrencyShiftCash + PrevAmount;
+                cash = prevCurrencyShiftCash - PrevAmount;
             else
                 cash = WasItPayment ? prevCurrencyShiftCash + PrevAmount : prevCurrencyShiftCash - PrevAmount;
 
