@@ -91,10 +91,10 @@ namespace PosSmartDevices.PageModels.GridViewModels
                         var memoryStream = new MemoryStream();
                         using (FileStream file = new FileStream(_backgroundImage, FileMode.Open, FileAccess.Read))
                             file.CopyTo(memoryStream);
-                        memoryStream.Position = 0;
-                        // The same stream instance is returned each time the factory runs, already
+                        var imageBytes = memoryStream.ToArray();
+                        // A new stream over the copied bytes is returned each time the factory runs,
                         // positioned at the start.
-                        source = Xamarin.Forms.ImageSource.FromStream(() => memoryStream);
+                        source = Xamarin.Forms.ImageSource.FromStream(() => new MemoryStream(imageBytes));
                     }
                 }
                 catch (Exception ex) {
