@@ -317,8 +317,15 @@ namespace PosSmartDevices.PageModels
             get { return _currentTicket; }
             set
             {
-                // The change handlers are attached only for a non-null ticket. Setting null leaves
-                // the earlier ticket's handlers in place.
+                // The change handlers are attached only for a non-null ticket. The earlier
+                // ticket's handlers are detached first.
+                if (_currentTicket != null)
+                {
+                    if (_currentTicket.TicketItems != null)
+                        _currentTicket.TicketItems.CollectionChanged -= OnTicketItemsChanged;
+                    _currentTicket.PropertyChanged -= _currentTicket_PropertyChanged;
+                    _currentTicket.OnSpecialOffersCanceled -= CancelSpecialOffers;
+                }
                 SetProperty(ref _currentTicket, value);
                 if (_currentTicket != null)
                     OnCurrentTicketChanged();
@@ -850,7 +857,9 @@ namespace PosSmartDevices.PageModels
                 // With no item offers, any stale offers are removed from the items, and only the
                 // whole-ticket discount offer (SXGD) is tried.
                 DeleteSpecialOffersForTicketItems();
-                applyOfferState = ApplyOfferState.ThereIsNoOfferToApply;
+                bool isUserAskedForTicketOffer = CurrentTicket.ApplySpecialOfferStateforTicket != ApplyOfferState.OfferAppliedUserAccept
+                    && !CurrentTicket.GetSXGDSpecialOfferGuid().IsNullOrEmpty() && CurrentTicket.IsThereTicketDiscountValue();
+                applyOfferState = isUserAskedForTicketOffer ? ApplyOfferState.OfferNotApplyUserReject : ApplyOfferState.ThereIsNoOfferToApply;
                 await ApplySpecialOffersForTickets();
             }
 
