@@ -27,11 +27,18 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         /// </summary>
         public async void GetDeliveryTripsCountsAsync()
         {
-            if (!await IsInternetConnected())
-                return;
+            try
+            {
+                if (!await IsInternetConnected())
+                    return;
 
-            // Asks for the trip counts in the current text direction.
-            DeliveryTripsCounts = new ObservableCollection<DeliveryTripCount>(await TicketsService.GetDeliveryTripsCountsAsync(Common.Configuration.IsRtl()));
+                // Asks for the trip counts in the current text direction.
+                DeliveryTripsCounts = new ObservableCollection<DeliveryTripCount>(await TicketsService.GetDeliveryTripsCountsAsync(Common.Configuration.IsRtl()));
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
         }
     }
 }
