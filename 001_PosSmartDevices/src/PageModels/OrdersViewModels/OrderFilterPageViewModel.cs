@@ -46,9 +46,9 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             get { return Model.Number.ToString(); }
             set
             {
-                // Text that is not numeric becomes 0. Text like "12.5" passes the double check,
-                // and Convert.ToInt32 on a string then throws.
-                Model.Number = value.CanConvertToDouble() ? Convert.ToInt32(value) : 0;
+                // Text that is not a whole number within the integer range becomes 0.
+                int number;
+                Model.Number = int.TryParse(value, out number) ? number : 0;
                 OnPropertyChanged("OrderNumber");
             }
         }
