@@ -209,7 +209,8 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                     SelectedShopRelatedDeliveryAreas = await GetShopRelatedDeliveryAreas();
             }
             if (SelectedShopRelatedDeliveryAreas != null && SelectedShopRelatedDeliveryAreas.Count > 0)
-                SelectedShopRelatedDeliveryArea = SelectedShopRelatedDeliveryAreas.FirstOrDefault(s => s.AreaGUID == SelectedCustomerAddress.Area.Guid || s.AreaGUID == Guid.Empty);
+                SelectedShopRelatedDeliveryArea = SelectedShopRelatedDeliveryAreas.FirstOrDefault(s => s.AreaGUID == SelectedCustomerAddress.Area.Guid)
+                    ?? SelectedShopRelatedDeliveryAreas.FirstOrDefault(s => s.AreaGUID == Guid.Empty);
             // Passing the matched area makes its fee win over the area-wide fee; with no match the
             // fee falls back as in UpdateAreaDeliveryFee.
             UpdateAreaDeliveryFee(true, SelectedShopRelatedDeliveryArea);
@@ -446,7 +447,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             {
                 OrderInfo = new POSSDTicketOrderInfo();
                 // A new order defaults to a noon ETD.
-                ETDSelectedTime = DateTime.Parse("12:00 PM").TimeOfDay;
+                ETDSelectedTime = new TimeSpan(12, 0, 0);
             }
             else
             {
@@ -499,7 +500,7 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             // The area-wide fee is used when no shop area is given and either a reload was
             // requested or a pickup order has no fee yet; otherwise the shop area fee, else the
             // fee already on the order.
-            if (shopRelatedDeliveryArea == null && (loadAreaDeliveryFee || (Ticket.OrderType == OrderType.Pickup && OrderInfo.DeliveryFee == 0)))
+            if (shopRelatedDeliveryArea == null && SelectedCustomerAddress != null && (loadAreaDeliveryFee || (Ticket.OrderType == OrderType.Pickup && OrderInfo.DeliveryFee == 0)))
                 AreaDeliveryFee = DeliveryAreasService.GetDeliveryFee(SelectedCustomerAddress.Area.Guid);
             else if (shopRelatedDeliveryArea != null)
                 AreaDeliveryFee = shopRelatedDeliveryArea.DeliveryFee;
@@ -619,6 +620,8 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         {
             // Looks up the AddOrder event of the original ticket's order info; no event yields
             // Guid.Empty.
+            if (Ticket.OrderInfo == null)
+                return Guid.Empty;
             var OrderEvent = await DataRepository.OrderEventService.GetOrderEvent(Ticket.OrderInfo.GUID, OrderEventType.AddOrder);
 
             if (OrderEvent == null)
