@@ -92,7 +92,11 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         public string CustomerName
         {
             get { return _customerName; }
-            set { SetProperty(ref _customerName, value); }
+            set
+            {
+                SetProperty(ref _customerName, value);
+                OnPropertyChanged(nameof(CustomerNameAndPhone));
+            }
         }
         public bool IsCustomerSelected => !CustomerGuid.IsNullOrEmpty();
         /// <summary>
