@@ -204,9 +204,12 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             var isConnected = await CheckInternetConnected();
             if (!isConnected)
             {
-                // When offline the existing list is emptied in place, so IsLoading stays true and
-                // the totals are not raised again.
+                // When offline the existing list is emptied in place, so the loading state is
+                // ended and the totals are raised here.
                 Orders?.Clear();
+                IsLoading = false;
+                OnPropertyChanged(nameof(TotalOrdersValue));
+                OnPropertyChanged(nameof(TotalOrdersCount));
                 return;
             }
 
