@@ -121,13 +121,14 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                 return saveOrderResult;
             try
             {
+                int? stateBeforeSave = CurrentTicket.State;
                 saveOrderResult = await SaveOrderChangesAsync();
                 if (saveOrderResult != SaveOrderStatusResult.Success)
                 {
-                    // On a failed save the state is reset to -1 so a retry is still treated as a
-                    // new order by SaveOrderChangesAsync, and the view is pointed back at the
-                    // ticket held in memory.
-                    CurrentTicket.State = -1;
+                    // On a failed save the state is restored to its value before the save so a
+                    // retry is treated by SaveOrderChangesAsync as the same new or existing order,
+                    // and the view is pointed back at the ticket held in memory.
+                    CurrentTicket.State = stateBeforeSave;
                     MaterialViewModel.CurrentTicket = CurrentTicket = InMemoryDataRepository.CurrentTicket;
                 }
                 return saveOrderResult;
