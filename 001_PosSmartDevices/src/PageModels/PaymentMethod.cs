@@ -139,9 +139,9 @@ namespace PosSmartDevices.PageModels
             set
             {
                 // A negative value is forced to 0 for every type except store credit, bank cards,
-                // return card and return coupon. Foreign currency is also forced to 0 when the
-                // user lacks the return-by-currency permission.
-                if (value < 0 && (!(PaymentMethodType != PaymentMethods.StoreCredit && PaymentMethodType != PaymentMethods.BankCards && PaymentMethodType != PaymentMethods.ReturnCard && PaymentMethodType != PaymentMethods.ReturnCoupon) || (PaymentMethodType == PaymentMethods.Currencies && !_canReturnInForiegnCurrency)))
+                // return card, return coupon and foreign currency; foreign currency is still forced
+                // to 0 when the user lacks the return-by-currency permission.
+                if (value < 0 && ((PaymentMethodType != PaymentMethods.StoreCredit && PaymentMethodType != PaymentMethods.BankCards && PaymentMethodType != PaymentMethods.ReturnCard && PaymentMethodType != PaymentMethods.ReturnCoupon && PaymentMethodType != PaymentMethods.Currencies) || (PaymentMethodType == PaymentMethods.Currencies && !_canReturnInForiegnCurrency)))
                 {
                     SetProperty(ref _paymentValue, 0, true);
                 }
@@ -347,7 +347,7 @@ namespace PosSmartDevices.PageModels
         }
 
         /// <summary>
-        /// The rate must be set before TotalRecieved and PaymentValue, because both use it.
+        /// The rate must be set before PaymentValue, because its setter uses it.
         /// ExpectedChange then overrides the change that the PaymentValue setter computed.
         /// </summary>
         public bool UpdatePaymentValue(double paymentValue, double recievedTotal, double remain, string checkNumber, double currencyVal, double ticketNet)
@@ -355,7 +355,7 @@ namespace PosSmartDevices.PageModels
             TicketNet = ticketNet;
             CheckNumberText = checkNumber;
             CurrencyItem.CurrencyVal = currencyVal;
-            TotalRecieved = recievedTotal + (paymentValue * CurrencyItem.CurrencyVal);
+            TotalRecieved = recievedTotal;
             PaymentValue = paymentValue;
             ExpectedChange = remain;
             OnPropertyChanged(nameof(TotalExpectedChange));
