@@ -187,6 +187,11 @@ namespace PosSmartDevices.PageModels
             _hasReturnCardPaymentMethod = returnedCardSettings != null && returnedCardSettings.IsUsedInPayment;
 
             LabelFontSize = Device.RuntimePlatform != "UWP" ? ApplicationResourceDictionary.XLargeFontSize : ApplicationResourceDictionary.LargeFontSize;
+            // For a rounded general-exchange sale, the net of the sale side is taken from the
+            // exchange transaction. A null exchangeTransaction here would throw.
+            if (ticket != null && ticket.NetIsRounded && ticket.IsSaleTicketForGeneralExchange)
+                ticket.ExchangeSaleTicketNet = exchangeTransaction.GetSaleTicketNet();
+
             // Without a ticket no methods are built, and PaymentMethods stays null until
             // InitializePaymentMethods runs.
             if (ticket != null)
@@ -198,11 +203,6 @@ namespace PosSmartDevices.PageModels
             OnPropertyChanged(nameof(PaidButtonText));
             OnPropertyChanged(nameof(RefundLabelText));
             OnPropertyChanged(nameof(IsSalesmanEnable));
-
-            // For a rounded general-exchange sale, the net of the sale side is taken from the
-            // exchange transaction. A null exchangeTransaction here would throw.
-            if (ticket != null && ticket.NetIsRounded && ticket.IsSaleTicketForGeneralExchange)
-                ticket.ExchangeSaleTicketNet = exchangeTransaction.GetSaleTicketNet();
         }
 
         public double LabelFontSize { get; set; }
@@ -675,7 +675,10 @@ namespace PosSmartDevices.PageModels
                             if (item != null)
                             {
                                 if (payMethod.PaymentValue != 0)
+                                {
                                     item.Value = payMethod.PaymentValue.ToRoundedPrice();
+                                    item.CheckNumber = bankCardMethod.CheckNumberText;
+                                }
                                 else
                                     CurrentTicket.BankCardPaymentMethods.Remove(item);
                             }
