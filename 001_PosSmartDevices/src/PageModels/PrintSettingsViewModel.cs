@@ -321,7 +321,7 @@ namespace PosSmartDevices.PageModels
                 {
                     deviceAdditionalCopyList = printer.AdditionalCopies;
                     if (deviceAdditionalCopyList == null)
-                        deviceAdditionalCopyList = new List<StationPrinterAdditionalCopy>();
+                        deviceAdditionalCopyList = printer.AdditionalCopies = new List<StationPrinterAdditionalCopy>();
                     if (deviceAdditionalCopyList != null && additionalCopyPrintList != null && additionalCopyPrintList.Count > 0)
                     {
                         // Headers that this printer has no copy entry for yet; each gets a new
@@ -341,8 +341,7 @@ namespace PosSmartDevices.PageModels
                                 };
                                 additionalCopyModel.AdditionalCopyPrintSettingHeaderModel = additionalModel;
                                 // Adds to printer.AdditionalCopies directly; when that list was
-                                // null a fresh empty list was used above, so this line would fail
-                                // on a null list.
+                                // null a fresh empty list was assigned to it above.
                                 printer.AdditionalCopies.Add(additionalCopyModel);
                             }
                             PrinterSettingService.UpdatePrintSettings(printer);
