@@ -94,11 +94,11 @@ namespace PosSmartDevices.PageModels
                                     if (!rowHasData)
                                         rowHasData = true;
                                     columnsValue.Add(Text.Trim());
+                                }
 
-                                    // The finalise check sits inside the non-empty branch, so an
-                                    // empty Text last in the row leaves earlier collected values
-                                    // unassigned and the row prints nothing.
-                                    if (x == Count - 1)
+                                    // The finalise check also runs for an empty Text last in the
+                                    // row, so earlier collected values are still assigned.
+                                    if (columnsValue.Count > 0 && x == Count - 1)
                                     {
                                         printItem.Align = PrintItem.ItemStyle.Alignment;
                                         printItem.Column1BoldStyle = PrintItem.ItemStyle.Bold;
@@ -123,7 +123,6 @@ namespace PosSmartDevices.PageModels
                                             printItem.ColumnType = Enum.PrintColumnType.TwoEqualColumn;
                                         }
                                     }
-                                }
 
                                 break;
                             case Enum.PrintSectionItemType.Barcode:
