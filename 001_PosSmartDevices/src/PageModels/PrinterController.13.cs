@@ -58,8 +58,6 @@ namespace PosSmartDevices.PageModels
                 itemRowModel.Column3Span = 1;
                 itemRowModel.Column4Span = 1;              
 
-                // Count is captured once, and the total-line branch only finishes its layout when
-                // the current index equals Count - 1.
                 Count = PrintItems.Count;
 
                 for (int x = 0; x < Count; x++)
@@ -101,24 +99,24 @@ namespace PosSmartDevices.PageModels
                                     // Label and value are added as a pair, so ColumnsValue always
                                     // holds an even count and the single-column branch below
                                     // cannot be reached from here.
-                                    ColumnsValue.Add(LabelValue.Trim());
+                                    ColumnsValue.Add((LabelValue ?? string.Empty).Trim());
                                     ColumnsValue.Add(DataValue.Trim());
 
-                                    // Columns are only laid out and styled when the total is the
-                                    // last entry in the list; an earlier total leaves printItem
-                                    // without a PrintType and is not printed.
-                                    if (x == Count - 1)
+                                    // The total line is recomposed from all collected labels and
+                                    // values by every qualifying total, so the latest one sets it.
+                                    if (ColumnsValue.Count > 0)
                                     {
-                                        if (ColumnsValue.Count == 1)
-                                            printItem.ItemValueString = SplitToLine(ColumnsValue[0], PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
-                                        else if (ColumnsValue.Count > 1)
+                                        List<string> LineColumns = new List<string>(ColumnsValue);
+                                        if (LineColumns.Count == 1)
+                                            printItem.ItemValueString = SplitToLine(LineColumns[0], PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
+                                        else if (LineColumns.Count > 1)
                                         {
                                             // Only the first two collected values are wrapped to
                                             // the two total-line column widths; any further pairs
                                             // are joined unwrapped.
-                                            ColumnsValue[0] = SplitToLine(ColumnsValue[0], PrintColumnType.TotalLineColumn1, PrintDPI, RTLLanguage);
-                                            ColumnsValue[1] = SplitToLine(ColumnsValue[1], PrintColumnType.TotalLineColumn2, PrintDPI, RTLLanguage);
-                                            printItem.ItemValueString = string.Join(ColumnSeprator, ColumnsValue);
+                                            LineColumns[0] = SplitToLine(LineColumns[0], PrintColumnType.TotalLineColumn1, PrintDPI, RTLLanguage);
+                                            LineColumns[1] = SplitToLine(LineColumns[1], PrintColumnType.TotalLineColumn2, PrintDPI, RTLLanguage);
+                                            printItem.ItemValueString = string.Join(ColumnSeprator, LineColumns);
                                         }
 
                                         printItem.Align = PrintItem.ItemStyle.Alignment;
