@@ -92,7 +92,7 @@ namespace PosSmartDevices.PageModels
                                             LabelValue = !string.IsNullOrEmpty(PrintItem.Value) ? string.Format(TextFormat, PrintItem.Value) : PrintItem.Value;
 
                                             if (PrintItem.ColumnSpan.HasValue && PrintItem.ColumnSpan.Value > 1)
-                                                ColumnSpanPadding = (((PrintItem.ColumnSpan.Value) - 1) * (LabelPaddingLen + ValuePaddingLen)) - (LabelValue.Length > LabelPaddingLen ? (LabelValue.Length - LabelPaddingLen) : 0);
+                                                ColumnSpanPadding = Math.Max(0, (((PrintItem.ColumnSpan.Value) - 1) * (LabelPaddingLen + ValuePaddingLen)) - (LabelValue.Length > LabelPaddingLen ? (LabelValue.Length - LabelPaddingLen) : 0));
                                             else
                                                 ColumnSpanPadding = 0;
 
@@ -101,7 +101,7 @@ namespace PosSmartDevices.PageModels
                                             if (!string.IsNullOrEmpty(LabelValue))
                                                 TextFormat = LeftPadding ? "{0," + ValueTotalPadding.ToString() + "}" : "{0,-" + ValueTotalPadding.ToString() + "}";
                                             else
-                                                TextFormat = LeftPadding ? "{0," + LabelPaddingLen.ToString() + ValueTotalPadding.ToString() + "}" : "{0,-" + LabelPaddingLen.ToString() + ValueTotalPadding.ToString() + "}";
+                                                TextFormat = LeftPadding ? "{0," + (LabelPaddingLen + ValueTotalPadding).ToString() + "}" : "{0,-" + (LabelPaddingLen + ValueTotalPadding).ToString() + "}";
 
                                             DataValue = !string.IsNullOrEmpty(Temp) ? string.Format(TextFormat, Temp) : Temp;
                                             break;
@@ -171,7 +171,7 @@ namespace PosSmartDevices.PageModels
                                             {
                                                 if (IsBixolonPrinterEnabled())
                                                 {
-                                                    var TempImageBmp = await ConvertArabicTextToBitmap(str, PrintItem.ItemStyle.Bold, (int)PrintItem.ItemStyle.Alignment);
+                                                    var TempImageBmp = await ConvertArabicTextToBitmap(str, PrintItem.ItemStyle?.Bold ?? false, PrintItem.ItemStyle != null ? (int)PrintItem.ItemStyle.Alignment : (int)PrintItemAlignment.Center);
 
                                                     if (TempImageBmp != null)
                                                     {
@@ -181,7 +181,7 @@ namespace PosSmartDevices.PageModels
                                                 }
                                                 else
                                                 {
-                                                    var imageByteArray = await ConvertTextImageByteArray(str, PrintItem.ItemStyle.Bold, (int)PrintItem.ItemStyle.Alignment);
+                                                    var imageByteArray = await ConvertTextImageByteArray(str, PrintItem.ItemStyle?.Bold ?? false, PrintItem.ItemStyle != null ? (int)PrintItem.ItemStyle.Alignment : (int)PrintItemAlignment.Center);
                                                     PrintItemList.Add(new PrintItem(PrintSectionItemType.ImageStream, imageByteArray));
                                                 }
                                             }
@@ -198,7 +198,7 @@ namespace PosSmartDevices.PageModels
                                                 {
                                                     if (IsBixolonPrinterEnabled())
                                                     {
-                                                        var TempImageBmp = await ConvertArabicTextToBitmap(Str, PrintItem.ItemStyle.Bold, (int)PrintItem.ItemStyle.Alignment);
+                                                        var TempImageBmp = await ConvertArabicTextToBitmap(Str, PrintItem.ItemStyle?.Bold ?? false, PrintItem.ItemStyle != null ? (int)PrintItem.ItemStyle.Alignment : (int)PrintItemAlignment.Center);
                                                         if (TempImageBmp != null)
                                                         {
                                                             ImageAlignemnt = (PrintItemAlignment)(PrintItem.ItemStyle != null ? (int)PrintItem.ItemStyle.Alignment : (int)PrintItemAlignment.Center);
@@ -207,7 +207,7 @@ namespace PosSmartDevices.PageModels
                                                     }
                                                     else
                                                     {
-                                                        var imageByteArray = await ConvertTextImageByteArray(Str, PrintItem.ItemStyle.Bold, (int)PrintItem.ItemStyle.Alignment);
+                                                        var imageByteArray = await ConvertTextImageByteArray(Str, PrintItem.ItemStyle?.Bold ?? false, PrintItem.ItemStyle != null ? (int)PrintItem.ItemStyle.Alignment : (int)PrintItemAlignment.Center);
                                                         PrintItemList.Add(new PrintItem(PrintSectionItemType.ImageStream, imageByteArray));
                                                     }
                                                 }
@@ -262,7 +262,7 @@ namespace PosSmartDevices.PageModels
                                             {
                                                 if (IsBixolonPrinterEnabled())
                                                 {
-                                                    var TempImageBmp = await ConvertArabicTextToBitmap(currentstr, PrintItem.ItemStyle.Bold, (int)PrintItem.ItemStyle.Alignment);
+                                                    var TempImageBmp = await ConvertArabicTextToBitmap(currentstr, PrintItem.ItemStyle?.Bold ?? false, PrintItem.ItemStyle != null ? (int)PrintItem.ItemStyle.Alignment : (int)PrintItemAlignment.Center);
 
                                                     if (TempImageBmp != null)
                                                     {
@@ -272,7 +272,7 @@ namespace PosSmartDevices.PageModels
                                                 }
                                                 else
                                                 {
-                                                    var imageByteArray = await ConvertTextImageByteArray(currentstr, PrintItem.ItemStyle.Bold, (int)PrintItem.ItemStyle.Alignment);
+                                                    var imageByteArray = await ConvertTextImageByteArray(currentstr, PrintItem.ItemStyle?.Bold ?? false, PrintItem.ItemStyle != null ? (int)PrintItem.ItemStyle.Alignment : (int)PrintItemAlignment.Center);
                                                     PrintItemList.Add(new PrintItem(PrintSectionItemType.ImageStream, imageByteArray));
                                                 }
                                             }
@@ -346,7 +346,7 @@ namespace PosSmartDevices.PageModels
                                     if (Device.RuntimePlatform == "UWP")
                                     {
                                         var LineBreakImageAlignemnt = PrintItemAlignment.Center;
-                                        var TempImageBmp = await ConvertLineToBitmap(Text, true, (int)PrintItem.ItemStyle.Alignment);
+                                        var TempImageBmp = await ConvertLineToBitmap(Text, true, PrintItem.ItemStyle != null ? (int)PrintItem.ItemStyle.Alignment : (int)PrintItemAlignment.Center);
                                         if (TempImageBmp != null)
                                         {
                                             Status = await BixolonPrinterDevice.PrintImage(TempImageBmp, (int)LineBreakImageAlignemnt, -2, DP96_AR_TOTALLINE_COLUMN1, true, true);
@@ -359,7 +359,7 @@ namespace PosSmartDevices.PageModels
                                 {
                                     if (Device.RuntimePlatform == "UWP")
                                     {
-                                        var imageByteArray = await ConvertLineImageByteArray(Text, true, (int)PrintItem.ItemStyle.Alignment);
+                                        var imageByteArray = await ConvertLineImageByteArray(Text, true, PrintItem.ItemStyle != null ? (int)PrintItem.ItemStyle.Alignment : (int)PrintItemAlignment.Center);
                                         PrintItemList.Add(new PrintItem(PrintSectionItemType.ImageStream, imageByteArray));
                                     }
                                     else
