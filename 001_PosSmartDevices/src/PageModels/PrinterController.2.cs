@@ -49,6 +49,7 @@ namespace PosSmartDevices.PageModels
             bool hasExchangeReturnNet = false;
             List<PrintSectionItem> itemsAsBlock = new List<PrintSectionItem>();
             bool hasItemsAsBlock = false;
+            bool PrintThreadEntered = false;
             try
             {
                 #region Clre Item and load printer device settings and open print trancaction
@@ -70,6 +71,7 @@ namespace PosSmartDevices.PageModels
                     // the method returns false right here, before any section and before the reset
                     // block at the end.
                     BixolonPrinterDevice.EnterPrintThread();
+                    PrintThreadEntered = true;
                     Status = await BixolonPrinterDevice.InitLineModePrinter();
 
                     if (!Status)
@@ -293,7 +295,7 @@ namespace PosSmartDevices.PageModels
 
                                         Status = PrintLineItem(PrintItems, Detail, PrintLineBreakForItems, hasExchangeReturnNet);
                                     }
-                                    else if(MaterialSectionAsTable && (lineIndex == Lines.Count() -1 && itemsAsBlock.Count > 0))
+                                    else if(MaterialSectionAsTable && (lineIndex == Lines.Count() && itemsAsBlock.Count > 0))
                                     {
                                         // The table header row is only emitted with the first
                                         // ticket item, so it appears once above all rows.
@@ -321,7 +323,7 @@ namespace PosSmartDevices.PageModels
                                         }
                                         Status = await PrintLineItemSDK(PrintItems, Detail, PrintLineBreakForItems, hasExchangeReturnNet);
                                     }
-                                    else if (MaterialSectionAsTable && (lineIndex == Lines.Count() - 1 && itemsAsBlock.Count > 0))
+                                    else if (MaterialSectionAsTable && (lineIndex == Lines.Count() && itemsAsBlock.Count > 0))
                                     {
                                         if (i == 0)
                                             Status = await PrintLineItemAsTableSDK(itemsAsBlock, Detail, PrintLineBreakForItems, hasExchangeReturnNet, PrintLayoutSectionType.Header);
@@ -336,7 +338,7 @@ namespace PosSmartDevices.PageModels
                                 else
                                     Status = await Print(PrintItems, Detail, AppendNewLine, UsePadding, LeftPadding, PaddingPosition, 8, 5, PrintLineBreakForItems, IsMaterialSection, false);
                             }
-                            else if(lineIndex == Lines.Count() -1 && itemsAsBlock.Count > 0)
+                            else if(lineIndex == Lines.Count() && itemsAsBlock.Count > 0)
                             {
                                 if(PrintUsingPrintManager)
                                     Status = PrintBodyAsOneBlock(itemsAsBlock, Detail, PrintLineBreakForItems, IsMaterialSection);
@@ -394,7 +396,7 @@ namespace PosSmartDevices.PageModels
                         // ExchangeSalesReturnNet, the flag is already true for the first footer
                         // line and stays true for the rest, including the report footer and page
                         // number.
-                        if(Lines.Count(line => line.PrintSectionItems.Count(item => item.Key == PrintSectionItemKey.ExchangeSalesReturnNet) > 0) > 0 )
+                        if(Lines.Count(line => line.PrintSectionItems != null && line.PrintSectionItems.Count(item => item.Key == PrintSectionItemKey.ExchangeSalesReturnNet) > 0) > 0 )
                         hasExchangeReturnNet = true;
 
                         if (Line.PrintSectionItems != null && Line.PrintSectionItems.Count > 0)
@@ -476,6 +478,7 @@ namespace PosSmartDevices.PageModels
                     Status = await BixolonPrinterDevice.ResetLineModePrinter();
                     Status = await BixolonPrinterDevice.SetCutCommand(BixolonPrinterDeviceCutCommand);
                     BixolonPrinterDevice.ReleasePrintThread();
+                    PrintThreadEntered = false;
                 }
 
                 #endregion
@@ -484,6 +487,11 @@ namespace PosSmartDevices.PageModels
             {
                 // The exception itself is discarded, and the caller only sees false.
                 Status = false;
+            }
+            finally
+            {
+                if (PrintThreadEntered)
+                    BixolonPrinterDevice.ReleasePrintThread();
             }
 
             return Status;
