@@ -36,6 +36,7 @@ namespace PosSmartDevices.PageModels
 			bool IsMaterialSection = true;
 			TextPaddPosition PaddingPosition = TextPaddPosition.AfterLabelAndValue;
 			bool hasExchangeReturnNet = false;
+			bool PrintThreadEntered = false;
 
 			try
 			{
@@ -51,11 +52,15 @@ namespace PosSmartDevices.PageModels
 				if (IsBixolonPrinterEnabled())
 				{
 					BixolonPrinterDevice.EnterPrintThread();
+					PrintThreadEntered = true;
 					Status = await BixolonPrinterDevice.InitLineModePrinter();
-					// If line mode cannot be set up, the method returns before any section is sent
-					// and before the print thread is released.
+					// If line mode cannot be set up, the print thread is released and the method
+					// returns before any section is sent.
 					if (!Status)
+					{
+						BixolonPrinterDevice.ReleasePrintThread();
 						return Status;
+					}
 
 					if (OpenCashDrawer)
 						Status = await BixolonPrinterDevice.OpenCashDrawer(OpenDrawerCmd);
@@ -154,7 +159,7 @@ namespace PosSmartDevices.PageModels
 						// This checks the whole footer layout, not just the current line, so the
 						// flag is already set when the first footer line is printed. Once set, it
 						// stays true for the rest of the footer and the report footer.
-						if (Lines.Count(line => line.PrintSectionItems.Count(item => item.Key == Enum.PrintSectionItemKey.ExchangeSalesReturnNet) > 0) > 0)
+						if (Lines.Count(line => line.PrintSectionItems != null && line.PrintSectionItems.Count(item => item.Key == Enum.PrintSectionItemKey.ExchangeSalesReturnNet) > 0) > 0)
 							hasExchangeReturnNet = true;
 
 						if (Line.PrintSectionItems != null && Line.PrintSectionItems.Count > 0)
@@ -223,6 +228,8 @@ namespace PosSmartDevices.PageModels
 			}
 			catch (Exception)
 			{
+				if (PrintThreadEntered)
+					BixolonPrinterDevice.ReleasePrintThread();
 				Status = false;
 			}
 			return Status;
@@ -244,6 +251,7 @@ namespace PosSmartDevices.PageModels
 			// yPosition only grows. A layout with many lines can run past the height of the given
 			// PrintArea.
 			int xPosition = 10, yPosition = 0, LineSpace = DEFAULT_LINE_BREAK_LENGHT_UWP;
+			bool PrintThreadEntered = false;
 			bool Status = false;
 
 			try
@@ -252,11 +260,16 @@ namespace PosSmartDevices.PageModels
 				if (IsBixolonPrinterEnabled())
 				{
 					BixolonPrinterDevice.EnterPrintThread();
+					PrintThreadEntered = true;
 					Status = await BixolonPrinterDevice.InitPageModePrinter(Area);
-					// If page mode cannot be set up, nothing is printed and the print thread stays
-					// entered.
+					// If page mode cannot be set up, nothing is printed; the print thread is
+					// released and the port is closed.
 					if (!Status)
+					{
+						BixolonPrinterDevice.ReleasePrintThread();
+						await BixolonPrinterDevice.ClosePort();
 						return;
+					}
 
 					// The print direction is fixed to PRINTER_PD_0 before any position is set.
 					BixolonPrinterDevice.SetPrintDirection(PageModeDirection.PRINTER_PD_0);
@@ -330,11 +343,17 @@ namespace PosSmartDevices.PageModels
 				{
 					Status = await BixolonPrinterDevice.ResetPageModePrinter();
 					BixolonPrinterDevice.ReleasePrintThread();
+					PrintThreadEntered = false;
 					Status = await BixolonPrinterDevice.ClosePort();
 				}
 			}
 			catch (Exception Ex)
 			{
+				if (PrintThreadEntered)
+				{
+					BixolonPrinterDevice.ReleasePrintThread();
+					await BixolonPrinterDevice.ClosePort();
+				}
 				throw Ex;
 			}
 		}
