@@ -80,9 +80,8 @@ namespace PosSmartDevices.PageModels
                                 tempItemString = (string.IsNullOrEmpty(currentPrintItem.Value) ? string.Empty : " ") + System.Convert.ToString(PrintItemMapping.GetValue(currentPrintItem.Key, DataModel, RTLLanguage, IsRootPrint));
                                 value = currentPrintItem.Value;
                                 tempNullColumnData = tempItemString;
-                                // Value is trimmed here, so a null label on a Bool item throws.
-                                // The catch turns that into a false return with no entry added.
-                                tempItemWithNull = string.Format(StringFormatter, value.Trim(), tempNullColumnData.Trim());
+                                // A null label on a Bool item is taken as empty.
+                                tempItemWithNull = string.Format(StringFormatter, (value ?? string.Empty).Trim(), tempNullColumnData.TrimEnd());
                                 // With printNullValue off, the label-only line is skipped when the
                                 // mapped value is empty, even if the label itself has text.
                                 if (printNullValue || (!printNullValue && !IsEmpty(tempItemString,false)))
