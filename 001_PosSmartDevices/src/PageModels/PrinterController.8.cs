@@ -86,21 +86,21 @@ namespace PosSmartDevices.PageModels
 								if (!FirstTimeReached) {
 									FirstTimeReached = true;
 								}
-								TotalColumns.Add (ItemSumName.Trim ());
+								TotalColumns.Add ((ItemSumName ?? string.Empty).Trim ());
 								TotalColumns.Add (ItemValName.Trim ());
-								// Total line text is only composed when the qualifying item is the
-								// last in the list; earlier total items add their label and value
-								// to TotalColumns but never set ItemValueString themselves.
-								if (i == PrintItemsCount - 1) {
-									if (TotalColumns.Count == 1) {
-										columnItems.ItemValueString = SplitToLine (TotalColumns [0], PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
-									} else if (TotalColumns.Count > 1) {
+								// Total line text is recomposed from all collected labels and values
+								// by every qualifying total item, so the latest one sets ItemValueString.
+								if (TotalColumns.Count > 0) {
+									List<string> LineColumns = new List<string> (TotalColumns);
+									if (LineColumns.Count == 1) {
+										columnItems.ItemValueString = SplitToLine (LineColumns [0], PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
+									} else if (LineColumns.Count > 1) {
 										// Only the first label and value are wrapped to column
 										// widths; any further pairs in TotalColumns are joined
 										// unwrapped.
-										TotalColumns [0] = SplitToLine (TotalColumns [0], PrintColumnType.TotalLineColumn1, PrintDPI, RTLLanguage);
-										TotalColumns [1] = SplitToLine (TotalColumns [1], PrintColumnType.TotalLineColumn2, PrintDPI, RTLLanguage);
-										columnItems.ItemValueString = string.Join (COLUMN_DIVIDER, TotalColumns);
+										LineColumns [0] = SplitToLine (LineColumns [0], PrintColumnType.TotalLineColumn1, PrintDPI, RTLLanguage);
+										LineColumns [1] = SplitToLine (LineColumns [1], PrintColumnType.TotalLineColumn2, PrintDPI, RTLLanguage);
+										columnItems.ItemValueString = string.Join (COLUMN_DIVIDER, LineColumns);
 									}
 
 									columnItems.Align = PrintItem.ItemStyle.Alignment;
