@@ -76,7 +76,7 @@ namespace PosSmartDevices.PageModels
                                 // Both are trimmed again below, so the space never reaches the
                                 // printed text.
                                 Temp = (string.IsNullOrEmpty(PrintItem.Value) ? string.Empty : " ") + Convert.ToString(PrintItemMapping.GetValue(PrintItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
-                                LabelValue = PrintItem.Value;
+                                LabelValue = PrintItem.Value ?? string.Empty;
                                 DataValue = Temp.ToString();
                                 Text = string.Format(LabelValuePrintFormat, LabelValue.Trim(), DataValue.Trim());
 
