@@ -164,6 +164,7 @@ namespace PosSmartDevices.PageModels
                 NewTicketComand = new Command(OnNewTicket);
             CustomerEmailFld = CustomersService.GetCustomerEmail(CustomerGuid);
             CustomerPhoneFld = CustomersService.GetCustomerPhone(CustomerGuid);
+            OnPropertyPrinterChanged();
         }
 
         #region Private Function
