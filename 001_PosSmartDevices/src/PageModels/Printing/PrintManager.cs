@@ -333,7 +333,7 @@ namespace PosSmartDevices.PageModels.Printing
 
         /// <summary>
         /// UWP path. It hands the row models to the rich-text print service and marks navigation to
-        /// the UWP print page. It always returns false.
+        /// the UWP print page. It returns true once the rows have been handed to the service.
         /// </summary>
         private async Task<bool> PrintPDF(List<PrintItemRowModel> printItemList)
         {
@@ -352,6 +352,7 @@ namespace PosSmartDevices.PageModels.Printing
             inMemoryRepository.IsNavigatingToUWPPrint = true;
 
             pMService.Print(printItems);
+            result = true;
 
             return result;
         }
