@@ -31,14 +31,30 @@ namespace PosSmartDevices.PageModels.Reports
         
 
         /// <summary>
-        /// A null report model here would throw when its Orders are read.
+        /// A null report model here leaves the orders empty.
         /// </summary>
         public async Task FetchData()
         {
-            _driverOrdersReportModel = await DataRepository.ReportsService.GetDriverOrdersReportAsync(_driver.Guid, Date);
-            // The new collection is assigned through the setter so that every totals text and
-            // IsNoResult are re-announced with it.
-            Orders = new ObservableCollection<DriverOrders>(_driverOrdersReportModel.Orders);
+            var requestedDate = Date;
+            try
+            {
+                var report = await DataRepository.ReportsService.GetDriverOrdersReportAsync(_driver.Guid, requestedDate);
+                if (requestedDate != Date)
+                    return;
+                _driverOrdersReportModel = report;
+                // The new collection is assigned through the setter so that every totals text and
+                // IsNoResult are re-announced with it.
+                Orders = report?.Orders != null ? new ObservableCollection<DriverOrders>(report.Orders) : new ObservableCollection<DriverOrders>();
+            }
+            catch
+            {
+                if (requestedDate == Date)
+                {
+                    _driverOrdersReportModel = null;
+                    Orders = new ObservableCollection<DriverOrders>();
+                }
+                throw;
+            }
         }
 
         public ObservableCollection<DriverOrders> Orders
