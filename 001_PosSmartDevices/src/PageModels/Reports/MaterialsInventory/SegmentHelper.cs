@@ -49,6 +49,7 @@ namespace PosSmartDevices.PageModels.Reports.MaterialsInventory
             // get the related segments list 
             var materialsSegmentsList = SegmentService.GetMaterialsSegments(parentsStr);
             // get the related segment elements list
+            segmentElemnetsList.Clear();
             GetSegmentsRelatedElements(materialsSegmentsList, segmentElemnetsList);
 
             //// assign the related segments    
