@@ -50,6 +50,8 @@ namespace PosSmartDevices.PageModels.Reports
 
         private List<SalesAnalysisTopProfitMaterial> _bestProfitMaterials;
         private List<Color> _pieSeriesColors;
+        private string _maxProfitLocale;
+        private string _maxProfitPercentLocale;
 
         public Command BackCommand { get; set; }
 
@@ -184,8 +186,16 @@ namespace PosSmartDevices.PageModels.Reports
             set { SetProperty(ref _pieSeriesColors, value); }
         }
 
-        public string MaxProfitLocale { get; set; }
-        public string MaxProfitPercentLocale { get; set; }
+        public string MaxProfitLocale
+        {
+            get { return _maxProfitLocale; }
+            set { SetProperty(ref _maxProfitLocale, value); }
+        }
+        public string MaxProfitPercentLocale
+        {
+            get { return _maxProfitPercentLocale; }
+            set { SetProperty(ref _maxProfitPercentLocale, value); }
+        }
         /// <summary>
         /// Colours are built before loading so the pie chart has its palette even if loading
         /// throws.
