@@ -162,9 +162,7 @@ namespace PosSmartDevices.PageModels.SqlLiteViewModels
                         deleteOpenedTicketAfterPaidState = await TicketsService.DeleteIfExistAsOpenedTicketAsync(ExchangeTransaction.SaleReturnTicket.Guid);
                     else
                         deleteOpenedTicketAfterPaidState = await TicketsService.DeleteIfExistAsOpenedTicketAsync(ticket.Guid);
-                if (deleteOpenedTicketAfterPaidState)
-                    result = ReturnCouponResultStatus.Success;
-                else
+                if (!deleteOpenedTicketAfterPaidState)
                     result = ReturnCouponResultStatus.Error;
                 return result;
             }
