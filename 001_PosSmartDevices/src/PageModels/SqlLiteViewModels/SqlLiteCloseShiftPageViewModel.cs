@@ -24,9 +24,9 @@ namespace PosSmartDevices.PageModels.SqlLiteViewModels
             // shiftGuid is not used.
             CurrencyItemsList = new ObservableCollection<CurrencyItemViewModel>(await SqlLiteDataRepository.ShiftService.GetCurrenciesExchangeRate());
 
-            // An empty list still passes this check, so indexing element 0 needs at least one
+            // Element 0 is selected only when the list holds at least one
             // currency.
-            if (CurrencyItemsList != null)
+            if (CurrencyItemsList != null && CurrencyItemsList.Count > 0)
                 SelectedCurrency = CurrencyItemsList[0];
         }
 
