@@ -35,9 +35,9 @@ namespace PosSmartDevices.PageModels
         #region private methods
         private void CalculateValues()
         {
-            // When GetTotalSales is zero, every percentage shows zero instead of dividing. The
+            // When GetTotal is zero, every percentage shows zero instead of dividing. The
             // percentages themselves divide by GetTotal, not by GetTotalSales.
-            bool isItemsDiscountValueZero = _ticket.GetTotalSales().IsEqual(0);
+            bool isItemsDiscountValueZero = _ticket.GetTotal().IsEqual(0);
             double val = _ticket.GetTotal();
             string zero_P = 0d.GetPercentage();
 
