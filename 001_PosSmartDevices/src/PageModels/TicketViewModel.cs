@@ -1975,6 +1975,7 @@ namespace PosSmartDevices.PageModels
             {
                 TicketModel.SubscribeTrackChangeEvent(subScribe);
                 TicketItems.CollectionChanged -= OnCollectionChanged;
+                SubScripeToEvents = false;
 
 
             }
