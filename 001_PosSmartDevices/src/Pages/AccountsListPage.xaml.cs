@@ -28,11 +28,11 @@ namespace PosSmartDevices.Pages
         /// </summary>
         private async Task<bool> LoadAccounts()
         {
-            // DebitAccGUID is nullable, and .Value throws if the current card has no debit account
-            // set.
+            // DebitAccGUID is nullable; when the current card has no debit account set, Guid.Empty
+            // is passed.
             var customersAccount = GetInMemoryDataRepository().CurrentPosCard.DebitAccGUID;
 
-            AccountSelectionHelper result = await accountListView.ViewModel.LoadData(customersAccount.Value, IsActaulChildernAccount , true);
+            AccountSelectionHelper result = await accountListView.ViewModel.LoadData(customersAccount.GetValueOrDefault(), IsActaulChildernAccount , true);
             if (result != null)
             {
                 OnAccountSelected(result.AccountGuid, result.AccountName, result.CustomerGuid, false);
