@@ -45,8 +45,8 @@ namespace PosSmartDevices.Pages.Base
         {
             if (this.AcquireTapLock())
             {
-                // Pops the navigator's page stack, not the popup stack.
-                await App.Navigator.PopAsync();
+                // Pops the topmost page of the popup stack.
+                await Navigation.PopPopupAsync();
                 this.ReleaseTapLock();
             }
         }
