@@ -55,10 +55,13 @@ namespace PosSmartDevices.Pages
             if (!ViewModel.CurrentTicket.IsReturnTicketReturnedFromSale && ViewModel.CurrentTicket.SalesmanGuid.IsNullOrEmpty())
                 ViewModel.CurrentTicket.SalesmanGuid = InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.SalesmanGUID;
 
+            m_isTicketPaid = false;
             NumbersPad.OnEnter += OnEnterNumbersPad;
             NumbersPad.OnChange += OnChangedKeyboardNumbersValue;
             NumbersPad.SetBinding(Controls.KeyboardNumbersPad.EnableEnterProperty, "EnableEnter", BindingMode.OneWay);
             NumbersPad.SetBinding(Controls.KeyboardNumbersPad.DisplayTextProperty, "PaidValueStr", BindingMode.TwoWay);
+            if (transactionView != null)
+                TransactionViewContainer.Children.Remove(transactionView);
             transactionView = new TransactionView();
             transactionView.CurrentTicket = materialViewModel.CurrentTicket;
             TransactionViewContainer.Children.Add(transactionView);
@@ -217,7 +220,10 @@ namespace PosSmartDevices.Pages
 
             ReturnCouponResultStatus saveState = await SaveTicket(isPrinterSelected);
             if (saveState == ReturnCouponResultStatus.Success)
+            {
+                m_isTicketPaid = true;
                 await App.Navigator.Navigation.PopModalAsync();
+            }
             else
             {
                 // On failure the number pad is shown again so the cashier can change the payment.
