@@ -152,10 +152,11 @@ namespace PosSmartDevices.Pages
 
         /// <summary>
         /// Sets ReturnTicket and may replace SwipedItem, so it must run before PrintPage is built
-        /// from both. For non-exchange tickets ReturnTicket keeps whatever it held before.
+        /// from both. For non-exchange tickets ReturnTicket is cleared to null.
         /// </summary>
         private void HandelExchangeFromSaleTicket()
         {
+            ReturnTicket = null;
             if (SwipedItem.RelationType == TicketRelationType.ExchangeFromSale ||
                 SwipedItem.RelationType == TicketRelationType.GeneralExchange)
             {
