@@ -124,6 +124,16 @@ namespace PosSmartDevices.Pages
 
         protected override async void OnAppearing()
         {
+            ViewModel.ErrorMessageEvent -= ErrorMessageEventHandler;
+            ViewModel.ErrorMessageEvent += ErrorMessageEventHandler;
+            ViewModel.Done -= OnSyncDone;
+            ViewModel.Done += OnSyncDone;
+            if (refreshPOSStationList.GestureRecognizers != null && refreshPOSStationList.GestureRecognizers.Count == 0)
+            {
+                var refreshTap = new TapGestureRecognizer();
+                refreshTap.Tapped += OnRefreshPOSStationList;
+                refreshPOSStationList.GestureRecognizers.Add(refreshTap);
+            }
             // The station list is loaded again every time the page appears.
             bool result = await LoadPOSStationList();
         }
