@@ -218,6 +218,22 @@ namespace PosSmartDevices.Pages
         {
             base.OnAppearing();
 
+            if (ViewModel != null)
+            {
+                ViewModel.ErrorMessageAlertEvent -= ShowErrorMessage;
+                ViewModel.NoInternetConnectionEvent -= ShowNoInternetConnectionAlert;
+                ViewModel.AcceptCancelMessageEvent -= AcceptCancelCallBack;
+                ViewModel.ErrorMessageAlertEvent += ShowErrorMessage;
+                ViewModel.NoInternetConnectionEvent += ShowNoInternetConnectionAlert;
+                ViewModel.AcceptCancelMessageEvent += AcceptCancelCallBack;
+            }
+
+            if (GroupedView != null)
+            {
+                GroupedView.PropertyChanged -= GroupedView_PropertyChanged;
+                GroupedView.PropertyChanged += GroupedView_PropertyChanged;
+            }
+
             if (ticketCode != null)
                 ticketCode.Focus();
 
