@@ -79,6 +79,12 @@ namespace PosSmartDevices.Pages
             if (Device.RuntimePlatform != Device.UWP)
                 return;
 
+            if (_segment != null)
+            {
+                _segment.SelectionChanged -= OnSelectedSegmentChanged;
+                gridControl.Children.Remove(_segment);
+            }
+
             InitializeSegment(selectedTransaction);
 
         }
