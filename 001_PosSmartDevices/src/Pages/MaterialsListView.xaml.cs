@@ -73,7 +73,7 @@ namespace PosSmartDevices.Pages
         /// </summary>
         private void OnNumberChanged()
         {
-            if (ViewModel != null)
+            if (ViewModel != null && ViewModel.Materials != null)
             {
                 int itemIdCount = ViewModel.Materials.Count(m => m.Quantity > 0);
                 var materialIDs = ViewModel.Materials.Where(m => m.Quantity > 0).ToList();
