@@ -126,6 +126,18 @@ namespace PosSmartDevices.Pages.Orders
             ViewModel.NoInternetConnectionEvent -= NoInternetConnectionEventHandler;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            ViewModel.ErrorMessageEvent -= ErrorMessageEventHandler;
+            ViewModel.OnFinishingTrip -= UpdateDriversInDelivery;
+            ViewModel.NoInternetConnectionEvent -= NoInternetConnectionEventHandler;
+            ViewModel.ErrorMessageEvent += ErrorMessageEventHandler;
+            ViewModel.OnFinishingTrip += UpdateDriversInDelivery;
+            ViewModel.NoInternetConnectionEvent += NoInternetConnectionEventHandler;
+        }
+
         private void NoInternetConnectionEventHandler()
         {
             ShowNoInternetConnectionAlert();
