@@ -32,6 +32,8 @@ namespace PosSmartDevices.Pages.Orders
 
         private bool IsClosingOut = false;
 
+        private bool isLeavingPage = false;
+
         /// <summary>
         /// When no material view model is passed, the one from the first MaterialView on the
         /// navigation stack is used. If the stack has none, a new MaterialView is created.
@@ -188,6 +190,7 @@ namespace PosSmartDevices.Pages.Orders
                 orderPage.ViewModel.BackToMaterialView -= OnBackToMaterialsWindow;
                 orderPage.OnClose -= OnOrderPageClosed;
             }
+            isLeavingPage = true;
             App.Navigator.Navigation.PopModalAsync();
         }
 
@@ -206,12 +209,14 @@ namespace PosSmartDevices.Pages.Orders
                 _materialViewModel.CurrentTicket.CustomerName = currentOrder.CustomerName;
                 _materialViewModel.CurrentTicket.IsCustomerChangeable = false;
                 _materialViewModel.HandleDeliveryPickupOrder();
+                isLeavingPage = true;
                 App.Navigator.Navigation.PopModalAsync();
             }
         }
 
         private void BackButton_Clicked(object sender, EventArgs e)
         {
+            isLeavingPage = true;
             App.Navigator.Navigation.PopModalAsync();
         }
 
@@ -293,6 +298,7 @@ namespace PosSmartDevices.Pages.Orders
         /// </summary>
         private async void ReturnToOrders_Clicked(object sender, EventArgs e)
         {
+            isLeavingPage = true;
             await App.Navigator.Navigation.PopModalAsync();
             await App.Navigator.PushAsync(new OrdersManagementPage());
         }
@@ -333,6 +339,7 @@ namespace PosSmartDevices.Pages.Orders
 
             if (orderGrid != null)
             {
+                orderGrid.PullToRefreshCommand = new Command(PullToRefreshCommand);
                 orderGrid.OnRowSelected += OrderGrid_OnRowSelected;
             }
         }
@@ -375,12 +382,16 @@ namespace PosSmartDevices.Pages.Orders
                 orderPage.ViewModel.BackToMaterialView -= OnBackToMaterialsWindow;
                 orderPage.OnClose -= OnOrderPageClosed;
             }
-            // The view model and grid are disposed here, and a collection is forced after every
-            // disappearance.
-            ViewModel.Dispose();
+            // The view model and grid are disposed here only when this page is being closed, and
+            // a collection is forced then.
+            if (isLeavingPage)
+                ViewModel.Dispose();
             UnSubscribeUIEvent();
-            orderGrid.Dispose();
-            GC.Collect();
+            if (isLeavingPage)
+            {
+                orderGrid.Dispose();
+                GC.Collect();
+            }
         }
     }
 }
