@@ -55,6 +55,7 @@ namespace PosSmartDevices.Pages.Orders
                 ViewModel.MaterialViewModel = materialViewModel;
                 ViewModel.CurrentTicket = materialViewModel.CurrentTicket;
             }
+            OrderIsSaved = false;
 
             transactionView = new TransactionView();
             transactionView.CurrentTicket = materialViewModel.CurrentTicket;
@@ -171,6 +172,11 @@ namespace PosSmartDevices.Pages.Orders
                             break;
                         default:
                             break;
+                    }
+                    if (saveOrderResult != SaveOrderStatusResult.Success)
+                    {
+                        ViewModel.IsNewTicketButtonEnabled = true;
+                        ViewModel.IsReturnToOrdersTabEnabled = true;
                     }
                     this.ReleaseTapLock();
                 }
