@@ -61,9 +61,9 @@ namespace PosSmartDevices.Pages
             // so rebinding the same item without disposing adds the handler again.
             ViewModel.CurrencyItem.PropertyChanged += _paymentMethod_PropertyChanged;
             // Adds to the amount already entered instead of replacing it. The stored value goes
-            // through its "G17" string so the decimal holds all of its digits; for example a
+            // straight to decimal, rounded to 15 significant digits; for example a
             // stored 10.1 adds 10.1 to an entered 5 and gives 15.1.
-            ViewModel.PaymentValueDecimal += Convert.ToDecimal(ViewModel.StoredPaymentValue.ToString("G17"));
+            ViewModel.PaymentValueDecimal += Convert.ToDecimal(ViewModel.StoredPaymentValue);
             SetPageItemsVisiability();
             ViewModel.IsOkButtonEnalbe = false;
         }
