@@ -40,7 +40,7 @@ namespace PosSmartDevices.Pages
             // The lookup uses both code and coupon type. A single result is applied directly;
             // other results open a popup whose selection is passed to SetReturnCoupon.
             var DuplicatedCoupons = await DataRepository.ReturnCouponsService.GetDuplicatedCoupon(ViewModel.Code, ViewModel.CouponType);
-            if (DuplicatedCoupons != null && DuplicatedCoupons.Count <= 1)
+            if (DuplicatedCoupons != null && DuplicatedCoupons.Count == 1)
             {
                 ViewModel.SetReturnCoupon(DuplicatedCoupons[0]);
             }
