@@ -37,9 +37,9 @@ namespace PosSmartDevices.Pages.ReportViews
             _options = new SfComboBox();
             Options.Children.Clear();
             Options.Children.Add(_options);
-            // Reads the page BindingContext, not the grid's own view model; both must expose the
-            // same grouping items for the combo to match the grid.
-            _options.DataSource = ((MaterialsInventoryReportViewModel)BindingContext).GrouppingItems;
+            // Reads the grid's own view model so the combo offers the same grouping items as the
+            // grid.
+            _options.DataSource = ((MaterialsInventoryReportViewModel)_dataGrid.BindingContext).GrouppingItems;
             _options.SelectedIndex = 0;
             _options.SelectionChanged += options_SelectionChanged;
         }
@@ -71,9 +71,9 @@ namespace PosSmartDevices.Pages.ReportViews
             // not loop through SelectGroupping again.
             GrouppingItem selItm = e.Value as GrouppingItem;
 
-            if (selItm != null && ((MaterialsInventoryReportViewModel)BindingContext).SelectedGroupping != e.Value)
+            if (selItm != null && ((MaterialsInventoryReportViewModel)_dataGrid.BindingContext).SelectedGroupping != e.Value)
             {
-                ((MaterialsInventoryReportViewModel)BindingContext).SelectedGroupping = selItm;
+                ((MaterialsInventoryReportViewModel)_dataGrid.BindingContext).SelectedGroupping = selItm;
             }
         }
 
