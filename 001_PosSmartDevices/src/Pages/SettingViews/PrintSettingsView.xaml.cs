@@ -339,8 +339,9 @@ namespace PosSmartDevices.Pages.SettingViews
             else
                 addPrinterPage.Initialize(false);
 
-            // The handler is added on every open and removed only after the add callback runs. The
-            // removal is what stops one add from being processed several times on later opens.
+            // The handler is removed before it is added on every open, and removed again after the
+            // add callback runs. This stops one add from being processed several times on later opens.
+            addPrinterPage.OnAddPrinterCallBack -= OnAddPrinterCallBack;
             addPrinterPage.OnAddPrinterCallBack += OnAddPrinterCallBack;
             Navigation.PushPopupAsync(addPrinterPage);
         }
@@ -498,10 +499,10 @@ namespace PosSmartDevices.Pages.SettingViews
             try
             {
                 var isAddPrinterPrintSuccessfully = await ViewModel.OnUpdatePrinter(originalPrinterDeviceInfo, printerDeviceInfo);
-                isAddPrinterPageEventCalled = false;
             }catch(Exception) { }
             finally
             {
+                isAddPrinterPageEventCalled = false;
                 if (addPrinterPage != null)
                 {
                     addPrinterPage.OnUpdateCallBack -= OnUpdatePrinterCallBack;
