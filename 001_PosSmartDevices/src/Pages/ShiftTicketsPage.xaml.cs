@@ -80,6 +80,7 @@ namespace PosSmartDevices.Pages
             if (e.Index == 0)
             {
                 openedTicketsPageView.LoadOpenedTicketsData();
+                openedTicketsPageView.OnEditTicket -= OnEditTicket;
                 openedTicketsPageView.OnEditTicket += OnEditTicket;
             }
             else
