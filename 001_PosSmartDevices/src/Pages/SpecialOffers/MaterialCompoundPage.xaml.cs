@@ -165,7 +165,7 @@ namespace PosSmartDevices.Pages.SpecialOffers
                         VerticalOptions = LayoutOptions.Start,
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         LineBreakMode = LineBreakMode.TailTruncation
-                    }, j, i);
+                    }, j, i - 1);
             }
         }
 
