@@ -443,7 +443,7 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
             // With heightWidth of 8 and a 32-character name, fontRatio = 64 / 32 = 2.
             double fontRatio = ((heightWidth * heightWidth)) / (double)textLength;
 
-            matNameLabel.Text = string.Format(matNameLabel.Text, fontRatio, widthHeightRatio, matNameLabel.Width, matNameLabel.Height);
+            matNameLabel.Text = string.Format("{0}", matNameLabel.Text);
 
             // Text longer than two estimated lines is cut to two lines' worth of characters, minus
             // 10, plus "..". At 400 width and size 20, a line holds 40 characters, so 70 are kept.
@@ -454,9 +454,7 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
             if (numberOfLines > 2)
                 matNameLabel.Text = matNameLabel.Text.Truncate((2 * numberOfCharacterInLine) - 10) + "..";
 
-            // The shortened text is written back to the material's name, so every binding to that
-            // name shows the cut version.
-            TicketItem.Material.LocalizedName = matNameLabel.Text;
+            // The shortened text is shown only on this label; the material's name is left as it is.
         }
 
         #endregion
