@@ -503,9 +503,9 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
             else
             {
                 // For a price list choice with only price approval, the price is looked up under
-                // the material's default unit rather than the unit selected on screen, since the
+                // the line's current unit rather than the unit selected on screen, since the
                 // unit change was not approved.
-                var unit = _ticketItem.Material.GetActualDefaultUnit();
+                var unit = _ticketItem.UnitType;
                 switch (unit)
                 {
                     case MaterialUnit.Unit1:
