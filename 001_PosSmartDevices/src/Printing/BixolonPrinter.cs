@@ -214,32 +214,38 @@ namespace PosSmartDevices.Printing
                 return Result;
             }
 
-            // The printer is created and its interface selected before the semaphore is taken. The
-            // field is cleared again if openService returns nonzero, so a failed open leaves
+            // The printer is created and its interface selected while the semaphore is held. The
+            // field is set only after openService returns 0, so a failed open leaves
             // _printer null.
-            _printer = MPosDeviceFactory.Current.createDevice(MPosDeviceType.Printer) as MPosControllerPrinter;
-            switch (_connectionInfo.IntefaceType)
-            {
-                case MPosInterfaceType.Bluetooth:
-                case MPosInterfaceType.Lan:
-                case MPosInterfaceType.AndroidAccessory:
-                    _printer.selectInterface((int)_connectionInfo.IntefaceType, _connectionInfo.Address);
-                    _printer.selectCommandMode(1);
-                    break;
-                default:
-                    break;
-            }
             try
             {
                 await _printSemaphore.WaitAsync();
 
-                int result = await _printer.openService(3);
+                if (_printer != null) return true;
+
+                var printer = MPosDeviceFactory.Current.createDevice(MPosDeviceType.Printer) as MPosControllerPrinter;
+                switch (_connectionInfo.IntefaceType)
+                {
+                    case MPosInterfaceType.Bluetooth:
+                    case MPosInterfaceType.Lan:
+                    case MPosInterfaceType.AndroidAccessory:
+                        printer.selectInterface((int)_connectionInfo.IntefaceType, _connectionInfo.Address);
+                        printer.selectCommandMode(1);
+                        break;
+                    default:
+                        break;
+                }
+
+                int result = await printer.openService(3);
                 if (result != 0)
                 {
                     Result = false;
-                    _printer = null;
                 }
-                else Result = true;
+                else
+                {
+                    _printer = printer;
+                    Result = true;
+                }
             }
             catch (Exception Ex)
             {
