@@ -55,13 +55,20 @@ namespace RestClient.Client
                 _progressBarManager = new ProgressBarManger();
                 _progressBarManager.ShowProgressBar(AppResources.PleaseWaiting);
             }
-            // If this call throws, the progress bar is never hidden because there is no finally
-            // block. The same holds for the other wrappers.
-            List<TResult> result = await GetAllObjectAsync(uri, includeBaseURL);
-            if (showProgressBar && _progressBarManager != null)
+            // The progress bar is hidden in the finally block even if this call throws. The same
+            // holds for the other wrappers.
+            List<TResult> result;
+            try
             {
-                _progressBarManager.HideProgressBar();
-                _progressBarManager = null;
+                result = await GetAllObjectAsync(uri, includeBaseURL);
+            }
+            finally
+            {
+                if (showProgressBar && _progressBarManager != null)
+                {
+                    _progressBarManager.HideProgressBar();
+                    _progressBarManager = null;
+                }
             }
             return result; 
         }
@@ -124,13 +131,18 @@ namespace RestClient.Client
                 _progressBarManager = new ProgressBarManger();
                 _progressBarManager.ShowProgressBar(AppResources.PleaseWaiting);
             }
-            TResult result = await GetObjectAsync(uri,includebaseUrl);
-            if (showProgressBar && _progressBarManager != null)
+            try
             {
-                _progressBarManager.HideProgressBar();
-                _progressBarManager = null;
+                return await GetObjectAsync(uri,includebaseUrl);
             }
-            return result;
+            finally
+            {
+                if (showProgressBar && _progressBarManager != null)
+                {
+                    _progressBarManager.HideProgressBar();
+                    _progressBarManager = null;
+                }
+            }
         }
 
         public async Task<TResult> GetObjectAsync(string uri, bool includebaseUrl = true)
@@ -191,13 +203,18 @@ namespace RestClient.Client
                 _progressBarManager = new ProgressBarManger();
                 _progressBarManager.ShowProgressBar(AppResources.PleaseWaiting);
             }
-            TResult result = await SaveObjectAsync(data, uri,includebaseUrl);
-            if (showProgressBar && _progressBarManager != null)
+            try
             {
-                _progressBarManager.HideProgressBar();
-                _progressBarManager = null;
+                return await SaveObjectAsync(data, uri,includebaseUrl);
             }
-            return result;
+            finally
+            {
+                if (showProgressBar && _progressBarManager != null)
+                {
+                    _progressBarManager.HideProgressBar();
+                    _progressBarManager = null;
+                }
+            }
         }
 
 
@@ -210,13 +227,18 @@ namespace RestClient.Client
             }
             // The whole sequence is posted as one JSON array, and the base URL is always
             // prepended.
-            TResult result = await SaveObjectAsync(data, uri);
-            if (showProgressBar && _progressBarManager != null)
+            try
             {
-                _progressBarManager.HideProgressBar();
-                _progressBarManager = null;
+                return await SaveObjectAsync(data, uri);
             }
-            return result;
+            finally
+            {
+                if (showProgressBar && _progressBarManager != null)
+                {
+                    _progressBarManager.HideProgressBar();
+                    _progressBarManager = null;
+                }
+            }
         }
 
         /// <summary>
