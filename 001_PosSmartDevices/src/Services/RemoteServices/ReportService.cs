@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using PosSmartDevices.Data;
 using System.Threading.Tasks;
 using PosSmartDevices.Models.Reports;
@@ -30,7 +31,7 @@ namespace PosSmartDevices.Services.RemoteServices
                 // The date is formatted without an offset, so the server reads it as the device's
                 // local time.
                 var dateTimeFormat = "yyyy-MM-dd HH:mm:ss";
-                var uri = $"api/Reports/GetRepTopProductSale?POSStationGuid={posGuid}&startDate={startDate.ToString(dateTimeFormat)}&endDate={endDate.ToString(dateTimeFormat)}&saleBy={SaleBy}";
+                var uri = $"api/Reports/GetRepTopProductSale?POSStationGuid={posGuid}&startDate={Uri.EscapeDataString(startDate.ToString(dateTimeFormat, CultureInfo.InvariantCulture))}&endDate={Uri.EscapeDataString(endDate.ToString(dateTimeFormat, CultureInfo.InvariantCulture))}&saleBy={SaleBy}";
                 return await restClient.GetAsync(uri, true, true);
             }
             catch (Exception)
@@ -45,7 +46,7 @@ namespace PosSmartDevices.Services.RemoteServices
             try
             {
                 var dateTimeFormat = "yyyy-MM-dd HH:mm:ss";
-                var uri = $"api/Reports/RepPOSSalesAnalysis?POSStationGuid={posGuid}&currentShiftGuid={currentShiftGuid}&startDate={startDate.ToString(dateTimeFormat)}&endDate={endDate.ToString(dateTimeFormat)}";
+                var uri = $"api/Reports/RepPOSSalesAnalysis?POSStationGuid={posGuid}&currentShiftGuid={currentShiftGuid}&startDate={startDate.ToString(dateTimeFormat, CultureInfo.InvariantCulture)}&endDate={endDate.ToString(dateTimeFormat, CultureInfo.InvariantCulture)}";
                 return await restClient.GetAsync(uri, true, true);
             }
             catch (Exception)
@@ -60,7 +61,7 @@ namespace PosSmartDevices.Services.RemoteServices
             {
                 var dateTimeFormat = "yyyy-MM-dd HH:mm:ss";
                 // isRtl tells the server the current layout direction for building the report.
-                var url = $"api/Reports/GetDriverOrdersReport?driverGUID={driverGUID}&date={date.ToString(dateTimeFormat)}&isRtl={Configuration.IsRtl()}";
+                var url = $"api/Reports/GetDriverOrdersReport?driverGUID={driverGUID}&date={date.ToString(dateTimeFormat, CultureInfo.InvariantCulture)}&isRtl={Configuration.IsRtl()}";
                 var restClient = new ApiClient<Guid, DriverOrdersReportModel>();
                 var ticket = await restClient.GetAsync(url, true, true);
                 return ticket;
