@@ -87,6 +87,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                 // Failures are reported through the returned text rather than thrown; an empty
                 // string means success.
                 resultMessage = ex.Message;
+                Connection.Rollback();
             }
 
             return resultMessage;
