@@ -207,17 +207,18 @@ namespace PosSmartDevices.Services.SqlLiteServices
                     else
                         criGroup = string.Format( " and (mt.GroupGUID = '{0}')", groupGuid );
                 }
-                if ( string.Compare( filterBy, "NAME", true ) == 0 && !string.IsNullOrEmpty( name ) )
+                if ( string.Compare( filterBy, "NAME", true ) == 0 )
                 {
                     if ( !groupGuid.IsNullOrEmpty() )
                     {
                         inCommaSeprated = GetRelatedChildGroupSQLInCmd( groupGuid.Value );
                         // Here the name condition is appended to criGroup itself, unlike the
                         // counting method, which keeps them apart.
-                        criGroup = string.Format( " {0}  and (mt.Name like ? or mt.LatinName like ? )",
-                                                  string.Format( " and (mt.GroupGUID  {0})", inCommaSeprated ) );
+                        criGroup = string.Format( " {0}  {1}",
+                                                  string.Format( " and (mt.GroupGUID  {0})", inCommaSeprated ),
+                                                  string.IsNullOrEmpty( name ) ? string.Empty : "and (mt.Name like ? or mt.LatinName like ? )" );
                     }
-                    else
+                    else if ( !string.IsNullOrEmpty( name ) )
                         criGroup = " and (mt.Name like ? or mt.LatinName like ? )";
                 }
                 // Right-to-left layouts sort by Name; otherwise LatinName is used when present.
@@ -504,16 +505,16 @@ namespace PosSmartDevices.Services.SqlLiteServices
                         collectiveGroupCri = string.Format( " and (gri.GroupGUID  = '{0}' )", groupGuid );
                     }
                 }
-                if ( string.Compare( filterBy, "NAME", true ) == 0 && !string.IsNullOrEmpty( name ) )
+                if ( string.Compare( filterBy, "NAME", true ) == 0 )
                 {
+                    if ( !string.IsNullOrEmpty( name ) )
+                        nameCri = " and (mt.Name like ? or mt.LatinName like ? )";
                     if ( !groupGuid.IsNullOrEmpty() )
                     {
                         inCommaSeprated = GetRelatedChildGroupSQLInCmd( groupGuid.Value );
-                        criGroup = string.Format( " {0}  and (mt.Name like ? or mt.LatinName like ? )",
-                                                  string.Format( " and (mt.GroupGUID  {0})", inCommaSeprated ) );
+                        criGroup = string.Format( " and (mt.GroupGUID  {0})", inCommaSeprated );
+                        collectiveGroupCri = string.Format( " and (gri.GroupGUID  {0})", inCommaSeprated );
                     }
-                    else
-                        criGroup = " and (mt.Name like ? or mt.LatinName like ? )";
                 }
                 if ( isRtl )
                     criteria = " order by mt.Name";
@@ -541,12 +542,12 @@ namespace PosSmartDevices.Services.SqlLiteServices
                 // The trailing "{0} {1}" is left in the text for a second Format call that adds
                 // ORDER BY and LIMIT/OFFSET after the union.
                 sqlCmd =
-                        string.Format( sqlCmdFormat1, criGroup ) + " UNION ALL "
-                                                                    + string.Format( sqlCmdFormat2, criGroup, collectiveGroupCri ) + " {0} {1}";
+                        string.Format( sqlCmdFormat1, criGroup + nameCri ) + " UNION ALL "
+                                                                    + string.Format( sqlCmdFormat2, nameCri, collectiveGroupCri ) + " {0} {1}";
                 if ( string.Compare( filterBy, "NAME", true ) == 0 && !string.IsNullOrEmpty( name ) )
                 {
                     cmdSQL = string.Format( sqlCmd, criteria, " LIMIT ? OFFSET ?" );
-                    objList = Connection.Query<Material>( cmdSQL, "%" + name + "%", "%" + name + "%", rows, pageIndex );
+                    objList = Connection.Query<Material>( cmdSQL, "%" + name + "%", "%" + name + "%", "%" + name + "%", "%" + name + "%", rows, pageIndex );
                 }
                 else
                 {
@@ -862,9 +863,8 @@ namespace PosSmartDevices.Services.SqlLiteServices
         }
 
         /// <summary>
-        /// Null or empty input returns null. Null entries are skipped, but the separator still
-        /// depends on the index, so the last value alone decides whether a trailing comma is
-        /// written.
+        /// Null or empty input returns null. Null entries are skipped, and the last non-null value
+        /// writes no trailing comma.
         /// </summary>
         public List<Material> GetMaterialsByGuid( List<Guid?> materialGuidList )
         {
@@ -873,9 +873,9 @@ namespace PosSmartDevices.Services.SqlLiteServices
             List<Material> objList = null;
             string sqlCmd;
             StringBuilder result = new StringBuilder();
-            // The last index writes no separator; with 2 GUIDs index 0 gets " , " and index 1
-            // none.
-            int lengthCount = materialGuidList.Count - 1;
+            // The last non-null index writes no separator; with 2 GUIDs index 0 gets " , " and
+            // index 1 none.
+            int lengthCount = materialGuidList.FindLastIndex( g => g.HasValue );
             try
             {
                 result.Append( "mt.GUID in (" );
