@@ -157,9 +157,8 @@ namespace PosSmartDevices.Services.SqlLiteServices
                     await AsyncConnection.InsertAsync(currentShiftMixModeInfo);
                 }
 
-                // Not awaited: cash is written after this method has returned true, and a failure
-                // there is not caught here.
-                AddOrUpdateMixModeShiftCashCurrency(shiftGuid, ticket);
+                // Cash is written before this method returns, and a failure there returns false.
+                await AddOrUpdateMixModeShiftCashCurrency(shiftGuid, ticket);
 
             }
             catch (Exception e)
@@ -174,7 +173,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
         /// Cash, Mix-pay and state-0 tickets move the shift cash: return sales and purchases
         /// subtract, other types add. Rows already stored are updated, new currencies inserted.
         /// </summary>
-        private async void AddOrUpdateMixModeShiftCashCurrency(Guid shiftGuid, TicketModel ticket)
+        private async Task AddOrUpdateMixModeShiftCashCurrency(Guid shiftGuid, TicketModel ticket)
         {
             //  hold all shift mixMode shiftCashCurrencies to calculate current shift cash in each currency
             var currentShiftCashInfo = new List<MixModeShiftCashCurrency>();
