@@ -24,9 +24,9 @@ namespace PosSmartDevices.Services.SqlLiteServices
 
         public string GetSalesmanName(Guid? salesmanGuid)
         {
-            // A null or empty GUID gives an empty string; a GUID with no stored salesman reaches
-            // ToString on null.
-            return salesmanGuid.IsNullOrEmpty() ? "" : GetSalesman(salesmanGuid).ToString();
+            // A null or empty GUID gives an empty string; a GUID with no stored salesman also
+            // gives an empty string.
+            return salesmanGuid.IsNullOrEmpty() ? "" : GetSalesman(salesmanGuid)?.ToString() ?? "";
         }
 
         public async Task<List<Salesman>> GetLocalSalesmenAsync()
