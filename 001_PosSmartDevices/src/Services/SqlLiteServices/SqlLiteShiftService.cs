@@ -66,9 +66,9 @@ namespace PosSmartDevices.Services.SqlLiteServices
             else
             {
                 // ticketPaymentAmountQuery and ticketRecievedAmountQuery are assigned here rather
-                // than appended to, while the external queries are only appended to below. When
-                // currency is empty the external queries therefore begin with " FROM" and have no
-                // SELECT clause.
+                // than appended to, while the external queries get their SELECT clause here and
+                // are appended to below.
+                externalPaymentAmountQuery = externalRecievedAmountQuery = isEquivalent ? "SELECT SUM(Amount * CurrencyValue)" : "SELECT SUM(Amount)";
                 ticketPaymentAmountQuery = $"SELECT SUM(CollectedValue) FROM Ticket WHERE ShiftGuid ='{shiftGuid}' AND State = 0  AND (Type = 2 OR Type = 1)";
                 ticketRecievedAmountQuery = $"SELECT SUM(CollectedValue) FROM Ticket WHERE ShiftGuid ='{shiftGuid}' AND State = 0 AND (Type = 0 OR Type = 3)";
 
