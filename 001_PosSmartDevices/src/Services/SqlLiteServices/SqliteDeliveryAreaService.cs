@@ -27,9 +27,10 @@ namespace PosSmartDevices.Services.SqlLiteServices
 
         public double GetDeliveryFee(Guid areaGuid)
         {
-            // Either the exact area or the catch-all row may come first; the choice between them
-            // is not ordered. With no match the fee is 0.
-            DeliveryArea area = Connection.Table<DeliveryArea>().Where(a => a.AreaGUID == areaGuid || a.AreaGUID == Guid.Empty).FirstOrDefault();
+            // The exact area is preferred; the catch-all row is used only when the area has no
+            // row of its own. With no match the fee is 0.
+            DeliveryArea area = Connection.Table<DeliveryArea>().Where(a => a.AreaGUID == areaGuid).FirstOrDefault()
+                ?? Connection.Table<DeliveryArea>().Where(a => a.AreaGUID == Guid.Empty).FirstOrDefault();
             return (area != null) ? area.DeliveryFee : 0;
         }
     }
