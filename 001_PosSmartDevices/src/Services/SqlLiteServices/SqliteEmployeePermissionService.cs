@@ -42,9 +42,11 @@ namespace PosSmartDevices.Services.SqlLiteServices
 
             foreach (EmployeePermission employeePermission in allEmployeePermissions)
             {
-                // Case-sensitive parse that throws on an unknown name, unlike
+                // Case-insensitive parse that skips an unknown name, like
                 // GetEmployeePermissions.
-                employeeEnumPermissionTypes.Add((EmployeePermissionType)System.Enum.Parse(typeof(EmployeePermissionType), employeePermission.Name));
+                EmployeePermissionType superVisorPermissionEnum;
+                if (System.Enum.TryParse(employeePermission.Name, true, out superVisorPermissionEnum))
+                    employeeEnumPermissionTypes.Add(superVisorPermissionEnum);
             }
 
             return employeeEnumPermissionTypes;
