@@ -164,7 +164,10 @@ namespace PosSmartDevices.Services.SqlLiteServices
                     return true;
                 }
                 else
+                {
+                    Connection.Rollback();
                     return false;
+                }
             }
             catch (Exception ex)
             {
@@ -227,10 +230,10 @@ namespace PosSmartDevices.Services.SqlLiteServices
                             }
                         }
                         result = true;
-                        // When no setting row was deleted there is no commit, and the open
-                        // transaction is left as it is.
                         Connection.Commit();
                     }
+                    else
+                        Connection.Rollback();
                 }
             }
             catch (Exception ex)
@@ -258,7 +261,10 @@ namespace PosSmartDevices.Services.SqlLiteServices
                     return true;
                 }
                 else
+                {
+                    Connection.Rollback();
                     return false;
+                }
             }
             catch (Exception ex)
             {
