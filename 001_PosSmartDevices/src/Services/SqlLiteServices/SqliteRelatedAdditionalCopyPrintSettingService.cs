@@ -47,7 +47,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
         }
 
         /// <summary>
-        /// Always returns true, even after a rollback, so callers cannot tell a failed save.
+        /// Returns false after a rollback, so callers can tell a failed save.
         /// </summary>
         public async Task<bool> AddRelatedAdditionalCopyPrintSetting (List<RelatedAdditionalCopyPrintSetting> relatedAdditionalCopyPrintSetting)
         {
@@ -65,10 +65,9 @@ namespace PosSmartDevices.Services.SqlLiteServices
 
                         if (res > 0)
                         {
-                            // Commits and returns as soon as any rule's header already exists, so
-                            // the rules after it get no headers or details written.
-                            Connection.Commit();
-                            return true;
+                            // A rule whose header already exists is skipped; the rules after it
+                            // are still written.
+                            continue;
                         }
                         else
                         {
@@ -86,13 +85,14 @@ namespace PosSmartDevices.Services.SqlLiteServices
             catch (Exception ex)
             {
                 Connection.Rollback();
+                return false;
             }
             return true;
         }
 
         /// <summary>
-        /// Details, then headers, then links are cleared in one transaction; on error it returns
-        /// false with no rollback.
+        /// Details, then headers, then links are cleared in one transaction; on error it rolls
+        /// back and returns false.
         /// </summary>
         public bool DeleteAllRelatedAdditionalCopyPrintSettings()
         {
@@ -106,6 +106,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             }
             catch (Exception ex)
             {
+                Connection.Rollback();
                 return false;
             }
             return true;
