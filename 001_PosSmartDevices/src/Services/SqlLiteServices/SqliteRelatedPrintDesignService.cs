@@ -114,7 +114,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
 
         /// <summary>
         /// Items, sections, designs, links and design types are cleared in one transaction; on
-        /// error it returns false with no rollback.
+        /// error it rolls back and returns false.
         /// </summary>
         public bool DeleteAllRelatedPrintDesigns()
         {
@@ -130,6 +130,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             }
             catch (Exception ex)
             {          
+                Connection.Rollback();
                 return false;
             }
             return true;
