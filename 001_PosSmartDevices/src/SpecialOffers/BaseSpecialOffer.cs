@@ -123,7 +123,7 @@ namespace PosSmartDevices.SpecialOffers
 
             // Divides by the grant quantity, so a zero grant quantity makes the result non-finite
             // before the int cast.
-            ticketItem.NumberOfSpecialOfferApplied = (int)(numberOfOfferstoBeApplied / offerGrantQty);
+            ticketItem.NumberOfSpecialOfferApplied = (int)(ticketItem.SpecialOfferQty / offerGrantQty);
             // Usage is recorded only when something was applied, so a rejected item never eats
             // into the shared room.
             if (ticketItem.SpecialOfferQty != 0 && qtyToBeApplied != 0)
@@ -154,7 +154,7 @@ namespace PosSmartDevices.SpecialOffers
                 int availableCountOfOffer = await DataRepository.SpecialOfferService.GetAvailableCountOfOfferToApplied(Offer.GUID);
                 // No stock left: the offer is marked expired and removed from this item, and 0 is
                 // returned.
-                if (availableCountOfOffer == 0)
+                if (availableCountOfOffer <= 0)
                 {
                     UpdateStateAndCancelOffer(ticketItem);
                 }
@@ -177,7 +177,7 @@ namespace PosSmartDevices.SpecialOffers
 
         /// <summary>
         /// Caps a quantity by what the offer's stock still allows after the quantity already on the
-        /// ticket; at exactly 0 the offer is expired and cancelled on this item.
+        /// ticket; at 0 or below the offer is expired and cancelled on this item.
         /// </summary>
         protected async Task<double> GetAvailableQty(PageModels.TicketItemViewModel ticketItem, SpecialOffer offer, double offerQtyInTicket, double availableQtyInTicket)
         {
@@ -186,7 +186,7 @@ namespace PosSmartDevices.SpecialOffers
             // Stock left minus the ticket's usage, e.g. stock 10 with 4 already on the ticket
             // leaves 6.
             double availableQtyInOffer = (await DataRepository.SpecialOfferService.GetAvailableOfferQty(offer.GUID)) - offerQtyInTicket;
-            if (availableQtyInOffer == 0)
+            if (availableQtyInOffer <= 0)
             {
 
                 SpecialOffersService.UpdateOfferState(offer.GUID);
@@ -275,8 +275,8 @@ namespace PosSmartDevices.SpecialOffers
                 availableCountOfOffer = await DataRepository.SpecialOfferService.GetAvailableCountOfOfferToApplied(Offer.GUID);
 
 
-            // Only an exact 0 marks the offer expired; the count itself is not cached.
-            if (availableCountOfOffer == 0)
+            // 0 or below marks the offer expired; the count itself is not cached.
+            if (availableCountOfOffer <= 0)
                 SpecialOffersService.UpdateOfferState(Offer.GUID);
         }
     }
