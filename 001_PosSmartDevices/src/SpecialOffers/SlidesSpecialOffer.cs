@@ -71,9 +71,8 @@ namespace PosSmartDevices.SpecialOffers
                 // available, 4 claimed, leaves 6, so an item of Qty 8 gets 6.
                 var availableQty = await DataRepository.SpecialOfferService.GetAvailableOfferQty(Offer.GUID)
                                         - (float)offerQtyInTicket;
-                // Exact zero only; a negative remainder falls to the else branch and yields a
-                // negative quantity.
-                if (availableQty == 0)
+                // Zero or a negative remainder leaves nothing to apply.
+                if (availableQty <= 0)
                 {
                     SpecialOffersService.UpdateOfferState(Offer.GUID);
                     qtyToAppliyOffer = 0;
