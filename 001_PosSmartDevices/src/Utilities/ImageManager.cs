@@ -173,9 +173,9 @@ namespace PosSmartDevices.Utilities
 
                     imageStartTime = DateTime.Now;
 
-                    // Blocks on the request instead of awaiting it. The 200-second timeout
-                    // surfaces here as an AggregateException, which the catch below absorbs.
-                    HttpResponseMessage response = client.GetAsync(url).Result;
+                    // Awaits the request. The 200-second timeout surfaces here as an exception,
+                    // which the catch below absorbs.
+                    HttpResponseMessage response = await client.GetAsync(url);
                     var streamTask = response.Content.ReadAsStreamAsync();
 
                     imageEndTime = DateTime.Now;
@@ -311,7 +311,7 @@ namespace PosSmartDevices.Utilities
                     client.BaseAddress = new Uri(baseURL);
                     client.Timeout = new TimeSpan(0, 0, 200); // 200 seconds
 
-                    HttpResponseMessage response = client.GetAsync(url).Result;
+                    HttpResponseMessage response = await client.GetAsync(url);
                     var streamTask = response.Content.ReadAsStreamAsync();
 
                     if (response.IsSuccessStatusCode)
@@ -451,7 +451,7 @@ namespace PosSmartDevices.Utilities
                     client.BaseAddress = new Uri(baseURL);
                     client.Timeout = new TimeSpan(0, 0, 200); // 200 seconds
 
-                    HttpResponseMessage response = client.PostAsync(url, httpContent).Result;
+                    HttpResponseMessage response = await client.PostAsync(url, httpContent);
                     var streamTask = response.Content.ReadAsStreamAsync();
                     if (response.IsSuccessStatusCode)
                     {
@@ -491,6 +491,7 @@ namespace PosSmartDevices.Utilities
                         }
                     }
                 }
+                result = true;
             }
 
             catch (Exception)
@@ -499,8 +500,7 @@ namespace PosSmartDevices.Utilities
                 result = false;
             }
 
-            // Stays false on success as well as on failure, so callers cannot tell the two apart
-            // from this value.
+            // True when the run completes without an exception, false otherwise.
             return result;
         }
 
