@@ -42,7 +42,7 @@ namespace PosSmartDevices.Utilities.Syncfusion
         public static string StdDev<T>(this IEnumerable<T> values, Func<T, DateTime?> selector)
         {
             var ss = values.GroupBy(selector);
-            return ss.FirstOrDefault().Select(selector).ToString();
+            return string.Join(", ", ss.FirstOrDefault()?.Select(selector) ?? Enumerable.Empty<DateTime?>());
         }
     }
 }
