@@ -28,9 +28,9 @@ namespace PosSmartDevices.ValueConverters
 		{
 			DateTime date = DateTime.MinValue; // Some date
 			TimeSpan ts = (TimeSpan)value; // Some time
-			date.Add(ts);
+			date = date.Add(ts);
 
-			return ts;
+			return date;
 		}
 	}
 }
