@@ -65,10 +65,11 @@ namespace PosSmartDevices.Droid
             }
             catch (FileNotFoundException ee)
             {
+                callback.OnWriteFailed(ee.Message);
             }
             catch (Exception e)
             {
-
+                callback.OnWriteFailed(e.Message);
             }
             finally
             {
