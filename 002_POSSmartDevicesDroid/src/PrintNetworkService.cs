@@ -95,10 +95,10 @@ namespace PosSmartDevices.Droid
                                     imgBytes.AddRange(GetBarcodeBytes(barcodeImage));
                                 
                                     //add space at the start of the barcode
-                                    extraSpaces = (40-printItem.ItemValueString.Length)/2;
+                                    extraSpaces = Math.Max(0, (40-printItem.ItemValueString.Length)/2);
                                     // Centres the human-readable text on about 40 characters: a
                                     // 10-character code gets 15 spaces on each side; codes over 40
-                                    // characters give a negative count and no padding.
+                                    // characters get no padding.
                                     imgBytes.AddRange(Encoding.ASCII.GetBytes(string.Empty.PadLeft(extraSpaces) + printItem.ItemValueString + string.Empty.PadRight(extraSpaces)));
 
                                     imgBytes.AddRange(newLine);             
@@ -271,7 +271,7 @@ namespace PosSmartDevices.Droid
                         int pure_y = (int)(y / scale);
                         var p = imageBitmap.GetPixel(pure_x, pure_y);
                         // Weighted brightness; anything below 127 becomes a black dot.
-                        var value = (int)(p.Red * 0.3 + p.Green * 0.16 + p.Blue * 0.114);
+                        var value = (int)(p.Red * 0.3 + p.Green * 0.587 + p.Blue * 0.114);
                         bits[indexPixel] = value < threshold;
                         indexPixel++;
                     }
@@ -384,7 +384,7 @@ namespace PosSmartDevices.Droid
                     int pure_x = (int)(x / scale);
                     int pure_y = (int)(y / scale);
                     var p = imageBitmap.GetPixel(pure_x, pure_y);
-                    var value = (int)(p.Red * 0.3 + p.Green * 0.16 + p.Blue * 0.114);
+                    var value = (int)(p.Red * 0.3 + p.Green * 0.587 + p.Blue * 0.114);
                     bits[indexPixel] = value < threshold;
                     indexPixel++;
                 }
