@@ -185,10 +185,10 @@ namespace PosSmartDevices.Droid.Services
                     {
                         for (int i = 0; i < linesCount; i++)
                         {
-                            // The first baseline sits at mid-height and each later line is
-                            // lineHeight lower. With 3 lines (108 px) the baselines are 54, 90 and
-                            // 126, so the last line falls outside the bitmap.
-                            canvasToMeasureText.DrawText(lines[i], positionX, canvasToMeasureText.Height / 2 + lineHeight * i, paintToMeasureText);
+                            // The first baseline sits at the middle of the first row and each later
+                            // line is lineHeight lower. With 3 lines (108 px) the baselines are 18,
+                            // 54 and 90.
+                            canvasToMeasureText.DrawText(lines[i], positionX, lineHeight / 2 + lineHeight * i, paintToMeasureText);
                         }
                     }
                     else
@@ -227,7 +227,7 @@ namespace PosSmartDevices.Droid.Services
 
                     Bitmap.Config conf = Bitmap.Config.Argb8888; // see other conf types
 
-                    Bitmap image = Bitmap.CreateBitmap(WIDTH_DPI_96, 30, Bitmap.Config.Argb8888); // this creates a MUTABLE bitmap
+                    Bitmap image = Bitmap.CreateBitmap(WIDTH_DPI_96, (int)Math.Ceiling(density * 30), Bitmap.Config.Argb8888); // this creates a MUTABLE bitmap
 
                     Canvas canvasToMeasureText = new Canvas(image);// the bitmap in which we have to draw
                     canvasToMeasureText.DrawColor(Color.White);
@@ -488,10 +488,10 @@ namespace PosSmartDevices.Droid.Services
                                         paintToMeasureText.SetTypeface(tf);
 
                                         // With LEFT the offset is added from x = 0. Otherwise it
-                                        // is subtracted from the anchor, so for CENTER (300) the
-                                        // value lands at a negative x.
-                                        DrawTextOnCanvas(Align == (int)PageAlignment.LEFT ? resPosition + detailWidthTwo + (detailWidthTwoLeft * 2) :
-                                                            resPosition - (detailWidthTwo + (detailWidthTwoLeft * 2)), splitColumns[1], canvas, paintToMeasureText, bounds.Height());
+                                        // is subtracted from the anchor, halved for CENTER (300)
+                                        // so the value stays inside the bitmap.
+                                        DrawTextOnCanvas(ColumnPosition(Align, resPosition, detailWidthTwo + (detailWidthTwoLeft * 2)),
+                                                            splitColumns[1], canvas, paintToMeasureText, bounds.Height());
                                     }
                                 }
                                 else
@@ -517,7 +517,7 @@ namespace PosSmartDevices.Droid.Services
                                 detailWidthTwoLeft = 0;
 
                                 // DescList column offsets from the anchor with width 600: 0, 240,
-                                // 358.8 and 477.6 px. Any columns beyond the fourth are ignored.
+                                // 358.8 and 477.6 px, halved for CENTER. Any columns beyond the fourth are ignored.
                                 detailWidthTwo = width * DETAILWIDTH_PERC1;
 
                                 detailWidthTwoLeft = (width - detailWidthTwo) * DETAILWIDTH_PERC2;
@@ -537,7 +537,7 @@ namespace PosSmartDevices.Droid.Services
 
                                     if (splitColumns.Length > 1)
                                     {
-                                        Position = (Align == (int)PageAlignment.LEFT) ? resPosition + (detailWidthTwo) : resPosition - (detailWidthTwo);
+                                        Position = ColumnPosition(Align, resPosition, detailWidthTwo);
 
                                         if (string.Compare(splitColumns[1], PRINTASTABLE_EMPTY_COLUMN, true) == 0)
                                             exString = " ";
@@ -549,7 +549,7 @@ namespace PosSmartDevices.Droid.Services
 
                                     if (splitColumns.Length > 2)
                                     {
-                                        Position = (Align == (int)PageAlignment.LEFT) ? resPosition + (detailWidthTwo + detailWidthTwoLeft) : resPosition - (detailWidthTwo + detailWidthTwoLeft);
+                                        Position = ColumnPosition(Align, resPosition, detailWidthTwo + detailWidthTwoLeft);
 
                                         if (string.Compare(splitColumns[2], PRINTASTABLE_EMPTY_COLUMN, true) == 0)
                                             exString = " ";
@@ -560,8 +560,7 @@ namespace PosSmartDevices.Droid.Services
                                     }
                                     if (splitColumns.Length > 3)
                                     {
-                                        Position = (Align == (int)PageAlignment.LEFT) ? resPosition + (detailWidthTwo + (detailWidthTwoLeft * 2)) :
-                                                                                        resPosition - (detailWidthTwo + (detailWidthTwoLeft * 2));
+                                        Position = ColumnPosition(Align, resPosition, detailWidthTwo + (detailWidthTwoLeft * 2));
 
                                         if (string.Compare(splitColumns[3], PRINTASTABLE_EMPTY_COLUMN, true) == 0)
                                             exString = " ";
@@ -591,7 +590,7 @@ namespace PosSmartDevices.Droid.Services
 
 
                                 // Table columns sit at 0, 150, 300 and 450 px from the anchor (a
-                                // quarter of 600 each). Columns beyond the fourth are dropped.
+                                // quarter of 600 each, halved for CENTER). Columns beyond the fourth are dropped.
                                 detailWidthTwoLeft = width * DETAILWIDTH_PERC2;
 
                                 Position = 0;
@@ -604,17 +603,17 @@ namespace PosSmartDevices.Droid.Services
 
                                     if (splitColumns.Length > 1)
                                     {
-                                        Position = (Align == (int)PageAlignment.LEFT) ? resPosition + (detailWidthTwoLeft) : resPosition - detailWidthTwoLeft;
+                                        Position = ColumnPosition(Align, resPosition, detailWidthTwoLeft);
                                         DrawTextOnCanvas(Position, splitColumns[1], canvas, paintToMeasureText, bounds.Height());
                                     }
                                     if (splitColumns.Length > 2)
                                     {
-                                        Position = (Align == (int)PageAlignment.LEFT) ? resPosition + (detailWidthTwoLeft * 2) : resPosition - (detailWidthTwoLeft * 2);
+                                        Position = ColumnPosition(Align, resPosition, detailWidthTwoLeft * 2);
                                         DrawTextOnCanvas(Position, splitColumns[2], canvas, paintToMeasureText, bounds.Height());
                                     }
                                     if (splitColumns.Length > 3)
                                     {
-                                        Position = (Align == (int)PageAlignment.LEFT) ? resPosition + (detailWidthTwoLeft * 3) : resPosition - (detailWidthTwoLeft * 3);
+                                        Position = ColumnPosition(Align, resPosition, detailWidthTwoLeft * 3);
                                         DrawTextOnCanvas(Position, splitColumns[3], canvas, paintToMeasureText, bounds.Height());
                                     }
                                 }
@@ -647,11 +646,21 @@ namespace PosSmartDevices.Droid.Services
                 count = splitLines.Length;
                 for (int i = 0; i < count; i++)
                 {
-                    canvas.DrawText(splitLines[i], x, canvas.Height / 2 + lineHeight * i, paint);
+                    canvas.DrawText(splitLines[i], x, lineHeight / 2 + lineHeight * i, paint);
                 }
                 return;
             }
-            canvas.DrawText(txt, x, canvas.Height / 2, paint);
+            canvas.DrawText(txt, x, lineHeight / 2, paint);
+        }
+
+        // Column anchor at the given offset from the alignment anchor
+        private float ColumnPosition(int Align, float resPosition, float offset)
+        {
+            if (Align == (int)PageAlignment.LEFT)
+                return resPosition + offset;
+            if (Align == (int)PageAlignment.CENTER)
+                return resPosition - offset / 2;
+            return resPosition - offset;
         }
 
         // Get line counts
