@@ -151,7 +151,7 @@ namespace PosSmartDevices.Droid.Services
                                 // Centres the value under the barcode in 40 text columns. For a
                                 // 10-character value, len = (40 - 10) / 2 = 15 spaces on each
                                 // side.
-                                len = (40 - item.ItemValueString.Length) / 2;
+                                len = Math.Max(0, (40 - item.ItemValueString.Length) / 2);
                                 outputList.AddRange(Encoding.ASCII.GetBytes(string.Empty.PadLeft(len) + item.ItemValueString + string.Empty.PadRight(len)));
                                 outputList.AddRange(newLineCommand);
                                 outputList.AddRange(newLineCommand);
@@ -214,7 +214,14 @@ namespace PosSmartDevices.Droid.Services
                 outputList.AddRange(newLineCommand);
                 outputList.AddRange(newLineCommand);
                 outputList.AddRange(cutCommand);
-                socket.Send(outputList.ToArray());
+                try
+                {
+                    socket.Send(outputList.ToArray());
+                }
+                catch (Exception um)
+                {
+                    AlertManager.DisplayAlert("Error", $"Unable to send to The Network Printer:{ipAddress}:{port}", "Ok");
+                }
             }
         }
 
@@ -430,7 +437,7 @@ namespace PosSmartDevices.Droid.Services
                                         bold = (Text2Bold) ? TypefaceStyle.Bold : TypefaceStyle.Normal;
                                         tf = Typeface.Create(Typeface.SansSerif, bold);
                                         paint.SetTypeface(tf);
-                                        DrawTextOnCanvas((Align == 0) ? alignedWidth + (addedWidth + (actualWidth * 2)) : alignedWidth - (addedWidth + (actualWidth * 2)), columnLimeAry[1], canvas, paint, rect.Height());
+                                        DrawTextOnCanvas(ColumnPosition(Align, alignedWidth, addedWidth + (actualWidth * 2)), columnLimeAry[1], canvas, paint, rect.Height());
                                     }
 
                                 }
@@ -483,7 +490,7 @@ namespace PosSmartDevices.Droid.Services
 
                                         // Left-aligned x positions at width 500: 0, 250, 332.5 and
                                         // 415 for the four pieces.
-                                        DrawTextOnCanvas((Align == 0) ? alignedWidth + addedWidth : alignedWidth - addedWidth, strValue, canvas, paint, rect.Height());
+                                        DrawTextOnCanvas(ColumnPosition(Align, alignedWidth, addedWidth), strValue, canvas, paint, rect.Height());
                                     }
                                     if (columnLimeAry.Length > 2)
                                     {
@@ -496,7 +503,7 @@ namespace PosSmartDevices.Droid.Services
                                             strValue = columnLimeAry[2];
                                         }
 
-                                        DrawTextOnCanvas((Align == 0) ? alignedWidth + (addedWidth + actualWidth) : alignedWidth - (addedWidth + actualWidth), strValue, canvas, paint, rect.Height());
+                                        DrawTextOnCanvas(ColumnPosition(Align, alignedWidth, addedWidth + actualWidth), strValue, canvas, paint, rect.Height());
                                     }
                                     if (columnLimeAry.Length > 3)
                                     {
@@ -509,7 +516,7 @@ namespace PosSmartDevices.Droid.Services
                                             strValue = columnLimeAry[3];
                                         }
 
-                                        DrawTextOnCanvas((Align == 0) ? alignedWidth + (addedWidth + actualWidth * 2) : alignedWidth - (addedWidth + actualWidth * 2), strValue, canvas, paint, rect.Height());
+                                        DrawTextOnCanvas(ColumnPosition(Align, alignedWidth, addedWidth + actualWidth * 2), strValue, canvas, paint, rect.Height());
                                     }
                                 }
                                 else
@@ -539,15 +546,15 @@ namespace PosSmartDevices.Droid.Services
                                     DrawTextOnCanvas(alignedWidth, columnLimeAry[0], canvas, paint, rect.Height());
                                     if (columnLimeAry.Length > 1)
                                     {
-                                        DrawTextOnCanvas((Align == 0) ? alignedWidth + addedWidth1 : alignedWidth - addedWidth1, columnLimeAry[1], canvas, paint, rect.Height());
+                                        DrawTextOnCanvas(ColumnPosition(Align, alignedWidth, addedWidth1), columnLimeAry[1], canvas, paint, rect.Height());
                                     }
                                     if (columnLimeAry.Length > 2)
                                     {
-                                        DrawTextOnCanvas((Align == 0) ? alignedWidth + addedWidth1 * 2 : alignedWidth - addedWidth1 * 2, columnLimeAry[2], canvas, paint, rect.Height());
+                                        DrawTextOnCanvas(ColumnPosition(Align, alignedWidth, addedWidth1 * 2), columnLimeAry[2], canvas, paint, rect.Height());
                                     }
                                     if (columnLimeAry.Length > 3)
                                     {
-                                        DrawTextOnCanvas((Align == 0) ? alignedWidth + addedWidth1 * 3 : alignedWidth - addedWidth1 * 3, columnLimeAry[3], canvas, paint, rect.Height());
+                                        DrawTextOnCanvas(ColumnPosition(Align, alignedWidth, addedWidth1 * 3), columnLimeAry[3], canvas, paint, rect.Height());
                                     }
                                 }
                                 else
@@ -568,7 +575,7 @@ namespace PosSmartDevices.Droid.Services
         }
 
         /// <summary>
-        /// The first line's baseline sits at half the canvas height, and each further line sits 24
+        /// The first line's baseline sits at half a line height, and each further line sits 24
         /// pixels lower. Empty lines are dropped and take no space.
         /// </summary>
         private void DrawTextOnCanvas(float x, string txt, Android.Graphics.Canvas canvas, Android.Graphics.Paint paint, int rectHeight)
@@ -582,13 +589,24 @@ namespace PosSmartDevices.Droid.Services
                 newLineCount = column1Lines.Length;
                 for (int ml = 0; ml < newLineCount; ml++)
                 {
-                    canvas.DrawText(column1Lines[ml], x, (canvas.Height / 2) + (lineHeight * ml), paint);
+                    canvas.DrawText(column1Lines[ml], x, (lineHeight / 2) + (lineHeight * ml), paint);
                 }
             }
             else
             {
-                canvas.DrawText(txt, x, (canvas.Height / 2), paint);
+                canvas.DrawText(txt, x, (lineHeight / 2), paint);
             }
+        }
+
+        // Column anchor at the given offset from the alignment anchor; halved for centre (1) so
+        // the column stays inside the bitmap.
+        private float ColumnPosition(int Align, float alignedWidth, float offset)
+        {
+            if (Align == 0)
+                return alignedWidth + offset;
+            if (Align == 1)
+                return alignedWidth - offset / 2;
+            return alignedWidth - offset;
         }
 
         /// <summary>
@@ -688,9 +706,9 @@ namespace PosSmartDevices.Droid.Services
                     int _y = (int)(y / scale);
                     var color = imageBitmap.GetPixel(_x, _y);
 
-                    // A dot prints when the weighted sum is below 127. White gives 255 * 0.574 =
-                    // 146 and stays blank; black gives 0 and prints.
-                    int a = (int)((color.Red) * 0.30 + (color.Green) * 0.16 + (color.Blue) * 0.114);
+                    // A dot prints when the weighted sum is below 127. White gives 255 and stays
+                    // blank; black gives 0 and prints.
+                    int a = (int)((color.Red) * 0.30 + (color.Green) * 0.587 + (color.Blue) * 0.114);
                     dots[offset] = a < 127;
                     offset++;
                 }
@@ -733,7 +751,7 @@ namespace PosSmartDevices.Droid.Services
                         int _y = (int)(y / scale);
                         var color = imageBitmap.GetPixel(_x, _y);
 
-                        int a = (int)((color.Red) * 0.30 + (color.Green) * 0.16 + (color.Blue) * 0.114);
+                        int a = (int)((color.Red) * 0.30 + (color.Green) * 0.587 + (color.Blue) * 0.114);
                         dots[offset] = a < 127;
                         offset++;
                     }
