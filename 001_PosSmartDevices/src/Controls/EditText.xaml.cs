@@ -266,11 +266,13 @@ namespace PosSmartDevices.Controls
 			}
 			if (propertyName == EntryCompletedProperty.PropertyName)
 			{
-				// Each assignment adds another subscription and never removes the previous
-				// handler, so setting EntryCompleted twice makes both handlers run on completion.
-				entry.Completed += EntryCompleted;
+				// Each assignment removes the previous handler and adds the current one.
+				entry.Completed -= attachedEntryCompleted;
+				attachedEntryCompleted = EntryCompleted;
+				entry.Completed += attachedEntryCompleted;
 			}
 		}
+		private EventHandler attachedEntryCompleted;
 		public EditText()
 		{
 			InitializeComponent();
