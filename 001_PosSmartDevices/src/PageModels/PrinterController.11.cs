@@ -243,9 +243,10 @@ namespace PosSmartDevices.PageModels
                                     rowHasData = true;
 
                                 ColumnsValue.Add(Text.Trim());
+                            }
                                 // PrintType is always single column here, even when several
                                 // columns are joined at four-column width.
-                                if (x == (Count - 1))
+                                if (ColumnsValue.Count > 0 && x == (Count - 1))
                                 {
                                     printItem.Align = PrintItem.ItemStyle.Alignment;
                                     printItem.Column1BoldStyle = PrintItem.ItemStyle.Bold;
@@ -262,7 +263,6 @@ namespace PosSmartDevices.PageModels
                                         printItem.ItemValueString = String.Join(ColumnSeprator, ColumnsValue);
                                     }
                                 }
-                            }
                             break;
                         #endregion
                         #region Barcode

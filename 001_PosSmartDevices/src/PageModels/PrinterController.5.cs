@@ -150,10 +150,11 @@ namespace PosSmartDevices.PageModels
                                             isItemAvailable = true;
 
                                         LstValue1.Add(ValueResult.Trim());
+                                    }
                                         // Same last-section rule as the Bool case. Bool and Text
                                         // values share LstValue1, so they can end up in the same
                                         // two-column line.
-                                        if (sectionIndex == SectionCount - 1)
+                                        if (LstValue1.Count > 0 && sectionIndex == SectionCount - 1)
                                         {
                                             lstPrintDesignItem.Align = EachSectionItem.ItemStyle.Alignment;
                                             lstPrintDesignItem.Column1BoldStyle = EachSectionItem.ItemStyle.Bold;
@@ -181,7 +182,6 @@ namespace PosSmartDevices.PageModels
                                                 lstPrintDesignItem.ColumnType = PrintColumnType.TwoEqualColumn;
                                             }
                                         }
-                                    }
 
                                     break;
                                 }

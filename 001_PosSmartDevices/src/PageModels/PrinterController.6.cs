@@ -227,7 +227,8 @@ namespace PosSmartDevices.PageModels
                                         ItemsFound = true;
 
                                     NamValues.Add(itemData.Trim());
-                                    if (i == PrintItemsLength - 1)
+                                }
+                                    if (NamValues.Count > 0 && i == PrintItemsLength - 1)
                                     {
                                         printItem.Align = currentItem.ItemStyle.Alignment;
                                         printItem.Column1BoldStyle = currentItem.ItemStyle.Bold;
@@ -248,7 +249,6 @@ namespace PosSmartDevices.PageModels
 
                                         }
                                     }
-                                }
                                 break;
                             case PrintSectionItemType.Barcode:
                                 itemData = Convert.ToString(PrintItemMapping.GetValue(currentItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));
