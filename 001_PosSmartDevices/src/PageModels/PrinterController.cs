@@ -414,7 +414,11 @@ namespace PosSmartDevices.PageModels
 
                 Status = await BixolonPrinterDevice.InitLineModePrinter();
                 // If line mode fails to initialise, the method returns false here.
-                if (!Status) return Status;
+                if (!Status)
+                {
+                    BixolonPrinterDevice.ReleasePrintThread();
+                    return Status;
+                }
 
                 Status = await BixolonPrinterDevice.OpenCashDrawer(OpenDrawerCmd);
 
@@ -493,6 +497,7 @@ namespace PosSmartDevices.PageModels
             bool LeftPadding = false;
             TextPaddPosition PaddingPosition = TextPaddPosition.AfterLabelAndValue;
             int Result = -1;
+            bool PrintThreadEntered = false;
 
             try
             {
@@ -513,6 +518,7 @@ namespace PosSmartDevices.PageModels
                 if (IsBixolonPrinterEnabled())
                 {
                     BixolonPrinterDevice.EnterPrintThread();
+                    PrintThreadEntered = true;
 
                     Status = await BixolonPrinterDevice.InitLineModePrinter();
                     if (!Status)
@@ -630,12 +636,18 @@ namespace PosSmartDevices.PageModels
                     Status = await BixolonPrinterDevice.SetCutCommand(BixolonPrinterDeviceCutCommand);
 
                     BixolonPrinterDevice.ReleasePrintThread();
+                    PrintThreadEntered = false;
                 }
 
             }
             catch (Exception ex)
             {
                 Status = false;
+            }
+            finally
+            {
+                if (PrintThreadEntered)
+                    BixolonPrinterDevice.ReleasePrintThread();
             }
 
             return Status;
