@@ -232,6 +232,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             catch (Exception ex)
             {
                 resultMessage = ex.Message;
+                Connection.Rollback();
             }
             return resultMessage;
         }
@@ -260,6 +261,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
                 }
                 catch (Exception)
                 {
+                    Connection.Rollback();
                     return false;
                 }
             });

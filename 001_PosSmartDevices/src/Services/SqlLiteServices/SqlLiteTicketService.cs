@@ -90,6 +90,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             }
             catch(Exception ex)
             {
+                Connection.Rollback();
                 return await Task.FromResult(false);
             }
             return await Task.FromResult(true);
@@ -189,6 +190,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             }
             catch (Exception ex)
             {
+                Connection.Rollback();
                 return await Task.FromResult(false);
             }
 
@@ -218,6 +220,7 @@ namespace PosSmartDevices.Services.SqlLiteServices
             catch (Exception ex)
             {
                 result = ex.Message;
+                Connection.Rollback();
             }
 
             return result;
