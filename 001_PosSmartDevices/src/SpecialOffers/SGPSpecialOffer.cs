@@ -120,7 +120,7 @@ namespace PosSmartDevices.SpecialOffers
                         // With an expire quantity set, an offer with no remaining count is
                         // cancelled on this item and nothing is granted.
                         var availableCountOfOffer = await DataRepository.SpecialOfferService.GetAvailableCountOfOfferToApplied(Offer.GUID);
-                        if (availableCountOfOffer == 0)
+                        if (availableCountOfOffer <= 0)
                         {
                             UpdateStateAndCancelOffer(ticketItem);
                             qtyToApplyOffer = 0;
