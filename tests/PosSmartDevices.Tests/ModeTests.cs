@@ -67,6 +67,25 @@ namespace PosSmartDevices.Tests
         }
 
         /// <summary>
+        /// Clearing a payment list of an Offline ticket leaves its items stored on the device: only
+        /// clearing the item list deletes them.
+        /// </summary>
+        [Fact]
+        public void OfflineClearingAPaymentListKeepsTheStoredItems()
+        {
+            using var backOffice = new BackOffice();
+            var view = SaleScreen(backOffice, Journey.OfflineStation);
+            view.ViewModel.AddItem(Tea, qty: 2);
+            var ticket = view.ViewModel.CurrentTicket;
+            var items = SqlLite.SqlLiteDatabase.GetSqlLiteDataBase().Connection.Table<TicketItemModel>();
+            Assert.NotNull(AppStart.WaitFor(() => items.FirstOrDefault(i => i.TicketGUID == ticket.Guid)));
+
+            ticket.TicketModel.CurrencyPaymentMethods.Clear();
+            // The delete runs without being awaited: the row must not go within two seconds.
+            Assert.Null(AppStart.WaitFor(() => items.Count(i => i.TicketGUID == ticket.Guid) == 1 ? null : "gone", 2));
+        }
+
+        /// <summary>
         /// A Mix sale goes to the back office while it is reachable; while it is not, the next one
         /// is saved on the device with the shift's next number, and when it is back the page
         /// model's check uploads it and marks it transferred.
@@ -95,6 +114,19 @@ namespace PosSmartDevices.Tests
             Assert.True(view.ViewModel.IsInternetConnected().Result);
             Assert.Equal(2, DataRepository.TicketsService.GetTicket(local.Guid).Result.Number);
             Assert.Equal((int)TransferTicketState.Transferred, SqlLiteDataRepository.TicketsService.GetTicketByTicketGuid(local.Guid).TransferState);
+        }
+
+        /// <summary>
+        /// A Mix sale the back office refuses (its shift closed there) is not reported as paid.
+        /// </summary>
+        [Fact]
+        public void MixASaleTheBackOfficeRefusesIsNotSuccess()
+        {
+            using var backOffice = new BackOffice();
+            var view = SaleScreen(backOffice, Journey.MixStation);
+            backOffice.Post("api/POSShifts/CloseShift", $"{{ \"GUID\": \"{InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID}\", \"IsForcedClose\": true, \"CurrencyItems\": [] }}");
+            view.ViewModel.AddItem(Tea, qty: 2);
+            Assert.NotEqual(ReturnCouponResultStatus.Success, view.ViewModel.PayCurrentTicket(false).Result);
         }
     }
 }
