@@ -233,6 +233,32 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
+        public void EditedOrderTheBackOfficeRefusesStaysOnTheSavePageForARetry()
+        {
+            using var backOffice = new BackOffice();
+            var sale = SaleScreen(backOffice);
+            SaveOrder(sale);
+            var orders = Assert.IsType<OrdersManagementPage>(Journey.Menu((RootPage)Application.Current.MainPage, MenuType.Orders));
+            var model = (OrdersManagementPageViewModel)orders.BindingContext;
+            TapRow(orders.FindByName<Controls.DataGrid>("orderGrid"), AppStart.WaitFor(() => model.Orders?.SingleOrDefault()));
+            var review = Popup<OrderReviewPage>();
+            Assert.NotNull(AppStart.WaitFor(() => review.ViewModel.IsEditOrderButtonEnable ? review : null));
+            Journey.BackOnScreen(sale, () => ((IButtonController)review.FindByName<Button>("EditOrderButton")).SendClicked(), () => sale.ViewModel.IsOrder && sale.ViewModel.CurrentTicket.Number == 1);
+            sale.ViewModel.AddItem(Tea);
+            Pay(sale);
+            var save = AppStart.WaitFor(() => Host.Launcher.ShownPage() as SaveOrderPage);
+            var state = save.ViewModel.CurrentTicket.State;
+            // The shift closed on the back office: the save is refused, its buttons come back for a
+            // retry, and the order keeps its state so a retry saves it again as the same order.
+            backOffice.Post("api/POSShifts/CloseShift", $"{{ \"GUID\": \"{Data.InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID}\", \"IsForcedClose\": true, \"CurrencyItems\": [] }}");
+            Press(save, AppResources.NewTransaction);
+            Assert.NotNull(AppStart.WaitFor(() => save.ViewModel.IsNewTicketButtonEnabled && save.ViewModel.IsReturnToOrdersTabEnabled ? save : null));
+            Assert.Same(save, Host.Launcher.ShownPage());
+            Assert.Equal(state, save.ViewModel.CurrentTicket.State);
+            Settle();
+        }
+
+        [Fact]
         public void PickupOrderIsClosedOutThroughPayment()
         {
             using var backOffice = new BackOffice();
