@@ -252,6 +252,8 @@ namespace PosSmartDevices.Tests
             Constants.ShiftCloseURL = "";
             close.ViewModel.DoneCommand.Execute(null);
             Assert.NotNull(Dialog(shown, AppResources.DeviceAuthenticateMsgError));
+            // Refused: the close button is enabled again, so the user can retry.
+            Assert.NotNull(AppStart.WaitFor(() => close.ViewModel.IsCloseShiftButtonEnable ? close : null));
             Assert.True(OpenOnBackOffice(backOffice));
 
             Constants.ShiftCloseURL = "api/POSShifts/CloseShift";

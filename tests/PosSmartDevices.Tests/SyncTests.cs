@@ -159,6 +159,17 @@ namespace PosSmartDevices.Tests
             Assert.Empty(connection.Table<SynchronizationPatch>().ToList());
         }
 
+        [Fact]
+        public void UnreachableServerAfterACleanSyncFailsTheNextSync()
+        {
+            var backOffice = new BackOffice();
+            Journey.Synced(backOffice, Journey.OnlineStation);
+            Assert.True(Patches().All(p => p.IsSuccess));
+            backOffice.Dispose();
+            // Synced again as the app does, with its stored server and port.
+            Assert.False(InMemoryDataRepository.GetInMemoryDataRepository().FetchPosCardInfo(Configuration.DeviceId, Configuration.ServerName, Configuration.Port, new SynchronizationOptions()).Result);
+        }
+
         /// <summary>
         /// An Offline or Mix station with a ticket not yet sent (Mix: sold while its back office
         /// didn't answer): the supervisor opens ConnectionSettings from LaunchPage after the

@@ -20,6 +20,19 @@ namespace PosSmartDevices.Tests
         }
 
         [Fact]
+        public void EmptyNumericEntryRefusesALetter()
+        {
+            var entry = new Entry();
+            entry.Behaviors.Add(new NumericValidationBehavior());
+            // Were the old and new texts swapped back and forth without end, this stops the loop.
+            int changes = 0;
+            entry.TextChanged += (s, e) => Assert.True(++changes < 10, "the entry keeps changing its text");
+            entry.Text = "";
+            entry.Text = "a";
+            Assert.True(string.IsNullOrEmpty(entry.Text));
+        }
+
+        [Fact]
         public void BlankTextIsFalse()
         {
             var converter = new StringToBoolConverter();
