@@ -598,13 +598,13 @@ namespace PosSmartDevices.Droid.Services
             }
         }
 
-        // Column anchor at the given offset from the alignment anchor; halved for centre (1) so
-        // the column stays inside the bitmap.
+        // Column anchor at the given offset from the alignment anchor; halved for centre so the
+        // column stays inside the bitmap.
         private float ColumnPosition(int Align, float alignedWidth, float offset)
         {
-            if (Align == 0)
+            if (Align == (int)PageAlignment.LEFT)
                 return alignedWidth + offset;
-            if (Align == 1)
+            if (Align == (int)PageAlignment.CENTER)
                 return alignedWidth - offset / 2;
             return alignedWidth - offset;
         }
