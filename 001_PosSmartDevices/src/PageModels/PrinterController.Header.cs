@@ -151,37 +151,37 @@ namespace PosSmartDevices.PageModels
 
                                         LstValue1.Add(ValueResult.Trim());
                                     }
-                                        // Same last-section rule as the Bool case. Bool and Text
-                                        // values share LstValue1, so they can end up in the same
-                                        // two-column line.
-                                        if (LstValue1.Count > 0 && sectionIndex == SectionCount - 1)
+                                    // Same last-section rule as the Bool case. Bool and Text
+                                    // values share LstValue1, so they can end up in the same
+                                    // two-column line.
+                                    if (LstValue1.Count > 0 && sectionIndex == SectionCount - 1)
+                                    {
+                                        lstPrintDesignItem.Align = EachSectionItem.ItemStyle.Alignment;
+                                        lstPrintDesignItem.Column1BoldStyle = EachSectionItem.ItemStyle.Bold;
+
+                                        lstPrintDesignItem.ItemType = PrintSectionItemType.Text;
+                                        // Provisional setting, replaced in both branches
+                                        // below.
+                                        lstPrintDesignItem.PrintType = PrintItemType.TextSingleColumn;
+
+                                        if (LstValue1.Count == 1)
                                         {
-                                            lstPrintDesignItem.Align = EachSectionItem.ItemStyle.Alignment;
-                                            lstPrintDesignItem.Column1BoldStyle = EachSectionItem.ItemStyle.Bold;
-
-                                            lstPrintDesignItem.ItemType = PrintSectionItemType.Text;
-                                            // Provisional setting, replaced in both branches
-                                            // below.
+                                            lstPrintDesignItem.ItemValueString = SplitToLine(
+                                                LstValue1[0], PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
                                             lstPrintDesignItem.PrintType = PrintItemType.TextSingleColumn;
-
-                                            if (LstValue1.Count == 1)
-                                            {
-                                                lstPrintDesignItem.ItemValueString = SplitToLine(
-                                                    LstValue1[0], PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
-                                                lstPrintDesignItem.PrintType = PrintItemType.TextSingleColumn;
-                                                lstPrintDesignItem.ColumnType = PrintColumnType.SingleColumn;
-                                            }
-                                            else
-                                            {
-                                                for (int i = 0; i < LstValue1.Count; i++)
-                                                {
-                                                    LstValue1[i] = SplitToLine(LstValue1[i], PrintColumnType.TwoEqualColumn, PrintDPI, RTLLanguage);
-                                                }
-                                                lstPrintDesignItem.ItemValueString = string.Join(ColumnSeprator, LstValue1);
-                                                lstPrintDesignItem.PrintType = PrintItemType.TextTwoColumns;
-                                                lstPrintDesignItem.ColumnType = PrintColumnType.TwoEqualColumn;
-                                            }
+                                            lstPrintDesignItem.ColumnType = PrintColumnType.SingleColumn;
                                         }
+                                        else
+                                        {
+                                            for (int i = 0; i < LstValue1.Count; i++)
+                                            {
+                                                LstValue1[i] = SplitToLine(LstValue1[i], PrintColumnType.TwoEqualColumn, PrintDPI, RTLLanguage);
+                                            }
+                                            lstPrintDesignItem.ItemValueString = string.Join(ColumnSeprator, LstValue1);
+                                            lstPrintDesignItem.PrintType = PrintItemType.TextTwoColumns;
+                                            lstPrintDesignItem.ColumnType = PrintColumnType.TwoEqualColumn;
+                                        }
+                                    }
 
                                     break;
                                 }

@@ -96,33 +96,33 @@ namespace PosSmartDevices.PageModels
                                     columnsValue.Add(Text.Trim());
                                 }
 
-                                    // The finalise check also runs for an empty Text last in the
-                                    // row, so earlier collected values are still assigned.
-                                    if (columnsValue.Count > 0 && x == Count - 1)
+                                // The finalise check also runs for an empty Text last in the
+                                // row, so earlier collected values are still assigned.
+                                if (columnsValue.Count > 0 && x == Count - 1)
+                                {
+                                    printItem.Align = PrintItem.ItemStyle.Alignment;
+                                    printItem.Column1BoldStyle = PrintItem.ItemStyle.Bold;
+                                    printItem.ItemType = PosSmartDevices.Enum.PrintSectionItemType.Text;
+                                    printItem.PrintType = Enum.PrintItemType.TextSingleColumn;
+
+                                    if (columnsValue.Count == 1)
                                     {
-                                        printItem.Align = PrintItem.ItemStyle.Alignment;
-                                        printItem.Column1BoldStyle = PrintItem.ItemStyle.Bold;
-                                        printItem.ItemType = PosSmartDevices.Enum.PrintSectionItemType.Text;
+                                        printItem.ItemValueString = SplitToLine(columnsValue[0], Enum.PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
                                         printItem.PrintType = Enum.PrintItemType.TextSingleColumn;
-
-                                        if (columnsValue.Count == 1)
-                                        {
-                                            printItem.ItemValueString = SplitToLine(columnsValue[0], Enum.PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
-                                            printItem.PrintType = Enum.PrintItemType.TextSingleColumn;
-                                            printItem.ColumnType = Enum.PrintColumnType.SingleColumn;
-                                        }
-                                        else
-                                        {
-                                            for (int k = 0; k < columnsValue.Count; k++)
-                                            {
-                                                columnsValue[k] = SplitToLine(columnsValue[k], Enum.PrintColumnType.TwoEqualColumn, PrintDPI, RTLLanguage);
-                                            }
-
-                                            printItem.ItemValueString = string.Join(ColumnSeprator, columnsValue);
-                                            printItem.PrintType = Enum.PrintItemType.TextTwoColumns;
-                                            printItem.ColumnType = Enum.PrintColumnType.TwoEqualColumn;
-                                        }
+                                        printItem.ColumnType = Enum.PrintColumnType.SingleColumn;
                                     }
+                                    else
+                                    {
+                                        for (int k = 0; k < columnsValue.Count; k++)
+                                        {
+                                            columnsValue[k] = SplitToLine(columnsValue[k], Enum.PrintColumnType.TwoEqualColumn, PrintDPI, RTLLanguage);
+                                        }
+
+                                        printItem.ItemValueString = string.Join(ColumnSeprator, columnsValue);
+                                        printItem.PrintType = Enum.PrintItemType.TextTwoColumns;
+                                        printItem.ColumnType = Enum.PrintColumnType.TwoEqualColumn;
+                                    }
+                                }
 
                                 break;
                             case Enum.PrintSectionItemType.Barcode:

@@ -228,27 +228,27 @@ namespace PosSmartDevices.PageModels
 
                                     NamValues.Add(itemData.Trim());
                                 }
-                                    if (NamValues.Count > 0 && i == PrintItemsLength - 1)
+                                if (NamValues.Count > 0 && i == PrintItemsLength - 1)
+                                {
+                                    printItem.Align = currentItem.ItemStyle.Alignment;
+                                    printItem.Column1BoldStyle = currentItem.ItemStyle.Bold;
+                                    printItem.ItemType = PrintSectionItemType.Text;
+                                    // The print type is single-column here even when several
+                                    // texts are joined with the column separator below.
+                                    printItem.PrintType = PrintItemType.TextSingleColumn;
+
+                                    if (NamValues.Count == 1)
+                                        printItem.ItemValueString = SplitToLine(NamValues[0], PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
+                                    else if (NamValues.Count > 1)
                                     {
-                                        printItem.Align = currentItem.ItemStyle.Alignment;
-                                        printItem.Column1BoldStyle = currentItem.ItemStyle.Bold;
-                                        printItem.ItemType = PrintSectionItemType.Text;
-                                        // The print type is single-column here even when several
-                                        // texts are joined with the column separator below.
-                                        printItem.PrintType = PrintItemType.TextSingleColumn;
-
-                                        if (NamValues.Count == 1)
-                                            printItem.ItemValueString = SplitToLine(NamValues[0], PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
-                                        else if (NamValues.Count > 1)
+                                        for (int counter = 0; counter < NamValues.Count; counter++)
                                         {
-                                            for (int counter = 0; counter < NamValues.Count; counter++)
-                                            {
-                                                NamValues[counter] = SplitToLine(NamValues[counter], PrintColumnType.FourEqualColumn, PrintDPI, RTLLanguage);
-                                            }
-                                            printItem.ItemValueString = string.Join(colSeparator, NamValues);
-
+                                            NamValues[counter] = SplitToLine(NamValues[counter], PrintColumnType.FourEqualColumn, PrintDPI, RTLLanguage);
                                         }
+                                        printItem.ItemValueString = string.Join(colSeparator, NamValues);
+
                                     }
+                                }
                                 break;
                             case PrintSectionItemType.Barcode:
                                 itemData = Convert.ToString(PrintItemMapping.GetValue(currentItem.Key, DataModel, RTLLanguage, hasExchangeReturnNet));

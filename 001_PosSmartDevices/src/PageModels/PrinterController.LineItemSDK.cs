@@ -244,25 +244,25 @@ namespace PosSmartDevices.PageModels
 
                                 ColumnsValue.Add(Text.Trim());
                             }
-                                // PrintType is always single column here, even when several
-                                // columns are joined at four-column width.
-                                if (ColumnsValue.Count > 0 && x == (Count - 1))
+                            // PrintType is always single column here, even when several
+                            // columns are joined at four-column width.
+                            if (ColumnsValue.Count > 0 && x == (Count - 1))
+                            {
+                                printItem.Align = PrintItem.ItemStyle.Alignment;
+                                printItem.Column1BoldStyle = PrintItem.ItemStyle.Bold;
+                                    printItem.ItemType = PrintSectionItemType.Text;
+                                    printItem.PrintType = PrintItemType.TextSingleColumn;
+                                if (ColumnsValue.Count == 1)
+                                    printItem.ItemValueString = SplitToLine(ColumnsValue[0], PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
+                                else if (ColumnsValue.Count > 1)
                                 {
-                                    printItem.Align = PrintItem.ItemStyle.Alignment;
-                                    printItem.Column1BoldStyle = PrintItem.ItemStyle.Bold;
-                                        printItem.ItemType = PrintSectionItemType.Text;
-                                        printItem.PrintType = PrintItemType.TextSingleColumn;
-                                    if (ColumnsValue.Count == 1)
-                                        printItem.ItemValueString = SplitToLine(ColumnsValue[0], PrintColumnType.SingleColumn, PrintDPI, RTLLanguage);
-                                    else if (ColumnsValue.Count > 1)
+                                    for (var k = 0; k < ColumnsValue.Count; k++)
                                     {
-                                        for (var k = 0; k < ColumnsValue.Count; k++)
-                                        {
-                                            ColumnsValue[k] = SplitToLine(ColumnsValue[k], PrintColumnType.FourEqualColumn, PrintDPI, RTLLanguage);
-                                        }
-                                        printItem.ItemValueString = String.Join(ColumnSeprator, ColumnsValue);
+                                        ColumnsValue[k] = SplitToLine(ColumnsValue[k], PrintColumnType.FourEqualColumn, PrintDPI, RTLLanguage);
                                     }
+                                    printItem.ItemValueString = String.Join(ColumnSeprator, ColumnsValue);
                                 }
+                            }
                             break;
                         #endregion
                         #region Barcode
