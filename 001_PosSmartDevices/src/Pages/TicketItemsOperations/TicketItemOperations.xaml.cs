@@ -443,8 +443,6 @@ namespace PosSmartDevices.Pages.TicketItemsOperations
             // With heightWidth of 8 and a 32-character name, fontRatio = 64 / 32 = 2.
             double fontRatio = ((heightWidth * heightWidth)) / (double)textLength;
 
-            matNameLabel.Text = string.Format("{0}", matNameLabel.Text);
-
             // Text longer than two estimated lines is cut to two lines' worth of characters, minus
             // 10, plus "..". At 400 width and size 20, a line holds 40 characters, so 70 are kept.
             int numberOfLines = (int)(matNameLabel.Height / (fontRatio * matNameLabel.FontSize));
