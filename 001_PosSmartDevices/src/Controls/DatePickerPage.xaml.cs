@@ -41,15 +41,15 @@ namespace PosSmartDevices.Controls
 
         private async void datePicker_DateSelected(object sender, SelectionChangedEventArgs e)
         {
-            // Once OK has run, later OK or Cancel taps on this page do nothing, so the caller gets
-            // at most one date.
+            // Once OK or Cancel has run, later taps on this page do nothing, even while the close
+            // is still under way, so the caller gets at most one date and one page is closed.
             if (!OkCancelClicked)
             {
+                OkCancelClicked = true;
                 if (ViewModel != null)
                     OkButtonClicked(ViewModel.SelectedDate);
 
                 await Navigation.PopPopupAsync();
-                OkCancelClicked = true;
             }
         }
 
@@ -57,6 +57,7 @@ namespace PosSmartDevices.Controls
         {
             if (!OkCancelClicked)
             {
+                OkCancelClicked = true;
                 await Navigation.PopPopupAsync();
             }
         }
