@@ -113,5 +113,16 @@ namespace PosSmartDevices.Tests
             Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings));
             Assert.IsType<LaunchPage>(Journey.Menu(root, MenuType.LogOut));
         }
+
+        [Fact]
+        public void LoggedOutAndInAgainWithNoShiftAMenuEntryLeavesOnlyItsPage()
+        {
+            using var backOffice = new BackOffice();
+            var root = Journey.LoggedIn(backOffice);
+            // The login shows the register page over the log-out's LaunchPage, itself over the first register page.
+            Assert.Same(root, Journey.LoggedIn(Assert.IsType<LaunchPage>(Journey.Menu(root, MenuType.LogOut))));
+            Assert.IsType<SettingsPage>(Journey.Menu(root, MenuType.Settings));
+            Assert.Equal(new[] { typeof(ContentPageBase), typeof(SettingsPage) }, App.Navigator.Navigation.NavigationStack.Select(p => p.GetType()));
+        }
     }
 }

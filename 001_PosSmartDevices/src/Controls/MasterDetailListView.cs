@@ -50,9 +50,8 @@ namespace PosSmartDevices.Controls
 		}
 
 		/// <summary>
-		/// Starts at 1 to keep the root page. Removing a page shifts the next one into index i,
-		/// which is then skipped because i still increments, so with several non-MaterialView pages
-		/// some remain.
+		/// Starts at 1 to keep the root page. Removing a page shifts the next one into index i, so
+		/// i moves on only past a kept MaterialView.
 		/// </summary>
 		private void PopAllExceptMaterialView()
 		{
@@ -62,12 +61,12 @@ namespace PosSmartDevices.Controls
 				var temp = App.Navigator.Navigation.NavigationStack[i];
 				if (temp is MaterialView)
 				{
+					i++;
 				}
 				else
 				{
 					App.Navigator.Navigation.RemovePage(temp);
 				}
-				i++;
 			}
 		}
 
