@@ -77,9 +77,9 @@ namespace PosSmartDevices.PageModels.Customers
             {
                 return Customer.Number;
             }
-            // The setter casts to int, so a null value throws and fractions are cut off: 12.9 is
-            // stored as 12.
-            set { Customer.Number = (int)value; }
+            // The setter casts to int?, so a cleared value is stored as null and fractions are cut
+            // off: 12.9 is stored as 12.
+            set { Customer.Number = (int?)value; }
         }
 
         public string EMail
