@@ -275,6 +275,13 @@ namespace PosSmartDevices.Tests
             page = PaymentTests.Pay(view);
             var method = Verify(page, coupon.Code);
             Assert.NotNull(AppStart.WaitFor(() => method.Coupon));
+            // Deleted, it can be verified again.
+            var buttons = Tree(page.FindByName<RecieveReturnCouponPaymentMethodView>("returnCouponPaymentMethodView")).OfType<Button>().ToList();
+            ((IButtonController)buttons.Single(b => b.Text == AppResources.Delete)).SendClicked();
+            Assert.Equal((false, true), (buttons.Single(b => b.Text == AppResources.Delete).IsEnabled, buttons.Single(b => b.Text == AppResources.Verification).IsEnabled));
+            method.Code = coupon.Code;
+            ((IButtonController)buttons.Single(b => b.Text == AppResources.Verification)).SendClicked();
+            Assert.NotNull(AppStart.WaitFor(() => method.Coupon));
             method.OnDoneCommand.Execute(null);
             Journey.BackOnScreen(view, () => page.OnPaidClicked(null, EventArgs.Empty), () => view.ViewModel.CurrentTicket != sale);
             var spent = DataRepository.TicketsService.GetTicket(sale.Guid).Result.ReturnCouponPaymentMethods.Single();

@@ -159,13 +159,14 @@ namespace PosSmartDevices.PageModels.PaymentMethodsViewModels
             CustomerNameText = PosSmartDevices.Data.SqlLiteDataRepository.CustomersService.GetCustomerName(coupon.CustomerGUID);
         }
         /// <summary>
-        /// Resets every field SetReturnCoupon filled, which re-enables the verify button.
+        /// Resets every field SetReturnCoupon filled, which re-enables the verify button; the
+        /// payment is zeroed before Coupon, whose change raises the button states.
         /// </summary>
         public void OnDelete()
         {
+            PaymentValue = 0;
             Coupon = null;
             ExpireDaysCount = 0;
-            PaymentValue = 0;
             Code = string.Empty;
             ExpireDate = DateTime.MinValue;
             CustomerNameText = string.Empty;
