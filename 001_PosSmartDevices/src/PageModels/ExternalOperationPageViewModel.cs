@@ -21,7 +21,7 @@ namespace PosSmartDevices.PageModels
         /// <summary>
         /// Kept for derived screens. This class does not invoke it.
         /// </summary>
-        protected Action _onDataTransferSuccessCallback = null;
+        protected internal Action _onDataTransferSuccessCallback = null;
 
         /// <summary>
         /// field storing reference to default currency

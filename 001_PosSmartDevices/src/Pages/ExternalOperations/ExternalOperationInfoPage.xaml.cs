@@ -41,7 +41,7 @@ namespace PosSmartDevices.Pages.ExternalOperations
         {
             _isAccountChanged = true;
             Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(this);
-            Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new ExternalOperationPage2(ViewModel.ExternalOperation.CurrentExternalOperation,null, _onMainExternalOperationPageDone));
+            Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new ExternalOperationPage2(ViewModel.ExternalOperation.CurrentExternalOperation, ViewModel.ExternalOperation._onDataTransferSuccessCallback, _onMainExternalOperationPageDone));
         }
 
         protected override void OnAppearing()
@@ -60,7 +60,7 @@ namespace PosSmartDevices.Pages.ExternalOperations
             base.OnDisappearing();
             _isAppeared = false;
             if (!_isAccountChanged)
-                Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new ExternalOperationPage2(ViewModel.ExternalOperation.CurrentExternalOperation,null, _onMainExternalOperationPageDone));
+                Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new ExternalOperationPage2(ViewModel.ExternalOperation.CurrentExternalOperation, ViewModel.ExternalOperation._onDataTransferSuccessCallback, _onMainExternalOperationPageDone));
         }
 
         private void InitializeOperationTypeSegment()
