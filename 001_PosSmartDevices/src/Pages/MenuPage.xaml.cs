@@ -28,17 +28,16 @@ namespace PosSmartDevices.Pages
         }
 
         /// <summary>
-        /// The listView argument is only reassigned locally, so the caller's variable never
-        /// receives ListViewMenu. This overload also skips Initialize, so titles and the Orders
-        /// permission are not applied.
+        /// Hands ListViewMenu back through listView, after Initialize has applied the titles and
+        /// the Orders permission.
         /// </summary>
-        public MenuPage(ListView listView)
+        public MenuPage(out ListView listView)
         {
             InitializeComponent();
 
             Title = AppResources.AlteRoPOS;
 
-            LoadMenu();
+            Initialize();
 
             listView = ListViewMenu;
         }
