@@ -46,7 +46,7 @@ namespace PosSmartDevices.Tests
         /// the back office; a salesman on every sale; water offered with a sandwich (4), a large
         /// juice (3) instead of a small one (2); a tea box in colours, green (10) or black (12),
         /// and a gift box with no colours yet; half off coffee, and 10% off a ticket of 10 or
-        /// more; purchases (not their returns) at the station.
+        /// more (half off large juice ended today); purchases (not their returns) at the station.
         /// </summary>
         private static readonly Lazy<string> seed = new Lazy<string>(() =>
         {
@@ -88,6 +88,12 @@ namespace PosSmartDevices.Tests
             Add("SpecialOffer", Offer(halfOff, 3, (int)SpecialOfferType.Discount, 50, $"\"SpecialOfferGroups\": [ {{ \"GUID\": \"{Guid.NewGuid()}\", \"SpecialOfferGUID\": \"{halfOff}\", \"ItemGUID\": \"{Coffee}\", \"ParentItemGUID\": \"{Guid.Empty}\", " +
                 "\"IsOfferGroup\": true, \"SpecialOfferGrpType\": 2, \"UnitType\": 4, \"PriceType\": 252, \"Qty\": 1, \"RelatedMaterials\": [], \"RelatedGroups\": [] } ]"));
             Add("SpecialOffer", Offer(Guid.NewGuid(), 4, (int)SpecialOfferType.SXGD, 10, "\"OfferSpentAmount\": 10, \"IsCompoundWithOffers\": true, \"SpecialOfferGroups\": []"));
+            // Half off large juice today from midnight to a minute past: over by now.
+            Guid over = Guid.NewGuid();
+            string today = DateTime.Today.ToString("s");
+            Add("SpecialOffer", Offer(over, 5, (int)SpecialOfferType.Discount, 50, $"\"IsTimeRange\": true, \"IsTimeLinkedToDate\": true, \"StartTime\": \"{today}\", \"EndTime\": \"{DateTime.Today.AddMinutes(1):s}\", " +
+                $"\"SpecialOfferGroups\": [ {{ \"GUID\": \"{Guid.NewGuid()}\", \"SpecialOfferGUID\": \"{over}\", \"ItemGUID\": \"{LargeJuice}\", \"ParentItemGUID\": \"{Guid.Empty}\", " +
+                "\"IsOfferGroup\": true, \"SpecialOfferGrpType\": 2, \"UnitType\": 4, \"PriceType\": 252, \"Qty\": 1, \"RelatedMaterials\": [], \"RelatedGroups\": [] } ]").Replace("2020-01-01T00:00:00", today).Replace("2099-12-31T00:00:00", today));
             Add("BillType", "{ \"GUID\": \"b0000000-0000-0000-0000-000000000003\", \"TaxType\": 0 }");
             root["PosCard"][0]["PurchaseBillTypeGUID"] = "b0000000-0000-0000-0000-000000000003";
             root["PosCard"][0]["CheckSerialNumbers"] = true;

@@ -296,10 +296,10 @@ namespace PosSmartDevices.Models.SpecialOffers
                         // When time is linked to date, the times bound only the first and last
                         // days. For example, with a start of the 1st at 18:00 and an end of the
                         // 3rd at 09:00: any time is valid on the 2nd, only from 18:00 on the 1st,
-                        // and only until 09:00 on the 3rd. If both are the same day, passing
-                        // either bound is enough.
-                        return (startDate < currentDate && endDate > currentDate) || (startDate == currentDate && IsStartTimeValid())
-                                || (endDate == currentDate && IsEndTimeValid());
+                        // and only until 09:00 on the 3rd. If both are the same day, both bounds
+                        // apply.
+                        return (startDate < currentDate && endDate > currentDate) || (startDate == currentDate && IsStartTimeValid() && (endDate != currentDate || IsEndTimeValid()))
+                                || (endDate == currentDate && IsEndTimeValid() && (startDate != currentDate || IsStartTimeValid()));
                     }
                     else if (isOnlyDateRange)
                     {
