@@ -180,6 +180,25 @@ namespace PosSmartDevices.Tests
             Assert.Contains(job.Places(0x1B, 0x2A, 33), at => job.Skip(at + 5).Take((job[at + 3] + 256 * job[at + 4]) * 3).Any(b => b != 0));
         }
 
+        /// <summary>The ticket menu's delivery entry: the trips in delivery, listed.</summary>
+        private static SfDataGrid Trips(MaterialView sale)
+        {
+            var more = (VisualElement)Tree(sale).Single(e => e.AutomationId == "FancyImage_MoreInfo");
+            more.Effects.OfType<Effects.TouchEffect>().Single().OnTouchAction(more, new Effects.TouchTracking.TouchActionEventArgs(Effects.TouchTracking.TouchActionType.Released));
+            var entry = AppStart.WaitFor(() => Popup<ExtraInfoPage>()?.FindByName<View>("DeliveryOrderTypeImage"));
+            AppStart.WaitFor(() => entry.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault()).SendTapped(entry);
+            var grid = Popup<DriversInDeliveryPage>().FindByName<SfDataGrid>("dgDeliveryTripsCounts");
+            Assert.NotNull(AppStart.WaitFor(() => grid.Rows.FirstOrDefault(r => r.RowData is DeliveryTripCount)));
+            return grid;
+        }
+
+        /// <summary>The trip's row tapped: its closing out.</summary>
+        private static DeliveryTripClosingOutOrdersPage TripClosing(SfDataGrid trips)
+        {
+            trips.Tap(trips.Rows.Single(r => r.RowData is DeliveryTripCount).RowIndex);
+            return AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryTripClosingOutOrdersPage);
+        }
+
         /// <summary>On a Mix station the sales are also kept on the device.</summary>
         [Theory]
         [InlineData(false)]
@@ -192,17 +211,7 @@ namespace PosSmartDevices.Tests
             var sale = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
             var info = OrderInDelivery(backOffice, out var ticket);
             int number = sale.ViewModel.CurrentTicket.Number.Value;
-
-            // The ticket menu's delivery entry lists the drivers in delivery; the trip's row opens its closing out.
-            var more = (VisualElement)Tree(sale).Single(e => e.AutomationId == "FancyImage_MoreInfo");
-            more.Effects.OfType<Effects.TouchEffect>().Single().OnTouchAction(more, new Effects.TouchTracking.TouchActionEventArgs(Effects.TouchTracking.TouchActionType.Released));
-            var entry = AppStart.WaitFor(() => Popup<ExtraInfoPage>()?.FindByName<View>("DeliveryOrderTypeImage"));
-            AppStart.WaitFor(() => entry.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault()).SendTapped(entry);
-            var trips = Popup<DriversInDeliveryPage>();
-            var grid = trips.FindByName<SfDataGrid>("dgDeliveryTripsCounts");
-            Assert.NotNull(AppStart.WaitFor(() => grid.Rows.FirstOrDefault(r => r.RowData is DeliveryTripCount)));
-            grid.Tap(grid.Rows.Single(r => r.RowData is DeliveryTripCount).RowIndex);
-            var closing = AppStart.WaitFor(() => Host.Launcher.ShownPage() as DeliveryTripClosingOutOrdersPage);
+            var closing = TripClosing(Trips(sale));
             var model = (DeliveryTripClosingOutOrdersPageViewModel)closing.BindingContext;
             // Loaded: the trip's order and its event, which each action sets.
             Assert.NotNull(AppStart.WaitFor(() => model.OrdersEvents?.Count == 1 ? model.Orders.SingleOrDefault() : null));
@@ -252,6 +261,42 @@ namespace PosSmartDevices.Tests
             Assert.NotNull(AppStart.WaitFor(() => (int)Order(backOffice, ticket)["State"] == (int)TicketState.Paid ? delivery : null));
             var shortfall = AppStart.WaitFor(() => Operations(backOffice).SingleOrDefault(o => (int)o["Type"] == (int)ExternalOperationType.RemainingDriverPayment));
             Assert.Equal((5.0, true, "a0000000-0000-0000-0000-000000000008"), ((double)shortfall["Amount"], (bool)shortfall["IsPayment"], (string)shortfall["DebitAccountGUID"]));
+        }
+
+        [Fact]
+        public void ATripClosingOpenedWithoutTheBackOfficeHasNoOrdersToDeliver()
+        {
+            var backOffice = new BackOffice(seed.Value);
+            using var printer = new NetworkPrinter();
+            LoggedIn(backOffice, printer);
+            var sale = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
+            OrderInDelivery(backOffice, out _);
+            var trips = Trips(sale);
+            backOffice.Dispose();
+            var closing = TripClosing(trips);
+            Press(closing, AppResources.Delivered);
+            Assert.Null(((DeliveryTripClosingOutOrdersPageViewModel)closing.BindingContext).Orders);
+        }
+
+        [Fact]
+        public void AnOrderTheBackOfficeRefusesStopsTheTripClosingOnItsPage()
+        {
+            using var backOffice = new BackOffice(seed.Value);
+            using var printer = new NetworkPrinter();
+            LoggedIn(backOffice, printer);
+            var sale = Assert.IsType<MaterialView>(Host.Launcher.ShownPage());
+            OrderInDelivery(backOffice, out var ticket);
+            var closing = TripClosing(Trips(sale));
+            var model = (DeliveryTripClosingOutOrdersPageViewModel)closing.BindingContext;
+            Assert.NotNull(AppStart.WaitFor(() => model.OrdersEvents?.Count == 1 ? model.Orders.SingleOrDefault() : null));
+            Press(closing, AppResources.Delivered);
+            // The shift is closed at the back office meanwhile, which then refuses its tickets.
+            backOffice.Post("api/POSShifts/CloseShift", $"{{ \"GUID\": \"{InMemoryDataRepository.GetInMemoryDataRepository().CurrentShift.GUID}\", \"IsForcedClose\": true, \"CurrencyItems\": [] }}");
+            int shown = Acr.UserDialogs.UserDialogs.Shown.Count;
+            Press(closing, AppResources.Done);
+            Assert.NotNull(AppStart.WaitFor(() => Acr.UserDialogs.UserDialogs.Shown.Skip(shown).FirstOrDefault(d => d.Message == AppResources.OrderSaveFailedTxt)));
+            Assert.Same(closing, Host.Launcher.ShownPage());
+            Assert.Equal((int)TicketState.InDelivery, (int)Order(backOffice, ticket)["State"]);
         }
     }
 }

@@ -329,8 +329,9 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
             OnPropertyChanged(nameof(IsDoneButtonEnabled));
 
             // Orders are awaited before the driver entry, which reads TotalDifference from the
-            // final order states.
-            await SaveOrders();
+            // final order states; an order the service refuses stops here, on this page.
+            if (!await SaveOrders())
+                return;
             SaveDriverExternalOperation();
 
             ReturnToDriversInDeliveryPage();
@@ -393,9 +394,10 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         #region Services
         /// <summary>
         /// Each order is saved in sequence because every delivered order takes the next ticket
-        /// number from the service before its own save.
+        /// number from the service before its own save. An order the service refuses ends the
+        /// saving with a message, and false.
         /// </summary>
-        private async Task SaveOrders()
+        private async Task<bool> SaveOrders()
         {
             foreach (var order in Orders)
             {
@@ -449,9 +451,16 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
                     SaveSupervisorPermissionsApproval(order);
 
                 }
+                else
+                {
+                    ErrorMessageRequest(AppResources.OrderSaveFailedTxt);
+                    UpdateCurrentTicketText();
+                    return false;
+                }
             }
             UpdateCurrentTicketText();
             OnFinishingTrip();
+            return true;
         }
 
         private async void SaveSupervisorPermissionsApproval(TicketViewModel order)
@@ -609,10 +618,14 @@ namespace PosSmartDevices.PageModels.OrdersViewModels
         #endregion
         /// <summary>
         /// Every order is marked delivered, including ones already cancelled or returned, and the
-        /// events are overwritten to match.
+        /// events are overwritten to match. Orders that never loaded (no connection) leave nothing
+        /// to mark.
         /// </summary>
         private void OnDeliverAll(object obj)
         {
+            if (Orders == null)
+                return;
+
             foreach (var o in Orders)
             {
                 SetOrderDelivered(o);
