@@ -278,12 +278,14 @@ namespace PosSmartDevices.Tests
             Assert.True(register.ViewModel.IsUncloseShiftEnabled);
         }
 
+        /// <summary>The cashier may un-close shifts at this back office.</summary>
+        private static string UnClosing() => Seed("01\", \"Name\": \"ClosingShift\", \"HasPermission\": true }",
+            "01\", \"Name\": \"ClosingShift\", \"HasPermission\": true }, { \"GUID\": \"f0000000-0000-0000-0000-0000000000a1\", \"EmployeeGUID\": \"e0000000-0000-0000-0000-000000000001\", \"Name\": \"UnClosingShift\", \"HasPermission\": true }");
+
         [Fact]
         public void UnCloseReopensTheShiftWhereThePermissionAllows()
         {
-            // The cashier may un-close shifts at this back office.
-            using var backOffice = new BackOffice(Seed("01\", \"Name\": \"ClosingShift\", \"HasPermission\": true }",
-                "01\", \"Name\": \"ClosingShift\", \"HasPermission\": true }, { \"GUID\": \"f0000000-0000-0000-0000-0000000000a1\", \"EmployeeGUID\": \"e0000000-0000-0000-0000-000000000001\", \"Name\": \"UnClosingShift\", \"HasPermission\": true }"));
+            using var backOffice = new BackOffice(UnClosing());
             var (_, register) = OpenShift(backOffice, true);
             CloseShift(backOffice, register);
 
@@ -292,6 +294,22 @@ namespace PosSmartDevices.Tests
             Dialog(shown, AppResources.UnCloseShiftMsg).PressOk();
             Assert.NotNull(AppStart.WaitFor(() => register.ViewModel.CurrentShift.IsOpenedShift ? register : null));
             Assert.True(OpenOnBackOffice(backOffice));
+        }
+
+        [Fact]
+        public void UnCloseIsRefusedWhenItsPermissionCannotBeAsked()
+        {
+            var backOffice = new BackOffice(UnClosing());
+            var (_, register) = OpenShift(backOffice, true);
+            CloseShift(backOffice, register);
+
+            int shown = UserDialogs.Shown.Count;
+            Tap(register, "UnCloseShiftImage");
+            var prompt = Dialog(shown, AppResources.UnCloseShiftMsg);
+            backOffice.Dispose();
+            prompt.PressOk();
+            Assert.NotNull(Dialog(shown, AppResources.UnableToUnCloseShiftMsg));
+            Assert.False(register.ViewModel.CurrentShift.IsOpenedShift);
         }
 
         [Fact]

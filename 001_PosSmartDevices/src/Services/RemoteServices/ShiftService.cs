@@ -41,9 +41,9 @@ namespace PosSmartDevices.Services.RemoteServices
         public async Task<UnCloseShiftStatus> CanUncloseShift(Guid shiftGuid)
         {
             var restClient = new ApiClient<UnCloseShiftStatus, UnCloseShiftStatus>();
-            // If the call fails, the result says the shift can be unclosed, so callers cannot tell
-            // a server error from permission.
-            UnCloseShiftStatus result = UnCloseShiftStatus.CanUnCloseShift;
+            // If the call fails, the result refuses the unclose, so a server error is not taken
+            // as permission.
+            UnCloseShiftStatus result = UnCloseShiftStatus.NotLastShiftInStation;
             try
             {
                 var controller = $"api/POSShifts/CanUncloseShift/?shiftGuid={ shiftGuid}";
