@@ -55,6 +55,10 @@ namespace PosSmartDevices.Pages
             if (!ViewModel.CurrentTicket.IsReturnTicketReturnedFromSale && ViewModel.CurrentTicket.SalesmanGuid.IsNullOrEmpty())
                 ViewModel.CurrentTicket.SalesmanGuid = InMemoryDataRepository.GetInMemoryDataRepository().CurrentPosCard.SalesmanGUID;
 
+            // A paid ticket's leaving released the print view's model; a reused page gets a new one.
+            if (printSettingView.ViewModel == null)
+                printSettingView.BindingContext = printSettingView.ViewModel = new PrinterSettingsViewModel();
+
             m_isTicketPaid = false;
             NumbersPad.OnEnter += OnEnterNumbersPad;
             NumbersPad.OnChange += OnChangedKeyboardNumbersValue;
