@@ -240,7 +240,7 @@ namespace PosSmartDevices.PageModels
 		/// line moves y down by LineSpace before the text is sent, so the first line lands at
 		/// LineSpace, not at 0. x stays at 10 for all lines.
 		/// </summary>
-		public async void PrintPageMode(PrintPageLayout PrintLayout, TicketViewModel DataModel, PrintArea Area)
+		public async Task PrintPageMode(PrintPageLayout PrintLayout, TicketViewModel DataModel, PrintArea Area)
 		{
 			if (PrintLayout == null)
 				throw new ArgumentNullException(nameof(PrintLayout));
