@@ -14,6 +14,10 @@ namespace PosSmartDevices.Pages.SettingViews
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SynchronizationSettingsView : ContentView
     {
+        /// <summary>
+        /// Identifiers for each kind of data the settings panel can synchronize; each value is the
+        /// constant's name without the "Id" suffix, so keep that pattern when adding one.
+        /// </summary>
         private const string SynchronizeGroupsId = "SynchronizeGroups";
         private const string SynchronizeNewMaterialId = "SynchronizeNewMaterial";
         private const string SynchronizeModifiedMaterialId = "SynchronizeModifiedMaterial";
